@@ -1,0 +1,12 @@
+using Game.Model;
+using Game.Other;
+using Game.Settings;
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// A UnityEvent that carries the booster presenter involved.
+/// </summary>
+public class EventBoosterPresenter : UnityEvent<BoosterPresenter>
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine.UI;
+
+/// <summary>
+/// Adds a LayoutElement to control the description's height.
+/// </summary>
+public class TitleDescriptionHeightPopupContentView : TitleDescriptionPopupContentView
+{
+    public LayoutElement descriptionLayout;
+}
