@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         internal static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
-        static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         static bool[] mouseHeld = new bool[3];
         internal static Touch[] touches = new Touch[0];
@@ -218,7 +218,7 @@ namespace UnityEngine
 
         static MethodInfo FindMessage(Type type, string name, bool withArg)
         {
-            string key = type.FullName + ":" + name;
+            var key = (type, name);
             if (messages.TryGetValue(key, out MethodInfo found))
                 return found;
             for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)

@@ -14,7 +14,7 @@ namespace UnityEngine
         internal string sceneName;
         internal Transform m_Transform;
 
-        public GameObject() : this("") { }
+        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, false, false) { }
 

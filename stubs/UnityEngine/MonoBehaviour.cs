@@ -124,6 +124,9 @@ namespace UnityEngine
                 return;
             }
             done = true;
+            foreach (Coroutine waiting in Engine.coroutines.ToArray())
+                if (waiting.wait == this && !waiting.done)
+                    waiting.Advance();
         }
     }
 

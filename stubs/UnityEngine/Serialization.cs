@@ -32,7 +32,7 @@ namespace UnityEngine
                     {
                         bool marked = f.IsPublic || f.IsDefined(typeof(SerializeField), false)
                             || (t.Assembly == stubs && typeof(Object).IsAssignableFrom(t) && f.IsDefined(typeof(CompilerGeneratedAttribute), false));
-                        if (marked && !f.IsInitOnly && (f.Attributes & FieldAttributes.NotSerialized) == 0 && IsSerializable(f.FieldType))
+                        if (marked && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && IsSerializable(f.FieldType))
                             list.Add(f);
                     }
                 }
@@ -48,7 +48,7 @@ namespace UnityEngine
                 return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
             if (t.IsGenericType)
                 return t.GetGenericTypeDefinition() == typeof(List<>) && IsSerializable(t.GetGenericArguments()[0]);
-            return !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t) && (t.Attributes & TypeAttributes.Serializable) != 0
+            return !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false)
                 && (t.Namespace == null || !t.Namespace.StartsWith("System"));
         }
 
@@ -79,8 +79,12 @@ namespace UnityEngine
                         continue;
                     f.SetValue(target, value);
                 }
-                if (IsPlainClass(t) && value != null)
+                if (IsPlainClass(t))
                     FillNulls(value, depth + 1);
+                else if (value is IList items && !(value is Array a && a.GetType().GetElementType().IsValueType))
+                    foreach (object item in items)
+                        if (item != null && IsPlainClass(item.GetType()))
+                            FillNulls(item, depth + 1);
             }
         }
 
@@ -136,6 +140,7 @@ namespace UnityEngine
             {
                 var so = (ScriptableObject)Activator.CreateInstance(original.GetType(), true);
                 CopyFields(original, so, null);
+                Engine.SendScriptableObjectMessages(so);
                 return so;
             }
             return (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
