@@ -1,6 +1,5 @@
 // Stand-in for the maker's online settings (Kiloo.Common.Backend.OnlineSettings<T>): fetches the JSON at its Uri (a file, or http on this machine) into T.
 using System;
-using System.Collections;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -26,17 +25,16 @@ namespace Kiloo.Common.Backend
             this.url = url;
         }
 
-        // The answer comes on a later frame, as a download's would.
+        // The answer comes on the next frame, as a download's would.
         public void Download()
         {
-            BackendRunner.Get().StartCoroutine(Downloading());
-        }
-
-        private IEnumerator Downloading()
-        {
-            yield return null;
-            bool success = Fetch();
-            downloaded?.Invoke(success);
+            AsyncOperation operation = new AsyncOperation();
+            operation.step = () =>
+            {
+                downloaded?.Invoke(Fetch());
+                return true;
+            };
+            Engine.operations.Add(operation);
         }
 
         private bool Fetch()
@@ -73,23 +71,6 @@ namespace Kiloo.Common.Backend
             {
                 return false;
             }
-        }
-    }
-
-    // Runs the backend's coroutines; it lives across scene loads.
-    internal sealed class BackendRunner : MonoBehaviour
-    {
-        private static BackendRunner instance;
-
-        public static BackendRunner Get()
-        {
-            if (!instance)
-            {
-                GameObject go = new GameObject("KilooBackend");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<BackendRunner>();
-            }
-            return instance;
         }
     }
 }

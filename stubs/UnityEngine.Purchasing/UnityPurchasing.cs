@@ -152,10 +152,17 @@ namespace UnityEngine.Purchasing
 
         private static int transactions;
 
+        // The store answers on the next frame.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             StoreController controller = new StoreController(listener, builder.products.Select(d => new Product(d)).ToArray());
-            listener.OnInitialized(controller, controller);
+            AsyncOperation operation = new AsyncOperation();
+            operation.step = () =>
+            {
+                listener.OnInitialized(controller, controller);
+                return true;
+            };
+            Engine.operations.Add(operation);
         }
 
         private sealed class StoreController : IStoreController, IExtensionProvider
