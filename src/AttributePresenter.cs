@@ -1,7 +1,6 @@
 using System.Collections;
 using DG.Tweening;
 using Game.Model;
-using Game.Other;
 using Game.Style;
 using UnityEngine;
 

@@ -8,9 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityEngine.Rendering;
 using DG.Tweening;
-using ETFX;
 
 using Game.Model;
 using Game.Events;

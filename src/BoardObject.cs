@@ -1,9 +1,9 @@
+using System;
 using System.Diagnostics;
 using DG.Tweening;
 using Game.Container;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
@@ -52,6 +52,7 @@ public abstract class BoardObject : MonoBehaviour
     public abstract IslandAssets Assets { get; set; }
     public abstract BOFlags Flags { get; set; }
     public abstract BOFlags1 Flags1 { get; set; }
+    public virtual Game.Preset.MovementType MovementType => Game.Preset.MovementType.Normal;
 
     #endregion
 

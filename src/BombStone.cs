@@ -3,8 +3,6 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using Game.Container;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// A bomb clears the tiles along a row, along a column, around itself, or across the whole board,

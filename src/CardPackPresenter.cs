@@ -125,7 +125,7 @@ public class CardPackPresenter : MonoBehaviour {
 
         _NameLabel.Key = cardPack.ProductName;
         // Gold packs show a range such as "x1-500", other currencies an exact count like "x50".
-        _CardAmountLabel.text = cardPack.Currency == CurrencyPack.Gold ? string.Format("x1-{0}", cardPack.Amount) : string.Format("x{0}",cardPack.Amount);
+        _CardAmountLabel.text = cardPack.Currency == StoreCurrency.Gold ? string.Format("x1-{0}", cardPack.Amount) : string.Format("x{0}",cardPack.Amount);
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using Game.Model;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using Game.Style;
 using DG.Tweening;
 

@@ -1,4 +1,3 @@
-using DoozyUI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

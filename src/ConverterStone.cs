@@ -1,7 +1,5 @@
 using DG.Tweening;
-using Effects;
 using Game.Container;
-using Shared;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

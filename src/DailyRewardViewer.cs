@@ -1,5 +1,5 @@
 using DG.Tweening;
-using Game.Model.DailyLogin;
+using static Game.Model.DailyLogin;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Game.Model;
-using PullToRefreshPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Heyzap;
 using Newtonsoft.Json.Linq;
-using Store;
 using UnityEngine.UI;
 
 using Random = System.Random;

@@ -1,6 +1,4 @@
-using Effects;
 using Game.Container;
-using Shared;
 using System.Collections;
 using UnityEngine;
 

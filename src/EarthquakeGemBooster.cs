@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using Game.Container;
+using Container = Game.Container;
 using Game.Utils;
 using Game.Model;
-using QB;
-using Widget;
 
-using MagicTiles;
 
 using Random = UnityEngine.Random;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using Game;
-using Game.Loc;
 using Game.Model;
 using UnityEngine.Purchasing;
 

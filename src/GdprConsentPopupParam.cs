@@ -68,6 +68,6 @@ public class GdprConsentPopupParam
 
 	protected Player.GdprConsentStatus ToPlayerStatus(bool consent)
 	{
-		return consent ? Player.GdprConsentStatus.GIVEN : Player.GdprConsentStatus.DENIED;
+		return consent ? Player.GdprConsentStatus.Accepted : Player.GdprConsentStatus.Refused;
 	}
 }

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using QB;
-using MagicTiles;
 
 using UnityEngine;
 

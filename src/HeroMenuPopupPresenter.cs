@@ -426,7 +426,7 @@ public class HeroMenuPopupPresenter : MonoBehaviour
 		popupView.AddContentView(contentView.gameObject);
 		
 		var equipButton = (TitlePopupButton)GameManager.Pool.Instantiate(GreenTitlePopupButton);
-		equipButton.button.SetNormalColor(Style.Colors.Yellow);
+		equipButton.button.SetNormalColor(Game.Style.Colors.Yellow);
 		equipButton.titleLabel.text = "swap".LocalizedString();
 		popupView.AddButtonView(equipButton.gameObject, () => 
 		{

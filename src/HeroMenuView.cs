@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game.Model;
-using UI;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Game.Controllers;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,9 +1,8 @@
 using System.Collections;
+using Game.Container;
 
-using QB;
 
 using UnityEngine;
-using MagicTiles;
 
 [ RequireComponent(typeof(Stone)) ]
 public class LeachStone : SpecialStone

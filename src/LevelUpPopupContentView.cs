@@ -1,4 +1,3 @@
-using Common;
 using DG.Tweening;
 using Game.Model;
 using System.Collections;

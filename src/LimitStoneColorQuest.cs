@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Fails once the highest per-turn count of stones sharing any bit with Color reaches Limit;
@@ -103,7 +102,7 @@ public class LimitStoneColorQuest : QuestDefinition
         {
             State state =(State)quest.CurrentState;
             string key = quest.Definition.DescriptionKey;
-            string desc = Game.Logic.StoneTypeExt.ToIconString(StoneType.Normal, Color);
+            string desc = StoneTypeExt.ToIconString(StoneType.Normal, Color);
             if (showProgress )
             {
                 string mask = GameManager.Localization[key + "_desc_prog"];

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Counts stones of StoneType whose colour holds every bit of Color; fails when that count reaches
@@ -93,7 +92,7 @@ public class LimitStoneTypeQuest : QuestDefinition
     {
         State state =(State)quest.CurrentState;
         string key = quest.Definition.DescriptionKey;
-        string desc = Game.Logic.StoneTypeExt.ToIconString(StoneType, Color);
+        string desc = StoneTypeExt.ToIconString(StoneType, Color);
         if (showProgress )
         {
             string mask = GameManager.Localization[key + "_desc_prog"];

@@ -74,7 +74,7 @@ public class LoadingScreen : MonoBehaviour {
 
         // Skips the consent popup for underage players or when all three consents are already set;
         // one Unset consent shows it again.
-        if (GameManager.Player.IsUnderage || (GameManager.Player.GdprConsentAds != Game.Model.Player.GdprConsentStatus.Unset && GameManager.Player.GdprConsentOffers != Player.GdprConsentStatus.Unset && GameManager.Player.GdprConsentOutsideAds != Player.GdprConsentStatus.Unset)) {
+        if (GameManager.Player.IsUnderage || (GameManager.Player.GdprConsentAds != Game.Model.Player.GdprConsentStatus.NotAsked && GameManager.Player.GdprConsentOffers != Player.GdprConsentStatus.NotAsked && GameManager.Player.GdprConsentOutsideAds != Player.GdprConsentStatus.NotAsked)) {
             // Do nothing
         } else {
             // Show popup

@@ -1,12 +1,9 @@
 using UnityEngine;
-using RSG;
 using Game.Model;
-using UnityEngine.Serialization;
 using System;
 using UnityEngine.UI;
 
 using UTNotifications;
-using Game.Content;
 using DG.Tweening;
 using TMPro;
 

@@ -2,9 +2,9 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Game.Container;
+using Container = Game.Container;
 using Game.Utils;
 using Game.Model;
-using MagicTiles;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Completes when any single combo reaches Length; it can never fail.

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Counts deaths of heroes sharing a colour bit with Color; fails once Amount of them have died.
@@ -83,7 +82,7 @@ public class NeverDieQuest : QuestDefinition
     {
         State state =(State)quest.CurrentState;
         string key = quest.Definition.DescriptionKey;
-        string color = Game.Logic.StoneColorExt.ToMixedString(Color);
+        string color = StoneColorExt.ToMixedString(Color);
         // Adds a trailing space so the colour word sits before the next word in the text; an empty
         // result adds none.
         if (color != null && color.Length > 0) color += " ";

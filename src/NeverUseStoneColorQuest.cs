@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Fails as soon as any destroyed stone shares a colour bit with Color; needs a won level to
@@ -81,7 +80,7 @@ public class NeverUseStoneColorQuest : QuestDefinition
     public override string GetDescription (Quest quest, bool showProgress)
     {
         string key = quest.Definition.DescriptionKey;
-        string desc = Game.Logic.StoneTypeExt.ToIconString(StoneType.Normal, Color);
+        string desc = StoneTypeExt.ToIconString(StoneType.Normal, Color);
         string mask = GameManager.Localization[key + "_desc"];
         return string.Format(mask, desc);
     }

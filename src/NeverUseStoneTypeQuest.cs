@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Fails when an object of StoneType whose colour holds every bit of Color is destroyed.
@@ -84,7 +83,7 @@ public class NeverUseStoneTypeQuest : QuestDefinition
     public override string GetDescription (Quest quest, bool showProgress)
     {
         string key = quest.Definition.DescriptionKey;
-        string desc = Game.Logic.StoneTypeExt.ToIconString(StoneType, Color);
+        string desc = StoneTypeExt.ToIconString(StoneType, Color);
         string mask = GameManager.Localization[key + "_desc"];
         return string.Format(mask, desc);
     }

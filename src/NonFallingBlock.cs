@@ -1,5 +1,3 @@
-using QB;
-using MagicTiles;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using DG.Tweening;
 using Game.Events;
 using Game.Model;
 using Game.Style;
-using Seltalio.Constants;
 using System;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Game.Model;
-using Game.Other;
 using Game.Settings;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,14 +1,11 @@
 using System.Linq;
 using DG.Tweening;
 using Game.Settings;
-using Game.Other;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using Game.Model;
-using UnityEngine.Analytics;
-using Game.View;
 
 /// <summary>
 /// A base that all popups should inherit off

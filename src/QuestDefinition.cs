@@ -28,6 +28,7 @@ public abstract class QuestDefinition : ScriptableObject
     public enum SubStatus
     {
         Unknown,
+        Fail = Unknown,
         Success,
         Complete
     }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Newtonsoft.Json;
 using Game.Model;
-using Game.Logic;
 
 /// <summary>
 /// Completes once some turn ends with at least Limit stones of exactly StoneColor on the board; it
@@ -88,7 +87,7 @@ public class RequireStoneColorQuest : QuestDefinition
     {
         State state =(State)quest.CurrentState;
         string key = quest.Definition.DescriptionKey;
-        string stone = Game.Logic.StoneTypeExt.ToIconString(StoneType.Normal, StoneColor);
+        string stone = StoneTypeExt.ToIconString(StoneType.Normal, StoneColor);
         if (showProgress )
         {
             string mask = GameManager.Localization[key + "_desc_prog"];

@@ -8,6 +8,7 @@ public class SoundSetting
     public enum SoundType
     {
         FX,
+        Sfx = FX,
         Music
     }
 

@@ -7,7 +7,6 @@ using Game.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Sound = Game.Settings.Sound;
 
 /// <summary>
 /// Drives the ad-gated prize wheel: one ad to spin, an optional second ad to double the reward,
@@ -139,7 +138,7 @@ public class SpinWheelPopupContentView : MonoBehaviour
 
                 if (definition != null)
                 {
-                    rwd = new Reward(new SpinWheelReward(SpinWheelReward.RewardType.Coin, 9000, rwd.reward.prob, true));
+                    rwd = new Reward(new SpinWheelReward((int)SpinWheelReward.RewardType.Gold, 9000, rwd.reward.prob, true));
                     // The level counter passes false for the first converted chest and true for
                     // every later one.
                     rwd.chestDefinition = rwd.chestDefinition.ThisIsTerrible(level++ > 1);
@@ -154,7 +153,7 @@ public class SpinWheelPopupContentView : MonoBehaviour
                 // 20, current 17, reward 5 gives 3.
                 if (GameManager.PlayerManager.GetTimeTillNextEnergy() == 0)
                 {
-                    rwd = new Reward(new SpinWheelReward(SpinWheelReward.RewardType.Coin, 10000, rwd.reward.prob, true));
+                    rwd = new Reward(new SpinWheelReward((int)SpinWheelReward.RewardType.Gold, 10000, rwd.reward.prob, true));
                     rwd.chestDefinition = rwd.chestDefinition.ThisIsTerrible(true);
                     rwd.amount = rwd.chestDefinition.commonCards.to;
                 }

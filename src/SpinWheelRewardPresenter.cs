@@ -1,9 +1,4 @@
-using Game.Context;
-using Game.Models;
-using Game.Other;
-using Game.Plugins;
 using Game.Settings;
-using Game.View;
 using Game.Model;
 using UnityEngine;
 using UnityEngine.UI;

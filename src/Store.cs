@@ -8,7 +8,6 @@ using Game.Events;
 using UnityEngine.Events;
 using Kiloo.Common.Backend;
 using Kiloo.Common.Backend.PurchaseValidation;
-using Game.Models.Store;
 using TMPro;
 using Kiloo;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using Game;
 using UnityEngine;
 using System.Collections.Generic;
-using Game.Extensions;
 using Spine.Unity;
 
 public class StoryMode : MonoBehaviour

@@ -1,5 +1,4 @@
 using System;
-using projectX.Story;
 using UnityEngine;
 
 [CreateAssetMenu(menuName = "Game/Story Mode", order = 1100)]

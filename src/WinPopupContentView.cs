@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Sound = Game.Settings.Sound;
 
 /// <summary>
 /// Steps of the win sequence are public methods invoked by the Animator, likely as animation

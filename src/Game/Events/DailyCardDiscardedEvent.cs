@@ -74,7 +74,7 @@ namespace Game.Events
 
             for (int i = 0; i < amount; i++)
             {
-                convertStr[i] = notBought[i].Currency == CardPackCurrency.Gold ? "Gold" : "Gems";
+                convertStr[i] = notBought[i].Currency == StoreCurrency.Gold ? "Gold" : "Gems";
             }
             Price_type  = Utils.ToCommaSeparatedList(convertStr);
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using UnityEngine;
 using System;
 using Game.Container;
-using Game.Event;
 
 namespace Game.Model{ 
     /// <summary>

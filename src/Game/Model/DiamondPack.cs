@@ -1,4 +1,3 @@
-using Game.Loc;
 using Game.Style;
 using UnityEngine;
 

@@ -8,6 +8,7 @@ namespace Game.Model {
 		public enum Status
 		{
 			Waiting,
+			Closed = Waiting,
 			Ready
 		}
 

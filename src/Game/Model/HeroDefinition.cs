@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Spine;
-using UI;
 using UnityEngine;
 
 namespace Game.Model

@@ -1,5 +1,4 @@
 using Game.Container;
-using Game.Loc;
 using Game.Style;
 using UnityEngine;
 

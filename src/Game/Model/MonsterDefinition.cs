@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using UI;
 using UnityEngine;
 
 namespace Game.Model

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameOfWhales;
-using SimpleDeviceInfo;
 using UnityEngine;
 
 namespace Game.Model {
@@ -194,6 +192,7 @@ namespace Game.Model {
 		public enum GdprConsentStatus
 		{
 			NotAsked,
+			Unknown = NotAsked,
 			Accepted,
 			Refused
 		}

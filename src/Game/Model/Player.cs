@@ -37,7 +37,7 @@ namespace Game.Model
 	[Serializable]
 	public class Acm
 	{
-		[Flags] public enum Flags { None = 0, Uploading = (1 << 0), Completed = (1 << 1) }
+		[Flags] public enum Flags { None = 0, Uploading = (1 << 0), Completed = (1 << 1), Uploaded = Completed }
 
 		public string id;
 		public Acm.Flags flags;

@@ -31,17 +31,17 @@ namespace Game.Utils{
             /// Last colour returned; used to avoid handing out the same colour twice in a row.
             /// </summary>
             static long color_state = -1;
-            static int NumberOfColors = Game.StoneColorExt.Num - 1;
+            static int NumberOfColors = StoneColorExt.Num - 1;
 
             public static StoneColor GenerateColor(){
-                return RandomUtils.GenerateColorMask(Game.StoneColor.Red | Game.StoneColor.Yellow | Game.StoneColor.Blue | Game.StoneColor.Green | Game.StoneColor.Purple | Game.StoneColor.Orange);
+                return RandomUtils.GenerateColorMask(StoneColor.Red | StoneColor.Yellow | StoneColor.Blue | StoneColor.Green | StoneColor.Purple | StoneColor.Orange);
             }
 
             /// <summary>
             /// Picks one colour bit from mask uniformly, e.g. mask with 3 bits set gives match in
             /// 1..3 and returns the match-th set bit from the low end.
             /// </summary>
-            public static StoneColor GenerateColorMask(Game.StoneColor mask){
+            public static StoneColor GenerateColorMask(StoneColor mask){
                 int i = 100;    // max retry
                 long lower = 1;
                 // Count of allowed colours; upper bound of the 1-based index drawn below.
@@ -67,7 +67,7 @@ namespace Game.Utils{
                     }
                 } while( upper > 2 && color_mask == color_state );
                 color_state = color_mask;
-                return (Game.StoneColor) ( color_mask );
+                return (StoneColor) ( color_mask );
             }
 
             #endregion
