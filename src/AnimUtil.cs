@@ -184,7 +184,7 @@ public static class AnimUtil
         return s;
     }
     
-    public static Sequence PlayRingAnimation (SpriteRenderer r)
+    public static Sequence PlayRingAnimation (this SpriteRenderer r)
     {
         return PlayRingAnimation(r, UnityEngine.Color.white);
     }

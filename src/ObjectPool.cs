@@ -10,9 +10,9 @@ public class ObjectPool : MonoBehaviour
 	/// <summary>
 	/// This always creates a new copy. Nothing is kept or reused here.
 	/// </summary>
-	public UnityEngine.Object Instantiate(UnityEngine.Object original)
+	public T Instantiate<T>(T original) where T : UnityEngine.Object
 	{
-		UnityEngine.Object holder = UnityEngine.Object.Instantiate(original);
+		T holder = UnityEngine.Object.Instantiate(original);
 
 		return holder;
 	}

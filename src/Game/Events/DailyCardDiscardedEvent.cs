@@ -64,26 +64,26 @@ namespace Game.Events
             {
                 convert[i] = notBought[i].CardID;
             }
-            Card_id = Utils.ToCommaSeparatedList(convert);
+            Card_id = global::Utils.ToCommaSeparatedList(convert);
 
             for (int i = 0; i < amount; i++)
             {
                 convert[i] = notBought[i].Cost;
             }
-            Price  = Utils.ToCommaSeparatedList(convert);
+            Price  = global::Utils.ToCommaSeparatedList(convert);
 
             for (int i = 0; i < amount; i++)
             {
                 convertStr[i] = notBought[i].Currency == CardPackCurrency.Gold ? "Gold" : "Gems";
             }
-            Price_type  = Utils.ToCommaSeparatedList(convertStr);
+            Price_type  = global::Utils.ToCommaSeparatedList(convertStr);
 
             for (int i = 0; i < amount; i++)
             {
                 // The remaining count, e.g. a pack of 5 with 2 bought gives 3.
                 convert[i] = notBought[i].Amount - boughtCardPacks[notBought[i].ID];
             }
-            Amount  = Utils.ToCommaSeparatedList(convert);
+            Amount  = global::Utils.ToCommaSeparatedList(convert);
         }
 
     }

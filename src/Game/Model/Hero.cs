@@ -176,7 +176,7 @@ namespace Game.Model
                 // Base attack is scaled by the team damage multiplier, then passed to
                 // Utils.RoundTo with 2.
                 float damage = CurrentLevel.attackPower * GameManager.Team.DamageMultiplier;
-			    return Utils.RoundTo(damage, 2);
+			    return global::Utils.RoundTo(damage, 2);
 			}
 		}
 

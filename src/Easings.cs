@@ -1,0 +1,4 @@
+public static class Easings
+{
+    public static readonly AnimUtil.TimingFunction Linear = t => t;
+}
