@@ -59,7 +59,7 @@ public class CardDiscoveredPopupContentView : MonoBehaviour
     /// selection set and AnimateIn would treat it as still present.
     /// </summary>
     private Item selectedItem = null;
-    private Hero selectedHero = null;
+    private Game.Model.Hero selectedHero = null;
     private Monster selectedMonster = null;
 
     public void PresentItem(Item item, int area, UnityEngine.Events.UnityAction dismiss)
@@ -91,7 +91,7 @@ public class CardDiscoveredPopupContentView : MonoBehaviour
         StartCoroutine(AnimateIn());
     }
 
-    public void PresentHero(Hero hero, UnityEngine.Events.UnityAction dismiss)
+    public void PresentHero(Game.Model.Hero hero, UnityEngine.Events.UnityAction dismiss)
     {
         headlineLabel.text = "new_card_hero".LocalizedString();
 

@@ -51,7 +51,7 @@ public class CardPackPresenter : MonoBehaviour {
 
     //-------------------------------------------------------------------------
 
-    public Hero      Hero { get; set; }
+    public Game.Model.Hero      Hero { get; set; }
     public CardPack  CardPack { get { return m_CardPack; } }
 	
 	//-------------------------------------------------------------------------

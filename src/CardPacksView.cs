@@ -64,7 +64,7 @@ public class CardPacksView : MonoBehaviour
         GameManager.Model.playerManager.OnHeroLevelChanged -= HeroDidUpgrade;
     }
 
-    void UpdateHeroProgess(Hero hero)
+    void UpdateHeroProgess(Game.Model.Hero hero)
     {
         for (int i = 0, length = m_CardPackPresenters.Length; i < length; i++)
         {
@@ -135,12 +135,12 @@ public class CardPacksView : MonoBehaviour
         }
     }
 
-    void UpdateHero(Hero hero)
+    void UpdateHero(Game.Model.Hero hero)
     {
         UpdateHeroProgess(hero);
     }
 
-    void HeroDidUpgrade(Player player, Hero hero)
+    void HeroDidUpgrade(Player player, Game.Model.Hero hero)
     {
         UpdateHeroProgess(hero);
     }

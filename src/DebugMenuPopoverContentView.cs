@@ -92,7 +92,7 @@ public class DebugMenuPopoverContentView : MonoBehaviour
 			// This takes the first yellow member of the team and any other owned yellow hero. The
 			// swap happens only if CanUseHeroOnHeroEquip allows it.
 			HeroEquip he = Array.Find(team.MemberHeroes, h => h.Hero.Definition.color == StoneColor.Yellow);
-			Hero newHero = player.Heroes.Find(h => h.Definition.color == StoneColor.Yellow && h != he.Hero);
+			Game.Model.Hero newHero = player.Heroes.Find(h => h.Definition.color == StoneColor.Yellow && h != he.Hero);
 			
 			if(!pm.CanUseHeroOnHeroEquip(newHero, he)) return;
 			
@@ -926,7 +926,7 @@ public class DebugMenuPopoverContentView : MonoBehaviour
 		// special introduction.
 		for (int i = 0; i < player.Heroes.Count; i++)
 		{
-			Hero hero = player.Heroes[i];
+			Game.Model.Hero hero = player.Heroes[i];
 			if (!player.TutorialProgress.IsHeroSpecialIntroduced(hero.HeroIdentifier))
 			{
 				player.TutorialProgress.SetHeroSpecialIntroduced(hero.HeroIdentifier);

@@ -653,7 +653,7 @@ public class GoWManager
 	{
 		// A hero counts only if it can level up and its next level costs strictly less gold than
 		// the player owns. Equal gold does not count.
-		int num = player.Heroes.Where((Hero h) => h.CanBeLeveledUp && h.RequiredGoldForNextLevel < player.Gold).Count();
+		int num = player.Heroes.Where((Game.Model.Hero h) => h.CanBeLeveledUp && h.RequiredGoldForNextLevel < player.Gold).Count();
 		return num;
 	}
 

@@ -11,7 +11,7 @@ public class HeroItemCardPresenter : MonoBehaviour {
     /// <summary>
     /// Clears the item view so only the hero shows; the label reads as "3x" for an amount of 3.
     /// </summary>
-    public void PresentHero(Hero hero, int amount) {
+    public void PresentHero(Game.Model.Hero hero, int amount) {
 
         heroPresenter.PresentHero(hero, true);
         itemPresenter.PresentItem(null);

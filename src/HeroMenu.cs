@@ -218,7 +218,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 		return card;
 	}
 
-	public GameObject GetHeroCard(Hero hero, GameObject reusableCard, bool unlocked = true)
+	public GameObject GetHeroCard(Game.Model.Hero hero, GameObject reusableCard, bool unlocked = true)
 	{
 		GameObject card = reusableCard;
 		if (!card)
@@ -278,7 +278,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 		}
 	}
 
-	private void HeroEquipWasSelectedWithSelectedHero(HeroEquip heroEquip, Hero selectedHero, RectTransform presenter)
+	private void HeroEquipWasSelectedWithSelectedHero(HeroEquip heroEquip, Game.Model.Hero selectedHero, RectTransform presenter)
 	{
 		// If the hero cannot go into this slot, the selection is cancelled with a fade-back.
 		// Otherwise the card and the slot swap places, and the model changes only after the move
@@ -367,7 +367,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 		RefreshNewItemBadge();
 	}
 
-	private void HeroCardsDidChange(Hero hero)
+	private void HeroCardsDidChange(Game.Model.Hero hero)
 	{
 		teamCardGridView.ReloadData();
 		heroCardGridView.ReloadData();
@@ -389,7 +389,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 		RefreshNewItemBadge();
 	}
 
-	private void HeroDidUpgrade(Player player, Hero hero)
+	private void HeroDidUpgrade(Player player, Game.Model.Hero hero)
 	{
 		heroCardGridView.ReloadData();
 		teamCardGridView.ReloadData();
@@ -449,7 +449,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 
 		if (gridView == heroCardGridView)
 		{
-			Hero hero = player.UnusedHeroes[index];
+			Game.Model.Hero hero = player.UnusedHeroes[index];
 			return GetHeroCard(hero, gridObject);
 		}
 		else if (gridView == itemCardGridView)
@@ -464,7 +464,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 		}
 		else if (gridView == heroCardGridViewUndiscovered)
 		{
-			Hero hero = player.NotOwnedHeroes[index];
+			Game.Model.Hero hero = player.NotOwnedHeroes[index];
 			return GetHeroCard(hero, gridObject, false);
 		}
 		else if (gridView == itemCardGridViewUndiscovered)
@@ -484,7 +484,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 
 		if (gridView == heroCardGridView)
 		{
-			Hero hero = player.UnusedHeroes[index];
+			Game.Model.Hero hero = player.UnusedHeroes[index];
 			GameObject gridObject = gridView.ChildGridObjectForIndex(index);
 			HeroPresenter presenterHero = gridObject.GetComponent<HeroPresenter>();
 			// The card's new badge is hidden before the tab badge is recounted below, so the
@@ -598,7 +598,7 @@ public class HeroMenu : MonoBehaviour, GridViewDataSource, IPointerClickHandler,
 
 		if (gridView == heroCardGridView)
 		{
-			Hero hero = player.UnusedHeroes[index];
+			Game.Model.Hero hero = player.UnusedHeroes[index];
 			HeroPresenter presenterHero = gridObject.GetComponent<HeroPresenter>();
 			presenterHero.SetShadowObjectHidden(true);
 			if (!cancelled)

@@ -22,7 +22,7 @@ public class HeroMenuCardSelector : MonoBehaviour
 	private GameObject selectedCardGameObject;
 	private UnityAction onAnimationFinished;
 
-	public Hero selectedHero { get; private set; }
+	public Game.Model.Hero selectedHero { get; private set; }
 	public Item selectedItem { get; private set; }
 
 	private void Start()
@@ -32,7 +32,7 @@ public class HeroMenuCardSelector : MonoBehaviour
 		fadeableCanvasGroups = new CanvasGroup[] { heroMenu.segmentedControl.GetComponent<CanvasGroup>(), heroMenu.itemCardGridView.GetComponent<CanvasGroup>(), heroMenu.heroCardGridView.GetComponent<CanvasGroup>(), };
 	}
 
-	public void SelectHero(Hero hero, RectTransform presenter)
+	public void SelectHero(Game.Model.Hero hero, RectTransform presenter)
 	{
 		GameObject card = heroMenu.GetHeroCard(hero, null);
 		Vector2 size = new Vector2(125.0f, 130.0f);

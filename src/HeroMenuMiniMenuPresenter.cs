@@ -87,7 +87,7 @@ public class HeroMenuMiniMenuPresenter : MonoBehaviour
 		}
 	}
 		
-	public void PresentMiniMenuForHero(Hero hero, RectTransform presenter)
+	public void PresentMiniMenuForHero(Game.Model.Hero hero, RectTransform presenter)
 	{
 		// Opening the menu counts as seeing the card, so the new flag is cleared and saved at
 		// once.

@@ -32,7 +32,7 @@ public class HeroMenuPopupPresenter : MonoBehaviour
 	}
 	
 	
-	public PopupView PresentHeroDetailsPopup(Hero hero)
+	public PopupView PresentHeroDetailsPopup(Game.Model.Hero hero)
 	{
 		var popupView = (PopupView)GameManager.Pool.Instantiate(popupPrefab);
 		
@@ -207,7 +207,7 @@ public class HeroMenuPopupPresenter : MonoBehaviour
 	/// </summary>
 	bool BuyCard(IUpgradableCard card)
 	{
-		var hero = card as Hero;
+		var hero = card as Game.Model.Hero;
 		if (hero != null)
 		{
 			return GameManager.Model.store.BuyHeroLevelUp(hero);

@@ -94,7 +94,7 @@ public class HeroMenuView : MonoBehaviour
         }
 
         // add not owned members
-        Hero[] notOwnedHeroes = GameManager.Player.NotOwnedHeroes;
+        Game.Model.Hero[] notOwnedHeroes = GameManager.Player.NotOwnedHeroes;
         for (int i = 0, c = notOwnedHeroes.Length; i < c; i++)
         {
             var hero = notOwnedHeroes[i];
@@ -126,7 +126,7 @@ public class HeroMenuView : MonoBehaviour
         return rectTransform;
     }
 
-    HeroPresenter AddHeroPresenter(Hero hero, RectTransform parent, bool unlocked = true)
+    HeroPresenter AddHeroPresenter(Game.Model.Hero hero, RectTransform parent, bool unlocked = true)
     {
         HeroPresenter presenter = SetupPresenter(parent);
         presenter.PresentHero(hero, unlocked);
@@ -173,7 +173,7 @@ public class HeroMenuView : MonoBehaviour
     /// Refreshes a hero's card. When the hero is now owned, the card moves up past the locked cards
     /// directly before it and stops under the last unlocked one.
     /// </summary>
-    public void UpdateHero(Hero hero)
+    public void UpdateHero(Game.Model.Hero hero)
     {
         if (hero == null)
         {
@@ -219,7 +219,7 @@ public class HeroMenuView : MonoBehaviour
     /// Returns the detail popup, or null when the hero is null or not owned. In that case a
     /// floating message is shown instead.
     /// </summary>
-    public PopupView OpenHeroDetailPopup(Hero hero)
+    public PopupView OpenHeroDetailPopup(Game.Model.Hero hero)
     {
         GameManager.Sound.Play(Sound.UI_ButtonDown, true);
 
@@ -277,7 +277,7 @@ public class HeroMenuView : MonoBehaviour
         }
     }
 
-    void HeroDidUpgrade(Player player, Hero hero)
+    void HeroDidUpgrade(Player player, Game.Model.Hero hero)
     {
         UpdateHero(hero);
         Dictionary<string, object> paramsComparison = new Dictionary<string, object>()

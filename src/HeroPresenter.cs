@@ -8,7 +8,7 @@ using Game.Model;
 /// PresentUnknownHero, so one prefab can leave out any subset of the legacy Text and TMP labels.
 /// </summary>
 public class HeroPresenter : MonoBehaviour {
-    public Hero Hero => m_Hero;
+    public Game.Model.Hero Hero => m_Hero;
     public bool Unlocked => m_Unlocked;
 
     [Header("Progress Bar Config")]
@@ -70,7 +70,7 @@ public class HeroPresenter : MonoBehaviour {
 
     public AttributePresenter attributePresenter;
 
-    private Hero m_Hero;
+    private Game.Model.Hero m_Hero;
     private bool m_Unlocked;
 
     /// <summary>
@@ -186,7 +186,7 @@ public class HeroPresenter : MonoBehaviour {
     /// A null hero hides the container; the stored hero and flag are updated before that return, so
     /// Hero and Unlocked then report null and the passed flag.
     /// </summary>
-    public void PresentHero(Hero hero, bool unlocked = true) {
+    public void PresentHero(Game.Model.Hero hero, bool unlocked = true) {
         m_Hero = hero;
         m_Unlocked = unlocked;
 

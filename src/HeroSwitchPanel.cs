@@ -107,7 +107,7 @@ public class HeroSwitchPanel : MonoBehaviour {
         i = 0;
         count = GameManager.Player.UnusedHeroes.Length;
         for (; i < count; i++) {
-            Hero currentHero = GameManager.Player.UnusedHeroes[i];
+            Game.Model.Hero currentHero = GameManager.Player.UnusedHeroes[i];
 
             // Indexing throws if an unused hero's colour has no column in the team; only the
             // not-owned loop below guards with ContainsKey.
@@ -118,7 +118,7 @@ public class HeroSwitchPanel : MonoBehaviour {
         }
 
         // Add the hunters you don't own yet
-        Hero[] nonMembers = GameManager.Player.NotOwnedHeroes;
+        Game.Model.Hero[] nonMembers = GameManager.Player.NotOwnedHeroes;
         i = 0;
         count = nonMembers.Length;
         for (; i < count; i++) {
@@ -182,7 +182,7 @@ public class HeroSwitchPanel : MonoBehaviour {
     }
 
     // ------------------------------------------------------------------------
-    private HeroInGamePresenter AddHeroSwitchPresenter(Hero hero, RectTransform parent, bool locked) {
+    private HeroInGamePresenter AddHeroSwitchPresenter(Game.Model.Hero hero, RectTransform parent, bool locked) {
         GameObject newHeroPresenter = GameObject.Instantiate(_HeroSwitchPresenterPrefab);
         newHeroPresenter.transform.SetParent(parent, false);
 
@@ -193,7 +193,7 @@ public class HeroSwitchPanel : MonoBehaviour {
     }
 
     // ------------------------------------------------------------------------
-    private void SwitchHero(Hero newHero, HeroInGamePresenter presenter) {
+    private void SwitchHero(Game.Model.Hero newHero, HeroInGamePresenter presenter) {
         // Child 0 of the column is the active team member, as laid out in Present.
         RectTransform parentContainer = m_ColumnDictionary[newHero.Definition.color];
         HeroInGamePresenter activeHeroPresenter = parentContainer.GetChild(0).GetComponent<HeroInGamePresenter>();
@@ -201,7 +201,7 @@ public class HeroSwitchPanel : MonoBehaviour {
 
         Team team = GameManager.Team;
         HeroEquip heroEquip = Array.Find(team.MemberHeroes, h => h.Hero.Definition.color == newHero.Definition.color);
-        Hero oldHero = heroEquip.Hero;
+        Game.Model.Hero oldHero = heroEquip.Hero;
 
         // Leaves the UI untouched when the player manager refuses the swap, so presenters never
         // show a team it did not accept.

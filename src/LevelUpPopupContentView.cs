@@ -40,14 +40,14 @@ public class LevelUpPopupContentView : MonoBehaviour
 
     UnityEngine.Events.UnityAction dismissAction;
 
-    Hero selectedHero;
+    Game.Model.Hero selectedHero;
     Item selectedItem;
 
     /// <summary>
     /// Clears the item presenter so the routine takes the hero branch. selectedHero must be set
     /// before the coroutine starts, because the routine branches on it.
     /// </summary>
-    public void PresentHero(Hero hero, int experience, UnityEngine.Events.UnityAction dismiss)
+    public void PresentHero(Game.Model.Hero hero, int experience, UnityEngine.Events.UnityAction dismiss)
     {
         touchEnabled = false;
         dismissAction = dismiss;

@@ -259,7 +259,7 @@ public class OpenChestPopupContentView : MonoBehaviour
             }
             else
             {
-                Hero hero = GameManager.Player.OwnedHeroWithIdentifier((pick.obj as HeroDefinition).Identifier);
+                Game.Model.Hero hero = GameManager.Player.OwnedHeroWithIdentifier((pick.obj as HeroDefinition).Identifier);
                 heroPresenter.PresentHero(hero, true);
                 itemPresenter.PresentItem(null);
                 ribbon = heroPresenter.nameLabel.transform.parent;
@@ -445,7 +445,7 @@ public class OpenChestPopupContentView : MonoBehaviour
             }
             else
             {
-                Hero hero = GameManager.Player.OwnedHeroWithIdentifier((pick.obj as HeroDefinition).Identifier);
+                Game.Model.Hero hero = GameManager.Player.OwnedHeroWithIdentifier((pick.obj as HeroDefinition).Identifier);
                 presenter.PresentHero(hero, pick.amount);
             }
         }
@@ -508,7 +508,7 @@ public class OpenChestPopupContentView : MonoBehaviour
         return string.Format(l, collected.ToString(), required.ToString());
     }
 
-    void PresentHeroProgressBar(Hero hero)
+    void PresentHeroProgressBar(Game.Model.Hero hero)
     {
         bool hasNextLevel = hero.HasNextLevel;
         nextLevelContainer.SetActive(hasNextLevel);

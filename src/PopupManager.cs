@@ -325,7 +325,7 @@ public class PopupManager : MonoBehaviour
 		return popupView;
 	}
 
-	public PopupView PresentHeroLevelUpPopup(Hero hero, int experience)
+	public PopupView PresentHeroLevelUpPopup(Game.Model.Hero hero, int experience)
 	{
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(fullScreenPopupView);
 		LevelUpPopupContentView levelUpPopupContentView = global::GameManager.Pool.Instantiate<LevelUpPopupContentView>(levelUpPopupPrefab);
@@ -349,7 +349,7 @@ public class PopupManager : MonoBehaviour
 		return popupView;
 	}
 
-	public PopupView PresentSpecialUnlockedPopup(Hero hero)
+	public PopupView PresentSpecialUnlockedPopup(Game.Model.Hero hero)
 	{
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(fullScreenPopupView);
 		SpecialUnlockContentView specialUnlockContentView = global::GameManager.Pool.Instantiate<SpecialUnlockContentView>(specialUnlockPopupPrefab);
@@ -650,7 +650,7 @@ public class PopupManager : MonoBehaviour
 		return result;
 	}
 
-	public PopupView PresentCardDiscoveredPopup(Hero hero, UnityAction dismiss)
+	public PopupView PresentCardDiscoveredPopup(Game.Model.Hero hero, UnityAction dismiss)
 	{
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(fullScreenPopupView);
 		CardDiscoveredPopupContentView cardDiscoveredPopupContentView = global::GameManager.Pool.Instantiate<CardDiscoveredPopupContentView>(cardDiscoveredPopupPrefab);

@@ -25,7 +25,7 @@ public class SpecialUnlockContentView : MonoBehaviour
     // MARK: - Presentation
     // -------------------------------------------------------------------------
 
-    public void Present(Hero hero, System.Action dismiss)
+    public void Present(Game.Model.Hero hero, System.Action dismiss)
     {
         m_Dismiss = dismiss;
 

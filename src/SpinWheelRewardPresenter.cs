@@ -68,7 +68,7 @@ public class SpinWheelRewardPresenter : MonoBehaviour
         // Both type checks may fail, leaving that presenter untouched.
         if (heroPresenter && reward.card is HeroDefinition)
         {
-            heroPresenter.PresentHero(new Hero(reward.card as HeroDefinition), true);
+            heroPresenter.PresentHero(new Game.Model.Hero(reward.card as HeroDefinition), true);
         }
 
         if (itemPresenter && reward.card is ItemDefinition)

@@ -320,7 +320,7 @@ public class Store : IStoreListener
         return this.PlayerManager.Player.Gold >= card.RequiredGoldForNextLevel;
     }
 
-    public bool BuyHeroLevelUp (Hero hero, UnityAction onCompleted = null)
+    public bool BuyHeroLevelUp (Game.Model.Hero hero, UnityAction onCompleted = null)
     {
         if (!this.CanBuyLevelUp (hero)) {
             return false;
