@@ -85,6 +85,7 @@ public class Hero : Actor
         originalPosition = position;
 
         hBase.lockStone.enabled = !SpecialUnlocked;
+        hBase.textDMG.text = CurrentAttackPower.ToString();
         ShowStats(false);
         UpdateView();
     }
@@ -168,9 +169,19 @@ public class Hero : Actor
         UpdateView();
     }
 
+    /// <summary>
+    /// A stone of the hero's colour has reached it. An effect stone (one that does not explode on
+    /// the board) takes effect on arrival; while the hero cannot attack, the stone triggers itself
+    /// on the board instead.
+    /// </summary>
     public void AddChargeStage2(Stone stone)
     {
         Charge = Mathf.Min(Charge + 1f, GameManager.Cfg.HeroSelectionCap);
+        if (stone.special != null && !stone.type.DoesExplode() && CanAttack())
+        {
+            stone.ActivateLabel();
+            stone.ActivateSpecial(null);
+        }
     }
 
     public void AddHealCharge(Hero healer)
