@@ -11,6 +11,8 @@ public class ScaleEffect : BaseMeshEffect
     public float magnitud = 7;
     public int range = 2;
     public float time = 1;
+    public enum ImpactType { MultiplierShowUpBool = 1 } // Each value is the loop count Animate is given.
+    public enum SpinWheelAnimationType { GiftBig = 2 }
 
     public override void ModifyMesh(VertexHelper vh)
     {

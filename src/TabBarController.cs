@@ -17,6 +17,7 @@ public class TabBarController : MonoBehaviour
         public string   menuName = "Menu option";
         public Sprite   menuIcon;
         public GameObject menuPrefab;
+        public const int Store = (int)MainMenuView.Tab.Store, Island = (int)MainMenuView.Tab.Island, Cards = (int)MainMenuView.Tab.Cards;
     };
 
     public TabBarMenu tabBarMenu;

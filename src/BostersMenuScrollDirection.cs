@@ -1,0 +1,10 @@
+/// <summary>
+/// The side toward which BoostersMenu slides its panel.
+/// </summary>
+public enum BostersMenuScrollDirection
+{
+    Up,
+    Down,
+    Left,
+    Right
+}
