@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class TextLabelAnimation : TextMeshProAnimation
 {
-    public Gradient color;
+    public Gradient color = new Gradient();
 
     float length;
 
