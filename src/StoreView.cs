@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DG.Tweening;
 using Game.Events;
 using Game.Model;
@@ -8,8 +9,8 @@ using UnityEngine.Events;
 /// <summary>
 /// The store tab. It loads the store's products into the provider, shows them through its
 /// presenters (special offer, daily cards, free pouch, gold, gems, chests and boosters) and buys
-/// them through Store after the player confirms. A deal from the provider is shown on its packs
-/// until it runs out or is reset; resetting reloads the packs at their plain values.
+/// them through Store after the player confirms. The provider's deals are put on the packs they
+/// concern until they run out or are reset.
 /// </summary>
 [RequireComponent(typeof(MobileScrollRect))]
 public class StoreView : MonoBehaviour
@@ -55,9 +56,6 @@ public class StoreView : MonoBehaviour
     {
         GameProductProvider provider = GameManager.Store.Provider;
         provider.LoadEnergyProducts();
-        provider.LoadGoldPacks(null);
-        provider.LoadChestProducts(ChestIsland(), null);
-        provider.LoadBoosterProducts(null);
         ReloadCardPacks();
         _CardPacksView.ReloadData();
         // Gem packs come from the app store and may arrive later.
@@ -111,9 +109,15 @@ public class StoreView : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Rebuilds the packs at their plain values, puts the active deals on them and shows them.
+    /// </summary>
     public void PresentAllOffers(bool animated)
     {
         GameProductProvider provider = GameManager.Store.Provider;
+        provider.LoadGoldPacks(null);
+        provider.ResetChestProducts(ChestIsland(), null);
+        provider.LoadBoosterProducts(null);
         goldDeal = ActiveDeal(provider.goldDeal);
         chestDeal = ActiveDeal(provider.chestDeal);
         boosterDeal = ActiveDeal(provider.boosterDeal);
@@ -133,22 +137,51 @@ public class StoreView : MonoBehaviour
         for (int i = 0; i < goldPresenters.Length; i++)
         {
             GoldPack pack = i < provider.GoldPacks.Length ? provider.GoldPacks[i] : null;
+            if (pack != null && goldDeal != null)
+            {
+                pack.EarnedGold = Scale(pack.OriginalEarnedGold, Factor(goldDeal.rewardFactor));
+                pack.DiamondCost = Scale(pack.OriginalDiamondCost, Factor(goldDeal.priceFactor));
+                pack.ReducedDiamondCostPercent = PercentOff(goldDeal);
+            }
             Present(goldPresenters[i], pack, goldDeal, pack != null && pack.IsRewardImproved, pack != null && pack.DiamondCost < pack.OriginalDiamondCost, animated);
         }
         for (int i = 0; i < chestPresenters.Length; i++)
         {
             ChestProduct chest = i < provider.ChestProducts.Length ? provider.ChestProducts[i] : null;
+            if (chest != null && chestDeal != null)
+            {
+                float more = Factor(chestDeal.rewardFactor) - 1f;
+                chest.BonusGold = chest.Definition.gold.ScaledCopy(more);
+                chest.BonusCommonCards = chest.Definition.commonCards.ScaledCopy(more);
+                chest.DiamondCost = Scale(chest.OriginalDiamondCost, Factor(chestDeal.priceFactor));
+                chest.ReducedDiamondCostPercent = PercentOff(chestDeal);
+            }
             Present(chestPresenters[i], chest, chestDeal, chest != null && chest.IsRewardImproved, chest != null && chest.DiamondCost < chest.OriginalDiamondCost, animated);
         }
         for (int i = 0; i < boosterPresenters.Length; i++)
         {
             BoosterProduct booster = i < provider.StoreBoosterProducts.Length ? provider.StoreBoosterProducts[i] : null;
+            if (booster != null && boosterDeal != null)
+            {
+                booster.Amount = Scale(booster.OriginalAmount, Factor(boosterDeal.rewardFactor));
+                booster.DiamondCost = Scale(booster.OriginalDiamondCost, Factor(boosterDeal.priceFactor));
+                booster.ReducedDiamondCostPercent = PercentOff(boosterDeal);
+            }
             Present(boosterPresenters[i], booster, boosterDeal, booster != null && booster.IsRewardImproved, booster != null && booster.DiamondCost < booster.OriginalDiamondCost, animated);
         }
         for (int i = 0; i < diamondPresenters.Length; i++)
         {
             DiamondPack pack = i < provider.DiamondPacks.Length ? provider.DiamondPacks[i] : null;
-            Present(diamondPresenters[i], pack, i < diamondDeal.Length ? diamondDeal[i] : null, pack != null && pack.IsRewardImproved, false, animated);
+            StoreDeal deal = i < diamondDeal.Length ? diamondDeal[i] : null;
+            if (pack != null)
+            {
+                // Gem packs come from the app store and are not rebuilt: the extra gems of a deal
+                // are swapped in place.
+                int extra = deal != null ? Scale(pack.OriginalEarnedDiamonds, Factor(deal.rewardFactor) - 1f) : 0;
+                pack.EarnedDiamonds += extra - pack.SpecialOfferAdditionalDiamonds;
+                pack.SpecialOfferAdditionalDiamonds = extra;
+            }
+            Present(diamondPresenters[i], pack, deal, pack != null && pack.IsRewardImproved, false, animated);
         }
 
         freePouchPresenter.RefreshTimer();
@@ -173,23 +206,20 @@ public class StoreView : MonoBehaviour
 
     public void resetGoldDeal()
     {
-        GameProductProvider provider = GameManager.Store.Provider;
-        provider.goldDeal = null;
-        provider.LoadGoldPacks(() => PresentAllOffers(false));
+        GameManager.Store.Provider.goldDeal = null;
+        PresentAllOffers(false);
     }
 
     public void resetChestDeal()
     {
-        GameProductProvider provider = GameManager.Store.Provider;
-        provider.chestDeal = null;
-        provider.ResetChestProducts(ChestIsland(), () => PresentAllOffers(false));
+        GameManager.Store.Provider.chestDeal = null;
+        PresentAllOffers(false);
     }
 
     public void resetBoosterDeal()
     {
-        GameProductProvider provider = GameManager.Store.Provider;
-        provider.boosterDeal = null;
-        provider.LoadBoosterProducts(() => PresentAllOffers(false));
+        GameManager.Store.Provider.boosterDeal = null;
+        PresentAllOffers(false);
     }
 
     public void resetDiamond1Deal()
@@ -456,11 +486,11 @@ public class StoreView : MonoBehaviour
     {
         if (deal != null && improved)
         {
-            presenter.PresentProductContainerWithImprovedReward(product, deal.rewardFactor, true);
+            presenter.PresentProductContainerWithImprovedReward(product, string.Format("+{0}%", Scale(100, Factor(deal.rewardFactor) - 1f)), true);
         }
         else if (deal != null && reduced)
         {
-            presenter.PresentProductContainerWithReducedPrice(product, deal.priceFactor);
+            presenter.PresentProductContainerWithReducedPrice(product, string.Format("-{0}%", PercentOff(deal)));
         }
         else
         {
@@ -493,19 +523,9 @@ public class StoreView : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Takes the deal's extra gems back off the pack.
-    /// </summary>
     void ResetDiamondDeal(int index)
     {
-        GameProductProvider provider = GameManager.Store.Provider;
-        provider.diamondDeal[index] = null;
-        if (index < provider.DiamondPacks.Length)
-        {
-            DiamondPack pack = provider.DiamondPacks[index];
-            pack.EarnedDiamonds -= pack.SpecialOfferAdditionalDiamonds;
-            pack.SpecialOfferAdditionalDiamonds = 0;
-        }
+        GameManager.Store.Provider.diamondDeal[index] = null;
         PresentAllOffers(false);
     }
 
@@ -519,6 +539,25 @@ public class StoreView : MonoBehaviour
     static StoreDeal ActiveDeal(StoreDeal deal)
     {
         return deal != null && deal.IsActive ? deal : null;
+    }
+
+    /// <summary>
+    /// A deal keeps its factors as invariant-culture text; a missing one changes nothing.
+    /// </summary>
+    static float Factor(string text)
+    {
+        float value;
+        return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : 1f;
+    }
+
+    static int Scale(int value, float factor)
+    {
+        return Mathf.RoundToInt(value * factor);
+    }
+
+    static int PercentOff(StoreDeal deal)
+    {
+        return Scale(100, 1f - Factor(deal.priceFactor));
     }
 
     static int ChestIsland()
