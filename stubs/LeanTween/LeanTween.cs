@@ -13,7 +13,6 @@ public enum LeanTweenType
 public class LTDescr
 {
     internal readonly Tweener tween;
-    float overshoot = 1f;
     Vector3 from, to;
     internal object onCompleteParam;
 
@@ -25,33 +24,25 @@ public class LTDescr
         tween.ease = Ease.Linear;
     }
 
-    LTDescr Curve(Func<float, float> curve)
+    LTDescr Use(Ease ease, Func<float, float> curve = null)
     {
+        tween.ease = ease;
         tween.easeCurve = curve;
         return this;
     }
 
-    static float Back(float t, float s) => t * t * ((s + 1f) * t - s);
-
-    public LTDescr setEaseOutCubic() => Curve(t => 1f - (1f - t) * (1f - t) * (1f - t));
-    public LTDescr setEaseOutQuint() => Curve(t => 1f - (float)Math.Pow(1f - t, 5));
-    public LTDescr setEaseInOutQuad() => Curve(t => t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t));
-    public LTDescr setEaseInOutSine() => Curve(t => 0.5f * (1f - (float)Math.Cos(t * Math.PI)));
+    public LTDescr setEaseOutCubic() => Use(Ease.OutCubic);
+    public LTDescr setEaseOutQuint() => Use(Ease.Linear, t => 1f - (float)Math.Pow(1f - t, 5));
+    public LTDescr setEaseInOutQuad() => Use(Ease.InOutQuad);
+    public LTDescr setEaseInOutSine() => Use(Ease.InOutSine);
 
     public LTDescr setEase(LeanTweenType type)
-    {
-        switch (type)
-        {
-            case LeanTweenType.easeOutSine: return Curve(t => (float)Math.Sin(t * Math.PI / 2));
-            case LeanTweenType.easeInBack: return Curve(t => Back(t, 1.70158f * overshoot));
-            default: return Curve(t => 1f - Back(1f - t, 1.70158f * overshoot));
-        }
-    }
+        => Use(type == LeanTweenType.easeOutSine ? Ease.OutSine : type == LeanTweenType.easeInBack ? Ease.InBack : Ease.OutBack);
 
-    // The overshoot applies to the back eases, set before or after it.
+    // The overshoot scales how far the back eases swing past their ends.
     public LTDescr setOvershoot(float overshoot)
     {
-        this.overshoot = overshoot;
+        tween.easeOvershootOrAmplitude = 1.70158f * overshoot;
         return this;
     }
 

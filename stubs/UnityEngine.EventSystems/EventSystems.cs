@@ -19,7 +19,7 @@ namespace UnityEngine.EventSystems
 
         public int pixelDragThreshold { get; set; } = 10;
         public bool sendNavigationEvents { get; set; } = true;
-        public GameObject currentSelectedGameObject { get; private set; }
+        public GameObject currentSelectedGameObject { get; }
 
         // The enabled event system is the current one, as in the engine.
         protected override void OnEnable()

@@ -13,6 +13,7 @@ namespace UnityEngine.UI
         public int bottom { get; set; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
         [SerializeField] RectOffset m_Padding = new RectOffset();
@@ -36,6 +37,7 @@ namespace UnityEngine.UI
         public int constraintCount { get; set; } = 2;
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout { get; set; }

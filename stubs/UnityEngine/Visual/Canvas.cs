@@ -7,6 +7,7 @@ namespace UnityEngine
         ScreenSpaceCamera
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }

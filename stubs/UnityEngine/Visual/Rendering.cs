@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        Material m_Material;
+        [SerializeField] Material m_Material;
         bool m_Instanced;
 
         public bool enabled { get; set; } = true;
@@ -26,7 +26,7 @@ namespace UnityEngine
             {
                 if (!m_Instanced)
                 {
-                    m_Material = m_Material != null ? new Material(m_Material) : new Material();
+                    m_Material = m_Material != null ? Instantiate(m_Material) : new Material();
                     m_Instanced = true;
                 }
                 return m_Material;
@@ -102,33 +102,29 @@ namespace UnityEngine
     public class Material : Object
     {
         static readonly int s_ColorId = Shader.PropertyToID("_Color");
-        readonly Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
-        readonly Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
-        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+
+        // Written copy-on-write, so that a copy made by Instantiate shares nothing it changes.
+        Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
+        Dictionary<int, float> m_Floats = new Dictionary<int, float>();
 
         internal Material()
         {
         }
 
-        internal Material(Material source)
+        public Color color
         {
-            name = source.name;
-            m_Colors = new Dictionary<int, Color>(source.m_Colors);
-            m_Vectors = new Dictionary<int, Vector4>(source.m_Vectors);
-            m_Floats = new Dictionary<int, float>(source.m_Floats);
-            mainTextureOffset = source.mainTextureOffset;
+            get { Vector4 v = m_Vectors.TryGetValue(s_ColorId, out Vector4 c) ? c : new Vector4(1f, 1f, 1f, 1f); return new Color(v.x, v.y, v.z, v.w); }
+            set { SetColor(s_ColorId, value); }
         }
 
-        public Color color { get { return GetColor(s_ColorId); } set { SetColor(s_ColorId, value); } }
         public Vector2 mainTextureOffset { get; set; }
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => m_Colors[nameID] = value;
+        public void SetColor(int nameID, Color value) => SetVector(nameID, value);
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => m_Vectors[nameID] = value;
-        public void SetFloat(int nameID, float value) => m_Floats[nameID] = value;
+        public void SetVector(int nameID, Vector4 value) => m_Vectors = new Dictionary<int, Vector4>(m_Vectors) { [nameID] = value };
+        public void SetFloat(int nameID, float value) => m_Floats = new Dictionary<int, float>(m_Floats) { [nameID] = value };
 
-        internal Color GetColor(int nameID) => m_Colors.TryGetValue(nameID, out Color c) ? c : Color.white;
         internal Vector4 GetVector(int nameID) => m_Vectors.TryGetValue(nameID, out Vector4 v) ? v : default(Vector4);
         internal float GetFloat(int nameID) => m_Floats.TryGetValue(nameID, out float f) ? f : 0f;
     }
