@@ -331,7 +331,7 @@ namespace UnityEngine
             var comp = (Component)Activator.CreateInstance(type, true);
             comp.m_GameObject = go;
             go.components.Add(comp);
-            Serialization.FillNulls(comp);
+            Serializer.FillNulls(comp);
             if (comp is MonoBehaviour mb)
                 behaviours.Add(mb);
             Refresh(go, false);
@@ -473,7 +473,7 @@ namespace UnityEngine
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null)
             {
-                Object copy = Serialization.CloneAsset(original);
+                Object copy = Serializer.CloneAsset(original);
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -485,7 +485,7 @@ namespace UnityEngine
                 root.m_Name = src.m_Name + "(Clone)";
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component from && !(from is Transform))
-                        Serialization.CopyFields(from, (Component)pair.Value, map);
+                        Serializer.CopyFields(from, (Component)pair.Value, map);
                 if (parent != null)
                     root.m_Transform.SetParent(parent, false);
                 if (placed)

@@ -106,7 +106,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Serialization.FillNulls(so);
+            Serializer.FillNulls(so);
             Engine.SendScriptableObjectMessages(so);
             return so;
         }

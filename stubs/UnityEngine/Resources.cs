@@ -76,7 +76,7 @@ namespace UnityEngine
                 if (soType != null && !soType.IsAbstract && type.IsAssignableFrom(soType))
                 {
                     var so = (ScriptableObject)Activator.CreateInstance(soType, true);
-                    Serialization.FillNulls(so);
+                    Serializer.FillNulls(so);
                     JsonUtility.FromJsonOverwrite(new TextAsset(data).text, so);
                     Engine.SendScriptableObjectMessages(so);
                     asset = so;

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-    internal static class Serialization
+    internal static class Serializer
     {
         const int MaxDepth = 7;
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
@@ -153,7 +153,7 @@ namespace UnityEngine
         sealed class FieldsOnly : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
-                Serialization.Fields(objectType).Where(f => !HoldsObject(f.FieldType)
+                Serializer.Fields(objectType).Where(f => !HoldsObject(f.FieldType)
                     && !f.IsDefined(typeof(CompilerGeneratedAttribute), false)).Cast<MemberInfo>().ToList();
 
             // References to engine objects are not written as JSON values.
@@ -198,14 +198,14 @@ namespace UnityEngine
                 return null;
             object obj = JsonConvert.DeserializeObject(json, type, settings);
             if (obj != null)
-                Serialization.FillNulls(obj);
+                Serializer.FillNulls(obj);
             return obj;
         }
 
         internal static void FromJsonOverwrite(string json, object target)
         {
             JsonConvert.PopulateObject(json, target, settings);
-            Serialization.FillNulls(target);
+            Serializer.FillNulls(target);
         }
     }
 }
