@@ -163,6 +163,7 @@ namespace UnityEngine
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
             {
                 JsonProperty p = base.CreateProperty(member, MemberSerialization.Fields);
+                p.Required = Required.Default;
                 p.PropertyName = member.Name;
                 p.Readable = p.Writable = true;
                 p.Ignored = false;
