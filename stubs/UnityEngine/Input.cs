@@ -1,5 +1,4 @@
 // Stand-in for the engine's input and screen-to-world helpers (Input, Touch, KeyCode, Camera, Physics2D, Collider2D, RectTransformUtility).
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -1,6 +1,5 @@
 // Stand-in for the engine's object model base (UnityEngine.Object, Component, Behaviour, ScriptableObject).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -71,12 +70,10 @@ namespace UnityEngine
 
         public GameObject gameObject => m_GameObject;
         public Transform transform => m_GameObject?.transform;
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
     }
 
     public class Behaviour : Component

@@ -1,6 +1,5 @@
 // Stand-in for the engine's Time, Application, Screen, SystemInfo, Debug and the other device-facing statics.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
