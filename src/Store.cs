@@ -8,7 +8,6 @@ using Game.Events;
 using UnityEngine.Events;
 using Kiloo.Common.Backend;
 using Kiloo.Common.Backend.PurchaseValidation;
-using Game.Models.Store;
 using TMPro;
 using Kiloo;
 using DG.Tweening;
@@ -320,7 +319,7 @@ public class Store : IStoreListener
         return this.PlayerManager.Player.Gold >= card.RequiredGoldForNextLevel;
     }
 
-    public bool BuyHeroLevelUp (Hero hero, UnityAction onCompleted = null)
+    public bool BuyHeroLevelUp (Game.Model.Hero hero, UnityAction onCompleted = null)
     {
         if (!this.CanBuyLevelUp (hero)) {
             return false;

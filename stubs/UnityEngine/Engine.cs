@@ -20,7 +20,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         internal static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
-        static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         static bool[] mouseHeld = new bool[3];
         internal static Touch[] touches = new Touch[0];
@@ -218,7 +218,7 @@ namespace UnityEngine
 
         static MethodInfo FindMessage(Type type, string name, bool withArg)
         {
-            string key = type.FullName + ":" + name;
+            var key = (type, name);
             if (messages.TryGetValue(key, out MethodInfo found))
                 return found;
             for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
@@ -331,7 +331,7 @@ namespace UnityEngine
             var comp = (Component)Activator.CreateInstance(type, true);
             comp.m_GameObject = go;
             go.components.Add(comp);
-            Serialization.FillNulls(comp);
+            Serializer.FillNulls(comp);
             if (comp is MonoBehaviour mb)
                 behaviours.Add(mb);
             Refresh(go, false);
@@ -473,7 +473,7 @@ namespace UnityEngine
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null)
             {
-                Object copy = Serialization.CloneAsset(original);
+                Object copy = Serializer.CloneAsset(original);
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -485,7 +485,7 @@ namespace UnityEngine
                 root.m_Name = src.m_Name + "(Clone)";
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component from && !(from is Transform))
-                        Serialization.CopyFields(from, (Component)pair.Value, map);
+                        Serializer.CopyFields(from, (Component)pair.Value, map);
                 if (parent != null)
                     root.m_Transform.SetParent(parent, false);
                 if (placed)
