@@ -13,13 +13,21 @@ namespace UnityEngine.UI
         public Sprite disabledSprite { get; set; }
     }
 
+    [Serializable]
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+    }
+
     public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Image m_Image;
+        [SerializeField] ColorBlock m_Colors = new ColorBlock { normalColor = Color.white };
 
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public SpriteState spriteState { get; set; }
+        public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
 
         // The target image defaults to the image on the same object, as the engine assigns it.
         public Image image
@@ -172,12 +180,14 @@ namespace UnityEngine.UI
 
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
+        [SerializeField] bool m_Horizontal = true;
         [SerializeField] bool m_Vertical = true;
         [SerializeField] float m_DecelerationRate = 0.135f;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -185,9 +195,38 @@ namespace UnityEngine.UI
         public float verticalNormalizedPosition { get; set; }
         public float horizontalNormalizedPosition { get; set; }
 
-        public virtual void OnBeginDrag(PointerEventData eventData) { }
-        public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnEndDrag(PointerEventData eventData) { }
+        bool m_Dragging;
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            m_Dragging = true;
+            velocity = Vector2.zero;
+        }
+
+        // The content follows the pointer along the axes this view scrolls (no bounds: nothing is
+        // laid out), at the speed the pointer moves.
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            Vector2 step = new Vector2(m_Horizontal ? eventData.delta.x : 0f, m_Vertical ? eventData.delta.y : 0f);
+            SetContentAnchoredPosition(m_Content.anchoredPosition + step);
+            if (Time.unscaledDeltaTime > 0f)
+                velocity = step / Time.unscaledDeltaTime;
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData) => m_Dragging = false;
+
+        // After a release the content glides on, its speed falling to decelerationRate of itself
+        // each second, until it is under one unit a second.
+        protected virtual void LateUpdate()
+        {
+            if (m_Dragging || m_Content == null || velocity == Vector2.zero)
+                return;
+            float dt = Time.unscaledDeltaTime;
+            velocity *= Mathf.Pow(m_DecelerationRate, dt);
+            if (velocity.magnitude < 1f)
+                velocity = Vector2.zero;
+            SetContentAnchoredPosition(m_Content.anchoredPosition + velocity * dt);
+        }
 
         protected virtual void SetContentAnchoredPosition(Vector2 position)
         {

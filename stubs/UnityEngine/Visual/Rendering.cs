@@ -1,4 +1,5 @@
-// Stand-in for the engine's renderers and render assets (Renderer, SpriteRenderer, Material, Shader, Texture, Sprite, Mesh, ...): they keep their values and draw nothing.
+// Stand-in for the engine's renderers and render assets (Renderer, SpriteRenderer, Material, Shader, Texture, Sprite, Mesh, Gradient, ...): they keep their values and draw nothing.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -127,6 +128,20 @@ namespace UnityEngine
 
         internal Vector4 GetVector(int nameID) => m_Vectors.TryGetValue(nameID, out Vector4 v) ? v : default(Vector4);
         internal float GetFloat(int nameID) => m_Floats.TryGetValue(nameID, out float f) ? f : 0f;
+    }
+
+    [Serializable]
+    public class Gradient
+    {
+        // Colours at evenly spaced times from 0 to 1; a new gradient runs from opaque white to opaque white, as in the engine.
+        [SerializeField] Color[] m_Colors = { Color.white, Color.white };
+
+        public Color Evaluate(float time)
+        {
+            float x = Mathf.Clamp01(time) * (m_Colors.Length - 1);
+            int i = Math.Min((int)x, m_Colors.Length - 2);
+            return Color.Lerp(m_Colors[i], m_Colors[i + 1], x - i);
+        }
     }
 
     public sealed class Mesh : Object
