@@ -21,9 +21,9 @@ public class ConverterStone : SpecialStone
     /// The three stacks record neighbour state in visiting order so OnDeselected can restore it;
     /// each starts with room for the 8 neighbours.
     /// </summary>
-    private Stack<Sprite> oldSprite = new Stack<Sprite>(8);
-    private Stack<Sprite> oldSpriteSelected = new Stack<Sprite>(8);
-    private Stack<StoneColor> oldColor = new Stack<StoneColor>(8);
+    private Game.Container.Stack<Sprite> oldSprite = new Game.Container.Stack<Sprite>(8);
+    private Game.Container.Stack<Sprite> oldSpriteSelected = new Game.Container.Stack<Sprite>(8);
+    private Game.Container.Stack<StoneColor> oldColor = new Game.Container.Stack<StoneColor>(8);
 
     private List<ParticleSystem> sparkleSystems = new List<ParticleSystem>(8);
     private int sparkleSystemIndex = 0;
