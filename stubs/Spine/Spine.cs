@@ -83,7 +83,7 @@ namespace Spine.Unity
         private SkeletonDataAsset skeletonDataAsset;
         private string animationName;
 
-        public Spine.AnimationState state { get; private set; } = new Spine.AnimationState();
+        public Spine.AnimationState state { get; } = new Spine.AnimationState();
 
         public string AnimationName
         {
@@ -95,13 +95,8 @@ namespace Spine.Unity
             }
         }
 
-        // As the runtime does, the skeleton gets a mesh renderer beside it.
         public static SkeletonAnimation AddToGameObject(GameObject gameObject, SkeletonDataAsset skeletonDataAsset)
         {
-            if (!gameObject.GetComponent<MeshRenderer>())
-            {
-                gameObject.AddComponent<MeshRenderer>();
-            }
             SkeletonAnimation animation = gameObject.AddComponent<SkeletonAnimation>();
             animation.skeletonDataAsset = skeletonDataAsset;
             return animation;
