@@ -1,4 +1,5 @@
-// Stand-in for the UTNotifications local-notification plugin: keeps the settings; with no device no notification is ever clicked.
+// Stand-in for the UTNotifications local-notification plugin: keeps the settings and the scheduled notifications; with no device none is shown or clicked.
+using System;
 using System.Collections.Generic;
 
 namespace UTNotifications
@@ -11,8 +12,12 @@ namespace UTNotifications
 
         public event OnNotificationClickedHandler OnNotificationClicked;
 
+        private readonly Dictionary<int, (DateTime triggerAt, string title, string text, IDictionary<string, string> userData, string profile)> scheduled =
+            new Dictionary<int, (DateTime, string, string, IDictionary<string, string>, string)>();
         private bool notificationsEnabled = true;
-        private bool initialized;
+        private int badge;
+
+        public bool Initialized { get; private set; }
 
         private Manager()
         {
@@ -20,13 +25,32 @@ namespace UTNotifications
 
         public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
         {
-            initialized = true;
-            return initialized;
+            Initialized = true;
+            return Initialized;
         }
 
         public void SetNotificationsEnabled(bool enabled)
         {
             notificationsEnabled = enabled;
+        }
+
+        // Kept until cancelled; with no device none is ever shown.
+        public void ScheduleNotification(int triggerInSeconds, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null)
+        {
+            if (notificationsEnabled)
+            {
+                scheduled[id] = (DateTime.UtcNow.AddSeconds(triggerInSeconds), title, text, userData, notificationProfile);
+            }
+        }
+
+        public void CancelAllNotifications()
+        {
+            scheduled.Clear();
+        }
+
+        public void SetBadge(int badgeNumber)
+        {
+            badge = badgeNumber;
         }
     }
 
