@@ -95,8 +95,13 @@ namespace Spine.Unity
             }
         }
 
+        // As the runtime does, the skeleton gets a mesh renderer beside it.
         public static SkeletonAnimation AddToGameObject(GameObject gameObject, SkeletonDataAsset skeletonDataAsset)
         {
+            if (!gameObject.GetComponent<MeshRenderer>())
+            {
+                gameObject.AddComponent<MeshRenderer>();
+            }
             SkeletonAnimation animation = gameObject.AddComponent<SkeletonAnimation>();
             animation.skeletonDataAsset = skeletonDataAsset;
             return animation;
