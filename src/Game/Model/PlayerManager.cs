@@ -421,22 +421,18 @@ namespace Game.Model
 		/// </summary>
 		public void EquipItemOnHeroEquip(Item item, HeroEquip heroEquip)
 		{
-			foreach (var member in Player.Team.MemberHeroes)
-			{
-				if (member.EquippedItemIdentifier == item.ItemIdentifier)
-					member.EquippedItem = null;
-			}
+			HeroEquip wearer = item.GetHeroEquip();
+			if (wearer != null)
+				wearer.EquippedItem = null;
 			heroEquip.EquippedItem = item;
 			TeamChanged();
 		}
 
 		public void UnequipItem(Item item)
 		{
-			foreach (var member in Player.Team.MemberHeroes)
-			{
-				if (member.EquippedItemIdentifier == item.ItemIdentifier)
-					member.EquippedItem = null;
-			}
+			HeroEquip wearer = item.GetHeroEquip();
+			if (wearer != null)
+				wearer.EquippedItem = null;
 			TeamChanged();
 		}
 
