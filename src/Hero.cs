@@ -136,7 +136,7 @@ public class Hero : Actor
     public bool IsHealer() { return healingPower > 0; }
 
     public bool HasSpecialStoneReady() { return SpecialUnlocked && specialProgress >= SpecialCount; }
-    public bool SpecialIsNext() { return HasSpecialStoneReady() && Charge > 0; }
+    public bool SpecialIsNext() { return HasSpecialStoneReady() && Charge > 0 && !IsDead(); }
 
     public override StoneColor GetColor() { return color; }
     public override bool IsDead() { return CurrentHealth <= 0; }
@@ -232,19 +232,18 @@ public class Hero : Actor
 
         float shot = Mathf.Min(1f, Charge);
         int flags = critical ? CritFlag : 0;
-        DischargeOne();
-
-        if (HasSpecialStoneReady())
+        if (SpecialIsNext())
         {
             specialProgress = 0;
             BoardObject stone = GameManager.Board.CreateSpecialStone(Model.Hero.Definition.specialGem, color, this);
             if (stone)
                 stone.Throw(transform.position, 0f);
         }
-        else if (SpecialUnlocked)
+        else if (SpecialUnlocked && !IsDead())
         {
             specialProgress++;
         }
+        DischargeOne();
 
         int dmg = Mathf.RoundToInt(CurrentAttackPower * shot);
         LastDamageAmount += target.ProjectedDamage(this, dmg);
