@@ -176,7 +176,7 @@ public static class AnimUtil
     /// <summary>
     /// Adds -360 degrees about the local axis every dur seconds, looping forever at constant speed.
     /// </summary>
-    public static Sequence Rotate(Transform t, float dur)
+    public static Sequence Rotate(Transform t, float dur = 1f)
     {
         Sequence s;
         Vector3 v = Vector3.forward * (-360);
@@ -215,7 +215,7 @@ public static class AnimUtil
     /// Needs at least four names; each frame shows for about 1/12 s and the sprite is cleared
     /// before the callback.
     /// </summary>
-    public static void PlayGenericSpriteAnimation(string[] sprites, SpriteRenderer s, UnityEngine.Events.UnityAction cb)
+    public static void PlayGenericSpriteAnimation(string[] sprites, SpriteRenderer s, UnityEngine.Events.UnityAction cb = null)
     {
         ContentManager cm = GameManager.GetContent;
         DOTween.Sequence().AppendCallback(()=>{ s.sprite = cm.GetSprite(sprites[0]); }).AppendInterval(0.0833f)

@@ -88,7 +88,7 @@ public class AttributePresenter : MonoBehaviour
 	/// Returns the running coroutine when animated, otherwise null after writing all four stats
 	/// directly.
 	/// </summary>
-	public Coroutine PresentAttributeDelta(IAttributeContainer container, int health, float crit, int attack, int healing, int healthDelta, float critDelta, int attackDelta, int healingDelta, bool animated)
+	public Coroutine PresentAttributeDelta(IAttributeContainer container, int health, float crit, int attack, int healing, int healthDelta = 0, float critDelta = 0f, int attackDelta = 0, int healingDelta = 0, bool animated = false)
 	{
 		containerGameObject.SetActive(container != null);
 

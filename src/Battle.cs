@@ -295,7 +295,7 @@ public class Battle : MonoBehaviour {
                 this.SetHeroStatsVisibility(false);
                 board.SetPaused(true);
                 var popup =
-                    GameManager.PopupManager.PresentQuestsPopup(GameManager.CurrentLevel.Quests, showCloseButton: true);
+                    GameManager.PopupManager.PresentQuestsPopup(GameManager.CurrentLevel.Quests, showProgress: true);
                 Utils.SetInputEnabled(false);
                 popup.SetOnDismiss(() => {
                     board.SetPaused(false, true);
@@ -1412,8 +1412,7 @@ public class Battle : MonoBehaviour {
             new Dictionary<string, object> {
                 { "LevelID", levelInfo.levelID.ToString() },
                 { "Price", price.ToString() }
-            },
-            timed: true);
+            });
     }
 
     public void GameLost() {

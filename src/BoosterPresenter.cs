@@ -83,7 +83,7 @@ public class BoosterPresenter : MonoBehaviour
 	//---------------------------------------------------------------------
 	// Presentation
 	//---------------------------------------------------------------------
-	public void PresentBooster(Game.Model.Booster pBooster, int pStock, bool pFree, bool animated = false)
+	public void PresentBooster(Game.Model.Booster pBooster, int pStock, bool pFree = false, bool animated = false)
 	{
 		Init();
 

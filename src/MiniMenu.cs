@@ -168,7 +168,7 @@ public class MiniMenu : MonoBehaviour
     /// Makes the menu visible right away but only starts blocking raycasts once DidAppear runs. In
     /// the animated case that is after about 0.1 s: 0.95 to 1.05 in 0.05 s, then back to 1.0.
     /// </summary>
-    public void PresentFrom(Transform presentingTransform, Vector2 position, bool animated)
+    public void PresentFrom(Transform presentingTransform, Vector2 position, bool animated = true)
     {
         WillAppear();
 

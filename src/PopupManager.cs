@@ -420,7 +420,7 @@ public class PopupManager : MonoBehaviour
 	{
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(fullScreenPopupView);
 		WinPopupContentView winPopupContentView = global::GameManager.Pool.Instantiate<WinPopupContentView>(winPopupPrefab);
-		winPopupContentView.PresentWin(level, chest, keys, baseGold, goldMultiplier, gold, interactable: true, delegate
+		winPopupContentView.PresentWin(level, chest, keys, baseGold, goldMultiplier, gold, canClaimReward: true, delegate
 		{
 		});
 		popupView.AddContentView(winPopupContentView.gameObject);
@@ -607,7 +607,7 @@ public class PopupManager : MonoBehaviour
 		}
 		NewTitlePopupButton newTitlePopupButton2 = global::GameManager.Pool.Instantiate<NewTitlePopupButton>(newTitlePopupButton);
 		newTitlePopupButton2.Enabled = flag;
-		newTitlePopupButton2._titleLabel.text = $"{"play".LocalizedString()} <sprite name=\"EnergyIcon\">{global::GameManager.PlayerManager.EnergyRequired(level)}";
+		newTitlePopupButton2._titleLabel.text = $"{"play".LocalizedString()} <sprite name=\"EnergyIcon\">{GameManager.PlayerManager.EnergyRequired(level)}";
 		popupView.AddButtonView(newTitlePopupButton2.gameObject, delegate
 		{
 			// flag and enoughEnergy were captured when the popup opened, so they are not checked
@@ -995,7 +995,7 @@ public class PopupManager : MonoBehaviour
 		return popupView;
 	}
 
-	public PopupView PresentCharacterPopup(string characterSprite, string localizedKey, CharacterDialogContentView.Side side, Action callback = null)
+	public PopupView PresentCharacterPopup(string characterSprite, string localizedKey, CharacterDialogContentView.Side side = CharacterDialogContentView.Side.Right, Action callback = null)
 	{
 		Sprite sprite = global::GameManager.GetContent.GetSprite(characterSprite);
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(darkenPopupView);
@@ -1520,7 +1520,7 @@ public class PopupManager : MonoBehaviour
 					{
 						// This reports all consents as granted regardless of contentView.Consents,
 						// because PrepareCloseAndSelectAll has just selected them all.
-						callback(new GdprConsentPopupParam(e: true, a: true, u: true));
+						callback(new GdprConsentPopupParam(true, true, true));
 					});
 				}, 0.5f);
 			}

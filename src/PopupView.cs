@@ -164,7 +164,7 @@ public class PopupView : MonoBehaviour
 	/// </summary>
 	/// <param name="onCloseButtonPressed">On close button pressed.</param>
 	/// <param name="onPopupDismissed">On popup dismissed.</param>
-	public void SetCloseButtonActions(UnityAction onCloseButtonPressed, UnityAction onPopupDismissed)
+	public void SetCloseButtonActions(UnityAction onCloseButtonPressed, UnityAction onPopupDismissed = null)
 	{
 		_onCloseButtonPressed = onCloseButtonPressed;
 		_onPopupDismissedFromCloseButton = onPopupDismissed;
@@ -216,7 +216,7 @@ public class PopupView : MonoBehaviour
 	/// <summary>
 	/// Presents the popup from a popup manager
 	/// </summary>
-	public void PresentFrom(PopupManager popupManager, bool animated, UnityAction onCompletion)
+	public void PresentFrom(PopupManager popupManager, bool animated = true, UnityAction onCompletion = null)
 	{
 		// Without a RectTransform the popup is never parented or shown, and onCompletion never
 		// runs.
@@ -252,7 +252,7 @@ public class PopupView : MonoBehaviour
 		}
 	}
 
-	public void Dismiss(bool animated, UnityAction onCompletion)
+	public void Dismiss(bool animated = true, UnityAction onCompletion = null)
     {
 		// "this" is false once the object is destroyed, so a second Dismiss after destruction
 		// returns early.

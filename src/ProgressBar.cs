@@ -59,7 +59,7 @@ public class ProgressBar : MonoBehaviour
 	/// Values outside 0..1 are clamped for the labels only; the fill itself receives the raw value,
 	/// e.g. 1.3 shows "130%" nowhere but still triggers upgrade.
 	/// </summary>
-	public void SetProgress(float progress, bool animated)
+	public void SetProgress(float progress, bool animated = false)
 	{
 		float prog = Mathf.Clamp(progress, 0, 1);
 

@@ -405,7 +405,7 @@ public class Sound : MonoBehaviour {
 	/// Effects return null; music returns the chosen clip. Throws on a null name, since Length is
 	/// read before any check.
 	/// </summary>
-	public AudioClip Play(string clip, bool fade = true)
+	public AudioClip Play(string clip, bool sfx = true)
 	{
 		if (clip.Length == 0)
 			return null;
@@ -440,7 +440,7 @@ public class Sound : MonoBehaviour {
 
 		// Whichever source is idle fades in and the other fades out, so both sources alternate
 		// roles between tracks.
-		if (fade) {
+		if (sfx) {
 			// With nothing playing, FadeOut is skipped because there is no previous track to
 			// store.
 			if (!bg1.isPlaying && !bg2.isPlaying) {

@@ -74,6 +74,15 @@ namespace UnityEngine
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
+
+        public T[] GetComponents<T>()
+        {
+            var list = new System.Collections.Generic.List<T>();
+            foreach (Component c in m_GameObject.components)
+                if (c is T t && !c.destroyed)
+                    list.Add(t);
+            return list.ToArray();
+        }
     }
 
     public class Behaviour : Component

@@ -73,7 +73,7 @@ namespace Game.Model
       return Definition.GetDescription(this, showProgress);
     }
 
-    public void Notify(bool complete)
+    public void Notify(bool complete = true)
     {
       // Assumes a current level exists; the events are only invoked if they have listeners.
       Level level = GameManager.CurrentLevel;
