@@ -138,7 +138,7 @@ public class SpinWheelPopupContentView : MonoBehaviour
 
                 if (definition != null)
                 {
-                    rwd = new Reward(new SpinWheelReward((int)SpinWheelReward.RewardType.Gold, 9000, rwd.reward.prob, true));
+                    rwd = new Reward(new SpinWheelReward((int)SpinWheelReward.RewardType.Cards, 9000, rwd.reward.prob, true));
                     // The level counter passes false for the first converted chest and true for
                     // every later one.
                     rwd.chestDefinition = rwd.chestDefinition.ThisIsTerrible(level++ > 1);
@@ -153,7 +153,7 @@ public class SpinWheelPopupContentView : MonoBehaviour
                 // 20, current 17, reward 5 gives 3.
                 if (GameManager.PlayerManager.GetTimeTillNextEnergy() == 0)
                 {
-                    rwd = new Reward(new SpinWheelReward((int)SpinWheelReward.RewardType.Gold, 10000, rwd.reward.prob, true));
+                    rwd = new Reward(new SpinWheelReward((int)SpinWheelReward.RewardType.Cards, 10000, rwd.reward.prob, true));
                     rwd.chestDefinition = rwd.chestDefinition.ThisIsTerrible(true);
                     rwd.amount = rwd.chestDefinition.commonCards.to;
                 }
