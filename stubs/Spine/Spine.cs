@@ -83,7 +83,7 @@ namespace Spine.Unity
         private SkeletonDataAsset skeletonDataAsset;
         private string animationName;
 
-        public Spine.AnimationState state { get; private set; } = new Spine.AnimationState();
+        public Spine.AnimationState state { get; } = new Spine.AnimationState();
 
         public string AnimationName
         {
