@@ -12,9 +12,6 @@ public class NestedScrollRect : ScrollRect
     protected bool routeToParent;
     protected int m_TouchCount;
 
-    // The drag handlers above this view, found when a drag is handed on.
-    Component[] parentHandlers;
-
     public bool IsDragging
     {
         get { return m_TouchCount > 0 && !routeToParent; }
@@ -38,12 +35,6 @@ public class NestedScrollRect : ScrollRect
 
         if (routeToParent)
         {
-            Transform top = transform;
-            while (top.parent != null)
-            {
-                top = top.parent;
-            }
-            parentHandlers = Array.FindAll(top.gameObject.GetComponentsInChildren<Component>(), c => c.transform != transform && transform.IsChildOf(c.transform));
             ForParents<IBeginDragHandler>(handler => handler.OnBeginDrag(eventData));
         }
         else
@@ -81,12 +72,15 @@ public class NestedScrollRect : ScrollRect
 
     private void ForParents<T>(Action<T> action) where T : class
     {
-        foreach (Component component in parentHandlers)
+        for (Transform parent = transform.parent; parent != null; parent = parent.parent)
         {
-            T handler = component as T;
-            if (handler != null)
+            foreach (Component component in parent.GetComponents<Component>())
             {
-                action(handler);
+                T handler = component as T;
+                if (handler != null)
+                {
+                    action(handler);
+                }
             }
         }
     }
