@@ -67,9 +67,8 @@ public class AdManager : MonoBehaviour
     private IEnumerator ShowAd(bool watched)
     {
         yield return null;
-        var session = GameManager.CurrentSession;
-        if (watched && session != null)
-            session.VideosWatchedInSession++;
+        if (watched && GameManager.CurrentSession != null)
+            GameManager.CurrentSession.VideosWatchedInSession++;
         Action<bool, bool> listener = playListener;
         playListener = null;
         if (listener != null)
