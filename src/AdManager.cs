@@ -1,3 +1,4 @@
+// Stands in for the ad network: rewarded videos that are always ready and always watched.
 using System;
 using System.Collections;
 using UnityEngine;

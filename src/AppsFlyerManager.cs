@@ -1,3 +1,4 @@
+// Stands in for the install-attribution service: records what it is told, reaches no network.
 /// <summary>
 /// Single instance for install attribution. No attribution service is reachable: it keeps the
 /// consent and counts what it is told to track, and logs each call.
