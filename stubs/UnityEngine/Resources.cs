@@ -21,8 +21,9 @@ namespace UnityEngine
 
     /// <summary>
     /// Assets by path under AppContext.BaseDirectory/Resources (no extension in the path). A .json/.txt/.bytes file loads as a
-    /// TextAsset; a .json file loads as a ScriptableObject when that type is asked for, or when the file names its class
-    /// in a top-level "$type" field. An asset loads once; later loads return the same object.
+    /// TextAsset; a .json file loads as a ScriptableObject of the class it names in a top-level "$type" field, else of the
+    /// ScriptableObject type asked for. An asset loads once; later loads return the same object. In the JSON, a string in
+    /// place of an engine-object field is the path of that asset (JsonUtility).
     /// </summary>
     public static class Resources
     {
@@ -48,7 +49,7 @@ namespace UnityEngine
                 .ToArray();
         }
 
-        static Object Load(string path, Type type)
+        internal static Object Load(string path, Type type)
         {
             foreach (string ext in textExtensions)
             {
@@ -65,31 +66,39 @@ namespace UnityEngine
 
         static Object LoadFile(string file, Type type)
         {
-            string key = Path.GetFullPath(file) + "|" + type.FullName;
+            Type assetType = Path.GetExtension(file).ToLowerInvariant() == ".json" && type != typeof(TextAsset) ? AssetClass(file, type) : null;
+            if (assetType == null && type.IsAssignableFrom(typeof(TextAsset)))
+                assetType = typeof(TextAsset);
+            if (assetType == null)
+                return null;
+            // One file is one asset of its class, whatever base type the caller asks for.
+            string key = Path.GetFullPath(file) + "|" + assetType.FullName;
             if (loaded.TryGetValue(key, out Object cached))
                 return cached;
-            Object asset = null;
             byte[] data = File.ReadAllBytes(file);
-            if (Path.GetExtension(file).ToLowerInvariant() == ".json" && type != typeof(TextAsset))
+            Object asset;
+            if (assetType == typeof(TextAsset))
             {
-                Type soType = typeof(ScriptableObject).IsAssignableFrom(type) ? type : NamedType(new TextAsset(data).text);
-                if (soType != null && !soType.IsAbstract && type.IsAssignableFrom(soType))
-                {
-                    var so = (ScriptableObject)Activator.CreateInstance(soType, true);
-                    Serializer.FillNulls(so);
-                    JsonUtility.FromJsonOverwrite(new TextAsset(data).text, so);
-                    Engine.SendScriptableObjectMessages(so);
-                    asset = so;
-                }
-            }
-            if (asset == null && type.IsAssignableFrom(typeof(TextAsset)))
                 asset = new TextAsset(data);
-            if (asset != null)
-            {
-                asset.name = Path.GetFileNameWithoutExtension(file);
-                loaded[key] = asset;
             }
+            else
+            {
+                var so = (ScriptableObject)Activator.CreateInstance(assetType, true);
+                Serializer.FillNulls(so);
+                JsonUtility.FromJsonOverwrite(new TextAsset(data).text, so);
+                Engine.SendScriptableObjectMessages(so);
+                asset = so;
+            }
+            asset.name = Path.GetFileNameWithoutExtension(file);
+            loaded[key] = asset;
             return asset;
+        }
+
+        // The ScriptableObject class of a JSON file: the one it names in "$type", else the type asked for; null if that is no loadable asset of that type.
+        static Type AssetClass(string file, Type type)
+        {
+            Type soType = NamedType(File.ReadAllText(file)) ?? type;
+            return typeof(ScriptableObject).IsAssignableFrom(soType) && !soType.IsAbstract && type.IsAssignableFrom(soType) ? soType : null;
         }
 
         // The ScriptableObject class a JSON file names in "$type", if any.

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
@@ -153,10 +154,8 @@ namespace UnityEngine
         sealed class FieldsOnly : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
-                Serializer.Fields(objectType).Where(f => !HoldsObject(f.FieldType)
-                    && !f.IsDefined(typeof(CompilerGeneratedAttribute), false)).Cast<MemberInfo>().ToList();
+                Serializer.Fields(objectType).Where(f => !f.IsDefined(typeof(CompilerGeneratedAttribute), false)).Cast<MemberInfo>().ToList();
 
-            // References to engine objects are not written as JSON values.
             static bool HoldsObject(Type t) => typeof(Object).IsAssignableFrom(t) || (t.IsArray && HoldsObject(t.GetElementType()))
                 || (t.IsGenericType && HoldsObject(t.GetGenericArguments()[0]));
 
@@ -170,6 +169,12 @@ namespace UnityEngine
                 p.Converter = null;
                 p.DefaultValueHandling = DefaultValueHandling.Include;
                 p.NullValueHandling = NullValueHandling.Include;
+                // References to engine objects are read as asset paths and not written.
+                if (HoldsObject(p.PropertyType))
+                {
+                    p.Converter = AssetPaths.Instance;
+                    p.ShouldSerialize = _ => false;
+                }
                 return p;
             }
 
@@ -180,6 +185,37 @@ namespace UnityEngine
                 c.OnSerializingCallbacks.Add((o, _) => (o as ISerializationCallbackReceiver)?.OnBeforeSerialize());
                 return c;
             }
+        }
+
+        /// <summary>An engine-object field (or an array or list of them) given as a string is the Resources path of that asset, loaded as the
+        /// field's type; a path that loads nothing gives null. Any other value leaves the field as it was.</summary>
+        sealed class AssetPaths : JsonConverter
+        {
+            internal static readonly AssetPaths Instance = new AssetPaths();
+
+            public override bool CanConvert(Type objectType) => true;
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                JToken token = JToken.Load(reader);
+                if (token.Type == JTokenType.String)
+                    return Resources.Load((string)token, objectType);
+                if (!(token is JArray items) || typeof(Object).IsAssignableFrom(objectType))
+                    return existingValue;
+                Type element = objectType.IsArray ? objectType.GetElementType() : objectType.GetGenericArguments()[0];
+                IList list = objectType.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(objectType);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    Object asset = items[i].Type == JTokenType.String ? Resources.Load((string)items[i], element) : null;
+                    if (objectType.IsArray)
+                        list[i] = asset;
+                    else
+                        list.Add(asset);
+                }
+                return list;
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
         }
 
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings
