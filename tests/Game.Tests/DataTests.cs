@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using Game.Model;
+using Game.Settings;
+using Kiloo.Common.Backend;
+using UnityEngine;
+using Xunit;
+
+public class DataTests
+{
+    // A new player's start reads the levels, their quests, the island quests, the definition and booster
+    // tables, the language and the online settings; every id the code or the levels name must resolve.
+    [Fact]
+    public void NewPlayerStartDataResolves()
+    {
+        Engine.Reset();
+        var levels = Resources.LoadAll("Level", typeof(LevelInfo)).Cast<LevelInfo>().ToDictionary(l => l.levelID);
+        Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 10000, 10001, 10002 }, levels.Keys.OrderBy(id => id));
+
+        var definitions = new Definitions
+        {
+            database = Resources.Load<Database>("Database"),
+            boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase"),
+        };
+        foreach (LevelInfo level in levels.Values)
+        {
+            Assert.Equal(level.width * level.height, level.tiles.Length);
+            Assert.Equal(level.num_waves, level.waves.Length);
+            Assert.All(level.waves.SelectMany(w => w.enemies), e => Assert.NotNull(definitions.MonsterWithID(e.monsterID)));
+            Assert.True(level.chestRewardID < 0 || definitions.ChestWithID(level.chestRewardID) != null);
+            Assert.True(level.heroRewardID < 0 || definitions.HeroWithID(level.heroRewardID) != null);
+            Assert.Equal(level.IsTutorial() ? 0 : 3, level.quests.Count(q => q != null));
+        }
+        // One quest asset shared by two levels is one object.
+        Assert.Same(levels[1].quests[0], levels[2].quests[0]);
+        Assert.IsType<CompleteLevelQuest>(levels[1].quests[0]);
+        // The boss level ends with the island's dragon.
+        Assert.True(definitions.MonsterWithID(levels[8].waves.Last().enemies.Last().monsterID).tracked);
+
+        Assert.IsType<StarQuest>(Resources.Load("IslandQuests/StarQuest1"));
+        foreach (string name in new[] { "DefeatEnemies1", "DefeatEnemy1" })
+            Assert.NotNull(definitions.MonsterWithID(Assert.IsType<DefeatEnemyQuest>(Resources.Load("IslandQuests/" + name)).EnemyID));
+
+        for (int id = 1; id <= Config.NumberOfHeroes; id++)
+            Assert.NotNull(definitions.HeroWithID(id));
+        for (int id = 1; id <= Config.NumberOfItems; id++)
+            Assert.NotNull(definitions.ItemWithID(id));
+        int[] chestIds =
+        {
+            Config.FirstKeyChestID, Config.FirstPouchChestID, Config.FirstSkullChestID, Config.FirstGiantChestID, Config.FirstEpicChestID,
+            Config.FreePouchChestID, Config.FirstSpinwheelChestID, Config.FirstSpinwheel2xChestID, Config.DailyLoginSpecialChestID,
+        };
+        Assert.All(chestIds, id => Assert.NotNull(definitions.ChestWithID(id)));
+        Assert.All(definitions.database.chestList, c => Assert.True(c.commonCards.from >= 1, c.ToString()));
+        Assert.All(Config.ActiveBoosters, id => Assert.NotNull(definitions.BoosterWithID(id)));
+
+        Language english = Resources.Load<LocalizationData>("Localization").languages.Single();
+        Assert.Equal("English", english.systemName);
+        Assert.Equal("My Team", english["my_team"]);
+        Assert.NotNull(SoundSettings.Get());
+
+        var settings = new OnlineSettings<GeneralSettings>(new Uri(Config.KilooSettingsURL));
+        bool downloaded = false;
+        settings.downloaded += success => downloaded = success;
+        settings.Download();
+        Engine.Step();
+        Assert.True(downloaded);
+        Assert.StartsWith("http://127.0.0.1/", settings.data.urls.log);
+    }
+}
