@@ -37,6 +37,17 @@ namespace UnityEngine
         /// <summary>Raised by <see cref="Reset"/>, for stand-ins that keep state of their own.</summary>
         public static event Action Resetting;
 
+        /// <summary>
+        /// When on, what a scene builds and every clone get blank stand-ins for the null engine references their components
+        /// serialize, as a scene or prefab would have wired them: a GameObject, Transform or component field gets a blank
+        /// child named after the field carrying that type (a blank prefab, wired in turn when instantiated, when the name
+        /// says prefab, popup or content view), a Sprite, Material or other asset a blank instance; arrays and lists stay empty.
+        /// </summary>
+        public static bool AutoWire { get; set; }
+
+        /// <summary>Components that a blank carrying the key type carries too (what its code gets with GetComponent).</summary>
+        public static readonly Dictionary<Type, Type[]> BlankParts = new Dictionary<Type, Type[]>();
+
         /// <summary>Debug.isDebugBuild (false: a release build).</summary>
         public static bool DebugBuild { get; set; }
 
@@ -334,7 +345,8 @@ namespace UnityEngine
             Serializer.FillNulls(comp);
             if (comp is MonoBehaviour mb)
                 behaviours.Add(mb);
-            Refresh(go, false);
+            if (defer == 0)
+                Refresh(comp);
             return comp;
         }
 
@@ -367,31 +379,34 @@ namespace UnityEngine
             if (defer > 0)
                 return;
             foreach (GameObject g in subtree ? Subtree(go) : new List<GameObject> { go })
-            {
                 foreach (Component c in g.components.ToArray())
-                {
-                    if (!(c is MonoBehaviour mb) || mb.destroyed)
-                        continue;
-                    if (!mb.awoken && g.IsLive)
-                    {
-                        mb.awoken = true;
-                        Send(mb, "Awake", null);
-                    }
-                    bool on = mb.awoken && mb.enabled && !mb.destroyed && g.IsLive;
-                    if (on && !mb.enableSent)
-                    {
-                        mb.enableSent = true;
-                        Send(mb, "OnEnable", null);
-                    }
-                    else if (!on && mb.enableSent)
-                    {
-                        mb.enableSent = false;
-                        Send(mb, "OnDisable", null);
-                    }
-                    if (!g.IsLive)
-                        StopRoutines(mb);
-                }
+                    Refresh(c);
+        }
+
+        /// <summary>The same for one component (a new one, or one turned on or off, awakes alone as in the engine).</summary>
+        internal static void Refresh(Component c)
+        {
+            if (!(c is MonoBehaviour mb) || mb.destroyed)
+                return;
+            GameObject g = mb.m_GameObject;
+            if (!mb.awoken && g.IsLive)
+            {
+                mb.awoken = true;
+                Send(mb, "Awake", null);
             }
+            bool on = mb.awoken && mb.enabled && !mb.destroyed && g.IsLive;
+            if (on && !mb.enableSent)
+            {
+                mb.enableSent = true;
+                Send(mb, "OnEnable", null);
+            }
+            else if (!on && mb.enableSent)
+            {
+                mb.enableSent = false;
+                Send(mb, "OnDisable", null);
+            }
+            if (!g.IsLive)
+                StopRoutines(mb);
         }
 
         static void StopRoutines(MonoBehaviour mb)
@@ -464,6 +479,50 @@ namespace UnityEngine
             }
         }
 
+        // ---- placeholder wiring ----
+
+        const int WireDepth = 4;
+
+        /// <summary>Runs the host's SceneBuilder and wires what it built.</summary>
+        internal static void BuildScene(string scene)
+        {
+            int first = objects.Count;
+            SceneBuilder?.Invoke(scene);
+            if (AutoWire)
+                foreach (GameObject go in objects.Skip(first).Where(o => !o.isAsset && o.m_Transform.m_Parent == null).ToArray())
+                    Wire(go, 0);
+        }
+
+        static void Wire(GameObject go, int depth)
+        {
+            foreach (GameObject g in Subtree(go))
+                foreach (Component c in g.components.ToArray())
+                    foreach (FieldInfo f in Serializer.Fields(c.GetType()))
+                        if (typeof(Object).IsAssignableFrom(f.FieldType) && (object)f.GetValue(c) == null)
+                            f.SetValue(c, Blank(g, f.Name, f.FieldType, depth));
+        }
+
+        static Object Blank(GameObject owner, string name, Type type, int depth)
+        {
+            if (type.IsAbstract || type == typeof(Object) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour))
+                return null;
+            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+                return typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+            if (depth >= WireDepth)
+                return null;
+            bool prefab = new[] { "prefab", "popup", "contentview" }.Any(w => name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+            var go = new GameObject(name, prefab, prefab || owner.m_Transform is RectTransform);
+            if (!prefab)
+                go.m_Transform.SetParent(owner.m_Transform, false);
+            Component comp = type == typeof(GameObject) || typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : AddComponent(go, type);
+            if (BlankParts.TryGetValue(type, out Type[] parts))
+                foreach (Type part in parts)
+                    AddComponent(go, part);
+            if (!prefab)
+                Wire(go, depth + 1);
+            return type == typeof(GameObject) ? go : comp;
+        }
+
         // ---- Instantiate ----
 
         internal static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
@@ -486,6 +545,8 @@ namespace UnityEngine
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component from && !(from is Transform))
                         Serializer.CopyFields(from, (Component)pair.Value, map);
+                if (AutoWire)
+                    Wire(root, 0);
                 if (parent != null)
                     root.m_Transform.SetParent(parent, false);
                 if (placed)

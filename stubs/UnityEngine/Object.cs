@@ -97,8 +97,8 @@ namespace UnityEngine
                 if (m_Enabled == value)
                     return;
                 m_Enabled = value;
-                if (m_GameObject != null)
-                    Engine.Refresh(m_GameObject, false);
+                if (this is MonoBehaviour mb && mb.awoken)
+                    Engine.Refresh(this);
             }
         }
 

@@ -99,7 +99,7 @@ namespace UnityEngine.SceneManagement
             try
             {
                 loadingScene = sceneName;
-                Engine.Build(() => Engine.SceneBuilder?.Invoke(sceneName));
+                Engine.Build(() => Engine.BuildScene(sceneName));
             }
             finally
             {

@@ -1,0 +1,102 @@
+using System.Reflection;
+using Game.Model;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// What each scene holds: the project's own components the code expects there. Everything else a scene or prefab
+    /// would have wired is left to Engine.AutoWire; only the data the start reads is set here.
+    /// </summary>
+    public static class Scenes
+    {
+        static GameObject gameManagerPrefab;
+
+        public static void Build(string scene)
+        {
+            switch (scene)
+            {
+                case "LoadingPreload":
+                    var preload = Add<LoadingScreenPreload>(new GameObject("LoadingScreenPreload"));
+                    preload.locale = Add<Localization>(Child(preload.gameObject, "locale"));
+                    preload.locale.data = Resources.Load<LocalizationData>("Localization");
+                    break;
+                case "Loading":
+                    Add<LoadingScreen>(new GameObject("LoadingScreen")).gameManagerPrefab = GameManagerPrefab();
+                    Add<PopupManager>(Child(Canvas("LoadingCanvas"), "PopupManager"));
+                    break;
+                case "Game":
+                    Add<EarlyInit>(new GameObject("EarlyInit")).gameManagerPrefab = GameManagerPrefab();
+                    var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+                    Add<GameCamera>(camera).mainCamera = Add<Camera>(camera);
+                    Add<StandaloneInputModule>(Add<EventSystem>(new GameObject("EventSystem")).gameObject);
+                    new GameObject("MainBackground");
+                    GameObject canvas = Canvas("Canvas");
+                    Add<CanvasScaler>(canvas);
+                    var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
+                    menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    Add<PopupManager>(Child(Canvas("CanvasPopup"), "PopupManager"));
+                    Add<Sound>(new GameObject("Sound"));
+                    Add<BoosterManager>(new GameObject("BoosterManager"));
+                    typeof(StoryMode).GetField("database", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .SetValue(Add<StoryMode>(new GameObject("StoryMode")), Resources.Load<StoryModeDatabase>("StoryModeDatabase"));
+                    Add<LateInit>(new GameObject("LateInit"));
+                    break;
+            }
+        }
+
+        /// <summary>The GameManager prefab: GameManager, then Localization, before Model (their Awakes run in this order).</summary>
+        static GameObject GameManagerPrefab()
+        {
+            if (gameManagerPrefab)
+                return gameManagerPrefab;
+            GameObject go = gameManagerPrefab = Engine.CreatePrefab("GameManager");
+            Add<GameManager>(go);
+            var content = Add<ContentManager>(go);
+            content.items.Add(new ContentItem(Prefab<WhiteBoxOverlay>("WhiteBoxOverlay").gameObject, default));
+            content.items.Add(new ContentItem(Prefab<DebugLog>("DebugLog").gameObject, default));
+            StoryFrame frames = Prefab<StoryFrame>("StoryFrames");
+            content.items.Add(new ContentItem(frames.gameObject, default));
+            frames.frames = new Sprite[1];
+            frames.storyFrames = new[] { new StoryFrame.StoryFramePanel { textKey = "story_0" } };
+            frames.AutoPlayDelay = 4f;
+            Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
+            Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
+            Add<FPSDisplay>(go);
+            Add<FloatingLabelManager>(Child(go, "FloatingLabelManager"));
+            return go;
+        }
+
+        static TabBarController.Menu Page<T>(string name) where T : Component
+            => new TabBarController.Menu { menuName = name, menuPrefab = Prefab<T>(name).gameObject };
+
+        static T Prefab<T>(string name) where T : Component
+        {
+            GameObject go = Engine.CreatePrefab(name);
+            go.AddComponent<RectTransform>();
+            return go.AddComponent<T>();
+        }
+
+        static GameObject Canvas(string name)
+        {
+            var go = new GameObject(name);
+            Add<RectTransform>(go);
+            Add<Canvas>(go);
+            Add<GraphicRaycaster>(go);
+            return go;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            if (parent.transform is RectTransform)
+                go.AddComponent<RectTransform>();
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static T Add<T>(GameObject go) where T : Component => go.AddComponent<T>();
+    }
+}
