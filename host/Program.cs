@@ -47,8 +47,8 @@ namespace Host
             if (!printing)
                 UberLogger.Logger.AddLogger(new ConsoleLog(), false);
             printing = true;
-            Engine.AutoWire = true;
-            Engine.BlankParts[typeof(PopupView)] = new[] { typeof(CanvasGroup) };
+            // GameManager's references stay null in its prefab: InitInScene fills them.
+            Engine.AutoWire = f => f.DeclaringType != typeof(GameManager);
             Engine.SceneBuilder = Scenes.Build;
             SceneManager.LoadScene("LoadingPreload");
             Engine.Step();
@@ -118,7 +118,7 @@ namespace Host
             return found ?? throw new KeyNotFoundException("no active " + typeof(T).Name + " " + name);
         }
 
-        static string Path(Transform t) => t == null ? "" : Path(t.parent) + "/" + t.name;
+        static string Path(Transform t) => t == null ? "" : Path(t.parent) + "/" + t.name.Replace("(Clone)", "");
 
         static Vector3 Point(string text)
         {

@@ -25,7 +25,7 @@ namespace Host
                     break;
                 case "Loading":
                     Add<LoadingScreen>(new GameObject("LoadingScreen")).gameManagerPrefab = GameManagerPrefab();
-                    Add<PopupManager>(Child(Canvas("LoadingCanvas"), "PopupManager"));
+                    Popups(Canvas("LoadingCanvas"));
                     break;
                 case "Game":
                     Add<EarlyInit>(new GameObject("EarlyInit")).gameManagerPrefab = GameManagerPrefab();
@@ -37,7 +37,7 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
-                    Add<PopupManager>(Child(Canvas("CanvasPopup"), "PopupManager"));
+                    Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
                     typeof(StoryMode).GetField("database", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -69,8 +69,20 @@ namespace Host
             return go;
         }
 
+        /// <summary>A popup manager; its title button prefab carries the Button it names (the age gate's OK turns on with it).</summary>
+        static void Popups(GameObject canvas)
+        {
+            TitlePopupButton ok = Prefab<TitlePopupButton>("TitlePopupButton");
+            ok.button = Add<Button>(ok.gameObject);
+            Add<PopupManager>(Child(canvas, "PopupManager")).titlePopupButtonPrefab = ok;
+        }
+
         static TabBarController.Menu Page<T>(string name) where T : Component
-            => new TabBarController.Menu { menuName = name, menuPrefab = Prefab<T>(name).gameObject };
+        {
+            T page = Prefab<T>(name);
+            page.gameObject.AddComponent<CanvasGroup>();
+            return new TabBarController.Menu { menuName = name, menuPrefab = page.gameObject };
+        }
 
         static T Prefab<T>(string name) where T : Component
         {

@@ -192,6 +192,8 @@ public static class Config
     public static readonly string KilooSettingsURL = Environment.GetEnvironmentVariable("GAME_SETTINGS_URL")
         ?? new Uri(Path.Combine(AppContext.BaseDirectory, "Resources", "OnlineSettings.json")).AbsoluteUri;
     public const string KilooPurchaseValidationURL = "http://127.0.0.1/validate";
+    public const string EventLogURL = "http://127.0.0.1/log";
+    public const string BugReportURL = "http://127.0.0.1:5000";
     public const string KilooNotificationsURL = "http://127.0.0.1/notifications";
     public const string KilooPrivacyPolicy = "http://127.0.0.1/privacy";
     public const string RateURL = "http://127.0.0.1/rate";

@@ -136,7 +136,7 @@ public static class Log {
         formData.AddBinaryData ("log", logFile, "game.log", "application/octet-stream");
         formData.AddField ("note", note);
 
-        var www = UnityWebRequest.Post ("http://203.0.113.10:5000", formData);
+        var www = UnityWebRequest.Post (Config.BugReportURL, formData);
         www.chunkedTransfer = false;
         yield return www.SendWebRequest ();
 

@@ -10,7 +10,7 @@ public class PagingScrollRect : NestedScrollRect
     [Tooltip("Enable snapping to pages")]
     public bool PagingEnabled;
 
-    List<Vector2> m_Anchors;
+    List<Vector2> m_Anchors = new List<Vector2>();
     bool m_IsSnapping;
     Vector2 m_SnapPosition;
     readonly float m_SnapThreshold;

@@ -38,15 +38,15 @@ namespace UnityEngine
         public static event Action Resetting;
 
         /// <summary>
-        /// When on, what a scene builds and every clone get blank stand-ins for the null engine references their components
-        /// serialize, as a scene or prefab would have wired them: a GameObject, Transform or component field gets a blank
-        /// child named after the field carrying that type (a blank prefab, wired in turn when instantiated, when the name
-        /// says prefab, popup or content view), a Sprite, Material or other asset a blank instance; arrays and lists stay empty.
+        /// When set, what a scene builds and every clone get blank stand-ins for the null engine references their components
+        /// serialize (those the predicate takes), as a scene or prefab would have wired them: a component field gets the
+        /// object's own component of that type if it has one, else a blank child named after the field carrying that type
+        /// (of an engine type, its first concrete kind); a GameObject or Transform field a blank child; when the name says
+        /// prefab, popup or content view, a blank prefab instead. Blanks are wired in turn, to a depth of WireDepth.
+        /// A Sprite, Material or other asset gets a blank instance; arrays and lists stay empty. A blank object carries any
+        /// component its code asks it for: GetComponent adds it (wired) on first ask.
         /// </summary>
-        public static bool AutoWire { get; set; }
-
-        /// <summary>Components that a blank carrying the key type carries too (what its code gets with GetComponent).</summary>
-        public static readonly Dictionary<Type, Type[]> BlankParts = new Dictionary<Type, Type[]>();
+        public static Predicate<FieldInfo> AutoWire { get; set; }
 
         /// <summary>Debug.isDebugBuild (false: a release build).</summary>
         public static bool DebugBuild { get; set; }
@@ -481,14 +481,14 @@ namespace UnityEngine
 
         // ---- placeholder wiring ----
 
-        const int WireDepth = 4;
+        const int WireDepth = 8;
 
         /// <summary>Runs the host's SceneBuilder and wires what it built.</summary>
         internal static void BuildScene(string scene)
         {
             int first = objects.Count;
             SceneBuilder?.Invoke(scene);
-            if (AutoWire)
+            if (AutoWire != null)
                 foreach (GameObject go in objects.Skip(first).Where(o => !o.isAsset && o.m_Transform.m_Parent == null).ToArray())
                     Wire(go, 0);
         }
@@ -498,29 +498,45 @@ namespace UnityEngine
             foreach (GameObject g in Subtree(go))
                 foreach (Component c in g.components.ToArray())
                     foreach (FieldInfo f in Serializer.Fields(c.GetType()))
-                        if (typeof(Object).IsAssignableFrom(f.FieldType) && (object)f.GetValue(c) == null)
-                            f.SetValue(c, Blank(g, f.Name, f.FieldType, depth));
+                        if (typeof(Object).IsAssignableFrom(f.FieldType) && (object)f.GetValue(c) == null && AutoWire(f))
+                            f.SetValue(c, Blank(g, f, depth));
         }
 
-        static Object Blank(GameObject owner, string name, Type type, int depth)
+        static Object Blank(GameObject owner, FieldInfo field, int depth)
         {
+            Type type = field.FieldType;
+            bool prefab = new[] { "prefab", "popup", "contentview" }.Any(w => field.Name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+            Component own = typeof(Transform).IsAssignableFrom(type) || prefab ? null : owner.components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
+            if (own != null)
+                return own;
+            if (type.IsAbstract && type.Assembly == typeof(Object).Assembly)
+                type = type.Assembly.GetTypes().Where(t => !t.IsAbstract && type.IsAssignableFrom(t)).OrderBy(t => t.Name).FirstOrDefault() ?? type;
             if (type.IsAbstract || type == typeof(Object) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour))
                 return null;
             if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
                 return typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
             if (depth >= WireDepth)
                 return null;
-            bool prefab = new[] { "prefab", "popup", "contentview" }.Any(w => name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
-            var go = new GameObject(name, prefab, prefab || owner.m_Transform is RectTransform);
+            var go = new GameObject(field.Name, prefab, prefab || type == typeof(RectTransform) || owner.m_Transform is RectTransform) { blank = true };
             if (!prefab)
                 go.m_Transform.SetParent(owner.m_Transform, false);
             Component comp = type == typeof(GameObject) || typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : AddComponent(go, type);
-            if (BlankParts.TryGetValue(type, out Type[] parts))
-                foreach (Type part in parts)
-                    AddComponent(go, part);
-            if (!prefab)
-                Wire(go, depth + 1);
+            Wire(go, depth + 1);
             return type == typeof(GameObject) ? go : comp;
+        }
+
+        /// <summary>What a blank adds when its code asks it for a component it lacks: the component, wired, then awake.</summary>
+        internal static Component AddPart(GameObject go, Type type)
+        {
+            Component comp = null;
+            Build(() =>
+            {
+                comp = AddComponent(go, type);
+                if (AutoWire != null)
+                    Wire(go, 1);
+            });
+            Refresh(comp);
+            return comp;
         }
 
         // ---- Instantiate ----
@@ -545,7 +561,7 @@ namespace UnityEngine
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component from && !(from is Transform))
                         Serializer.CopyFields(from, (Component)pair.Value, map);
-                if (AutoWire)
+                if (AutoWire != null)
                     Wire(root, 0);
                 if (parent != null)
                     root.m_Transform.SetParent(parent, false);
@@ -569,6 +585,7 @@ namespace UnityEngine
             var dst = new GameObject(src.m_Name, false, src.m_Transform is RectTransform)
             {
                 m_ActiveSelf = src.m_ActiveSelf,
+                blank = src.blank,
                 tag = src.tag,
                 layer = src.layer,
             };

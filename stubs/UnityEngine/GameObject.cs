@@ -11,6 +11,7 @@ namespace UnityEngine
         internal bool isAsset;          // a prefab root made by the host: never live, gets no messages
         internal bool keepOnLoad;       // DontDestroyOnLoad
         internal bool destroying;
+        internal bool blank;            // a placeholder made by Engine.AutoWire: it carries what it is asked for
         internal string sceneName;
         internal Transform m_Transform;
 
@@ -89,6 +90,8 @@ namespace UnityEngine
             foreach (Component c in components)
                 if (c is T t && !c.destroyed)
                     return t;
+            if (blank && typeof(Component).IsAssignableFrom(typeof(T)) && !typeof(T).IsAbstract)
+                return (T)(object)Engine.AddPart(this, typeof(T));
             return default;
         }
 

@@ -9,14 +9,14 @@ namespace Game.Settings
 	public class Urls
 	{
 		[JsonProperty]
-		public readonly string log = "http://telemetry.example";
+		public readonly string log = global::Config.EventLogURL;
 
 		/// <summary>
 		/// The JSON key log-debug is set explicitly because a hyphen can't appear in a field name.
 		/// Renaming the field leaves the key unchanged.
 		/// </summary>
 		[JsonProperty(PropertyName = "log-debug")]
-		public readonly string log_debug = "http://telemetry.example";
+		public readonly string log_debug = global::Config.EventLogURL;
 	}
 
     /// <summary>
