@@ -125,8 +125,9 @@ namespace Host
             float[] xy = text.TrimStart('@').Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
             if (!text.StartsWith("@"))
                 return new Vector3(xy[0], xy[1]);
+            Tile tile = GameManager.LevelState?.board.GetTile((int)xy[0], (int)xy[1]) ?? throw new KeyNotFoundException("no tile " + text);
             Camera cam = Camera.main;
-            Vector3 local = cam.transform.InverseTransformPoint(GameManager.Board.GetTile((int)xy[0], (int)xy[1]).transform.position);
+            Vector3 local = cam.transform.InverseTransformPoint(tile.transform.position);
             float halfH = cam.orthographicSize, halfW = halfH * cam.pixelWidth / cam.pixelHeight;
             return new Vector3((local.x / halfW + 1f) / 2f * cam.pixelWidth, (local.y / halfH + 1f) / 2f * cam.pixelHeight);
         }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using Game.Model;
 using UnityEngine;
@@ -30,7 +31,8 @@ namespace Host
                 case "Game":
                     Add<EarlyInit>(new GameObject("EarlyInit")).gameManagerPrefab = GameManagerPrefab();
                     var camera = new GameObject("Main Camera") { tag = "MainCamera" };
-                    Add<GameCamera>(camera).mainCamera = Add<Camera>(camera);
+                    Add<Camera>(camera);
+                    Add<GameCamera>(camera);
                     Add<StandaloneInputModule>(Add<EventSystem>(new GameObject("EventSystem")).gameObject);
                     new GameObject("MainBackground");
                     GameObject canvas = Canvas("Canvas");
@@ -59,9 +61,10 @@ namespace Host
             content.items.Add(new ContentItem(Prefab<DebugLog>("DebugLog").gameObject, default));
             StoryFrame frames = Prefab<StoryFrame>("StoryFrames");
             content.items.Add(new ContentItem(frames.gameObject, default));
-            frames.frames = new Sprite[1];
-            frames.storyFrames = new[] { new StoryFrame.StoryFramePanel { textKey = "story_0" } };
+            frames.frames = new Sprite[3];
+            frames.storyFrames = new[] { "story_1", "story_2", "story_3" }.Select(key => new StoryFrame.StoryFramePanel { textKey = key }).ToArray();
             frames.AutoPlayDelay = 4f;
+            content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
             Add<FPSDisplay>(go);

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using Game.Model;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests that drive it run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class StartTests
+{
+    // The start through the host's own scenes: a new player answers the age gate, reaches the Game scene with the
+    // first tutorial step (the story) begun and is saved; a second run loads that player and counts one more start.
+    [Fact]
+    public void NewPlayerIsSavedAndLoadedBack()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            Engine.Reset();
+            Engine.PersistentDataPath = dir;
+            Assert.Equal(0, Host.Program.Run(new StringReader("step 10\nchoose _MonthDropDown 3\nchoose _YearDropDown 20\nclick TitlePopupButton\nstep 30\nquit\n")));
+            Assert.True(File.Exists(Path.Combine(dir, "player.sav")));
+            Assert.Equal(1, GameManager.Player.Starts);
+            Assert.Equal(0, GameManager.Player.TutsPlayed);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<StoryFrame>());
+            Assert.DoesNotContain("[EXCEPTION]", File.ReadAllText(Path.Combine(dir, "game.log")));
+
+            Engine.Reset();
+            Engine.PersistentDataPath = dir;
+            Host.Program.Run(new StringReader("step 40\nquit\n"));
+            Assert.Equal(2, GameManager.Player.Starts);
+        }
+        finally
+        {
+            Engine.Reset();
+            Directory.Delete(dir, true);
+        }
+    }
+}
