@@ -60,13 +60,19 @@ namespace Host
                 Console.WriteLine("> " + line);
                 if (w[0] == "quit")
                     break;
+                Action command;
                 try
                 {
-                    Execute(w);
+                    command = Parse(w);
                 }
                 catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException)
                 {
                     Console.WriteLine("? " + e.Message);
+                    continue;
+                }
+                try
+                {
+                    command();
                 }
                 catch (Exception e)
                 {
@@ -78,34 +84,37 @@ namespace Host
             return 0;
         }
 
-        static void Execute(string[] w)
+        static Action Parse(string[] w)
         {
             switch (w[0])
             {
                 case "step":
-                    Engine.Step(w.Length > 1 ? int.Parse(w[1]) : 1);
-                    break;
+                    int frames = w.Length > 1 ? int.Parse(w[1]) : 1;
+                    return () => Engine.Step(frames);
                 case "click":
-                    var target = Control<Selectable>(w[1], c => c is Button || c is Toggle);
-                    ((IPointerClickHandler)target).OnPointerClick(new PointerEventData(EventSystem.current));
-                    break;
+                    var target = (IPointerClickHandler)Control<Selectable>(w[1], c => c is Button || c is Toggle);
+                    return () => target.OnPointerClick(new PointerEventData(EventSystem.current));
                 case "choose":
-                    Control<Dropdown>(w[1]).value = int.Parse(w[2]);
-                    break;
+                    Dropdown dropdown = Control<Dropdown>(w[1]);
+                    int entry = int.Parse(w[2]);
+                    return () => dropdown.value = entry;
                 case "type":
-                    Control<InputField>(w[1]).text = string.Join(" ", w.Skip(2));
-                    break;
+                    InputField input = Control<InputField>(w[1]);
+                    return () => input.text = string.Join(" ", w.Skip(2));
                 case "touch":
                 case "drag":
-                    Vector3 p = default;
-                    foreach (string point in w.Skip(1))
+                    Vector3[] points = w.Skip(1).Select(Point).ToArray();
+                    Vector3 end = points[points.Length - 1];
+                    return () =>
                     {
-                        Engine.SetMouse(p = Point(point), true);
+                        foreach (Vector3 p in points)
+                        {
+                            Engine.SetMouse(p, true);
+                            Engine.Step();
+                        }
+                        Engine.SetMouse(end, false);
                         Engine.Step();
-                    }
-                    Engine.SetMouse(p, false);
-                    Engine.Step();
-                    break;
+                    };
                 default:
                     throw new FormatException("unknown command " + w[0]);
             }
