@@ -37,6 +37,17 @@ namespace UnityEngine
         /// <summary>Raised by <see cref="Reset"/>, for stand-ins that keep state of their own.</summary>
         public static event Action Resetting;
 
+        /// <summary>
+        /// When set, what a scene builds and every clone get blank stand-ins for the null engine references their components
+        /// serialize (those the predicate takes), as a scene or prefab would have wired them: a component field gets the
+        /// object's own component of that type if it has one, else a blank child named after the field carrying that type
+        /// (of an engine type, its first concrete kind); a GameObject or Transform field a blank child; when the name says
+        /// prefab, popup or content view, a blank prefab instead. Blanks are wired in turn, to a depth of WireDepth.
+        /// A Sprite, Material or other asset gets a blank instance; arrays and lists stay empty. A blank object carries any
+        /// component its code asks it for: GetComponent adds it (wired) on first ask.
+        /// </summary>
+        public static Predicate<FieldInfo> AutoWire { get; set; }
+
         /// <summary>Debug.isDebugBuild (false: a release build).</summary>
         public static bool DebugBuild { get; set; }
 
@@ -334,7 +345,8 @@ namespace UnityEngine
             Serializer.FillNulls(comp);
             if (comp is MonoBehaviour mb)
                 behaviours.Add(mb);
-            Refresh(go, false);
+            if (defer == 0)
+                Refresh(comp);
             return comp;
         }
 
@@ -367,31 +379,34 @@ namespace UnityEngine
             if (defer > 0)
                 return;
             foreach (GameObject g in subtree ? Subtree(go) : new List<GameObject> { go })
-            {
                 foreach (Component c in g.components.ToArray())
-                {
-                    if (!(c is MonoBehaviour mb) || mb.destroyed)
-                        continue;
-                    if (!mb.awoken && g.IsLive)
-                    {
-                        mb.awoken = true;
-                        Send(mb, "Awake", null);
-                    }
-                    bool on = mb.awoken && mb.enabled && !mb.destroyed && g.IsLive;
-                    if (on && !mb.enableSent)
-                    {
-                        mb.enableSent = true;
-                        Send(mb, "OnEnable", null);
-                    }
-                    else if (!on && mb.enableSent)
-                    {
-                        mb.enableSent = false;
-                        Send(mb, "OnDisable", null);
-                    }
-                    if (!g.IsLive)
-                        StopRoutines(mb);
-                }
+                    Refresh(c);
+        }
+
+        /// <summary>The same for one component (a new one, or one turned on or off, awakes alone as in the engine).</summary>
+        internal static void Refresh(Component c)
+        {
+            if (!(c is MonoBehaviour mb) || mb.destroyed)
+                return;
+            GameObject g = mb.m_GameObject;
+            if (!mb.awoken && g.IsLive)
+            {
+                mb.awoken = true;
+                Send(mb, "Awake", null);
             }
+            bool on = mb.awoken && mb.enabled && !mb.destroyed && g.IsLive;
+            if (on && !mb.enableSent)
+            {
+                mb.enableSent = true;
+                Send(mb, "OnEnable", null);
+            }
+            else if (!on && mb.enableSent)
+            {
+                mb.enableSent = false;
+                Send(mb, "OnDisable", null);
+            }
+            if (!g.IsLive)
+                StopRoutines(mb);
         }
 
         static void StopRoutines(MonoBehaviour mb)
@@ -464,6 +479,66 @@ namespace UnityEngine
             }
         }
 
+        // ---- placeholder wiring ----
+
+        const int WireDepth = 8;
+
+        /// <summary>Runs the host's SceneBuilder and wires what it built.</summary>
+        internal static void BuildScene(string scene)
+        {
+            int first = objects.Count;
+            SceneBuilder?.Invoke(scene);
+            if (AutoWire != null)
+                foreach (GameObject go in objects.Skip(first).Where(o => !o.isAsset && o.m_Transform.m_Parent == null).ToArray())
+                    Wire(go, 0);
+        }
+
+        static void Wire(GameObject go, int depth)
+        {
+            foreach (GameObject g in Subtree(go))
+                foreach (Component c in g.components.ToArray())
+                    foreach (FieldInfo f in Serializer.Fields(c.GetType()))
+                        if (typeof(Object).IsAssignableFrom(f.FieldType) && (object)f.GetValue(c) == null && AutoWire(f))
+                            f.SetValue(c, Blank(g, f, depth));
+        }
+
+        static Object Blank(GameObject owner, FieldInfo field, int depth)
+        {
+            Type type = field.FieldType;
+            bool prefab = new[] { "prefab", "popup", "contentview" }.Any(w => field.Name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+            Component own = typeof(Transform).IsAssignableFrom(type) || prefab ? null : owner.components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
+            if (own != null)
+                return own;
+            if (type.IsAbstract && type.Assembly == typeof(Object).Assembly)
+                type = type.Assembly.GetTypes().Where(t => !t.IsAbstract && type.IsAssignableFrom(t)).OrderBy(t => t.Name).FirstOrDefault() ?? type;
+            if (type.IsAbstract || type == typeof(Object) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour))
+                return null;
+            if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+                return typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+            if (depth >= WireDepth)
+                return null;
+            var go = new GameObject(field.Name, prefab, prefab || type == typeof(RectTransform) || owner.m_Transform is RectTransform) { blank = true };
+            if (!prefab)
+                go.m_Transform.SetParent(owner.m_Transform, false);
+            Component comp = type == typeof(GameObject) || typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : AddComponent(go, type);
+            Wire(go, depth + 1);
+            return type == typeof(GameObject) ? go : comp;
+        }
+
+        /// <summary>What a blank adds when its code asks it for a component it lacks: the component, wired, then awake.</summary>
+        internal static Component AddPart(GameObject go, Type type)
+        {
+            Component comp = null;
+            Build(() =>
+            {
+                comp = AddComponent(go, type);
+                if (AutoWire != null)
+                    Wire(go, 1);
+            });
+            Refresh(comp);
+            return comp;
+        }
+
         // ---- Instantiate ----
 
         internal static Object Clone(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
@@ -486,6 +561,8 @@ namespace UnityEngine
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component from && !(from is Transform))
                         Serializer.CopyFields(from, (Component)pair.Value, map);
+                if (AutoWire != null)
+                    Wire(root, 0);
                 if (parent != null)
                     root.m_Transform.SetParent(parent, false);
                 if (placed)
@@ -508,6 +585,7 @@ namespace UnityEngine
             var dst = new GameObject(src.m_Name, false, src.m_Transform is RectTransform)
             {
                 m_ActiveSelf = src.m_ActiveSelf,
+                blank = src.blank,
                 tag = src.tag,
                 layer = src.layer,
             };
