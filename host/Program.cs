@@ -44,6 +44,18 @@ namespace Host
         /// </summary>
         public static int Run(TextReader commands)
         {
+            Boot();
+            for (string line; !Engine.QuitRequested && (line = commands.ReadLine()) != null;)
+                if (!Command(line))
+                    break;
+            if (!Engine.QuitRequested)
+                Engine.SendApplicationQuit();
+            return 0;
+        }
+
+        /// <summary>Loads the first scene; the commands then drive the game.</summary>
+        public static void Boot()
+        {
             if (!printing)
                 UberLogger.Logger.AddLogger(new ConsoleLog(), false);
             printing = true;
@@ -52,36 +64,36 @@ namespace Host
             Engine.SceneBuilder = Scenes.Build;
             SceneManager.LoadScene("LoadingPreload");
             Engine.Step();
-            for (string line; !Engine.QuitRequested && (line = commands.ReadLine()) != null;)
+        }
+
+        /// <summary>Runs one command line; false for quit.</summary>
+        public static bool Command(string line)
+        {
+            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0 || w[0].StartsWith("#"))
+                return true;
+            Console.WriteLine("> " + line);
+            if (w[0] == "quit")
+                return false;
+            Action command;
+            try
             {
-                string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if (w.Length == 0 || w[0].StartsWith("#"))
-                    continue;
-                Console.WriteLine("> " + line);
-                if (w[0] == "quit")
-                    break;
-                Action command;
-                try
-                {
-                    command = Parse(w);
-                }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException)
-                {
-                    Console.WriteLine("? " + e.Message);
-                    continue;
-                }
-                try
-                {
-                    command();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
+                command = Parse(w);
             }
-            if (!Engine.QuitRequested)
-                Engine.SendApplicationQuit();
-            return 0;
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is KeyNotFoundException)
+            {
+                Console.WriteLine("? " + e.Message);
+                return true;
+            }
+            try
+            {
+                command();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+            return true;
         }
 
         static Action Parse(string[] w)
