@@ -35,6 +35,7 @@ namespace Host
                     Add<GameCamera>(camera);
                     Add<StandaloneInputModule>(Add<EventSystem>(new GameObject("EventSystem")).gameObject);
                     new GameObject("MainBackground");
+                    Add<BoardOverlay>(new GameObject("BoardOverlay"));
                     GameObject canvas = Canvas("Canvas");
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
@@ -64,6 +65,7 @@ namespace Host
             frames.frames = new Sprite[3];
             frames.storyFrames = new[] { "story_1", "story_2", "story_3" }.Select(key => new StoryFrame.StoryFramePanel { textKey = key }).ToArray();
             frames.AutoPlayDelay = 4f;
+            LevelContent.Add(content);
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };

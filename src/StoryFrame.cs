@@ -44,6 +44,7 @@ public class StoryFrame : MonoBehaviour
         // and this object is destroyed, so nothing after this may touch it.
         if (frame >= frames.Length)
         {
+            frameAnimation?.Kill(false);
             GameManager.Get.SetUIEnabled(true);
 
             if (doneAction != null)

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Game.Container;
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// The catalogue entries a level asks for (island assets, backgrounds, tiles, stones, heroes, monsters, battle parts):
+    /// each a prefab named as the code asks, carrying the component its caller takes from it; Engine.AutoWire fills
+    /// their references with blanks. Children are added only where the code looks them up by name or index.
+    /// </summary>
+    public static class LevelContent
+    {
+        static ContentManager content;
+
+        public static void Add(ContentManager to)
+        {
+            content = to;
+            for (int island = 0; island <= Config.NumIslands; island++)
+                Item<IslandAssets>(Config.AssetStringForIsland(island));
+            for (int island = 1; island <= Config.NumIslands; island++)
+                Background("BGDefault" + island);
+
+            Tile tile = Item<Tile>("EmptyTile", "Sprite", "AnimSprite");
+            tile.emptySprites = new Sprite[2];
+            tile.gameObject.AddComponent<Collider2D>().size = new Vector2(Config.TileSizeX, Config.TileSizeY);
+            Item<Wall>("Wall", "Sprite", "AnimSprite");
+            Item<LineRenderer>("Line");
+            TileParticles particles = Item<TileParticles>("TileParticles", "aroundBomb");
+            particles.aroundBomb = particles.transform.Find("aroundBomb").GetComponent<SpriteRenderer>();
+            Child(particles.aroundBomb.gameObject, "PS").AddComponent<ParticleSystem>();
+
+            foreach (var block in new[] { ("BlockUnlimited", 0), ("Block1", 1), ("Block2", 2), ("Block3", 3) })
+                Item<NonFallingBlock>(block.Item1, "Sprite", "AnimSprite").MatchesRequired = block.Item2;
+            Item<FallingBlock>("FallingBlock", "Sprite", "AnimSprite");
+            Item<SpreadingBlock>("SpreadingBlock", "Sprite", "AnimSprite");
+            Item<HealthPotion>("HealthPotion", "Sprite", "AnimSprite");
+
+            // Stones by colour number 1..6; the hero specials also carry the hero's stone level (0..3) in their name.
+            for (int c = 1; c <= 6; c++)
+            {
+                StoneColor color = StoneColorExt.FromInt(c);
+                Stone(StoneType.Normal.ToAssetString(color), color, StoneType.Normal);
+                foreach (var bomb in new[] { (StoneType.VerticalBomb, BombDirection.Vertical), (StoneType.HorizontalBomb, BombDirection.Horizontal), (StoneType.AroundBomb, BombDirection.Around) })
+                    foreach (string level in new[] { "", "0", "1", "2", "3" })
+                        Stone(bomb.Item1.ToAssetString(color) + level, color, bomb.Item1).gameObject.AddComponent<BombStone>().direction = bomb.Item2;
+            }
+
+            // The first two tutorial levels' guided chains: three yellow stones on row 3, four blue ones on row 2.
+            Tutorial(10000, "tutorial_pointer1", 3, (2, 3), (3, 3), (4, 3));
+            Tutorial(10001, "tutorial_pointer2", 4, (1, 2), (2, 2), (3, 2), (4, 2));
+            Item<BoardTutorialTile>("BoardTutorialTile");
+
+            // The battle: heroes (three avatars, one per evolution), monsters, the top bar (a life a heart) and the effects.
+            var data = Resources.Load<Game.Model.Database>("Database");
+            foreach (Game.Model.HeroDefinition hero in data.heroList)
+                Item<HeroBase>(hero.prefab).gameObject.AddComponent<Hero>().avatar = new Sprite[3];
+            foreach (Game.Model.MonsterDefinition monster in data.monsterList)
+                Item<Enemy>(monster.prefab);
+            TopBar bar = Item<TopBar>("TopBar");
+            bar.gameObject.AddComponent<Canvas>();
+            bar.hearts = Enumerable.Range(0, 3).Select(i => Child(bar.gameObject, "Heart" + i).AddComponent<UnityEngine.UI.Image>()).ToArray();
+            Item<Canvas>("HeroCanvas");
+            Item<LootSpawner>("LootSpawner");
+            Item<FloatingGold>("FloatingGold");
+            Item<FloatingLabel>("FloatingLabel");
+            foreach (string name in new[] { "Shield", "HeroDead", "HeartDead" })
+                Item<SpriteRenderer>(name);
+            Item<Transform>("BonusWaveEffect");
+
+            foreach (string name in new[] { "StoneMaterial", "StoneMaterialDead", "ColorStoneMaterial" })
+            {
+                // The engine's Material constructors take a shader; the stand-in's blank one is internal.
+                var material = (Material)Activator.CreateInstance(typeof(Material), true);
+                material.name = name;
+                content.materials.Add(material);
+            }
+        }
+
+        static void Background(string name)
+        {
+            Background bg = Item<Background>(name);
+            // Wave n stands on island n: as many islands as the longest level has waves.
+            bg.islands = Enumerable.Range(0, 4).Select(i =>
+            {
+                GameObject island = Child(bg.gameObject, "Island" + i);
+                island.AddComponent<Animator>();
+                Child(island, "Props");
+                return new BackgroundIsland
+                {
+                    Island = island,
+                    SingleEnemy = Child(island, "SingleEnemy").transform,
+                    MultipleEnemy1 = Child(island, "MultipleEnemy1").transform,
+                    MultipleEnemy2 = Child(island, "MultipleEnemy2").transform,
+                };
+            }).ToArray();
+        }
+
+        static void Tutorial(int level, string key, int row, params (int x, int y)[] path)
+        {
+            BoardTutorial tutorial = Item<BoardTutorial>("Tutorial" + level);
+            tutorial.LevelID = level;
+            tutorial.TranslationKey = key;
+            tutorial.TutorialTiles = path.Select(p => new IntPosition(p.x, p.y)).ToList();
+            tutorial.AnchorTile = new IntPosition(3, row);
+        }
+
+        static Stone Stone(string name, StoneColor color, StoneType type)
+        {
+            Stone stone = Item<Stone>(name);
+            stone.color = color;
+            stone.type = type;
+            return stone;
+        }
+
+        /// <summary>A prefab of the name with the component, in the catalogue; each named child carries a SpriteRenderer.</summary>
+        static T Item<T>(string name, params string[] children) where T : Component
+        {
+            GameObject go = Engine.CreatePrefab(name);
+            foreach (string child in children)
+                Child(go, child).AddComponent<SpriteRenderer>();
+            content.items.Add(new ContentItem(go, default));
+            return go.AddComponent<T>();
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+    }
+}
