@@ -79,6 +79,26 @@ namespace Host
             }
         }
 
+        /// <summary>The loss popup names the tips it picks from.</summary>
+        public static void Popups(PopupManager popups)
+        {
+            popups.losePopupPrefab = Engine.CreatePrefab("losePopupPrefab").AddComponent<LosePopupContentView>();
+            popups.losePopupPrefab.tipsKeys = Enumerable.Range(0, 10).Select(i => "tip" + i).ToArray();
+        }
+
+        /// <summary>The label manager carries the text animations the floating labels take from it.</summary>
+        public static void Labels(GameObject manager)
+        {
+            manager.AddComponent<ScaleThroughAnimation>();
+            manager.AddComponent<ScaleOutLabelAnimation>();
+            manager.AddComponent<ScaleOutRandomAnimation>();
+            manager.AddComponent<BarrageLabelAnimation>();
+            manager.AddComponent<ShakingAnimation>();
+            manager.AddComponent<ColorThroughAnimation>();
+            manager.AddComponent<TextLabelAnimation>();
+            manager.AddComponent<AlternateOffsetAnimation>();
+        }
+
         static void Background(string name)
         {
             Background bg = Item<Background>(name);

@@ -70,7 +70,7 @@ namespace Host
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
             Add<FPSDisplay>(go);
-            Add<FloatingLabelManager>(Child(go, "FloatingLabelManager"));
+            LevelContent.Labels(Add<FloatingLabelManager>(Child(go, "FloatingLabelManager")).gameObject);
             return go;
         }
 
@@ -79,7 +79,9 @@ namespace Host
         {
             TitlePopupButton ok = Prefab<TitlePopupButton>("TitlePopupButton");
             ok.button = Add<Button>(ok.gameObject);
-            Add<PopupManager>(Child(canvas, "PopupManager")).titlePopupButtonPrefab = ok;
+            var popups = Add<PopupManager>(Child(canvas, "PopupManager"));
+            popups.titlePopupButtonPrefab = ok;
+            LevelContent.Popups(popups);
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component
