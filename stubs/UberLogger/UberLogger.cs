@@ -73,6 +73,19 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
+        // A reset of the engine starts a new run: the log files of the last one and its messages are dropped.
+        static Logger()
+        {
+            UnityEngine.Engine.Resetting += () =>
+            {
+                lock (loggers)
+                {
+                    loggers.RemoveAll(l => l is LoggerFile);
+                    recentMessages.Clear();
+                }
+            };
+        }
+
         public static string UnityInternalNewLine => "\n";
 
         public static void AddLogger(ILogger logger, bool populateWithExistingMessages = true)
