@@ -56,8 +56,35 @@ public class LevelTests
         Hero hero = battle.heroes[0];
         var chain = Snake(battle.GetCurrentEnemy().CurrentHealth / hero.CurrentAttackPower + 1);
         Paint(board, hero.color, chain);
-        play.Run(Drag(chain) + "\nstep 650");
+        play.Run(Drag(chain) + "\nstep 750");
         return chain.Length;
+    }
+
+    // Kills wave after wave with the debug menu's wave kill until the level is won.
+    static void KillAll(Play play)
+    {
+        Battle battle = GameManager.Battle;
+        while (battle.GetCurrentEnemy() != null)
+        {
+            battle.ForceKillWave();
+            play.Run("step 650");
+        }
+    }
+
+    // Wins the running level, shows the card popups away and gives the win popup.
+    static WinPopupContentView Win(Play play)
+    {
+        KillAll(play);
+        while (Object.FindObjectOfType<CardDiscoveredPopupContentView>())
+            play.Run("touch 540,960\nstep 60");
+        return Object.FindObjectOfType<WinPopupContentView>();
+    }
+
+    // The win popup's last animation event shows the continue button; continuing goes back to the map.
+    static void Continue(Play play, WinPopupContentView win)
+    {
+        win.ShowContinue();
+        play.Run("step 30\nclick TitlePopupButton\nstep 120");
     }
 
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
@@ -170,6 +197,210 @@ public class LevelTests
             Assert.Equal(1, battle.currentWave);
             // The shots left over after the kill go on to the next wave's enemy.
             Assert.Equal(40 + 205 - (shots * hero.CurrentAttackPower - left), battle.GetCurrentEnemy().CurrentHealth);
+        }
+    }
+
+    // J14: the quests of a level follow the board and the battle; a win with all three done gives three stars and a
+    // key for each, and the level is saved with them.
+    [Fact]
+    public void WinningLevelCompletesItsQuests()
+    {
+        using (var play = PastTutorial())
+        {
+            Board board = Start(play, 1);
+            Level level = GameManager.CurrentLevel;
+            Assert.Equal(0, level.CompletedQuests);
+
+            KillWithChain(play, board);
+            Assert.True(level.Quests[1].Completed);
+            KillWithChain(play, board);
+
+            Assert.NotNull(Object.FindObjectOfType<WinPopupContentView>());
+            Assert.Equal(3, level.CompletedQuests);
+            Assert.Equal(3, GameManager.Player.KeyChest.Keys);
+            Level saved = Saved(play).Progress[1];
+            Assert.True(saved.Won);
+            Assert.All(saved.Quests, q => Assert.True(q.RewardClaimed));
+        }
+    }
+
+    // J14 rules: a quest done stays done and pays its key once; one not done on a win starts over next time.
+    [Fact]
+    public void QuestKeysArePaidOnce()
+    {
+        using (var play = PastTutorial())
+        {
+            Board board = Start(play, 1);
+            var yellow = Snake(15);
+            Paint(board, StoneColor.Yellow, yellow);
+            play.Run(Drag(yellow) + "\nstep 300");
+            Continue(play, Win(play));
+            Level level = GameManager.PlayerManager.GetProgressLevel(1);
+            Assert.Equal(new[] { true, false, true }, level.Quests.Select(q => q.Completed));
+            Assert.Equal(2, GameManager.Player.KeyChest.Keys);
+
+            // Fifteen yellow stones and five more on the next try are not the twenty in one the quest asks.
+            board = Start(play, 1);
+            yellow = Snake(5);
+            Paint(board, StoneColor.Yellow, yellow);
+            play.Run(Drag(yellow) + "\nstep 150");
+            Win(play);
+            Assert.Equal(2, level.CompletedQuests);
+            Assert.Equal(2, GameManager.Player.KeyChest.Keys);
+        }
+    }
+
+    // J15: a first win pays the kill gold and the level's hero card (shown in its popup, the hero joins the team),
+    // the win popup's continue goes back to the map, and the won level is saved.
+    [Fact]
+    public void FirstWinGivesGoldAndCard()
+    {
+        using (var play = PastTutorial())
+        {
+            int gold = GameManager.Player.Gold;
+            Start(play, 2);
+            Assert.False(GameManager.PlayerManager.HasHero(2));
+            WinPopupContentView win = Win(play);
+
+            Assert.NotNull(win);
+            Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
+            Assert.Contains(GameManager.Player.Team.MemberHeroes, h => h.HeroIdentifier == 2);
+            Assert.True(GameManager.Player.Gold > gold);
+            Continue(play, win);
+
+            Assert.Null(GameManager.LevelState);
+            Level saved = Saved(play).Progress[2];
+            Assert.True(saved.Won && saved.ClaimedReward);
+        }
+    }
+
+    // J15 rule: the level's cards come with the first win only; a later win shows no card.
+    [Fact]
+    public void LevelCardsComeOnce()
+    {
+        using (var play = PastTutorial())
+        {
+            Start(play, 2);
+            Continue(play, Win(play));
+            Start(play, 2);
+            KillAll(play);
+            Assert.Null(Object.FindObjectOfType<CardDiscoveredPopupContentView>());
+            Assert.NotNull(Object.FindObjectOfType<WinPopupContentView>());
+            Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
+        }
+    }
+
+    // J16: leaving through the top bar's close button and its yes ends the level lost: back to the map, the quests
+    // of the try undone, the battle counted.
+    [Fact]
+    public void QuitLeavesLevelAndResetsQuests()
+    {
+        using (var play = PastTutorial())
+        {
+            Board board = Start(play, 1);
+            Level level = GameManager.CurrentLevel;
+            var yellow = Snake(20);
+            Paint(board, StoneColor.Yellow, yellow);
+            play.Run(Drag(yellow) + "\nstep 450");
+            Assert.Equal(1, level.CompletedQuests);
+
+            play.Run("click closeButton\nstep 30\nclick TitlePopupButton\nstep 120");
+
+            Assert.Null(GameManager.LevelState);
+            Assert.Equal(0, level.CompletedQuests);
+            Assert.False(level.Won);
+            Assert.Equal(1, GameManager.Player.Analytics.TotalBattlesPlayed);
+        }
+    }
+
+    // J16: when the last hero falls the revive is offered; declined, the level is lost and its popup's retry starts
+    // it again.
+    [Fact]
+    public void LossOffersReviveThenRetry()
+    {
+        using (var play = PastTutorial())
+        {
+            Board board = Start(play, 1);
+            Battle battle = GameManager.Battle;
+            Hero hero = battle.heroes[0];
+            hero.TakeDamage(battle.GetCurrentEnemy(), hero.Health - 1, 0);
+            var red = new[] { (0, 1), (1, 1), (2, 1) };
+            for (int i = 0; i < 3; i++)
+            {
+                Paint(board, StoneColor.Red, red);
+                play.Run(Drag(red) + "\nstep 150");
+            }
+            Assert.True(hero.IsDead());
+            Assert.NotNull(Object.FindObjectOfType<PurchasePopupContentView>());
+
+            play.Run("click CloseButton\nstep 60");
+            LosePopupContentView loss = Object.FindObjectOfType<LosePopupContentView>();
+            Assert.NotNull(loss);
+            Assert.False(GameManager.PlayerManager.IsLevelCompleted(1));
+
+            // The popup's animation shows its buttons at the end.
+            loss.ShowContinue();
+            play.Run("step 30\nclick retryPopupButtonPrefab\nstep 60");
+            Assert.NotSame(battle, GameManager.Battle);
+            Assert.Equal(1, GameManager.LevelState.levelID);
+            Assert.Equal(hero.Health, GameManager.Battle.heroes[0].CurrentHealth);
+        }
+    }
+
+    // J17: stopping a level takes its objects down, unhooks its quests and brings the menu back.
+    [Fact]
+    public void StopLevelGoesBackToMap()
+    {
+        using (var play = PastTutorial())
+        {
+            Start(play, 1);
+            GameManager.Get.StopLevel(false);
+            play.Run("step 60");
+
+            Assert.Null(GameManager.LevelState);
+            Assert.Null(GameObject.Find("GameRoot"));
+            Assert.All(GameManager.PlayerManager.GetProgressLevel(1).Quests, q => Assert.False(q.didSubscribe));
+            Assert.True(GameManager.MainMenu.gameObject.activeSelf);
+            Assert.Equal(1, GameManager.Player.LastLevelPlayedInSession);
+            Assert.True(Saved(play).Progress.ContainsKey(1));
+        }
+    }
+
+    // J35: after the story the first tutorial level guides the chain of three yellow stones; playing it wins the level,
+    // finishes the first tutorial step with the first hero card, and the next tutorial level follows.
+    [Fact]
+    public void TutorialLevelGuidesFirstChain()
+    {
+        using (var play = new Play())
+        {
+            play.Run(CloseStory + "\nstep 60");
+            Assert.Equal(10000, GameManager.LevelState.levelID);
+
+            play.Run(Drag((2, 3), (3, 3), (4, 3)) + "\nstep 300");
+            Assert.Equal(2, GameManager.Player.TutsPlayed);
+            Assert.True(GameManager.PlayerManager.HasHero(1));
+
+            play.Run("touch 540,960\nstep 60");
+            Assert.Equal(10001, GameManager.LevelState.levelID);
+        }
+    }
+
+    // J35 rule: on the guided board only the guided stones take a chain, and only all of them.
+    [Fact]
+    public void TutorialBoardTakesOnlyGuidedChain()
+    {
+        using (var play = new Play())
+        {
+            play.Run(CloseStory + "\nstep 60");
+            Board board = GameManager.LevelState.board;
+            Paint(board, StoneColor.Yellow, (0, 0), (1, 0), (2, 0));
+
+            play.Run(Drag((0, 0), (1, 0), (2, 0)) + "\nstep 30");
+            play.Run(Drag((2, 3), (3, 3)) + "\nstep 30");
+            Assert.Equal(0, CombatLog.movesTaken);
+
+            play.Run(Drag((2, 3), (3, 3), (4, 3)) + "\nstep 30");
+            Assert.Equal(1, CombatLog.movesTaken);
         }
     }
 }
