@@ -104,8 +104,9 @@ namespace Host
                     int frames = w.Length > 1 ? int.Parse(w[1]) : 1;
                     return () => Engine.Step(frames);
                 case "click":
-                    var target = (IPointerClickHandler)Control<Selectable>(w[1], c => c is Button || c is Toggle);
-                    return () => target.OnPointerClick(new PointerEventData(EventSystem.current));
+                    // As the event system does, every click handler on the control's object hears the click.
+                    IPointerClickHandler[] targets = Control<Selectable>(w[1], c => c is Button || c is Toggle).GetComponents<IPointerClickHandler>();
+                    return () => Array.ForEach(targets, t => t.OnPointerClick(new PointerEventData(EventSystem.current)));
                 case "choose":
                     Dropdown dropdown = Control<Dropdown>(w[1]);
                     int entry = int.Parse(w[2]);

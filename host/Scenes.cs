@@ -39,6 +39,10 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The team view shakes the cards of the hero menu's team grid.
+                    var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
+                    heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
+                    heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
@@ -67,7 +71,18 @@ namespace Host
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
+            // The battle heroes by the definitions' prefab names (a card shows one of three avatars) and their special stones.
+            foreach (HeroDefinition hero in go.GetComponent<Model>().definitions.database.heroList)
+            {
+                global::Hero prefab = Prefab<global::Hero>(hero.prefab);
+                prefab.avatar = new Sprite[3];
+                content.items.Add(new ContentItem(prefab.gameObject, default));
+                string special = hero.specialGem.ToAssetString(hero.color);
+                if (!content.items.Exists(c => c.item.name == special))
+                    content.items.Add(new ContentItem(Prefab<BombStone>(special).gameObject, default));
+            }
             Add<FPSDisplay>(go);
+            content.items.Add(new ContentItem(Prefab<FloatingLabel>("FloatingLabel").gameObject, default));
             Add<FloatingLabelManager>(Child(go, "FloatingLabelManager"));
             return go;
         }

@@ -1,0 +1,63 @@
+using System.Linq;
+using Game.Model;
+using UnityEngine;
+using Xunit;
+
+public class CardsTests
+{
+    /// <summary>The game started again on the play's data folder: the saved player loads.</summary>
+    internal static void Restart(Play play)
+    {
+        Engine.Reset();
+        Engine.PersistentDataPath = play.Dir;
+        Host.Program.Boot();
+        play.Run("step 40");
+    }
+
+    /// <summary>A new player who has finished the tutorial, started again: the main menu and its tabs are up.</summary>
+    internal static Play PastTutorial()
+    {
+        var play = new Play();
+        while (GameManager.Player.TutsPlayed < Config.MaxTutorialStep)
+            GameManager.Get.IncrementTutorialStep();
+        Restart(play);
+        return play;
+    }
+
+    // J20: in the Cards tab a hero card's "use" and a tap on the team slot put the hero of that colour in the slot
+    // (its item comes off); the hero menu's popups equip an item, swap it for another and unequip it. Saved.
+    [Fact]
+    public void HeroMenuChangesTheTeamAndItsItems()
+    {
+        using (Play play = PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            HeroEquip slot = GameManager.Player.Team.MemberHeroes[0];
+            Game.Model.Hero rival = pm.AddHeroCard(GameManager.Get.HeroWithID(10), 1);
+            Item first = pm.AddItemCard(GameManager.Get.ItemWithID(1), 1), second = pm.AddItemCard(GameManager.Get.ItemWithID(2), 1);
+            Assert.Single(GameManager.Player.Team.MemberHeroes);
+            var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
+
+            popups.PresentEquipItemPopup(slot, first);
+            play.Run("step 10\nclick GreenTitlePopupButton\nstep 10");
+            Assert.Same(first, slot.EquippedItem);
+            popups.PresentSwapItemPopup(slot, second);
+            play.Run("step 10\nclick GreenTitlePopupButton\nstep 10");
+            Assert.Same(second, slot.EquippedItem);
+
+            play.Run("click heroCardGridView/heroCardPrefab\nstep 5\nclick GreenMiniButtonPrefab\nstep 20\nclick teamCardGridView/heroEquipCardPrefab\nstep 30");
+            Assert.Same(rival, slot.Hero);
+            Assert.Null(slot.EquippedItem);
+
+            popups.PresentEquipItemPopup(slot, first);
+            play.Run("step 10\nclick GreenTitlePopupButton\nstep 10");
+            popups.PresentHeroEquipDetailsPopup(slot);
+            play.Run("step 10\nclick unequipButton\nstep 10\nclick TitlePopupButton\nstep 10");
+            Assert.Null(slot.EquippedItem);
+
+            Restart(play);
+            Assert.Equal(10, GameManager.Player.Team.MemberHeroes.Single().HeroIdentifier);
+            Assert.Equal(0, GameManager.Player.Team.MemberHeroes.Single().EquippedItemIdentifier);
+        }
+    }
+}
