@@ -19,8 +19,6 @@ namespace Host
     /// </summary>
     public static class Program
     {
-        static bool printing;
-
         public static int Main(string[] args)
         {
             string file = null;
@@ -56,9 +54,7 @@ namespace Host
         /// <summary>Loads the first scene; the commands then drive the game.</summary>
         public static void Boot()
         {
-            if (!printing)
-                UberLogger.Logger.AddLogger(new ConsoleLog(), false);
-            printing = true;
+            UberLogger.Logger.AddLogger(new ConsoleLog(), false);
             // GameManager's references stay null in its prefab: InitInScene fills them.
             Engine.AutoWire = f => f.DeclaringType != typeof(GameManager);
             Engine.SceneBuilder = Scenes.Build;

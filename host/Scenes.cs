@@ -1,9 +1,11 @@
 using System.Linq;
 using System.Reflection;
 using Game.Model;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
 
 namespace Host
 {
@@ -92,7 +94,17 @@ namespace Host
         {
             TitlePopupButton ok = Prefab<TitlePopupButton>("TitlePopupButton");
             ok.button = Add<Button>(ok.gameObject);
-            Add<PopupManager>(Child(canvas, "PopupManager")).titlePopupButtonPrefab = ok;
+            var popups = Add<PopupManager>(Child(canvas, "PopupManager"));
+            popups.titlePopupButtonPrefab = ok;
+            // Besides its popups it holds Config.StaticChildren children: the white box container and the currency bar.
+            popups.whiteBoxContainer = Child(popups.gameObject, "whiteBoxContainer").transform;
+            popups.currencyContainer = Child(popups.gameObject, "currencyContainer");
+            popups.goldAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "goldAmountLabel"));
+            popups.diamondAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "diamondAmountLabel"));
+            GameObject parts = Child(canvas, "PopupParts");
+            popups.mainCamera = Add<Camera>(parts);
+            popups.blur = Add<BlurOptimized>(parts);
+            popups.questNotifier = Add<QuestNotifier>(Child(parts, "questNotifier"));
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component

@@ -75,6 +75,19 @@ namespace UberLogger
 
         public static string UnityInternalNewLine => "\n";
 
+        // An engine reset is a new launch: the loggers and messages of the last one go.
+        static Logger()
+        {
+            UnityEngine.Engine.Resetting += () =>
+            {
+                lock (loggers)
+                {
+                    loggers.Clear();
+                    recentMessages.Clear();
+                }
+            };
+        }
+
         public static void AddLogger(ILogger logger, bool populateWithExistingMessages = true)
         {
             lock (loggers)

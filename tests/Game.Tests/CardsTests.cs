@@ -60,4 +60,64 @@ public class CardsTests
             Assert.Equal(0, GameManager.Player.Team.MemberHeroes.Single().EquippedItemIdentifier);
         }
     }
+
+    // J21: the hero details popup's upgrade button buys the next level with the cards and gold the table asks for and
+    // shows the level-up popup; at the special stone's level its unlock popup follows. Saved.
+    [Fact]
+    public void HeroDetailsUpgradeBuysTheNextLevel()
+    {
+        using (Play play = PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            Game.Model.Hero hero = GameManager.Player.Heroes.Single();
+            var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
+            pm.AddHeroCard(hero.Definition, Config.UpgradeCardsRequired[1][0] - 1);
+            int gold = GameManager.Player.Gold;
+
+            popups.PresentHeroDetailsPopup(hero);
+            play.Run("step 10\nclick GreenAmountPopupButton\nstep 30");
+            Assert.Equal(2, hero.Level);
+            Assert.Equal(0, hero.CollectedCards);
+            Assert.Equal(gold - Config.UpgradeGoldRequired[1][0], GameManager.Player.Gold);
+            Assert.NotNull(Object.FindObjectOfType<LevelUpPopupContentView>());
+
+            Restart(play);
+            Assert.Equal(2, GameManager.Player.Heroes.Single().Level);
+        }
+    }
+
+    // J21 rules: without the cards the upgrade is refused; without the gold the store offers a gold pack instead;
+    // tapping away the level-up popup at the special stone's level brings its unlock popup.
+    [Fact]
+    public void HeroUpgradeNeedsCardsAndGoldAndUnlocksTheSpecialAtItsLevel()
+    {
+        using (Play play = PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            Store store = GameManager.Store;
+            Game.Model.Hero hero = GameManager.Player.Heroes.Single();
+            var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
+            int gold = GameManager.Player.Gold;
+
+            popups.PresentHeroDetailsPopup(hero);
+            play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
+            Assert.Equal(1, hero.Level);
+            Assert.Equal(gold, GameManager.Player.Gold);
+
+            pm.AddHeroCard(hero.Definition, 100);
+            pm.SubtractGold(gold - 1);
+            popups.PresentHeroDetailsPopup(hero);
+            play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
+            Assert.Equal(1, hero.Level);
+            Assert.Equal(store.Provider.GoldPacks[0].ProductName.LocalizedString(), Object.FindObjectOfType<PurchasePopupContentView>().title.text);
+
+            pm.AddGold(10000);
+            while (hero.Level < Config.HeroSpecialStoneUnlockLevel - 1)
+                Assert.True(store.BuyHeroLevelUp(hero));
+            play.Run("step 10");
+            Assert.True(store.BuyHeroLevelUp(hero));
+            play.Run("step 300\ntouch 10,10\nstep 10\ntouch 10,10\nstep 10");
+            Assert.NotNull(Object.FindObjectOfType<SpecialUnlockContentView>());
+        }
+    }
 }
