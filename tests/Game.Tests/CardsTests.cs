@@ -120,4 +120,60 @@ public class CardsTests
             Assert.NotNull(Object.FindObjectOfType<SpecialUnlockContentView>());
         }
     }
+
+    // J22: from an item's details popup, fuse, pick the other item and confirm: the first item goes, half its cards
+    // (rounded up) go into the picked one and the fuse cost of the picked one's level is paid in gold. Saved.
+    [Fact]
+    public void ItemDetailsFuseMovesCardsIntoThePickedItem()
+    {
+        using (Play play = PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            Item sacrifice = pm.AddItemCard(GameManager.Get.ItemWithID(1), 5), target = pm.AddItemCard(GameManager.Get.ItemWithID(2), 1);
+            int gold = GameManager.Player.Gold;
+            var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
+
+            popups.PresentItemDetailsPopup(sacrifice);
+            play.Run("step 10\nclick fuseButton/button\nstep 10\nclick gridView/itemCardPrefab\nclick GreenTitlePopupButton\nstep 10\nclick GreenAmountPopupButton\nstep 10");
+            Assert.Equal(new[] { target }, GameManager.Player.Items);
+            Assert.Equal(1 + 3, target.CollectedCards);
+            Assert.Equal(gold - Config.FuseCost[0], GameManager.Player.Gold);
+
+            Restart(play);
+            Assert.Equal(4, GameManager.Player.Items.Single().CollectedCards);
+        }
+    }
+
+    // J22 rules: the fuse button refuses, saying why, an item when no other is owned, when it has no spare card and
+    // when it is equipped; with too little gold for the picked item's level the confirmation offers gold instead.
+    [Fact]
+    public void FuseIsRefusedForUnfusableItemsAndWithoutGold()
+    {
+        using (Play play = PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
+            System.Func<Item, string> fuse = item =>
+            {
+                popups.PresentItemDetailsPopup(item);
+                play.Run("step 10\nclick fuseButton/button\nstep 2");
+                Assert.Null(Object.FindObjectOfType<SelectFuseItemPopupContentView>());
+                return Object.FindObjectOfType<FloatingLabel>().text.text;
+            };
+
+            Item rich = pm.AddItemCard(GameManager.Get.ItemWithID(1), 5);
+            Assert.Equal("fuse_item_required_e".LocalizedString(), fuse(rich));
+            Item poor = pm.AddItemCard(GameManager.Get.ItemWithID(2), 1);
+            Assert.Equal("fuse_item_lacking_e".LocalizedString(), fuse(poor));
+            pm.EquipItemOnHeroEquip(rich, GameManager.Player.Team.MemberHeroes[0]);
+            Assert.Equal("fuse_item_equiped_e".LocalizedString(), fuse(rich));
+
+            pm.UnequipItem(rich);
+            pm.SubtractGold(GameManager.Player.Gold);
+            popups.PresentConfirmFusePopup(rich, poor);
+            play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
+            Assert.Equal(2, GameManager.Player.Items.Count);
+            Assert.Equal(GameManager.Store.Provider.GoldPacks[0].ProductName.LocalizedString(), Object.FindObjectOfType<PurchasePopupContentView>().title.text);
+        }
+    }
 }
