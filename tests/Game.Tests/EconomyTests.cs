@@ -25,4 +25,68 @@ public class EconomyTests
             Assert.Equal(2, GameManager.Player.Team.Level);
         }
     }
+
+    // J24: a level's first move takes its energy; the top bar's energy button opens the energy shop, whose refill,
+    // confirmed, fills the energy for its gems. Saved.
+    [Fact]
+    public void EnergyIsSpentAndRefilledInTheEnergyShop()
+    {
+        using (Play play = CardsTests.PastTutorial())
+        {
+            Player player = GameManager.Player;
+            LevelInfo level = GameManager.Get.GetLevel(3);
+            GameManager.PlayerManager.StartLevel(level);
+            Assert.Equal(player.MaxEnergyNew - GameManager.PlayerManager.EnergyRequired(level), player.CurrentEnergy);
+            int gems = player.Diamonds;
+
+            play.Run("click EnergyButton\nstep 10\nclick _refillEnergyOption/_button\nstep 10\nclick amountPopupButtonPrefab\nstep 10");
+            Assert.Equal(player.MaxEnergyNew, player.CurrentEnergy);
+            Assert.Equal(gems - Config.EnergyRefillGemCost, player.Diamonds);
+
+            CardsTests.Restart(play);
+            Assert.Equal(GameManager.Player.MaxEnergyNew, GameManager.Player.CurrentEnergy);
+            Assert.Equal(gems - Config.EnergyRefillGemCost, GameManager.Player.Diamonds);
+        }
+    }
+
+    // J24 rules: only the first missing point counts down, so time gone by (the game open or closed) brings back
+    // several points at once and the next starts counting from when the last came back; without the energy a level
+    // cannot start and the level popup refills it once for free; infinite energy lets it start and takes none.
+    [Fact]
+    public void EnergyComesBackOverTimeAndInfiniteEnergyTakesNone()
+    {
+        using (Play play = CardsTests.PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            LevelInfo level = GameManager.Get.GetLevel(3);
+            pm.StartLevel(level);
+            foreach (TimeStamp stamp in GameManager.Player.MissingEnergyStamp)
+                stamp.date = stamp.date.AddSeconds(-Config.SecondsPerEnergy - 350);
+            Assert.InRange(pm.GetTimeTillNextEnergy(), 245, 250);
+            Assert.Equal(GameManager.Player.MaxEnergyNew - 1, GameManager.Player.CurrentEnergy);
+
+            pm.StartLevel(level);
+            GameManager.Player.MissingEnergyStamp.Peek().date = System.DateTime.UtcNow.AddSeconds(-1);
+            pm.Save();
+            CardsTests.Restart(play);
+            pm = GameManager.PlayerManager;
+            Assert.Equal(GameManager.Player.MaxEnergyNew - 3, GameManager.Player.CurrentEnergy);
+            Assert.InRange(pm.GetTimeTillNextEnergy(), (int)Config.SecondsPerEnergy - 5, (int)Config.SecondsPerEnergy);
+
+            level = GameManager.Get.GetLevel(1);
+            while (pm.CanStartLevel(level))
+                pm.StartLevel(level);
+            Assert.True(GameManager.Player.CurrentEnergy < pm.EnergyRequired(level));
+            GameManager.PopupManager.PresentSelectLevelPopup(level, null, started => { });
+            Assert.Equal(GameManager.Player.MaxEnergyNew, GameManager.Player.CurrentEnergy);
+            Assert.True(GameManager.Tutorial.FreeRefillShown);
+            while (pm.CanStartLevel(level))
+                pm.StartLevel(level);
+            Assert.True(GameManager.Store.BuyInfiniteEnergy());
+            int energy = GameManager.Player.CurrentEnergy;
+            Assert.True(pm.CanStartLevel(level));
+            pm.StartLevel(level);
+            Assert.Equal(energy, GameManager.Player.CurrentEnergy);
+        }
+    }
 }
