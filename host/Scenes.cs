@@ -41,6 +41,12 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The store page's product presenters: gold and gem packs, chests and booster packs.
+                    var store = menu.MenuList[0].menuPrefab.GetComponent<StoreView>();
+                    store.goldPresenters = Presenters(store, "gold", 3);
+                    store.diamondPresenters = Presenters(store, "gems", 3);
+                    store.chestPresenters = Presenters(store, "chest", 3);
+                    store.boosterPresenters = Presenters(store, "booster", 4);
                     // The team view shakes the cards of the hero menu's team grid.
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
@@ -113,6 +119,9 @@ namespace Host
             page.gameObject.AddComponent<CanvasGroup>();
             return new TabBarController.Menu { menuName = name, menuPrefab = page.gameObject };
         }
+
+        static ProductPresenter[] Presenters(Component page, string name, int count) =>
+            Enumerable.Range(0, count).Select(i => Add<ProductPresenter>(Child(page.gameObject, name + i))).ToArray();
 
         static T Prefab<T>(string name) where T : Component
         {

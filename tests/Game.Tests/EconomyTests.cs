@@ -89,4 +89,41 @@ public class EconomyTests
             Assert.Equal(energy, GameManager.Player.CurrentEnergy);
         }
     }
+
+    // J25: the top bar's "+" opens the store tab, where a gold pack, confirmed, turns gems into gold; a gem pack's
+    // purchase is refused while the store leaves it unpaid and, paid, brings its gems. Saved.
+    [Fact]
+    public void StoreTabSellsGoldAndGems()
+    {
+        using (Play play = CardsTests.PastTutorial())
+        {
+            Player player = GameManager.Player;
+            GoldPack gold = GameManager.Store.Provider.GoldPacks[0];
+            DiamondPack pack = GameManager.Store.Provider.DiamondPacks[0];
+            int gems = player.Diamonds, coins = player.Gold;
+
+            play.Run("click GoldAddButton\nstep 10\nclick gold0/Button\nstep 10\nclick amountPopupButtonPrefab\nstep 30");
+            Assert.Equal(TabBarController.Menu.Store, GameManager.MainMenu.TabBarController.SelectedIndex);
+            Assert.Equal(coins + gold.EarnedGold, player.Gold);
+            Assert.Equal(gems - gold.DiamondCost, player.Diamonds);
+            gems = player.Diamonds;
+
+            play.Run("click gems0/Button\nstep 10\nclick smallTitlePopupButtonPrefab\nstep 10");
+            Assert.Equal(gems, player.Diamonds);
+            try
+            {
+                UnityEngine.Purchasing.UnityPurchasing.TestPurchasesPay = true;
+                play.Run("click gems0/Button\nstep 10\nclick smallTitlePopupButtonPrefab\nstep 10");
+            }
+            finally
+            {
+                UnityEngine.Purchasing.UnityPurchasing.TestPurchasesPay = false;
+            }
+            Assert.Equal(gems + pack.EarnedDiamonds, player.Diamonds);
+
+            CardsTests.Restart(play);
+            Assert.Equal(coins + gold.EarnedGold, GameManager.Player.Gold);
+            Assert.Equal(gems + pack.EarnedDiamonds, GameManager.Player.Diamonds);
+        }
+    }
 }
