@@ -1,3 +1,4 @@
+using System.Linq;
 using Game.Model;
 using UnityEngine;
 using Xunit;
@@ -124,6 +125,45 @@ public class EconomyTests
             CardsTests.Restart(play);
             Assert.Equal(coins + gold.EarnedGold, GameManager.Player.Gold);
             Assert.Equal(gems + pack.EarnedDiamonds, GameManager.Player.Diamonds);
+        }
+    }
+
+    // J25 rules: the daily packs hold a free gold pack, claimed once, and the player's hero that can still level, whose
+    // cards sell one at a time for gold, each dearer than the last; a booster pack bought in the store tab turns gems
+    // into its boosters.
+    [Fact]
+    public void DailyCardsAndBoosterPacksSell()
+    {
+        using (Play play = CardsTests.PastTutorial())
+        {
+            Player player = GameManager.Player;
+            Game.Model.Hero hero = player.Heroes.Single();
+            // A new player's first packs were dealt before the first hero came: new ones, as the debug menu deals them.
+            GameManager.PlayerManager.ResetCardPacks();
+            StoreView store = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Store).GetComponent<StoreView>();
+            store.ReloadCardPacks();
+            store._CardPacksView.ReloadData();
+            CardPack free = GameManager.Store.Provider.CardPacks.Single(p => p.CardID == -1);
+            CardPack cards = GameManager.Store.Provider.CardPacks.Single(p => p.CardID == hero.HeroIdentifier);
+            CardPackPresenter[] presenters = Object.FindObjectsOfType<CardPackPresenter>();
+            System.Action<CardPack> click = pack => presenters.Single(p => p.CardPack == pack)._Button.OnPointerClick(null);
+            int gold = player.Gold;
+
+            click(free);
+            click(free);
+            Assert.Equal(gold + free.Amount, player.Gold);
+            click(cards);
+            click(cards);
+            Assert.Equal(1 + 2, hero.CollectedCards);
+            Assert.Equal(gold + free.Amount - Config.CardsGoldCost - 2 * Config.CardsGoldCost, player.Gold);
+
+            BoosterProduct[] boosters = GameManager.Store.Provider.StoreBoosterProducts;
+            int index = System.Array.FindIndex(boosters, b => b.DiamondCost <= player.Diamonds);
+            BoosterProduct booster = boosters[index];
+            int gems = player.Diamonds;
+            play.Run("click booster" + index + "/Button\nstep 10\nclick reduceableAmountPopupButtonPrefab\nstep 10");
+            Assert.Equal(gems - booster.DiamondCost, player.Diamonds);
+            Assert.All(booster.Definition.BoosterIdentifiers, id => Assert.Equal(booster.Amount, GameManager.PlayerManager.PlayerBoosterCount(id)));
         }
     }
 }
