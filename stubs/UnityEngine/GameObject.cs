@@ -95,21 +95,13 @@ namespace UnityEngine
             return default;
         }
 
-        /// <summary>First T on this object or its children, depth first, on active objects only.</summary>
+        /// <summary>First T on this object or its children, depth first, on active objects only; a blank takes the part only when none holds one.</summary>
         public T GetComponentInChildren<T>()
         {
             if (!activeInHierarchy)
                 return default;
-            T found = GetComponent<T>();
-            if (found != null)
-                return found;
-            foreach (Transform child in m_Transform.children)
-            {
-                found = child.m_GameObject.GetComponentInChildren<T>();
-                if (found != null)
-                    return found;
-            }
-            return default;
+            T[] held = GetComponentsInChildren<T>();
+            return held.Length > 0 ? held[0] : GetComponent<T>();
         }
 
         public T GetComponentInParent<T>()

@@ -166,4 +166,70 @@ public class EconomyTests
             Assert.All(booster.Definition.BoosterIdentifiers, id => Assert.Equal(booster.Amount, GameManager.PlayerManager.PlayerBoosterCount(id)));
         }
     }
+
+    // J26: the keys for a key chest fill the map's key chest; its button opens the chest that the keys' average worth
+    // picks, gives its gold and cards and shows them in the open-chest popup; the keys are used up. Saved.
+    [Fact]
+    public void KeyChestOpensFromTheMap()
+    {
+        using (Play play = CardsTests.PastTutorial())
+        {
+            Player player = GameManager.Player;
+            Game.Model.Hero hero = player.Heroes.Single();
+            ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstKeyChestID + GameManager.PlayerManager.LastUnlockedIsland() - 1);
+            int gold = player.Gold;
+            GameManager.PlayerManager.AddKeys(player.KeyChest.KeysToOpen);
+
+            play.Run("step 30\nclick KeyChestPresenter\nstep 30");
+            Assert.Equal(0, player.KeyChest.Keys);
+            Assert.InRange(player.Gold - gold, chest.gold.from, chest.gold.to);
+            Assert.InRange(hero.CollectedCards - 1, chest.commonCards.from, chest.commonCards.to);
+            Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
+
+            CardsTests.Restart(play);
+            Assert.Equal(0, GameManager.Player.KeyChest.Keys);
+            Assert.Equal(hero.CollectedCards, GameManager.Player.Heroes.Single().CollectedCards);
+        }
+    }
+
+    // J26 rules: a chest's roll stays within its definition: gold, gems when they come, the common cards (always, over
+    // at most numCommonCards of the player's heroes and common items) and each rarer kind over the player's items of
+    // that quality; a chest bought in the store tab costs its gems and opens with its chest's gold.
+    [Fact]
+    public void ChestRollsStayWithinTheirDefinition()
+    {
+        using (Play play = CardsTests.PastTutorial())
+        {
+            PlayerManager pm = GameManager.PlayerManager;
+            foreach (int id in new[] { 1, 7, 10, 12 })
+                pm.AddItemCard(GameManager.Get.ItemWithID(id), 1);
+            ChestDefinition epic = GameManager.Get.ChestWithID(Config.FirstEpicChestID);
+            var kinds = new[]
+            {
+                (Quality.Common, epic.commonCards, epic.numCommonCards), (Quality.Rare, epic.rareCards, epic.numRareCards),
+                (Quality.Epic, epic.epicCards, epic.numEpicCards), (Quality.Legendary, epic.legendaryCards, epic.numLegendaryCards),
+            };
+            for (int i = 0; i < 20; i++)
+            {
+                PlayerManager.ChestOpenResult result = pm.OpenChest(epic);
+                Assert.InRange(result.gold, epic.gold.from, epic.gold.to);
+                Assert.Equal(0, result.gems);
+                foreach (var (quality, cards, most) in kinds)
+                {
+                    var picks = result.picks.Where(p => (p.obj as ItemDefinition)?.quality == quality || (quality == Quality.Common && p.obj is HeroDefinition)).ToList();
+                    Assert.True(picks.Count > 0 || quality > Quality.Common);
+                    Assert.InRange(picks.Count, 0, most);
+                    if (picks.Count > 0)
+                        Assert.InRange(picks.Sum(p => p.amount), cards.from, cards.to);
+                }
+                Assert.Equal(result.picks.Count, result.picks.Select(p => p.obj).Distinct().Count());
+            }
+
+            ChestProduct product = GameManager.Store.Provider.ChestProducts[0];
+            int gems = GameManager.Player.Diamonds, gold = GameManager.Player.Gold;
+            play.Run("click GoldAddButton\nstep 10\nclick chest0/Button\nstep 10\nclick smallPricePopupButtonPrefab\nstep 10");
+            Assert.Equal(gems - product.DiamondCost, GameManager.Player.Diamonds);
+            Assert.InRange(GameManager.Player.Gold - gold, product.Definition.gold.from, product.Definition.gold.to);
+        }
+    }
 }
