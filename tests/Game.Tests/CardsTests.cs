@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Game.Model;
 using UnityEngine;
 using Xunit;
@@ -13,6 +14,9 @@ public class CardsTests
         Host.Program.Boot();
         play.Run("step 40");
     }
+
+    /// <summary>The game's exceptions in the log of this start so far.</summary>
+    internal static int Exceptions(Play play) => Regex.Matches(play.Log, @"\[EXCEPTION\]").Count;
 
     /// <summary>A new player who has finished the tutorial, started again: the main menu and its tabs are up.</summary>
     internal static Play PastTutorial()
@@ -31,6 +35,7 @@ public class CardsTests
     {
         using (Play play = PastTutorial())
         {
+            int exceptions = Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             HeroEquip slot = GameManager.Player.Team.MemberHeroes[0];
             Game.Model.Hero rival = pm.AddHeroCard(GameManager.Get.HeroWithID(10), 1);
@@ -55,6 +60,7 @@ public class CardsTests
             play.Run("step 10\nclick unequipButton\nstep 10\nclick TitlePopupButton\nstep 10");
             Assert.Null(slot.EquippedItem);
 
+            Assert.Equal(exceptions, Exceptions(play));
             Restart(play);
             Assert.Equal(10, GameManager.Player.Team.MemberHeroes.Single().HeroIdentifier);
             Assert.Equal(0, GameManager.Player.Team.MemberHeroes.Single().EquippedItemIdentifier);
@@ -68,6 +74,7 @@ public class CardsTests
     {
         using (Play play = PastTutorial())
         {
+            int exceptions = Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             Game.Model.Hero hero = GameManager.Player.Heroes.Single();
             var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
@@ -81,6 +88,7 @@ public class CardsTests
             Assert.Equal(gold - Config.UpgradeGoldRequired[1][0], GameManager.Player.Gold);
             Assert.NotNull(Object.FindObjectOfType<LevelUpPopupContentView>());
 
+            Assert.Equal(exceptions, Exceptions(play));
             Restart(play);
             Assert.Equal(2, GameManager.Player.Heroes.Single().Level);
         }
@@ -93,6 +101,7 @@ public class CardsTests
     {
         using (Play play = PastTutorial())
         {
+            int exceptions = Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             Store store = GameManager.Store;
             Game.Model.Hero hero = GameManager.Player.Heroes.Single();
@@ -118,6 +127,7 @@ public class CardsTests
             Assert.True(store.BuyHeroLevelUp(hero));
             play.Run("step 300\ntouch 10,10\nstep 10\ntouch 10,10\nstep 10");
             Assert.NotNull(Object.FindObjectOfType<SpecialUnlockContentView>());
+            Assert.Equal(exceptions, Exceptions(play));
         }
     }
 
@@ -128,6 +138,7 @@ public class CardsTests
     {
         using (Play play = PastTutorial())
         {
+            int exceptions = Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             Item sacrifice = pm.AddItemCard(GameManager.Get.ItemWithID(1), 5), target = pm.AddItemCard(GameManager.Get.ItemWithID(2), 1);
             int gold = GameManager.Player.Gold;
@@ -139,6 +150,7 @@ public class CardsTests
             Assert.Equal(1 + 3, target.CollectedCards);
             Assert.Equal(gold - Config.FuseCost[0], GameManager.Player.Gold);
 
+            Assert.Equal(exceptions, Exceptions(play));
             Restart(play);
             Assert.Equal(4, GameManager.Player.Items.Single().CollectedCards);
         }
@@ -151,6 +163,7 @@ public class CardsTests
     {
         using (Play play = PastTutorial())
         {
+            int exceptions = Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
             System.Func<Item, string> fuse = item =>
@@ -174,6 +187,7 @@ public class CardsTests
             play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
             Assert.Equal(2, GameManager.Player.Items.Count);
             Assert.Equal(GameManager.Store.Provider.GoldPacks[0].ProductName.LocalizedString(), Object.FindObjectOfType<PurchasePopupContentView>().title.text);
+            Assert.Equal(exceptions, Exceptions(play));
         }
     }
 }

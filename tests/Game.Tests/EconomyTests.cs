@@ -12,6 +12,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             int gems = player.Diamonds, energy = player.MaxEnergyNew;
             GameManager.PlayerManager.GiveTeamExperience(Config.TeamLevels[1].experience + 5);
@@ -22,6 +23,7 @@ public class EconomyTests
             Assert.Equal(gems + Config.LevelUpDiamonds, player.Diamonds);
             Assert.NotNull(Object.FindObjectOfType<LevelUpTeamPopupContentView>());
 
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
             CardsTests.Restart(play);
             Assert.Equal(2, GameManager.Player.Team.Level);
         }
@@ -34,6 +36,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             LevelInfo level = GameManager.Get.GetLevel(3);
             GameManager.PlayerManager.StartLevel(level);
@@ -44,6 +47,7 @@ public class EconomyTests
             Assert.Equal(player.MaxEnergyNew, player.CurrentEnergy);
             Assert.Equal(gems - Config.EnergyRefillGemCost, player.Diamonds);
 
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
             CardsTests.Restart(play);
             Assert.Equal(GameManager.Player.MaxEnergyNew, GameManager.Player.CurrentEnergy);
             Assert.Equal(gems - Config.EnergyRefillGemCost, GameManager.Player.Diamonds);
@@ -58,6 +62,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             LevelInfo level = GameManager.Get.GetLevel(3);
             pm.StartLevel(level);
@@ -69,6 +74,7 @@ public class EconomyTests
             pm.StartLevel(level);
             GameManager.Player.MissingEnergyStamp.Peek().date = System.DateTime.UtcNow.AddSeconds(-1);
             pm.Save();
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
             CardsTests.Restart(play);
             pm = GameManager.PlayerManager;
             Assert.Equal(GameManager.Player.MaxEnergyNew - 3, GameManager.Player.CurrentEnergy);
@@ -98,6 +104,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             GoldPack gold = GameManager.Store.Provider.GoldPacks[0];
             DiamondPack pack = GameManager.Store.Provider.DiamondPacks[0];
@@ -122,6 +129,7 @@ public class EconomyTests
             }
             Assert.Equal(gems + pack.EarnedDiamonds, player.Diamonds);
 
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
             CardsTests.Restart(play);
             Assert.Equal(coins + gold.EarnedGold, GameManager.Player.Gold);
             Assert.Equal(gems + pack.EarnedDiamonds, GameManager.Player.Diamonds);
@@ -136,6 +144,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             Game.Model.Hero hero = player.Heroes.Single();
             // A new player's first packs were dealt before the first hero came: new ones, as the debug menu deals them.
@@ -164,6 +173,7 @@ public class EconomyTests
             play.Run("click booster" + index + "/Button\nstep 10\nclick reduceableAmountPopupButtonPrefab\nstep 10");
             Assert.Equal(gems - booster.DiamondCost, player.Diamonds);
             Assert.All(booster.Definition.BoosterIdentifiers, id => Assert.Equal(booster.Amount, GameManager.PlayerManager.PlayerBoosterCount(id)));
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
         }
     }
 
@@ -174,6 +184,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             Game.Model.Hero hero = player.Heroes.Single();
             ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstKeyChestID + GameManager.PlayerManager.LastUnlockedIsland() - 1);
@@ -186,6 +197,7 @@ public class EconomyTests
             Assert.InRange(hero.CollectedCards - 1, chest.commonCards.from, chest.commonCards.to);
             Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
 
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
             CardsTests.Restart(play);
             Assert.Equal(0, GameManager.Player.KeyChest.Keys);
             Assert.Equal(hero.CollectedCards, GameManager.Player.Heroes.Single().CollectedCards);
@@ -200,6 +212,7 @@ public class EconomyTests
     {
         using (Play play = CardsTests.PastTutorial())
         {
+            int exceptions = CardsTests.Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             foreach (int id in new[] { 1, 7, 10, 12 })
                 pm.AddItemCard(GameManager.Get.ItemWithID(id), 1);
@@ -230,6 +243,7 @@ public class EconomyTests
             play.Run("click GoldAddButton\nstep 10\nclick chest0/Button\nstep 10\nclick smallPricePopupButtonPrefab\nstep 10");
             Assert.Equal(gems - product.DiamondCost, GameManager.Player.Diamonds);
             Assert.InRange(GameManager.Player.Gold - gold, product.Definition.gold.from, product.Definition.gold.to);
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
         }
     }
 }
