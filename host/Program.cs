@@ -19,8 +19,6 @@ namespace Host
     /// </summary>
     public static class Program
     {
-        static bool printing;
-
         public static int Main(string[] args)
         {
             string file = null;
@@ -56,9 +54,7 @@ namespace Host
         /// <summary>Loads the first scene; the commands then drive the game.</summary>
         public static void Boot()
         {
-            if (!printing)
-                UberLogger.Logger.AddLogger(new ConsoleLog(), false);
-            printing = true;
+            UberLogger.Logger.AddLogger(new ConsoleLog(), false);
             // GameManager's references stay null in its prefab: InitInScene fills them.
             Engine.AutoWire = f => f.DeclaringType != typeof(GameManager);
             Engine.SceneBuilder = Scenes.Build;
@@ -104,8 +100,9 @@ namespace Host
                     int frames = w.Length > 1 ? int.Parse(w[1]) : 1;
                     return () => Engine.Step(frames);
                 case "click":
-                    var target = (IPointerClickHandler)Control<Selectable>(w[1], c => c is Button || c is Toggle);
-                    return () => target.OnPointerClick(new PointerEventData(EventSystem.current));
+                    // As the event system does, every click handler on the control's object hears the click.
+                    IPointerClickHandler[] targets = Control<Selectable>(w[1], c => c is Button || c is Toggle).GetComponents<IPointerClickHandler>();
+                    return () => Array.ForEach(targets, t => t.OnPointerClick(new PointerEventData(EventSystem.current)));
                 case "choose":
                     Dropdown dropdown = Control<Dropdown>(w[1]);
                     int entry = int.Parse(w[2]);

@@ -1,9 +1,11 @@
 using System.Linq;
 using System.Reflection;
 using Game.Model;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
 
 namespace Host
 {
@@ -40,6 +42,10 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The team view shakes the cards of the hero menu's team grid.
+                    var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
+                    heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
+                    heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
@@ -69,7 +75,18 @@ namespace Host
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
+            // The battle heroes by the definitions' prefab names (a card shows one of three avatars) and their special stones.
+            foreach (HeroDefinition hero in go.GetComponent<Model>().definitions.database.heroList)
+            {
+                global::Hero prefab = Prefab<global::Hero>(hero.prefab);
+                prefab.avatar = new Sprite[3];
+                content.items.Add(new ContentItem(prefab.gameObject, default));
+                string special = hero.specialGem.ToAssetString(hero.color);
+                if (!content.items.Exists(c => c.item.name == special))
+                    content.items.Add(new ContentItem(Prefab<BombStone>(special).gameObject, default));
+            }
             Add<FPSDisplay>(go);
+            content.items.Add(new ContentItem(Prefab<FloatingLabel>("FloatingLabel").gameObject, default));
             Add<FloatingLabelManager>(Child(go, "FloatingLabelManager"));
             return go;
         }
@@ -79,7 +96,17 @@ namespace Host
         {
             TitlePopupButton ok = Prefab<TitlePopupButton>("TitlePopupButton");
             ok.button = Add<Button>(ok.gameObject);
-            Add<PopupManager>(Child(canvas, "PopupManager")).titlePopupButtonPrefab = ok;
+            var popups = Add<PopupManager>(Child(canvas, "PopupManager"));
+            popups.titlePopupButtonPrefab = ok;
+            // Besides its popups it holds Config.StaticChildren children: the white box container and the currency bar.
+            popups.whiteBoxContainer = Child(popups.gameObject, "whiteBoxContainer").transform;
+            popups.currencyContainer = Child(popups.gameObject, "currencyContainer");
+            popups.goldAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "goldAmountLabel"));
+            popups.diamondAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "diamondAmountLabel"));
+            GameObject parts = Child(canvas, "PopupParts");
+            popups.mainCamera = Add<Camera>(parts);
+            popups.blur = Add<BlurOptimized>(parts);
+            popups.questNotifier = Add<QuestNotifier>(Child(parts, "questNotifier"));
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component
