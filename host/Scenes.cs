@@ -77,7 +77,14 @@ namespace Host
         {
             TitlePopupButton ok = Prefab<TitlePopupButton>("TitlePopupButton");
             ok.button = Add<Button>(ok.gameObject);
-            Add<PopupManager>(Child(canvas, "PopupManager")).titlePopupButtonPrefab = ok;
+            var manager = Add<PopupManager>(Child(canvas, "PopupManager"));
+            manager.titlePopupButtonPrefab = ok;
+            // The wheel's six slots and its spin curve.
+            var wheel = manager.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
+            wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
+            wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            var daily = manager.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
+            daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component
