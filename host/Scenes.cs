@@ -39,6 +39,7 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));

@@ -60,6 +60,7 @@ public class StoreView : MonoBehaviour
         _CardPacksView.ReloadData();
         // Gem packs come from the app store and may arrive later.
         provider.LoadDiamondPacks(() => PresentAllOffers(false));
+        UpdateOffers();
         PresentAllOffers(false);
 
         tabBarMenu = GameManager.MainMenu.TabBarController.tabBarMenu;
@@ -453,7 +454,8 @@ public class StoreView : MonoBehaviour
     }
 
     /// <summary>
-    /// Opening the store tab counts as seeing the free pouch and the daily cards.
+    /// Opening the store tab shows the offers that came meanwhile and counts as seeing the free
+    /// pouch and the daily cards.
     /// </summary>
     void TabChanged(TabBarMenu menu)
     {
@@ -461,11 +463,25 @@ public class StoreView : MonoBehaviour
         {
             return;
         }
+        UpdateOffers();
+        PresentAllOffers(true);
 
         Player player = GameManager.Player;
         player.FreePouch.Viewed = true;
         player.DailyCardsViewed = true;
         menu.UpdateTabNotifications();
+    }
+
+    /// <summary>
+    /// The offers service's new offers become the player's offer and the provider's deals; its
+    /// ended ones reset their deals.
+    /// </summary>
+    static void UpdateOffers()
+    {
+        if (GameManager.GoW != null)
+        {
+            GameManager.GoW.UpdateInAppSpecialOffer();
+        }
     }
 
     void GoToDiamondStore()
