@@ -46,6 +46,7 @@ namespace Host
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
                     heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
+                    Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
@@ -107,6 +108,12 @@ namespace Host
             popups.mainCamera = Add<Camera>(parts);
             popups.blur = Add<BlurOptimized>(parts);
             popups.questNotifier = Add<QuestNotifier>(Child(parts, "questNotifier"));
+            // The wheel's six slots and its spin curve.
+            var wheel = popups.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
+            wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
+            wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            var daily = popups.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
+            daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component
