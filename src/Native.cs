@@ -21,9 +21,9 @@ public static class Native
     public static string DeviceUUID => SystemInfo.deviceUniqueIdentifier;
 
     /// <summary>
-    /// Seconds since the machine started.
+    /// Seconds since the start on the engine's real-time clock, so a pause is measured in the host's frames.
     /// </summary>
-    public static long SystemUptime => Environment.TickCount64 / 1000;
+    public static long SystemUptime => (long)Time.realtimeSinceStartup;
 
     public static string VersionName => typeof(Native).Assembly.GetName().Version.ToString(3);
 

@@ -149,6 +149,116 @@ public class MetaTests
         }
     }
 
+    // J6: the start reads the online settings file into Cfg; an unreadable file keeps the in-code defaults.
+    [Fact]
+    public void OnlineSettingsFileSetsCfgAndABadFileKeepsDefaults()
+    {
+        string file = new Uri(Config.KilooSettingsURL).LocalPath;
+        string original = File.ReadAllText(file);
+        try
+        {
+            File.WriteAllText(file, "{\"cfg\":{\"CritFactor\":2.5,\"SpinWheelTimer\":300}}");
+            using (new Play())
+            {
+                Assert.True(GameManager.SettingsValid);
+                Assert.Equal(2.5f, GameManager.Cfg.CritFactor);
+                Assert.Equal(300, GameManager.Cfg.SpinWheelTimer);
+            }
+            File.WriteAllText(file, "{ not json");
+            using (new Play())
+            {
+                Assert.False(GameManager.SettingsValid);
+                Assert.Equal(new Game.Settings.Config().CritFactor, GameManager.Cfg.CritFactor);
+                Assert.Equal(1, GameManager.Player.Starts);
+            }
+        }
+        finally
+        {
+            File.WriteAllText(file, original);
+        }
+    }
+
+    // J7: a pause ends the session and a resume starts the next; a pause over a minute loads the start scenes again.
+    [Fact]
+    public void PauseEndsTheSessionAndALongPauseResyncs()
+    {
+        using (var play = InMenu())
+        {
+            Engine.SendApplicationPause(true);
+            Assert.Null(GameManager.CurrentSession);
+            Assert.Contains("id:\"SessionEventEnd\"", play.Log);
+            Engine.SendApplicationPause(false);
+            Assert.NotNull(GameManager.CurrentSession);
+            play.Run("step 30");
+            Assert.Equal(2, GameManager.Player.Starts);
+
+            int sessions = GameManager.Player.Analytics.AppSessions;
+            Engine.SendApplicationPause(true);
+            play.Run("step " + (int)(61 / Engine.FrameTime));
+            Engine.SendApplicationPause(false);
+            play.Run("step 60");
+            Assert.Equal(sessions + 1, GameManager.Player.Analytics.AppSessions);
+            Assert.Equal(3, GameManager.Player.Starts);
+        }
+    }
+
+    // J39: with notifications allowed, a pause schedules the 72-hour reminder, and the energy one only when more than
+    // three energy are missing; a resume cancels them.
+    [Fact]
+    public void PauseSchedulesNotifications()
+    {
+        using (var play = new Play())
+        {
+            GameManager.Get.RegisterForLocalNotifications(true);
+            GameManager.PlayerManager.SubtractEnergy(3);
+            Engine.SendApplicationPause(true);
+            Assert.Single(GameManager.Player.Notifications);
+            Engine.SendApplicationPause(false);
+            Assert.Empty(GameManager.Player.Notifications);
+            GameManager.PlayerManager.SubtractEnergy(1);
+            Engine.SendApplicationPause(true);
+            Assert.Equal(2, GameManager.Player.Notifications.Count);
+        }
+    }
+
+    // J40: gems and the last tutorial step report their achievements; not signed in, nothing is uploaded or kept.
+    [Fact]
+    public void AchievementsStayUnsentWhenNotSignedIn()
+    {
+        using (var play = new Play())
+        {
+            GameManager.PlayerManager.AddDiamonds(10);
+            Set(GameManager.Player, "TutsPlayed", Config.MaxTutorialStep - 1);
+            Assert.Equal(Config.MaxTutorialStep, GameManager.Get.IncrementTutorialStep());
+            Assert.Contains("Failed updating achievement " + Achievement.RAINING_GEMS + ": Not authenticated", play.Log);
+            Assert.Contains("Failed updating achievement " + Achievement.FAST_LEARNER + ": Not authenticated", play.Log);
+            Assert.Empty(GameManager.Player.Achievements);
+        }
+    }
+
+    // J41: a tracked event is flattened to string pairs for the event logger: nested names joined with dots and
+    // indexes, JSON names kept, nulls left out.
+    [Fact]
+    public void TrackedEventsAreFlattened()
+    {
+        using (var play = new Play())
+        {
+            GameManager.Get.TrackQuestStatus(1);
+            Assert.Contains("[TrackKiloo] id:\"LogQuestStatusEvent\"", play.Log);
+
+            var match = new Game.Events.MatchEvent { CoinsGems = 5, LevelIndex = 3 };
+            match.Init();
+            var flat = GameManager.Get.FlattenJSON(match);
+            Assert.Equal("5", flat["Coins_gems"]);
+            Assert.Equal("3", flat["LevelIndex"]);
+            Assert.Equal(GameManager.Player.UUID, flat["Name"]);
+            Assert.False(flat.ContainsKey("RewardIDs"));
+
+            flat = GameManager.Get.FlattenJSON(new { a = new { b = 1 }, x = new object[] { true, null, new { y = "z" } } });
+            Assert.Equal(new[] { "a.b=1", "x[0]=true", "x[2].y=z" }, flat.Select(p => p.Key + "=" + p.Value).OrderBy(p => p));
+        }
+    }
+
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
     static Play InMenu()
     {
