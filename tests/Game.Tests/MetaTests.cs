@@ -259,6 +259,53 @@ public class MetaTests
         }
     }
 
+    // J36: the settings popup's music and sound buttons switch the volumes and are kept for the next start; the language
+    // button moves to the next language.
+    [Fact]
+    public void SettingsTogglesPersistAcrossARestart()
+    {
+        using (var play = InMenu())
+        {
+            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nclick SoundButton\nstep 5");
+            Assert.False(GamePrefs.MusicEnabled);
+            Assert.False(GamePrefs.SoundEnabled);
+            Assert.Equal(0f, GameManager.Sound.BGVolume);
+            Assert.Equal(0f, GameManager.Sound.FXVolume);
+            Engine.SendApplicationQuit();
+            Restart(play);
+            Assert.False(GamePrefs.MusicEnabled);
+            Assert.Equal(0f, GameManager.Sound.FXVolume);
+            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nstep 5");
+            Assert.True(GamePrefs.MusicEnabled);
+            Assert.Equal(1f, GameManager.Sound.BGVolume);
+        }
+    }
+
+    // J37: the language saved in the prefs is picked at the start and a key it lacks shows as the key; the settings'
+    // language button moves to the next language, saves it, and the labels follow.
+    [Fact]
+    public void LanguageIsPickedFromPrefsAndToggled()
+    {
+        using (var play = InMenu())
+        {
+            Restart(play, () =>
+            {
+                var german = new Language { name = "Deutsch", systemName = "German", values = new[] { new LocalizedString { key = "on", value = "Ein" } } };
+                Resources.Load<LocalizationData>("Localization").languages.Add(german);
+                PlayerPrefs.SetString("Language", "Deutsch");
+            });
+            Assert.Equal("Deutsch", GameManager.Localization.SelectedLanguage.name);
+            Assert.Equal("off", "off".LocalizedString());
+            play.Run("click SettingsButton\nstep 30");
+            TMPro.TextMeshProUGUI label = UnityEngine.Object.FindObjectOfType<SettingsPopupContentView>().MusicButtonLabelLocal.TextComponent;
+            Assert.Equal("Ein", label.text);
+            play.Run("click LanguageButton\nstep 1");
+            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
+            Assert.Equal("English", PlayerPrefs.GetString("Language"));
+            Assert.Equal("On", label.text);
+        }
+    }
+
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
     static Play InMenu()
     {
