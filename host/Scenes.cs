@@ -39,6 +39,12 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
+                    GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;
+                    Add<Button>(card);
+                    Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
+                    Add<AttributePresenter>(Child(card, "Attributes"));
+                    menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));

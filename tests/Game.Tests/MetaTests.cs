@@ -306,6 +306,28 @@ public class MetaTests
         }
     }
 
+    // J33: the dragon log lists the next dragons and, once the boss level's dragon is beaten, the defeated one; tapping
+    // it opens its details and clears its "new" mark.
+    [Fact]
+    public void DragonLogListsNextAndDefeatedDragons()
+    {
+        using (var play = InMenu())
+        {
+            LogView log = UnityEngine.Object.FindObjectOfType<LogView>();
+            Monster dragon = GameManager.PlayerManager.AwardDragonKill(GameManager.Get.GetLevel(8));
+            Assert.Equal(1, ActiveChildren(log.defeatedGridView));
+            Assert.False(log.emptyDefeatedView.activeSelf);
+            Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
+            Assert.NotEqual(0, ActiveChildren(log.nextGridView));
+            Assert.True(dragon.IsNew);
+            play.Run("click DefeatedMonsterCard\nstep 30");
+            Assert.False(dragon.IsNew);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MonsterDetailsPopupContentView>());
+        }
+    }
+
+    static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
+
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
     static Play InMenu()
     {
