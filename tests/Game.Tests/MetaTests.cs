@@ -328,6 +328,44 @@ public class MetaTests
 
     static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
 
+    // J43 (debug build): an exception captures a screenshot, asks for a note in the crash popup and posts the report
+    // (screenshot, log, note) to the bug report address on this machine.
+    [Fact]
+    public void CrashReportIsPostedWithTheNote()
+    {
+        using (var listener = new System.Net.HttpListener())
+        {
+            listener.Prefixes.Add(Config.BugReportURL + "/");
+            listener.Start();
+            var bodies = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    bodies.Enqueue(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.Close();
+                }
+            });
+            Engine.DebugBuild = true;
+            try
+            {
+                using (var play = new Play())
+                {
+                    Debug.LogException(new InvalidOperationException("boom"));
+                    play.Run("step 40\ntype textField it broke\nclick TitlePopupButton\nstep 5");
+                    Assert.True(File.Exists(Path.Combine(play.Dir, "screenshot.png")));
+                    Assert.Contains(bodies, b => b.Contains("name=note") && b.Contains("it broke") && b.Contains("filename=game.log") && b.Contains("boom"));
+                    Assert.Contains("Success sending bug report!", play.Log);
+                }
+            }
+            finally
+            {
+                Engine.DebugBuild = false;
+            }
+        }
+    }
+
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
     static Play InMenu()
     {

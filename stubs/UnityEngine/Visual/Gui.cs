@@ -1,4 +1,4 @@
-// Stand-in for the engine's immediate-mode drawing (GUI, GUIStyle, Gizmos) and screen capture: nothing is drawn or captured.
+// Stand-in for the engine's immediate-mode drawing (GUI, GUIStyle, Gizmos) and screen capture: nothing is drawn; a capture writes an empty file.
 namespace UnityEngine
 {
     public enum TextAnchor
@@ -36,8 +36,10 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
+        // As on a device, a relative name is a file in the persistent data folder; nothing is drawn, so it is empty.
         public static void CaptureScreenshot(string filename)
         {
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.persistentDataPath, filename), new byte[0]);
         }
     }
 }
