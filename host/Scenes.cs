@@ -47,6 +47,12 @@ namespace Host
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
                     heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
                     Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
+                    // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
+                    GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;
+                    Add<Button>(card);
+                    Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
+                    Add<AttributePresenter>(Child(card, "Attributes"));
+                    menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));

@@ -1,0 +1,378 @@
+using System;
+using System.IO;
+using System.Linq;
+using Game.Model;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The meta jobs: profile, age gate, cloud save, online settings, session, settings, language, sound, notifications, achievements, analytics, crash report, quit.</summary>
+public class MetaTests
+{
+    /// <summary>Starts the game again on the same data folder, as the next launch would.</summary>
+    static void Restart(Play play, Action beforeBoot = null, string commands = "step 40")
+    {
+        Engine.Reset();
+        Engine.PersistentDataPath = play.Dir;
+        beforeBoot?.Invoke();
+        Host.Program.Boot();
+        play.Run(commands);
+    }
+
+    static void Set(Player player, string property, object value) => typeof(Player).GetProperty(property).SetValue(player, value);
+
+    static Player SavedPlayer(string file) => Model.PlayerFromBytes(File.ReadAllBytes(file));
+
+    // J2: the new player is saved, loads back on the next start with what it won, and a reset makes a new one.
+    [Fact]
+    public void ProfileIsSavedLoadedAndReset()
+    {
+        using (var play = new Play())
+        {
+            GameManager.PlayerManager.AddGold(250);
+            Restart(play);
+            Assert.Equal(Config.StartGold + 250, GameManager.Player.Gold);
+            Assert.Equal(2, GameManager.Player.Starts);
+
+            GameManager.Model.ResetPlayer();
+            Assert.Equal(Config.StartGold, GameManager.Player.Gold);
+            Assert.Equal(1, GameManager.Player.Starts);
+            Assert.Equal(Config.StartGold, SavedPlayer(GameManager.Model.SavePath).Gold);
+        }
+    }
+
+    // J2: each save first copies the last save to the next of ten backups; the eleventh save wraps to the first.
+    [Fact]
+    public void BackupsRotateThroughTenFiles()
+    {
+        using (var play = new Play())
+        {
+            for (int i = 0; i < 12; i++)
+            {
+                Set(GameManager.Player, "Gold", 1000 + i);
+                GameManager.PlayerManager.Save();
+            }
+            string[] backups = Directory.GetFiles(play.Dir, "player-0*.sav").Select(Path.GetFileName).Where(f => f != "player-000.sav").OrderBy(f => f).ToArray();
+            Assert.Equal(Enumerable.Range(1, 10).Select(i => $"player-{i:D3}.sav"), backups);
+            Assert.Equal(Enumerable.Range(1001, 10), backups.Select(f => SavedPlayer(Path.Combine(play.Dir, f)).Gold).OrderBy(g => g));
+        }
+    }
+
+    // J2: an unreadable player.sav is replaced by the newest good backup; with no backup left it is kept aside and a new player starts.
+    [Fact]
+    public void CorruptSaveIsRecoveredFromTheNewestBackup()
+    {
+        using (var play = new Play())
+        {
+            Set(GameManager.Player, "Gold", 777);
+            GameManager.PlayerManager.Save();
+            Set(GameManager.Player, "Gold", 778);
+            GameManager.PlayerManager.Save();
+            File.WriteAllText(GameManager.Model.SavePath, "not a save");
+            Restart(play);
+            Assert.Equal(777, GameManager.Player.Gold);
+
+            foreach (string f in Directory.GetFiles(play.Dir, "player*.sav"))
+                File.Delete(f);
+            File.WriteAllText(Path.Combine(play.Dir, "player.sav"), "not a save");
+            Restart(play);
+            Assert.Equal(Config.StartGold, GameManager.Player.Gold);
+            Assert.Single(Directory.GetFiles(play.Dir, "new_corrupt*.sav"));
+        }
+    }
+
+    // J2: a player saved by an older version runs the migrations after it on load (v14 moves the birthdate on a year).
+    [Fact]
+    public void OlderSaveRunsTheMigrations()
+    {
+        using (var play = new Play())
+        {
+            DateTime birthdate = GameManager.Player.Birthdate;
+            Set(GameManager.Player, "Version", 13);
+            GameManager.PlayerManager.Save();
+            Restart(play);
+            Assert.Equal(14, GameManager.Player.Version);
+            Assert.Equal(new DateTime(birthdate.Year + 1, birthdate.Month, 1), GameManager.Player.Birthdate);
+        }
+    }
+
+    // J3: OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and the age
+    // is reported once.
+    [Fact]
+    public void AgeGateSetsBirthdateAndLegalAge()
+    {
+        using (var play = new Play("step 10\nchoose _MonthDropDown 5\nclick TitlePopupButton\nstep 30"))
+        {
+            Assert.False(GameManager.Player.Birthdate.IsValid());
+            play.Run("choose _YearDropDown 8\nclick TitlePopupButton\nstep 30");
+            Assert.Equal(new DateTime(DateTime.Now.Year - 8, 5, 1), GameManager.Player.Birthdate);
+            int coppaAge = Config.CoppaAge.TryGetValue(Native.DeviceCountry, out int age) ? age : 13;
+            Assert.Equal(coppaAge * 365, GameManager.Player.LegalAge);
+            Assert.True(GameManager.Player.IsUnderage);
+            Assert.False(GameManager.Player.EnteredAge);
+            Assert.Contains("id:\"AgeGate\"", play.Log);
+            Assert.Equal(1, GameManager.Player.Starts);
+        }
+    }
+
+    // J5: sign-in answers "not signed in": the start skips the cloud save, the local player stays and saves schedule no upload.
+    [Fact]
+    public void CloudSyncIsSkippedWhenNotSignedIn()
+    {
+        using (var play = new Play())
+        {
+            Player local = GameManager.Player;
+            bool? signedIn = null;
+            GameManager.Social.Authenticate(ok => signedIn = ok);
+            play.Run("step 5");
+            Assert.False(signedIn);
+            GameManager.PlayerManager.Save();
+            play.Run("step 30");
+            Assert.Same(local, GameManager.Player);
+            Assert.True(local.MaySync);
+            Assert.False(local.WasSignedIn);
+            Assert.Contains("LoadingScreen: NoSync", play.Log);
+            Assert.DoesNotContain("Syncing ...", play.Log);
+        }
+    }
+
+    // J45: Escape on the main menu asks, and yes quits the app.
+    [Fact]
+    public void EscapeAsksAndQuits()
+    {
+        using (var play = InMenu())
+        {
+            Engine.SetKey(KeyCode.Escape, true);
+            play.Run("step 1");
+            Engine.SetKey(KeyCode.Escape, false);
+            play.Run("step 30\nclick TitlePopupButton\nstep 1");
+            Assert.True(Engine.QuitRequested);
+        }
+    }
+
+    // J6: the start reads the online settings file into Cfg; an unreadable file keeps the in-code defaults.
+    [Fact]
+    public void OnlineSettingsFileSetsCfgAndABadFileKeepsDefaults()
+    {
+        string file = new Uri(Config.KilooSettingsURL).LocalPath;
+        string original = File.ReadAllText(file);
+        try
+        {
+            File.WriteAllText(file, "{\"cfg\":{\"CritFactor\":2.5,\"SpinWheelTimer\":300}}");
+            using (new Play())
+            {
+                Assert.True(GameManager.SettingsValid);
+                Assert.Equal(2.5f, GameManager.Cfg.CritFactor);
+                Assert.Equal(300, GameManager.Cfg.SpinWheelTimer);
+            }
+            File.WriteAllText(file, "{ not json");
+            using (new Play())
+            {
+                Assert.False(GameManager.SettingsValid);
+                Assert.Equal(new Game.Settings.Config().CritFactor, GameManager.Cfg.CritFactor);
+                Assert.Equal(1, GameManager.Player.Starts);
+            }
+        }
+        finally
+        {
+            File.WriteAllText(file, original);
+        }
+    }
+
+    // J7: a pause ends the session and a resume starts the next; a pause over a minute loads the start scenes again.
+    [Fact]
+    public void PauseEndsTheSessionAndALongPauseResyncs()
+    {
+        using (var play = InMenu())
+        {
+            Engine.SendApplicationPause(true);
+            Assert.Null(GameManager.CurrentSession);
+            Assert.Contains("id:\"SessionEventEnd\"", play.Log);
+            Engine.SendApplicationPause(false);
+            Assert.NotNull(GameManager.CurrentSession);
+            play.Run("step 30");
+            Assert.Equal(2, GameManager.Player.Starts);
+
+            int sessions = GameManager.Player.Analytics.AppSessions;
+            Engine.SendApplicationPause(true);
+            play.Run("step " + (int)(61 / Engine.FrameTime));
+            Engine.SendApplicationPause(false);
+            play.Run("step 60");
+            Assert.Equal(sessions + 1, GameManager.Player.Analytics.AppSessions);
+            Assert.Equal(3, GameManager.Player.Starts);
+        }
+    }
+
+    // J39: with notifications allowed, a pause schedules the 72-hour reminder, and the energy one only when more than
+    // three energy are missing; a resume cancels them.
+    [Fact]
+    public void PauseSchedulesNotifications()
+    {
+        using (var play = new Play())
+        {
+            GameManager.Get.RegisterForLocalNotifications(true);
+            GameManager.PlayerManager.SubtractEnergy(3);
+            Engine.SendApplicationPause(true);
+            Assert.Single(GameManager.Player.Notifications);
+            Engine.SendApplicationPause(false);
+            Assert.Empty(GameManager.Player.Notifications);
+            GameManager.PlayerManager.SubtractEnergy(1);
+            Engine.SendApplicationPause(true);
+            Assert.Equal(2, GameManager.Player.Notifications.Count);
+        }
+    }
+
+    // J40: gems and the last tutorial step report their achievements; not signed in, nothing is uploaded or kept.
+    [Fact]
+    public void AchievementsStayUnsentWhenNotSignedIn()
+    {
+        using (var play = new Play())
+        {
+            GameManager.PlayerManager.AddDiamonds(10);
+            Set(GameManager.Player, "TutsPlayed", Config.MaxTutorialStep - 1);
+            Assert.Equal(Config.MaxTutorialStep, GameManager.Get.IncrementTutorialStep());
+            Assert.Contains("Failed updating achievement " + Achievement.RAINING_GEMS + ": Not authenticated", play.Log);
+            Assert.Contains("Failed updating achievement " + Achievement.FAST_LEARNER + ": Not authenticated", play.Log);
+            Assert.Empty(GameManager.Player.Achievements);
+        }
+    }
+
+    // J41: a tracked event is flattened to string pairs for the event logger: nested names joined with dots and
+    // indexes, JSON names kept, nulls left out.
+    [Fact]
+    public void TrackedEventsAreFlattened()
+    {
+        using (var play = new Play())
+        {
+            GameManager.Get.TrackQuestStatus(1);
+            Assert.Contains("[TrackKiloo] id:\"LogQuestStatusEvent\"", play.Log);
+
+            var match = new Game.Events.MatchEvent { CoinsGems = 5, LevelIndex = 3 };
+            match.Init();
+            var flat = GameManager.Get.FlattenJSON(match);
+            Assert.Equal("5", flat["Coins_gems"]);
+            Assert.Equal("3", flat["LevelIndex"]);
+            Assert.Equal(GameManager.Player.UUID, flat["Name"]);
+            Assert.False(flat.ContainsKey("RewardIDs"));
+
+            flat = GameManager.Get.FlattenJSON(new { a = new { b = 1 }, x = new object[] { true, null, new { y = "z" } } });
+            Assert.Equal(new[] { "a.b=1", "x[0]=true", "x[2].y=z" }, flat.Select(p => p.Key + "=" + p.Value).OrderBy(p => p));
+        }
+    }
+
+    // J36: the settings popup's music and sound buttons switch the volumes and are kept for the next start; the language
+    // button moves to the next language.
+    [Fact]
+    public void SettingsTogglesPersistAcrossARestart()
+    {
+        using (var play = InMenu())
+        {
+            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nclick SoundButton\nstep 5");
+            Assert.False(GamePrefs.MusicEnabled);
+            Assert.False(GamePrefs.SoundEnabled);
+            Assert.Equal(0f, GameManager.Sound.BGVolume);
+            Assert.Equal(0f, GameManager.Sound.FXVolume);
+            Engine.SendApplicationQuit();
+            Restart(play);
+            Assert.False(GamePrefs.MusicEnabled);
+            Assert.Equal(0f, GameManager.Sound.FXVolume);
+            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nstep 5");
+            Assert.True(GamePrefs.MusicEnabled);
+            Assert.Equal(1f, GameManager.Sound.BGVolume);
+        }
+    }
+
+    // J37: the language saved in the prefs is picked at the start and a key it lacks shows as the key; the settings'
+    // language button moves to the next language, saves it, and the labels follow.
+    [Fact]
+    public void LanguageIsPickedFromPrefsAndToggled()
+    {
+        using (var play = InMenu())
+        {
+            Restart(play, () =>
+            {
+                var german = new Language { name = "Deutsch", systemName = "German", values = new[] { new LocalizedString { key = "on", value = "Ein" } } };
+                Resources.Load<LocalizationData>("Localization").languages.Add(german);
+                PlayerPrefs.SetString("Language", "Deutsch");
+            });
+            Assert.Equal("Deutsch", GameManager.Localization.SelectedLanguage.name);
+            Assert.Equal("off", "off".LocalizedString());
+            play.Run("click SettingsButton\nstep 30");
+            TMPro.TextMeshProUGUI label = UnityEngine.Object.FindObjectOfType<SettingsPopupContentView>().MusicButtonLabelLocal.TextComponent;
+            Assert.Equal("Ein", label.text);
+            play.Run("click LanguageButton\nstep 1");
+            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
+            Assert.Equal("English", PlayerPrefs.GetString("Language"));
+            Assert.Equal("On", label.text);
+        }
+    }
+
+    // J33: the dragon log lists the next dragons and, once the boss level's dragon is beaten, the defeated one; tapping
+    // it opens its details and clears its "new" mark.
+    [Fact]
+    public void DragonLogListsNextAndDefeatedDragons()
+    {
+        using (var play = InMenu())
+        {
+            LogView log = UnityEngine.Object.FindObjectOfType<LogView>();
+            Monster dragon = GameManager.PlayerManager.AwardDragonKill(GameManager.Get.GetLevel(8));
+            Assert.Equal(1, ActiveChildren(log.defeatedGridView));
+            Assert.False(log.emptyDefeatedView.activeSelf);
+            Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
+            Assert.NotEqual(0, ActiveChildren(log.nextGridView));
+            Assert.True(dragon.IsNew);
+            play.Run("click DefeatedMonsterCard\nstep 30");
+            Assert.False(dragon.IsNew);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MonsterDetailsPopupContentView>());
+        }
+    }
+
+    static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
+
+    // J43 (debug build): an exception captures a screenshot, asks for a note in the crash popup and posts the report
+    // (screenshot, log, note) to the bug report address on this machine.
+    [Fact]
+    public void CrashReportIsPostedWithTheNote()
+    {
+        using (var listener = new System.Net.HttpListener())
+        {
+            listener.Prefixes.Add(Config.BugReportURL + "/");
+            listener.Start();
+            var bodies = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    bodies.Enqueue(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.Close();
+                }
+            });
+            Engine.DebugBuild = true;
+            try
+            {
+                using (var play = new Play())
+                {
+                    Debug.LogException(new InvalidOperationException("boom"));
+                    play.Run("step 40\ntype textField it broke\nclick TitlePopupButton\nstep 5");
+                    Assert.True(File.Exists(Path.Combine(play.Dir, "screenshot.png")));
+                    Assert.Contains(bodies, b => b.Contains("name=note") && b.Contains("it broke") && b.Contains("filename=game.log") && b.Contains("boom"));
+                    Assert.Contains("Success sending bug report!", play.Log);
+                }
+            }
+            finally
+            {
+                Engine.DebugBuild = false;
+            }
+        }
+    }
+
+    /// <summary>A player past the tutorial, started again on the main menu.</summary>
+    static Play InMenu()
+    {
+        var play = new Play();
+        Set(GameManager.Player, "TutsPlayed", Config.MaxTutorialStep);
+        GameManager.PlayerManager.Save();
+        Restart(play);
+        return play;
+    }
+}
