@@ -82,18 +82,7 @@ namespace Host
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
-            // The battle heroes by the definitions' prefab names (a card shows one of three avatars) and their special stones.
-            foreach (HeroDefinition hero in go.GetComponent<Model>().definitions.database.heroList)
-            {
-                global::Hero prefab = Prefab<global::Hero>(hero.prefab);
-                prefab.avatar = new Sprite[3];
-                content.items.Add(new ContentItem(prefab.gameObject, default));
-                string special = hero.specialGem.ToAssetString(hero.color);
-                if (!content.items.Exists(c => c.item.name == special))
-                    content.items.Add(new ContentItem(Prefab<BombStone>(special).gameObject, default));
-            }
             Add<FPSDisplay>(go);
-            content.items.Add(new ContentItem(Prefab<FloatingLabel>("FloatingLabel").gameObject, default));
             Add<FloatingLabelManager>(Child(go, "FloatingLabelManager"));
             return go;
         }

@@ -73,21 +73,6 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
-        // A run's file loggers and recent lines go with the engine's reset, as they would with the process.
-        static Logger()
-        {
-            UnityEngine.Engine.Resetting += () =>
-            {
-                lock (loggers)
-                {
-                    loggers.RemoveAll(l => l is LoggerFile);
-                    recentMessages.Clear();
-                }
-            };
-        }
-
-        public static string UnityInternalNewLine => "\n";
-
         // An engine reset is a new launch: the loggers and messages of the last one go.
         static Logger()
         {
@@ -100,6 +85,8 @@ namespace UberLogger
                 }
             };
         }
+
+        public static string UnityInternalNewLine => "\n";
 
         public static void AddLogger(ILogger logger, bool populateWithExistingMessages = true)
         {
