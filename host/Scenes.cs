@@ -37,6 +37,7 @@ namespace Host
                     Add<GameCamera>(camera);
                     Add<StandaloneInputModule>(Add<EventSystem>(new GameObject("EventSystem")).gameObject);
                     new GameObject("MainBackground");
+                    Add<BoardOverlay>(new GameObject("BoardOverlay"));
                     GameObject canvas = Canvas("Canvas");
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
@@ -51,6 +52,13 @@ namespace Host
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
                     heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
+                    Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
+                    // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
+                    GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;
+                    Add<Button>(card);
+                    Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
+                    Add<AttributePresenter>(Child(card, "Attributes"));
+                    menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
@@ -76,21 +84,11 @@ namespace Host
             frames.frames = new Sprite[3];
             frames.storyFrames = new[] { "story_1", "story_2", "story_3" }.Select(key => new StoryFrame.StoryFramePanel { textKey = key }).ToArray();
             frames.AutoPlayDelay = 4f;
+            LevelContent.Add(content);
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
-            // The battle heroes by the definitions' prefab names (a card shows one of three avatars) and their special stones.
-            foreach (HeroDefinition hero in go.GetComponent<Model>().definitions.database.heroList)
-            {
-                global::Hero prefab = Prefab<global::Hero>(hero.prefab);
-                prefab.avatar = new Sprite[3];
-                content.items.Add(new ContentItem(prefab.gameObject, default));
-                string special = hero.specialGem.ToAssetString(hero.color);
-                if (!content.items.Exists(c => c.item.name == special))
-                    content.items.Add(new ContentItem(Prefab<BombStone>(special).gameObject, default));
-            }
             Add<FPSDisplay>(go);
-            content.items.Add(new ContentItem(Prefab<FloatingLabel>("FloatingLabel").gameObject, default));
             Add<FloatingLabelManager>(Child(go, "FloatingLabelManager"));
             return go;
         }
@@ -111,6 +109,12 @@ namespace Host
             popups.mainCamera = Add<Camera>(parts);
             popups.blur = Add<BlurOptimized>(parts);
             popups.questNotifier = Add<QuestNotifier>(Child(parts, "questNotifier"));
+            // The wheel's six slots and its spin curve.
+            var wheel = popups.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
+            wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
+            wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            var daily = popups.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
+            daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component

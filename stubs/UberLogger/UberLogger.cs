@@ -73,8 +73,6 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
-        public static string UnityInternalNewLine => "\n";
-
         // An engine reset is a new launch: the loggers and messages of the last one go.
         static Logger()
         {
@@ -87,6 +85,8 @@ namespace UberLogger
                 }
             };
         }
+
+        public static string UnityInternalNewLine => "\n";
 
         public static void AddLogger(ILogger logger, bool populateWithExistingMessages = true)
         {
