@@ -29,8 +29,8 @@ public class EconomyTests
         }
     }
 
-    // J24: a level's first move takes its energy; the top bar's energy button opens the energy shop, whose refill,
-    // confirmed, fills the energy for its gems. Saved.
+    // J24: a level's first move takes its energy, the next move none; back on the map the top bar's energy button opens
+    // the energy shop, whose refill, confirmed, fills the energy for its gems. Saved.
     [Fact]
     public void EnergyIsSpentAndRefilledInTheEnergyShop()
     {
@@ -39,19 +39,33 @@ public class EconomyTests
             int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             LevelInfo level = GameManager.Get.GetLevel(3);
-            GameManager.PlayerManager.StartLevel(level);
+            GameManager.Get.StartLevel(level.levelID);
+            play.Run("step 60");
+            play.Run(HintMove() + "\nstep 60");
             Assert.Equal(player.MaxEnergyNew - GameManager.PlayerManager.EnergyRequired(level), player.CurrentEnergy);
+            play.Run(HintMove() + "\nstep 60");
+            Assert.Equal(player.MaxEnergyNew - GameManager.PlayerManager.EnergyRequired(level), player.CurrentEnergy);
+            GameManager.Get.StopLevel(false);
             int gems = player.Diamonds;
 
-            play.Run("click EnergyButton\nstep 10\nclick _refillEnergyOption/_button\nstep 10\nclick amountPopupButtonPrefab\nstep 10");
+            play.Run("step 60\nclick EnergyButton\nstep 10\nclick _refillEnergyOption/_button\nstep 10\nclick amountPopupButtonPrefab\nstep 10");
             Assert.Equal(player.MaxEnergyNew, player.CurrentEnergy);
             Assert.Equal(gems - Config.EnergyRefillGemCost, player.Diamonds);
-
             Assert.Equal(exceptions, CardsTests.Exceptions(play));
+
             CardsTests.Restart(play);
             Assert.Equal(GameManager.Player.MaxEnergyNew, GameManager.Player.CurrentEnergy);
             Assert.Equal(gems - Config.EnergyRefillGemCost, GameManager.Player.Diamonds);
         }
+    }
+
+    /// <summary>A drag through the chain the board's own hint search finds.</summary>
+    static string HintMove()
+    {
+        Board board = GameManager.LevelState.board;
+        var match = new Game.Container.Stack<Tile>(board.Tiles.Length);
+        Assert.True(board.FindMatch(board.Tiles, match));
+        return "drag " + string.Join(" ", match.arr.Take(match.Length()).Select(t => "@" + t.x + "," + t.y));
     }
 
     // J24 rules: only the first missing point counts down, so time gone by (the game open or closed) brings back
