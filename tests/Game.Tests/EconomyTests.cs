@@ -192,7 +192,8 @@ public class EconomyTests
     }
 
     // J26: the keys for a key chest fill the map's key chest; its button opens the chest that the keys' average worth
-    // picks, gives its gold and cards and shows them in the open-chest popup; the keys are used up. Saved.
+    // picks, gives its gold and cards and shows them in the open-chest popup, tapped through to its end; the keys are
+    // used up. Saved.
     [Fact]
     public void KeyChestOpensFromTheMap()
     {
@@ -210,6 +211,9 @@ public class EconomyTests
             Assert.InRange(player.Gold - gold, chest.gold.from, chest.gold.to);
             Assert.InRange(hero.CollectedCards - 1, chest.commonCards.from, chest.commonCards.to);
             Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
+            for (int taps = 0; taps < 10 && Object.FindObjectOfType<OpenChestPopupContentView>() != null; taps++)
+                play.Run("step 90\ntouch 10,10");
+            Assert.Null(Object.FindObjectOfType<OpenChestPopupContentView>());
 
             Assert.Equal(exceptions, CardsTests.Exceptions(play));
             CardsTests.Restart(play);
