@@ -95,7 +95,8 @@ public class CardsTests
     }
 
     // J21 rules: without the cards the upgrade is refused; without the gold the store offers a gold pack instead;
-    // tapping away the level-up popup at the special stone's level brings its unlock popup.
+    // tapping away the level-up popup at the special stone's level brings its unlock popup; an item's upgrade takes
+    // the cards and gold of its quality's column.
     [Fact]
     public void HeroUpgradeNeedsCardsAndGoldAndUnlocksTheSpecialAtItsLevel()
     {
@@ -127,6 +128,13 @@ public class CardsTests
             Assert.True(store.BuyHeroLevelUp(hero));
             play.Run("step 300\ntouch 10,10\nstep 10\ntouch 10,10\nstep 10");
             Assert.NotNull(Object.FindObjectOfType<SpecialUnlockContentView>());
+
+            Item rare = pm.AddItemCard(GameManager.Get.ItemWithID(7), Config.UpgradeCardsRequired[1][(int)Quality.Rare]);
+            gold = GameManager.Player.Gold;
+            popups.PresentItemDetailsPopup(rare);
+            play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
+            Assert.Equal(2, rare.Level);
+            Assert.Equal(gold - Config.UpgradeGoldRequired[1][(int)Quality.Rare], GameManager.Player.Gold);
             Assert.Equal(exceptions, Exceptions(play));
         }
     }
