@@ -45,6 +45,14 @@ namespace Host
                     Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
                     Add<AttributePresenter>(Child(card, "Attributes"));
                     menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
+                    // The debug menu: its entries' container, and its text entry (a label, an input field and an OK button, found by name).
+                    var debugMenu = Prefab<DebugMenuPopoverContentView>("DebugMenu");
+                    debugMenu.ContentView = (RectTransform)Child(debugMenu.gameObject, "ContentView").transform;
+                    GameObject entry = debugMenu.GenericTextEntryPrefab = Engine.CreatePrefab("TextEntry");
+                    Add<Text>(Child(entry, "EntryLabel"));
+                    Add<InputField>(Child(entry, "EntryInputField"));
+                    Add<Button>(Child(entry, "EntryButton"));
+                    menu.DebugMenuPopoverContentViewPrefab = debugMenu;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));

@@ -73,14 +73,15 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
-        // A run's file loggers and recent lines go with the engine's reset, as they would with the process.
+        // A run's file loggers, loggers that are game objects, and recent lines go with the engine's reset, as they would
+        // with the process.
         static Logger()
         {
             UnityEngine.Engine.Resetting += () =>
             {
                 lock (loggers)
                 {
-                    loggers.RemoveAll(l => l is LoggerFile);
+                    loggers.RemoveAll(l => l is LoggerFile || l is UnityEngine.Object);
                     recentMessages.Clear();
                 }
             };

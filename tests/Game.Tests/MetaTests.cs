@@ -366,6 +366,45 @@ public class MetaTests
         }
     }
 
+    // J42 (debug build): the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
+    // completes the levels, beats the dragon and reloads the scene.
+    [Fact]
+    public void DebugMenuAddsGoldAndUnlocksAllLevels()
+    {
+        Engine.DebugBuild = true;
+        try
+        {
+            using (var play = InMenu())
+            {
+                play.Run("click SettingsButton\nstep 30");
+                ClickLabel("DEBUG");
+                play.Run("step 30");
+                int gold = GameManager.Player.Gold;
+                Transform entry = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Single(t => t.isActiveAndEnabled && t.text == "Add gold:").transform.parent;
+                entry.Find("EntryInputField").GetComponent<UnityEngine.UI.InputField>().text = "500";
+                entry.Find("EntryButton").GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
+                Assert.Equal(gold + 500, GameManager.Player.Gold);
+
+                ClickLabel("Unlock all levels");
+                play.Run("step 30");
+                Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
+                Assert.Single(GameManager.Player.DefeatedMonsters);
+                Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
+            }
+        }
+        finally
+        {
+            Engine.DebugBuild = false;
+        }
+    }
+
+    /// <summary>Taps the last active button that shows the label (on it or on a child), as a finger would.</summary>
+    static void ClickLabel(string label)
+    {
+        var labels = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text == label).Select(t => t.transform).ToList();
+        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Last(b => b.isActiveAndEnabled && labels.Any(t => t == b.transform || t.parent == b.transform)).OnPointerClick(null);
+    }
+
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
     static Play InMenu()
     {
