@@ -22,7 +22,7 @@ namespace UnityEngine
     /// <summary>
     /// Assets by path under AppContext.BaseDirectory/Resources (no extension in the path). A .json/.txt/.bytes file loads as a
     /// TextAsset; a .json file loads as a ScriptableObject of the class it names in a top-level "$type" field, else of the
-    /// ScriptableObject type asked for. An asset loads once; later loads return the same object. In the JSON, a string in
+    /// ScriptableObject type asked for, or as the other engine asset asked for (an AudioClip, a Sprite) with its fields. An asset loads once; later loads return the same object. In the JSON, a string in
     /// place of an engine-object field is the path of that asset (JsonUtility).
     /// </summary>
     public static class Resources
@@ -83,22 +83,24 @@ namespace UnityEngine
             }
             else
             {
-                var so = (ScriptableObject)Activator.CreateInstance(assetType, true);
-                Serializer.FillNulls(so);
-                JsonUtility.FromJsonOverwrite(new TextAsset(data).text, so);
-                Engine.SendScriptableObjectMessages(so);
-                asset = so;
+                asset = (Object)Activator.CreateInstance(assetType, true);
+                Serializer.FillNulls(asset);
+                JsonUtility.FromJsonOverwrite(new TextAsset(data).text, asset);
+                if (asset is ScriptableObject so)
+                    Engine.SendScriptableObjectMessages(so);
             }
             asset.name = Path.GetFileNameWithoutExtension(file);
             loaded[key] = asset;
             return asset;
         }
 
-        // The ScriptableObject class of a JSON file: the one it names in "$type", else the type asked for; null if that is no loadable asset of that type.
+        // The asset class of a JSON file: the ScriptableObject it names in "$type", else the type asked for; null if that is no loadable asset of that type.
         static Type AssetClass(string file, Type type)
         {
             Type soType = NamedType(File.ReadAllText(file)) ?? type;
-            return typeof(ScriptableObject).IsAssignableFrom(soType) && !soType.IsAbstract && type.IsAssignableFrom(soType) ? soType : null;
+            bool asset = typeof(ScriptableObject).IsAssignableFrom(soType) || soType != typeof(Object) && typeof(Object).IsAssignableFrom(soType)
+                && !typeof(Component).IsAssignableFrom(soType) && soType != typeof(GameObject) && soType != typeof(TextAsset);
+            return asset && !soType.IsAbstract && type.IsAssignableFrom(soType) ? soType : null;
         }
 
         // The ScriptableObject class a JSON file names in "$type", if any.

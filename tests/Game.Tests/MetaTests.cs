@@ -405,6 +405,36 @@ public class MetaTests
         UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Last(b => b.isActiveAndEnabled && labels.Any(t => t == b.transform || t.parent == b.transform)).OnPointerClick(null);
     }
 
+    // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
+    // lack plays nothing; music fades in on a background source and loops.
+    [Fact]
+    public void SoundPlaysNamedSounds()
+    {
+        using (var play = new Play())
+        {
+            Sound sound = GameManager.Sound;
+            AudioSource[] fx = sound.gameObject.GetComponentsInChildren<AudioSource>().Where(s => s.name.StartsWith("fx")).ToArray();
+            play.Run("step 30");
+            Assert.DoesNotContain(fx, s => s.isPlaying);
+            sound.Play("No Such Sound");
+            Assert.DoesNotContain(fx, s => s.isPlaying);
+
+            sound.Play(Sound.UI_ButtonDown);
+            AudioSource played = Assert.Single(fx, s => s.isPlaying);
+            Assert.Equal("Effect", played.clip.name);
+            Assert.Equal(sound.FXVolume, played.volume);
+            for (int i = 0; i < 30; i++)
+                sound.Play(Sound.Enemy_TakeDamage);
+            Assert.Equal(24, fx.Count(s => s.isPlaying));
+
+            AudioClip music = sound.Play(Sound.BG_Menu);
+            AudioSource bg = sound.gameObject.GetComponentsInChildren<AudioSource>().Single(s => s.clip == music && s.isPlaying);
+            Assert.True(bg.loop);
+            play.Run("step 60");
+            Assert.Equal(sound.BGVolume, bg.volume);
+        }
+    }
+
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
     static Play InMenu()
     {

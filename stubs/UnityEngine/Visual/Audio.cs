@@ -3,7 +3,9 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public float length { get; set; }
+        [SerializeField] float m_Length;
+
+        public float length { get { return m_Length; } set { m_Length = value; } }
     }
 
     public class AudioSource : Behaviour
