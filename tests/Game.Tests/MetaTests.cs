@@ -281,17 +281,23 @@ public class MetaTests
         }
     }
 
-    // J37: the language saved in the prefs is picked at the start and a key it lacks shows as the key; the settings'
-    // language button moves to the next language, saves it, and the labels follow.
+    // J37: with no saved language the system's is picked over the first; a saved one is picked at the start, and a key it
+    // lacks shows as the key; the settings' language button moves to the next language, saves it, and the labels follow.
     [Fact]
-    public void LanguageIsPickedFromPrefsAndToggled()
+    public void LanguageIsPickedAndToggled()
     {
         using (var play = InMenu())
         {
+            var german = new Language { name = "Deutsch", systemName = "German", values = new[] { new LocalizedString { key = "on", value = "Ein" } } };
             Restart(play, () =>
             {
-                var german = new Language { name = "Deutsch", systemName = "German", values = new[] { new LocalizedString { key = "on", value = "Ein" } } };
-                Resources.Load<LocalizationData>("Localization").languages.Add(german);
+                Resources.Load<LocalizationData>("Localization").languages.Insert(0, german);
+                File.Delete(Path.Combine(play.Dir, "PlayerPrefs.json"));
+            });
+            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
+            Restart(play, () =>
+            {
+                Resources.Load<LocalizationData>("Localization").languages.Insert(0, german);
                 PlayerPrefs.SetString("Language", "Deutsch");
             });
             Assert.Equal("Deutsch", GameManager.Localization.SelectedLanguage.name);
