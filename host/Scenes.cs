@@ -1,9 +1,11 @@
 using System.Linq;
 using System.Reflection;
 using Game.Model;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
 
 namespace Host
 {
@@ -35,10 +37,16 @@ namespace Host
                     Add<GameCamera>(camera);
                     Add<StandaloneInputModule>(Add<EventSystem>(new GameObject("EventSystem")).gameObject);
                     new GameObject("MainBackground");
+                    Add<BoardOverlay>(new GameObject("BoardOverlay"));
                     GameObject canvas = Canvas("Canvas");
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The team view shakes the cards of the hero menu's team grid.
+                    var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
+                    heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
+                    heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
+                    Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
                     // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
                     GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;
                     Add<Button>(card);
@@ -78,6 +86,7 @@ namespace Host
             frames.frames = new Sprite[3];
             frames.storyFrames = new[] { "story_1", "story_2", "story_3" }.Select(key => new StoryFrame.StoryFramePanel { textKey = key }).ToArray();
             frames.AutoPlayDelay = 4f;
+            LevelContent.Add(content);
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
@@ -91,7 +100,23 @@ namespace Host
         {
             TitlePopupButton ok = Prefab<TitlePopupButton>("TitlePopupButton");
             ok.button = Add<Button>(ok.gameObject);
-            Add<PopupManager>(Child(canvas, "PopupManager")).titlePopupButtonPrefab = ok;
+            var popups = Add<PopupManager>(Child(canvas, "PopupManager"));
+            popups.titlePopupButtonPrefab = ok;
+            // Besides its popups it holds Config.StaticChildren children: the white box container and the currency bar.
+            popups.whiteBoxContainer = Child(popups.gameObject, "whiteBoxContainer").transform;
+            popups.currencyContainer = Child(popups.gameObject, "currencyContainer");
+            popups.goldAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "goldAmountLabel"));
+            popups.diamondAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "diamondAmountLabel"));
+            GameObject parts = Child(canvas, "PopupParts");
+            popups.mainCamera = Add<Camera>(parts);
+            popups.blur = Add<BlurOptimized>(parts);
+            popups.questNotifier = Add<QuestNotifier>(Child(parts, "questNotifier"));
+            // The wheel's six slots and its spin curve.
+            var wheel = popups.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
+            wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
+            wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            var daily = popups.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
+            daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component

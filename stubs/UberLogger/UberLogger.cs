@@ -73,15 +73,14 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
-        // A run's file loggers, loggers that are game objects, and recent lines go with the engine's reset, as they would
-        // with the process.
+        // An engine reset is a new launch: the loggers and messages of the last one go.
         static Logger()
         {
             UnityEngine.Engine.Resetting += () =>
             {
                 lock (loggers)
                 {
-                    loggers.RemoveAll(l => l is LoggerFile || l is UnityEngine.Object);
+                    loggers.Clear();
                     recentMessages.Clear();
                 }
             };
