@@ -237,7 +237,8 @@ public class MetaTests
     }
 
     // J41: a tracked event is flattened to string pairs for the event logger: nested names joined with dots and
-    // indexes, JSON names kept, nulls left out.
+    // indexes, JSON names kept, nulls left out; a level start goes to the combat log file, written out when the game
+    // manager goes.
     [Fact]
     public void TrackedEventsAreFlattened()
     {
@@ -256,6 +257,12 @@ public class MetaTests
 
             flat = GameManager.Get.FlattenJSON(new { a = new { b = 1 }, x = new object[] { true, null, new { y = "z" } } });
             Assert.Equal(new[] { "a.b=1", "x[0]=true", "x[2].y=z" }, flat.Select(p => p.Key + "=" + p.Value).OrderBy(p => p));
+
+            GameManager.Get.StartLevel(1);
+            play.Run("step 60");
+            UnityEngine.Object.Destroy(GameManager.Get.gameObject);
+            play.Run("step 1");
+            Assert.Contains("Level 1 started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
         }
     }
 
@@ -328,7 +335,7 @@ public class MetaTests
             Assert.True(dragon.IsNew);
             play.Run("click DefeatedMonsterCard\nstep 30");
             Assert.False(dragon.IsNew);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MonsterDetailsPopupContentView>());
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
         }
     }
 
