@@ -22,8 +22,9 @@ namespace UnityEngine
     /// <summary>
     /// Assets by path under AppContext.BaseDirectory/Resources (no extension in the path). A .json/.txt/.bytes file loads as a
     /// TextAsset; a .json file loads as a ScriptableObject of the class it names in a top-level "$type" field, else of the
-    /// ScriptableObject type asked for, or as the other engine asset asked for (an AudioClip, a Sprite) with its fields. An asset loads once; later loads return the same object. In the JSON, a string in
-    /// place of an engine-object field is the path of that asset (JsonUtility).
+    /// ScriptableObject type asked for, or as another engine asset asked for (an AudioClip) with the fields it gives. An asset
+    /// loads once; later loads return the same object. In the JSON, a string in place of an engine-object field is the path of
+    /// that asset (JsonUtility).
     /// </summary>
     public static class Resources
     {
