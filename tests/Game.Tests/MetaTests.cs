@@ -3,9 +3,14 @@ using System.IO;
 using System.Linq;
 using Game.Model;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
-/// <summary>The meta jobs: profile, age gate, cloud save, online settings, session, settings, language, sound, notifications, achievements, analytics, crash report, quit.</summary>
+/// <summary>
+/// The meta jobs: profile, age gate, cloud save, online settings, session, dragon log, settings, language, sound,
+/// notifications, achievements, analytics, debug menu, crash report, quit.
+/// </summary>
 public class MetaTests
 {
     /// <summary>Starts the game again on the same data folder, as the next launch would.</summary>
@@ -57,7 +62,8 @@ public class MetaTests
         }
     }
 
-    // J2: an unreadable player.sav is replaced by the newest good backup; with no backup left it is kept aside and a new player starts.
+    // J2: an unreadable player.sav is replaced by the newest good backup; with no backup left it is kept aside and a new
+    // player starts.
     [Fact]
     public void CorruptSaveIsRecoveredFromTheNewestBackup()
     {
@@ -114,7 +120,8 @@ public class MetaTests
         }
     }
 
-    // J5: sign-in answers "not signed in": the start skips the cloud save, the local player stays and saves schedule no upload.
+    // J5: sign-in answers "not signed in": the start skips the cloud save, the local player stays and saves schedule no
+    // upload.
     [Fact]
     public void CloudSyncIsSkippedWhenNotSignedIn()
     {
@@ -132,20 +139,6 @@ public class MetaTests
             Assert.False(local.WasSignedIn);
             Assert.Contains("LoadingScreen: NoSync", play.Log);
             Assert.DoesNotContain("Syncing ...", play.Log);
-        }
-    }
-
-    // J45: Escape on the main menu asks, and yes quits the app.
-    [Fact]
-    public void EscapeAsksAndQuits()
-    {
-        using (var play = InMenu())
-        {
-            Engine.SetKey(KeyCode.Escape, true);
-            play.Run("step 1");
-            Engine.SetKey(KeyCode.Escape, false);
-            play.Run("step 30\nclick TitlePopupButton\nstep 1");
-            Assert.True(Engine.QuitRequested);
         }
     }
 
@@ -199,6 +192,108 @@ public class MetaTests
             play.Run("step 60");
             Assert.Equal(sessions + 1, GameManager.Player.Analytics.AppSessions);
             Assert.Equal(3, GameManager.Player.Starts);
+        }
+    }
+
+    // J33: the dragon log lists the next dragons and, once the boss level's dragon is beaten, the defeated one; tapping
+    // it opens its details and clears its "new" mark.
+    [Fact]
+    public void DragonLogListsNextAndDefeatedDragons()
+    {
+        using (var play = InMenu())
+        {
+            LogView log = Object.FindObjectOfType<LogView>();
+            Monster dragon = GameManager.PlayerManager.AwardDragonKill(GameManager.Get.GetLevel(8));
+            Assert.Equal(1, ActiveChildren(log.defeatedGridView));
+            Assert.False(log.emptyDefeatedView.activeSelf);
+            Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
+            Assert.NotEqual(0, ActiveChildren(log.nextGridView));
+            Assert.True(dragon.IsNew);
+            play.Run("click DefeatedMonsterCard\nstep 30");
+            Assert.False(dragon.IsNew);
+            Assert.NotNull(Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
+        }
+    }
+
+    // J36: the settings popup's music and sound buttons switch the volumes off and on, and are kept for the next start.
+    [Fact]
+    public void SettingsTogglesPersistAcrossARestart()
+    {
+        using (var play = InMenu())
+        {
+            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nclick SoundButton\nstep 5");
+            Assert.False(GamePrefs.MusicEnabled);
+            Assert.False(GamePrefs.SoundEnabled);
+            Assert.Equal(0f, GameManager.Sound.BGVolume);
+            Assert.Equal(0f, GameManager.Sound.FXVolume);
+            Engine.SendApplicationQuit();
+            Restart(play);
+            Assert.False(GamePrefs.MusicEnabled);
+            Assert.Equal(0f, GameManager.Sound.FXVolume);
+            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nstep 5");
+            Assert.True(GamePrefs.MusicEnabled);
+            Assert.Equal(1f, GameManager.Sound.BGVolume);
+        }
+    }
+
+    // J37: with no saved language the system's is picked over the first; a saved one is picked at the start, and a key it
+    // lacks shows as the key; the settings' language button moves to the next language, saves it, and the labels follow.
+    [Fact]
+    public void LanguageIsPickedAndToggled()
+    {
+        using (var play = InMenu())
+        {
+            var german = new Language { name = "Deutsch", systemName = "German", values = new[] { new LocalizedString { key = "on", value = "Ein" } } };
+            Restart(play, () =>
+            {
+                Resources.Load<LocalizationData>("Localization").languages.Insert(0, german);
+                File.Delete(Path.Combine(play.Dir, "PlayerPrefs.json"));
+            });
+            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
+            Restart(play, () =>
+            {
+                Resources.Load<LocalizationData>("Localization").languages.Insert(0, german);
+                PlayerPrefs.SetString("Language", "Deutsch");
+            });
+            Assert.Equal("Deutsch", GameManager.Localization.SelectedLanguage.name);
+            Assert.Equal("off", "off".LocalizedString());
+            play.Run("click SettingsButton\nstep 30");
+            TMPro.TextMeshProUGUI label = Object.FindObjectOfType<SettingsPopupContentView>().MusicButtonLabelLocal.TextComponent;
+            Assert.Equal("Ein", label.text);
+            play.Run("click LanguageButton\nstep 1");
+            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
+            Assert.Equal("English", PlayerPrefs.GetString("Language"));
+            Assert.Equal("On", label.text);
+        }
+    }
+
+    // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
+    // lack plays nothing; music fades in on a background source and loops.
+    [Fact]
+    public void SoundPlaysNamedSounds()
+    {
+        using (var play = new Play())
+        {
+            Sound sound = GameManager.Sound;
+            AudioSource[] fx = sound.gameObject.GetComponentsInChildren<AudioSource>().Where(s => s.name.StartsWith("fx")).ToArray();
+            play.Run("step 30");
+            Assert.DoesNotContain(fx, s => s.isPlaying);
+            sound.Play("No Such Sound");
+            Assert.DoesNotContain(fx, s => s.isPlaying);
+
+            sound.Play(Sound.UI_ButtonDown);
+            AudioSource played = Assert.Single(fx, s => s.isPlaying);
+            Assert.Equal("Effect", played.clip.name);
+            Assert.Equal(sound.FXVolume, played.volume);
+            for (int i = 0; i < 30; i++)
+                sound.Play(Sound.Enemy_TakeDamage);
+            Assert.Equal(24, fx.Count(s => s.isPlaying));
+
+            AudioClip music = sound.Play(Sound.BG_Menu);
+            AudioSource bg = sound.gameObject.GetComponentsInChildren<AudioSource>().Single(s => s.clip == music && s.isPlaying);
+            Assert.True(bg.loop);
+            play.Run("step 60");
+            Assert.Equal(sound.BGVolume, bg.volume);
         }
     }
 
@@ -260,86 +355,43 @@ public class MetaTests
 
             GameManager.Get.StartLevel(1);
             play.Run("step 60");
-            UnityEngine.Object.Destroy(GameManager.Get.gameObject);
+            Object.Destroy(GameManager.Get.gameObject);
             play.Run("step 1");
             Assert.Contains("Level 1 started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
         }
     }
 
-    // J36: the settings popup's music and sound buttons switch the volumes and are kept for the next start; the language
-    // button moves to the next language.
+    // J42 (debug build): the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
+    // completes the levels, beats the dragon and reloads the scene.
     [Fact]
-    public void SettingsTogglesPersistAcrossARestart()
+    public void DebugMenuAddsGoldAndUnlocksAllLevels()
     {
-        using (var play = InMenu())
+        Engine.DebugBuild = true;
+        try
         {
-            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nclick SoundButton\nstep 5");
-            Assert.False(GamePrefs.MusicEnabled);
-            Assert.False(GamePrefs.SoundEnabled);
-            Assert.Equal(0f, GameManager.Sound.BGVolume);
-            Assert.Equal(0f, GameManager.Sound.FXVolume);
-            Engine.SendApplicationQuit();
-            Restart(play);
-            Assert.False(GamePrefs.MusicEnabled);
-            Assert.Equal(0f, GameManager.Sound.FXVolume);
-            play.Run("click SettingsButton\nstep 30\nclick MusicButton\nstep 5");
-            Assert.True(GamePrefs.MusicEnabled);
-            Assert.Equal(1f, GameManager.Sound.BGVolume);
-        }
-    }
-
-    // J37: with no saved language the system's is picked over the first; a saved one is picked at the start, and a key it
-    // lacks shows as the key; the settings' language button moves to the next language, saves it, and the labels follow.
-    [Fact]
-    public void LanguageIsPickedAndToggled()
-    {
-        using (var play = InMenu())
-        {
-            var german = new Language { name = "Deutsch", systemName = "German", values = new[] { new LocalizedString { key = "on", value = "Ein" } } };
-            Restart(play, () =>
+            using (var play = InMenu())
             {
-                Resources.Load<LocalizationData>("Localization").languages.Insert(0, german);
-                File.Delete(Path.Combine(play.Dir, "PlayerPrefs.json"));
-            });
-            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
-            Restart(play, () =>
-            {
-                Resources.Load<LocalizationData>("Localization").languages.Insert(0, german);
-                PlayerPrefs.SetString("Language", "Deutsch");
-            });
-            Assert.Equal("Deutsch", GameManager.Localization.SelectedLanguage.name);
-            Assert.Equal("off", "off".LocalizedString());
-            play.Run("click SettingsButton\nstep 30");
-            TMPro.TextMeshProUGUI label = UnityEngine.Object.FindObjectOfType<SettingsPopupContentView>().MusicButtonLabelLocal.TextComponent;
-            Assert.Equal("Ein", label.text);
-            play.Run("click LanguageButton\nstep 1");
-            Assert.Equal("English", GameManager.Localization.SelectedLanguage.name);
-            Assert.Equal("English", PlayerPrefs.GetString("Language"));
-            Assert.Equal("On", label.text);
-        }
-    }
+                play.Run("click SettingsButton\nstep 30");
+                ClickLabel("DEBUG");
+                play.Run("step 30");
+                int gold = GameManager.Player.Gold;
+                Transform entry = Object.FindObjectsOfType<Text>().Single(t => t.isActiveAndEnabled && t.text == "Add gold:").transform.parent;
+                entry.Find("EntryInputField").GetComponent<InputField>().text = "500";
+                entry.Find("EntryButton").GetComponent<Button>().OnPointerClick(null);
+                Assert.Equal(gold + 500, GameManager.Player.Gold);
 
-    // J33: the dragon log lists the next dragons and, once the boss level's dragon is beaten, the defeated one; tapping
-    // it opens its details and clears its "new" mark.
-    [Fact]
-    public void DragonLogListsNextAndDefeatedDragons()
-    {
-        using (var play = InMenu())
+                ClickLabel("Unlock all levels");
+                play.Run("step 30");
+                Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
+                Assert.Single(GameManager.Player.DefeatedMonsters);
+                Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
+            }
+        }
+        finally
         {
-            LogView log = UnityEngine.Object.FindObjectOfType<LogView>();
-            Monster dragon = GameManager.PlayerManager.AwardDragonKill(GameManager.Get.GetLevel(8));
-            Assert.Equal(1, ActiveChildren(log.defeatedGridView));
-            Assert.False(log.emptyDefeatedView.activeSelf);
-            Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
-            Assert.NotEqual(0, ActiveChildren(log.nextGridView));
-            Assert.True(dragon.IsNew);
-            play.Run("click DefeatedMonsterCard\nstep 30");
-            Assert.False(dragon.IsNew);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
+            Engine.DebugBuild = false;
         }
     }
-
-    static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
 
     // J43 (debug build): an exception captures a screenshot, asks for a note in the crash popup and posts the report
     // (screenshot, log, note) to the bug report address on this machine.
@@ -379,72 +431,17 @@ public class MetaTests
         }
     }
 
-    // J42 (debug build): the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
-    // completes the levels, beats the dragon and reloads the scene.
+    // J45: Escape on the main menu asks, and yes quits the app.
     [Fact]
-    public void DebugMenuAddsGoldAndUnlocksAllLevels()
+    public void EscapeAsksAndQuits()
     {
-        Engine.DebugBuild = true;
-        try
+        using (var play = InMenu())
         {
-            using (var play = InMenu())
-            {
-                play.Run("click SettingsButton\nstep 30");
-                ClickLabel("DEBUG");
-                play.Run("step 30");
-                int gold = GameManager.Player.Gold;
-                Transform entry = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Single(t => t.isActiveAndEnabled && t.text == "Add gold:").transform.parent;
-                entry.Find("EntryInputField").GetComponent<UnityEngine.UI.InputField>().text = "500";
-                entry.Find("EntryButton").GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
-                Assert.Equal(gold + 500, GameManager.Player.Gold);
-
-                ClickLabel("Unlock all levels");
-                play.Run("step 30");
-                Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
-                Assert.Single(GameManager.Player.DefeatedMonsters);
-                Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
-            }
-        }
-        finally
-        {
-            Engine.DebugBuild = false;
-        }
-    }
-
-    /// <summary>Taps the last active button that shows the label (on it or on a child), as a finger would.</summary>
-    static void ClickLabel(string label)
-    {
-        var labels = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text == label).Select(t => t.transform).ToList();
-        UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Last(b => b.isActiveAndEnabled && labels.Any(t => t == b.transform || t.parent == b.transform)).OnPointerClick(null);
-    }
-
-    // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
-    // lack plays nothing; music fades in on a background source and loops.
-    [Fact]
-    public void SoundPlaysNamedSounds()
-    {
-        using (var play = new Play())
-        {
-            Sound sound = GameManager.Sound;
-            AudioSource[] fx = sound.gameObject.GetComponentsInChildren<AudioSource>().Where(s => s.name.StartsWith("fx")).ToArray();
-            play.Run("step 30");
-            Assert.DoesNotContain(fx, s => s.isPlaying);
-            sound.Play("No Such Sound");
-            Assert.DoesNotContain(fx, s => s.isPlaying);
-
-            sound.Play(Sound.UI_ButtonDown);
-            AudioSource played = Assert.Single(fx, s => s.isPlaying);
-            Assert.Equal("Effect", played.clip.name);
-            Assert.Equal(sound.FXVolume, played.volume);
-            for (int i = 0; i < 30; i++)
-                sound.Play(Sound.Enemy_TakeDamage);
-            Assert.Equal(24, fx.Count(s => s.isPlaying));
-
-            AudioClip music = sound.Play(Sound.BG_Menu);
-            AudioSource bg = sound.gameObject.GetComponentsInChildren<AudioSource>().Single(s => s.clip == music && s.isPlaying);
-            Assert.True(bg.loop);
-            play.Run("step 60");
-            Assert.Equal(sound.BGVolume, bg.volume);
+            Engine.SetKey(KeyCode.Escape, true);
+            play.Run("step 1");
+            Engine.SetKey(KeyCode.Escape, false);
+            play.Run("step 30\nclick TitlePopupButton\nstep 1");
+            Assert.True(Engine.QuitRequested);
         }
     }
 
@@ -457,4 +454,13 @@ public class MetaTests
         Restart(play);
         return play;
     }
+
+    /// <summary>Taps the last active button that shows the label (on it or on a child), as a finger would.</summary>
+    static void ClickLabel(string label)
+    {
+        var labels = Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && t.text == label).Select(t => t.transform).ToList();
+        Object.FindObjectsOfType<Button>().Last(b => b.isActiveAndEnabled && labels.Any(t => t == b.transform || t.parent == b.transform)).OnPointerClick(null);
+    }
+
+    static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
 }
