@@ -27,7 +27,8 @@ public class MetaTests
 
     static Player SavedPlayer(string file) => Model.PlayerFromBytes(File.ReadAllBytes(file));
 
-    // J2: the new player is saved, loads back on the next start with what it won, and a reset makes a new one.
+    // J2: the new player is saved, loads back on the next start with what it won (kept as player-000.sav, the copy of the
+    // start), and a reset makes a new one.
     [Fact]
     public void ProfileIsSavedLoadedAndReset()
     {
@@ -37,6 +38,7 @@ public class MetaTests
             Restart(play);
             Assert.Equal(Config.StartGold + 250, GameManager.Player.Gold);
             Assert.Equal(2, GameManager.Player.Starts);
+            Assert.Equal(Config.StartGold + 250, SavedPlayer(Path.Combine(play.Dir, "player-000.sav")).Gold);
 
             GameManager.Model.ResetPlayer();
             Assert.Equal(Config.StartGold, GameManager.Player.Gold);
