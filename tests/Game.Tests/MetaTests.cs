@@ -419,6 +419,8 @@ public class MetaTests
             {
                 using (var play = new Play())
                 {
+                    // A launch starts with no report in progress (an earlier test's may be left waiting on its popup).
+                    typeof(Log).GetField("m_CurrentlySendingBugReport", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
                     Debug.LogException(new InvalidOperationException("boom"));
                     play.Run("step 40\ntype textField it broke\nclick TitlePopupButton\nstep 5");
                     Assert.True(File.Exists(Path.Combine(play.Dir, "screenshot.png")));
