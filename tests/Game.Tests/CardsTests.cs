@@ -67,8 +67,8 @@ public class CardsTests
         }
     }
 
-    // J21: the hero details popup's upgrade button buys the next level with the cards and gold the table asks for and
-    // shows the level-up popup; at the special stone's level its unlock popup follows. Saved.
+    // J21: the hero details popup's upgrade button buys the next level with the cards and gold the tables ask for and
+    // shows the level-up popup. Saved.
     [Fact]
     public void HeroDetailsUpgradeBuysTheNextLevel()
     {
