@@ -1,9 +1,11 @@
 using System.Linq;
 using System.Reflection;
 using Game.Model;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
 
 namespace Host
 {
@@ -40,6 +42,31 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The store page's product presenters: gold and gem packs, chests and booster packs.
+                    var store = menu.MenuList[0].menuPrefab.GetComponent<StoreView>();
+                    store.goldPresenters = Presenters(store, "gold", 3);
+                    store.diamondPresenters = Presenters(store, "gems", 3);
+                    store.chestPresenters = Presenters(store, "chest", 3);
+                    store.boosterPresenters = Presenters(store, "booster", 4);
+                    // The team view shakes the cards of the hero menu's team grid.
+                    var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
+                    heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
+                    heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
+                    Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
+                    // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
+                    GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;
+                    Add<Button>(card);
+                    Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
+                    Add<AttributePresenter>(Child(card, "Attributes"));
+                    menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
+                    // The debug menu: its entries' container, and its text entry (a label, an input field and an OK button, found by name).
+                    var debugMenu = Prefab<DebugMenuPopoverContentView>("DebugMenu");
+                    debugMenu.ContentView = (RectTransform)Child(debugMenu.gameObject, "ContentView").transform;
+                    GameObject entry = debugMenu.GenericTextEntryPrefab = Engine.CreatePrefab("TextEntry");
+                    Add<Text>(Child(entry, "EntryLabel"));
+                    Add<InputField>(Child(entry, "EntryInputField"));
+                    Add<Button>(Child(entry, "EntryButton"));
+                    menu.DebugMenuPopoverContentViewPrefab = debugMenu;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
@@ -82,6 +109,21 @@ namespace Host
             var popups = Add<PopupManager>(Child(canvas, "PopupManager"));
             popups.titlePopupButtonPrefab = ok;
             LevelContent.Popups(popups);
+            // Besides its popups it holds Config.StaticChildren children: the white box container and the currency bar.
+            popups.whiteBoxContainer = Child(popups.gameObject, "whiteBoxContainer").transform;
+            popups.currencyContainer = Child(popups.gameObject, "currencyContainer");
+            popups.goldAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "goldAmountLabel"));
+            popups.diamondAmountLabel = Add<TextMeshProUGUI>(Child(popups.currencyContainer, "diamondAmountLabel"));
+            GameObject parts = Child(canvas, "PopupParts");
+            popups.mainCamera = Add<Camera>(parts);
+            popups.blur = Add<BlurOptimized>(parts);
+            popups.questNotifier = Add<QuestNotifier>(Child(parts, "questNotifier"));
+            // The wheel's six slots and its spin curve.
+            var wheel = popups.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
+            wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
+            wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            var daily = popups.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
+            daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component
@@ -90,6 +132,9 @@ namespace Host
             page.gameObject.AddComponent<CanvasGroup>();
             return new TabBarController.Menu { menuName = name, menuPrefab = page.gameObject };
         }
+
+        static ProductPresenter[] Presenters(Component page, string name, int count) =>
+            Enumerable.Range(0, count).Select(i => Add<ProductPresenter>(Child(page.gameObject, name + i))).ToArray();
 
         static T Prefab<T>(string name) where T : Component
         {

@@ -73,14 +73,14 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
-        // A reset of the engine starts a new run: the log files of the last one and its messages are dropped.
+        // An engine reset is a new launch: the loggers and messages of the last one go.
         static Logger()
         {
             UnityEngine.Engine.Resetting += () =>
             {
                 lock (loggers)
                 {
-                    loggers.RemoveAll(l => l is LoggerFile);
+                    loggers.Clear();
                     recentMessages.Clear();
                 }
             };
