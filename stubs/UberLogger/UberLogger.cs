@@ -73,6 +73,19 @@ namespace UberLogger
         private static readonly List<ILogger> loggers = new List<ILogger>();
         private static readonly List<LogInfo> recentMessages = new List<LogInfo>();
 
+        // An engine reset is a new launch: the loggers and messages of the last one go.
+        static Logger()
+        {
+            UnityEngine.Engine.Resetting += () =>
+            {
+                lock (loggers)
+                {
+                    loggers.Clear();
+                    recentMessages.Clear();
+                }
+            };
+        }
+
         public static string UnityInternalNewLine => "\n";
 
         // A reset of the engine is a new start of the game: the log files it opened and its messages go.
