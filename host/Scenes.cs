@@ -73,7 +73,6 @@ namespace Host
             var content = Add<ContentManager>(go);
             content.items.Add(new ContentItem(Prefab<WhiteBoxOverlay>("WhiteBoxOverlay").gameObject, default));
             content.items.Add(new ContentItem(Prefab<DebugLog>("DebugLog").gameObject, default));
-            content.items.Add(new ContentItem(Prefab<FloatingLabel>("FloatingLabel").gameObject, default));
             StoryFrame frames = Prefab<StoryFrame>("StoryFrames");
             content.items.Add(new ContentItem(frames.gameObject, default));
             frames.frames = new Sprite[3];

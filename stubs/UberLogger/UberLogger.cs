@@ -88,19 +88,6 @@ namespace UberLogger
 
         public static string UnityInternalNewLine => "\n";
 
-        // A reset of the engine is a new start of the game: the log files it opened and its messages go.
-        static Logger()
-        {
-            UnityEngine.Engine.Resetting += () =>
-            {
-                lock (loggers)
-                {
-                    loggers.RemoveAll(logger => logger is LoggerFile);
-                    recentMessages.Clear();
-                }
-            };
-        }
-
         public static void AddLogger(ILogger logger, bool populateWithExistingMessages = true)
         {
             lock (loggers)
