@@ -46,6 +46,7 @@ namespace Host
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
                     heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
+                    MapContent.Add(menu.MenuList[1].menuPrefab);
                     Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
                     // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
                     GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;

@@ -15,7 +15,7 @@ public class DataTests
     {
         Engine.Reset();
         var levels = Resources.LoadAll("Level", typeof(LevelInfo)).Cast<LevelInfo>().ToDictionary(l => l.levelID);
-        Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 8, 10000, 10001, 10002 }, levels.Keys.OrderBy(id => id));
+        Assert.Equal(Enumerable.Range(1, 2 * Config.NumLevelPerIsland).Concat(new[] { 10000, 10001, 10002 }), levels.Keys.OrderBy(id => id));
 
         var definitions = new Definitions
         {

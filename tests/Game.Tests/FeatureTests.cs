@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Game.Model;
 using Game.Utils;
@@ -12,8 +13,8 @@ using Xunit;
 public class FeatureTests
 {
     /// <summary>
-    /// A player past the tutorial with the spin wheel, the daily gift and the key chest introduced; setup (may be
-    /// null) changes the player before it is saved; then the game starts again from the save.
+    /// A player past the tutorial who has seen the map's introductions; setup (may be null) changes the player
+    /// before it is saved; then the game starts again from the save.
     /// </summary>
     static Play Veteran(Action<Player> setup = null)
     {
@@ -27,6 +28,8 @@ public class FeatureTests
         tutorial.SetSpinWheelIntroduced();
         tutorial.SetDailyLoginIntroduced();
         tutorial.SetKeyChestIntroduced();
+        tutorial.SetIsland2Introduced();
+        tutorial.SetDailyCardPacksIntroduced();
         setup?.Invoke(GameManager.Player);
         GameManager.PlayerManager.Save();
         Restart(play);
@@ -42,6 +45,37 @@ public class FeatureTests
         play.Run("step 40");
     }
 
+    /// <summary>The levels first to last won, each with all its quests (three stars) when stars is set.</summary>
+    static void Won(int first, int last, bool stars)
+    {
+        for (int id = first; id <= last; id++)
+        {
+            Level level = GameManager.PlayerManager.GetLevelOrNew(GameManager.Get.GetLevel(id), true);
+            level.LevelCompleted(true, true);
+            foreach (Quest quest in stars ? level.Quests : new Quest[0])
+            {
+                quest.ForceComplete();
+            }
+        }
+    }
+
+    /// <summary>The map's daily gift button, then a tap on the first unopened box of the popup it opens.</summary>
+    static void OpenDailyGift(Play play)
+    {
+        play.Run("click DailyLoginPresenter/button\nstep 30");
+        DailyLoginPopupContentView popup = UnityEngine.Object.FindObjectsOfType<DailyLoginPopupContentView>().Last();
+        Enumerable.Range(0, popup.rewardContainer.childCount).Select(i => popup.rewardContainer.GetChild(i).GetComponent<DailyRewardViewer>())
+            .First(box => !box.Collected).button.OnPointerClick(null);
+        play.Run("step 120");
+    }
+
+    /// <summary>Nothing the game ran since its last start failed (a logged exception, a tween stopped by one).</summary>
+    static void NoFaults(Play play)
+    {
+        Assert.DoesNotContain("[EXCEPTION]", play.Log);
+        Assert.DoesNotContain("killed after an error", play.Log);
+    }
+
     static GameObject Page(MainMenuView.Tab tab) => GameManager.MainMenu.ContentAtIndex((int)tab);
 
     static MapMenu Map => Page(MainMenuView.Tab.Island).GetComponent<MapMenu>();
@@ -51,7 +85,7 @@ public class FeatureTests
     /// <summary>A tap on the tab bar's button.</summary>
     static void Tab(MainMenuView.Tab tab) => GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton((int)tab).OnPointerClick(null);
 
-    static FieldInfo Field(object target, string name) => target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+    static FieldInfo Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
     /// <summary>Moves a saved time stamp back, as if that many seconds had passed.</summary>
     static void Pass(object target, string field, double seconds) =>
@@ -79,6 +113,7 @@ public class FeatureTests
 
             play.Run("click TitlePopupButton\nstep 30");
             Assert.Equal(gold + 2 * won, GameManager.Player.Gold);
+            NoFaults(play);
             Restart(play);
             Assert.Equal(gold + 2 * won, GameManager.Player.Gold);
             Assert.False(GameManager.Player.SpinWheel.CanBeOpened);
@@ -99,6 +134,7 @@ public class FeatureTests
             Map.SpinWheelSelected();
             play.Run("step 20");
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<SpinWheelPopupContentView>());
+            NoFaults(play);
         }
     }
 
@@ -118,6 +154,7 @@ public class FeatureTests
             Assert.Equal(gold + reward.RewardGold, player.Gold);
             Assert.Equal(gems + reward.RewardGems, player.Diamonds);
             Assert.Equal(experience + reward.RewardExperience, player.Team.ExperiencePoints);
+            NoFaults(play);
             Restart(play);
             Assert.True(((Quest.StateGlobal)GameManager.Player.Islands[0].quests[1].CurrentState).claimed);
             Assert.Equal(0, GameManager.Player.Islands[0].GetClaimableCount());
@@ -151,6 +188,176 @@ public class FeatureTests
             Assert.Null(GameManager.Player.Offer);
             Assert.False(Store.specialOfferPresenter.gameObject.activeSelf);
             Assert.Null(Store.goldDeal);
+            NoFaults(play);
+        }
+    }
+
+    // J28: the map's daily gift opens the week's boxes; a tap opens the next gift (given at once, the next a day
+    // away). Six days on, the sixth gift also gives the daily login hero and a new week begins.
+    [Fact]
+    public void SixDailyGiftsEndWithTheDailyLoginHero()
+    {
+        using (var play = Veteran())
+        {
+            DailyLogin daily = GameManager.Player.DailyLogin;
+            for (int day = 1; day <= 6; day++)
+            {
+                OpenDailyGift(play);
+                Assert.Equal(day % 6, daily.GetNextIndex());
+                Assert.InRange(daily.SecondsTillOpening, Config.DailyUnlockTimeInSeconds - 10, Config.DailyUnlockTimeInSeconds);
+                Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
+            }
+            Assert.True(GameManager.PlayerManager.HasHero(Config.DailyLoginHeroID));
+            Assert.Equal(6, GameManager.Player.Analytics.TotalDailyGiftClaimed);
+            Assert.Equal(0, daily.TeethCollected);
+            NoFaults(play);
+        }
+    }
+
+    // A gift waits its day: a tap before then opens nothing; once the day has passed the next box opens.
+    [Fact]
+    public void TheNextDailyGiftWaitsADay()
+    {
+        using (var play = Veteran())
+        {
+            DailyLogin daily = GameManager.Player.DailyLogin;
+            OpenDailyGift(play);
+            OpenDailyGift(play);
+            Assert.Equal(1, daily.GetNextIndex());
+
+            Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
+            OpenDailyGift(play);
+            Assert.Equal(2, daily.GetNextIndex());
+            NoFaults(play);
+        }
+    }
+
+    // J29: no part of the code delivers a daily event (nothing raises PlayerManager.OnGameEventReceived), so the
+    // save holds one; the event popup's play button (PlayerManager.CompletedDailyGameEvent) opens its reward chest,
+    // starts a day's wait and the map's event button leaves.
+    [Fact]
+    public void CompletingTheDailyEventOpensItsChest()
+    {
+        using (var play = Veteran(player => typeof(DailyEvent).GetProperty("EventInProgress").SetValue(player.DailyEvent,
+            new GameEvent(7, GameManager.Get.ChestWithID(Config.FirstSkullChestID), new[] { GameManager.Get.MonsterWithID(1) }))))
+        {
+            ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstSkullChestID);
+            int gold = GameManager.Player.Gold;
+            GameManager.PlayerManager.CompletedDailyGameEvent();
+            play.Run("step 30");
+            Assert.InRange(GameManager.Player.Gold - gold, chest.gold.from, chest.gold.to);
+            Assert.Equal(7, GameManager.Player.DailyEvent.LastCompletedEventId);
+            Assert.Null(GameManager.Player.DailyEvent.EventInProgress);
+            Assert.InRange(GameManager.Player.DailyEvent.TimeSpanTillNextEvent.TotalHours, 23.9, 24);
+            Assert.False(Map.DailyEventPresenter.DailyEventContainer.activeSelf);
+            NoFaults(play);
+        }
+    }
+
+    // J30: the store's free pouch opens the island's pouch chest (its gold and cards given) and locks the pouch for
+    // Config.FreePouchUnlockSeconds; both are in the save.
+    [Fact]
+    public void TheFreePouchOpensItsChestAndLocks()
+    {
+        using (var play = Veteran())
+        {
+            ChestDefinition pouch = GameManager.Get.ChestWithID(Config.FreePouchChestID);
+            int gold = GameManager.Player.Gold;
+            int cards = GameManager.Player.Heroes[0].CollectedCards;
+            play.Run("click freePouchPresenter/_Button\nstep 30");
+            Assert.InRange(GameManager.Player.Gold - gold, pouch.gold.from, pouch.gold.to);
+            Assert.InRange(GameManager.Player.Heroes[0].CollectedCards - cards, pouch.commonCards.from, pouch.commonCards.to);
+            NoFaults(play);
+            Restart(play);
+            Assert.InRange(GameManager.Player.FreePouch.SecondsTillOpening, Config.FreePouchUnlockSeconds - 10, Config.FreePouchUnlockSeconds);
+        }
+    }
+
+    // The pouch gives nothing while it waits, and opens again once its time has passed.
+    [Fact]
+    public void TheFreePouchWaitsItsTime()
+    {
+        using (var play = Veteran(player => player.FreePouch.Claim()))
+        {
+            int gold = GameManager.Player.Gold;
+            play.Run("click freePouchPresenter/_Button\nstep 30");
+            Assert.Equal(gold, GameManager.Player.Gold);
+
+            Pass(GameManager.Player.FreePouch, "m_OpenTime", Config.FreePouchUnlockSeconds);
+            play.Run("click freePouchPresenter/_Button\nstep 30");
+            Assert.True(GameManager.Player.Gold > gold);
+            Assert.False(GameManager.Player.FreePouch.CanBeOpened);
+            NoFaults(play);
+        }
+    }
+
+    // J18: the stargate after an island's last level, without the stars it asks, sells the next island for gems:
+    // the price is charged and the island opens, in the save.
+    [Fact]
+    public void TheStargateSellsTheNextIslandForGems()
+    {
+        using (var play = Veteran(player => { Won(8, 8, false); GameManager.PlayerManager.AddDiamonds(500); }))
+        {
+            int gems = GameManager.Player.Diamonds;
+            int price = Config.DiamondsUnlockIsland + Config.IslandStarRequirement * Config.DiamondsUnlockIslandMultiplier;
+            play.Run("click stargateView/button\nstep 30\nclick smallTitlePopupButtonPrefab\nstep 300");
+            Assert.Equal(2, GameManager.Player.Island);
+            Assert.Equal(gems - price, GameManager.Player.Diamonds);
+            NoFaults(play);
+            Restart(play);
+            Assert.Equal(2, GameManager.Player.Island);
+            Assert.True(GameManager.PlayerManager.IsLevelUnlocked(Config.NumLevelPerIsland + 1));
+        }
+    }
+
+    // Without the stars and without the gems the stargate opens nothing and takes nothing.
+    [Fact]
+    public void TheStargateRefusesWithoutStarsOrGems()
+    {
+        using (var play = Veteran(player => Won(8, 8, false)))
+        {
+            int gems = GameManager.Player.Diamonds;
+            play.Run("click stargateView/button\nstep 30\nclick smallTitlePopupButtonPrefab\nstep 300");
+            Assert.Equal(1, GameManager.Player.Island);
+            Assert.Equal(gems, GameManager.Player.Diamonds);
+            NoFaults(play);
+        }
+    }
+
+    // J19: with the stars it asks, the stargate opens the next island at once, and the story's character for that
+    // island speaks; a tap after its wait sends it away.
+    [Fact]
+    public void AnIslandOpenedWithItsStarsTellsItsStory()
+    {
+        using (var play = Veteran(player => Won(1, Config.NumLevelPerIsland, true)))
+        {
+            int gems = GameManager.Player.Diamonds;
+            play.Run("click stargateView/button\nstep 150");
+            Assert.Equal(2, GameManager.Player.Island);
+            Assert.Equal(gems, GameManager.Player.Diamonds);
+            var dialog = UnityEngine.Object.FindObjectOfType<CharacterDialogContentView>();
+            Assert.Equal(GameManager.StoryMode.FindStoryUnlockIsland(2).text.LocalizedString(), dialog.dialogText.GetComponent<UnityEngine.UI.Text>().text);
+
+            play.Run("step 30\ntouch 10,10\nstep 30");
+            Assert.False(dialog && dialog.isActiveAndEnabled);
+            NoFaults(play);
+        }
+    }
+
+    // J19: a new player's story frames, tapped through, end the first tutorial step and start the first tutorial
+    // level.
+    [Fact]
+    public void TheIntroStoryLeadsIntoTheFirstTutorialLevel()
+    {
+        using (var play = new Play())
+        {
+            var story = UnityEngine.Object.FindObjectOfType<StoryFrame>();
+            Assert.Equal("story_1".LocalizedString(), story.label.text);
+            play.Run("touch 10,10\nstep 5\ntouch 10,10\nstep 5\ntouch 10,10\nstep 30");
+            Assert.False(story);
+            Assert.Equal(1, GameManager.Player.TutsPlayed);
+            Assert.Equal(Config.TutorialMinLevel, GameManager.LevelState.levelID);
+            NoFaults(play);
         }
     }
 }
