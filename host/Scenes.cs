@@ -42,6 +42,12 @@ namespace Host
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
                     menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    // The store page's product presenters: gold and gem packs, chests and booster packs.
+                    var store = menu.MenuList[0].menuPrefab.GetComponent<StoreView>();
+                    store.goldPresenters = Presenters(store, "gold", 3);
+                    store.diamondPresenters = Presenters(store, "gems", 3);
+                    store.chestPresenters = Presenters(store, "chest", 3);
+                    store.boosterPresenters = Presenters(store, "booster", 4);
                     // The team view shakes the cards of the hero menu's team grid.
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
@@ -54,6 +60,14 @@ namespace Host
                     Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
                     Add<AttributePresenter>(Child(card, "Attributes"));
                     menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
+                    // The debug menu: its entries' container, and its text entry (a label, an input field and an OK button, found by name).
+                    var debugMenu = Prefab<DebugMenuPopoverContentView>("DebugMenu");
+                    debugMenu.ContentView = (RectTransform)Child(debugMenu.gameObject, "ContentView").transform;
+                    GameObject entry = debugMenu.GenericTextEntryPrefab = Engine.CreatePrefab("TextEntry");
+                    Add<Text>(Child(entry, "EntryLabel"));
+                    Add<InputField>(Child(entry, "EntryInputField"));
+                    Add<Button>(Child(entry, "EntryButton"));
+                    menu.DebugMenuPopoverContentViewPrefab = debugMenu;
                     Popups(Canvas("CanvasPopup"));
                     Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
@@ -118,6 +132,9 @@ namespace Host
             page.gameObject.AddComponent<CanvasGroup>();
             return new TabBarController.Menu { menuName = name, menuPrefab = page.gameObject };
         }
+
+        static ProductPresenter[] Presenters(Component page, string name, int count) =>
+            Enumerable.Range(0, count).Select(i => Add<ProductPresenter>(Child(page.gameObject, name + i))).ToArray();
 
         static T Prefab<T>(string name) where T : Component
         {
