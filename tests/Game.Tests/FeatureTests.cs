@@ -214,9 +214,10 @@ public class FeatureTests
         }
     }
 
-    // A gift waits its day: a tap before then opens nothing; once the day has passed the next box opens.
+    // A gift waits its day: a tap before then opens nothing; once the day has passed the next box opens. A week
+    // after the first gift the gifts start again: the gift opened then is the last of that week, without the hero.
     [Fact]
-    public void TheNextDailyGiftWaitsADay()
+    public void TheNextDailyGiftWaitsADayAndTheWeekEnds()
     {
         using (var play = Veteran())
         {
@@ -228,6 +229,13 @@ public class FeatureTests
             Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
             OpenDailyGift(play);
             Assert.Equal(2, daily.GetNextIndex());
+
+            Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
+            Pass(daily, "DeadlineDate", Config.DailyDeadlineInSeconds);
+            OpenDailyGift(play);
+            Assert.Equal(0, daily.GetNextIndex());
+            Assert.Equal(3, GameManager.Player.Analytics.TotalDailyGiftClaimed);
+            Assert.False(GameManager.PlayerManager.HasHero(Config.DailyLoginHeroID));
             NoFaults(play);
         }
     }
