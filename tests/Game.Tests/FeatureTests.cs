@@ -240,19 +240,22 @@ public class FeatureTests
         }
     }
 
-    // J29: no part of the code delivers a daily event (nothing raises PlayerManager.OnGameEventReceived), so the
-    // save holds one; the event popup's play button (PlayerManager.CompletedDailyGameEvent) opens its reward chest,
-    // starts a day's wait and the map's event button leaves.
+    // J29: no part of the code delivers a daily event (nothing sets DailyEvent.EventInProgress or raises
+    // PlayerManager.OnGameEventReceived), so the test does what that source would. The map's event button then
+    // shows the event and opens its popup, whose play button completes it: its reward chest opens, the next event is a
+    // day away and the button leaves.
     [Fact]
-    public void CompletingTheDailyEventOpensItsChest()
+    public void ADailyEventIsPlayedFromTheMap()
     {
-        using (var play = Veteran(player => typeof(DailyEvent).GetProperty("EventInProgress").SetValue(player.DailyEvent,
-            new GameEvent(7, GameManager.Get.ChestWithID(Config.FirstSkullChestID), new[] { GameManager.Get.MonsterWithID(1) }))))
+        using (var play = Veteran())
         {
             ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstSkullChestID);
+            var daily = new GameEvent(7, chest, new[] { GameManager.Get.MonsterWithID(1) });
+            typeof(DailyEvent).GetProperty("EventInProgress").SetValue(GameManager.Player.DailyEvent, daily);
+            ((Delegate)Field(GameManager.PlayerManager, "OnGameEventReceived").GetValue(GameManager.PlayerManager)).DynamicInvoke(GameManager.Player, daily);
+            Assert.True(Map.DailyEventPresenter.DailyEventContainer.activeSelf);
             int gold = GameManager.Player.Gold;
-            GameManager.PlayerManager.CompletedDailyGameEvent();
-            play.Run("step 30");
+            play.Run("step 5\nclick DailyEventPresenter\nstep 30\nclick TitlePopupButtonPrefab\nstep 30");
             Assert.InRange(GameManager.Player.Gold - gold, chest.gold.from, chest.gold.to);
             Assert.Equal(7, GameManager.Player.DailyEvent.LastCompletedEventId);
             Assert.Null(GameManager.Player.DailyEvent.EventInProgress);
