@@ -1,0 +1,374 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Game.Model;
+using Game.Utils;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The map's and store's features (spin wheel, daily gifts, daily event, free pouch, island quests, offers, island
+/// unlock, story) driven through the host-started game.
+/// </summary>
+public class FeatureTests
+{
+    /// <summary>
+    /// A player past the tutorial who has seen the map's introductions; setup (may be null) changes the player
+    /// before it is saved; then the game starts again from the save.
+    /// </summary>
+    static Play Veteran(Action<Player> setup = null)
+    {
+        var play = new Play();
+        while (GameManager.Player.TutsPlayed < Config.MaxTutorialStep)
+        {
+            GameManager.Get.IncrementTutorialStep();
+        }
+        TutorialProgress tutorial = GameManager.Player.TutorialProgress;
+        tutorial.SetItemsRemoved();
+        tutorial.SetSpinWheelIntroduced();
+        tutorial.SetDailyLoginIntroduced();
+        tutorial.SetKeyChestIntroduced();
+        tutorial.SetIsland2Introduced();
+        tutorial.SetDailyCardPacksIntroduced();
+        setup?.Invoke(GameManager.Player);
+        GameManager.PlayerManager.Save();
+        Restart(play);
+        return play;
+    }
+
+    /// <summary>The game started again in the same data folder: the player comes from the save.</summary>
+    static void Restart(Play play)
+    {
+        Engine.Reset();
+        Engine.PersistentDataPath = play.Dir;
+        Host.Program.Boot();
+        play.Run("step 40");
+    }
+
+    /// <summary>The levels first to last won, each with all its quests (three stars) when stars is set.</summary>
+    static void Won(int first, int last, bool stars)
+    {
+        for (int id = first; id <= last; id++)
+        {
+            Level level = GameManager.PlayerManager.GetLevelOrNew(GameManager.Get.GetLevel(id), true);
+            level.LevelCompleted(true, true);
+            foreach (Quest quest in stars ? level.Quests : new Quest[0])
+            {
+                quest.ForceComplete();
+            }
+        }
+    }
+
+    /// <summary>The map's daily gift button, then a tap on the first unopened box of the popup it opens.</summary>
+    static void OpenDailyGift(Play play)
+    {
+        play.Run("click DailyLoginPresenter/button\nstep 30");
+        DailyLoginPopupContentView popup = UnityEngine.Object.FindObjectsOfType<DailyLoginPopupContentView>().Last();
+        Enumerable.Range(0, popup.rewardContainer.childCount).Select(i => popup.rewardContainer.GetChild(i).GetComponent<DailyRewardViewer>())
+            .First(box => !box.Collected).button.OnPointerClick(null);
+        play.Run("step 120");
+    }
+
+    /// <summary>Nothing the game ran since its last start failed (a logged exception, a tween stopped by one).</summary>
+    static void NoFaults(Play play)
+    {
+        Assert.DoesNotContain("[EXCEPTION]", play.Log);
+        Assert.DoesNotContain("killed after an error", play.Log);
+    }
+
+    static GameObject Page(MainMenuView.Tab tab) => GameManager.MainMenu.ContentAtIndex((int)tab);
+
+    static MapMenu Map => Page(MainMenuView.Tab.Island).GetComponent<MapMenu>();
+
+    static StoreView Store => Page(MainMenuView.Tab.Store).GetComponent<StoreView>();
+
+    /// <summary>A tap on the tab bar's button.</summary>
+    static void Tab(MainMenuView.Tab tab) => GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton((int)tab).OnPointerClick(null);
+
+    static FieldInfo Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+
+    /// <summary>Moves a saved time stamp back, as if that many seconds had passed.</summary>
+    static void Pass(object target, string field, double seconds) =>
+        Field(target, field).SetValue(target, ((DateTime)Field(target, field).GetValue(target)).AddSeconds(-seconds));
+
+    /// <summary>What the offers service would send: the stand-in SDK sends nothing, so its event is raised here.</summary>
+    static void Service(string offerEvent, SpecialOffer offer) =>
+        ((Delegate)typeof(GameOfWhales).GetField(offerEvent, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).DynamicInvoke(offer);
+
+    // J27: the map's wheel opens; the first ad spins it, gives the slot drawn and locks the wheel for
+    // Cfg.SpinWheelTimer; a second ad gives the reward again. Both are in the save.
+    [Fact]
+    public void SpinWheelGivesTheDrawnSlotAndASecondAdDoublesIt()
+    {
+        using (var play = Veteran())
+        {
+            int gold = GameManager.Player.Gold;
+            int won = Config.SpinWheelRewards[0][0].amount;
+            Map.SpinWheelSelected();
+            play.Run("step 20");
+            MersenneTwister.seed(7); // the draw, 7 of 0 to 100, lands on slot 0: the island's gold
+            play.Run("click TitlePopupButton\nstep 300");
+            Assert.Equal(gold + won, GameManager.Player.Gold);
+            Assert.InRange(GameManager.Player.SpinWheel.SecondsTillOpening, GameManager.Cfg.SpinWheelTimer - 20, GameManager.Cfg.SpinWheelTimer);
+
+            play.Run("click TitlePopupButton\nstep 30");
+            Assert.Equal(gold + 2 * won, GameManager.Player.Gold);
+            NoFaults(play);
+            Restart(play);
+            Assert.Equal(gold + 2 * won, GameManager.Player.Gold);
+            Assert.False(GameManager.Player.SpinWheel.CanBeOpened);
+        }
+    }
+
+    // The wheel does not open while its timer runs, and opens again once the time has passed.
+    [Fact]
+    public void SpinWheelStaysShutUntilItsTimerRunsOut()
+    {
+        using (var play = Veteran(player => player.SpinWheel.StartUnlocking()))
+        {
+            Map.SpinWheelSelected();
+            play.Run("step 20");
+            Assert.Null(UnityEngine.Object.FindObjectOfType<SpinWheelPopupContentView>());
+
+            Pass(GameManager.Player.SpinWheel, "m_OpenTime", GameManager.Cfg.SpinWheelTimer);
+            Map.SpinWheelSelected();
+            play.Run("step 20");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<SpinWheelPopupContentView>());
+            NoFaults(play);
+        }
+    }
+
+    // J31: a completed island quest is claimed from its row on the log page: its gems, gold and team experience
+    // are given and it is saved as claimed.
+    [Fact]
+    public void AnIslandQuestIsClaimedFromTheLogPage()
+    {
+        using (var play = Veteran(player => player.Islands[0].quests[1].ForceComplete()))
+        {
+            Player player = GameManager.Player;
+            Quest quest = player.Islands[0].quests[1];
+            var reward = (QuestGlobalDefinition)quest.Definition;
+            int gold = player.Gold, gems = player.Diamonds, experience = player.Team.ExperiencePoints;
+            Tab(MainMenuView.Tab.Log);
+            play.Run("click claimButton\nstep 30");
+            Assert.Equal(gold + reward.RewardGold, player.Gold);
+            Assert.Equal(gems + reward.RewardGems, player.Diamonds);
+            Assert.Equal(experience + reward.RewardExperience, player.Team.ExperiencePoints);
+            NoFaults(play);
+            Restart(play);
+            Assert.True(((Quest.StateGlobal)GameManager.Player.Islands[0].quests[1].CurrentState).claimed);
+            Assert.Equal(0, GameManager.Player.Islands[0].GetClaimableCount());
+        }
+    }
+
+    // J34: with consent given, the offers service's special offer becomes the player's offer (its gems times the
+    // offer's count factor) and its gold offer the store's gold deal when the store tab opens; once both end, the
+    // next opening drops them.
+    [Fact]
+    public void ServiceOffersShowInTheStoreUntilTheyEnd()
+    {
+        using (var play = Veteran())
+        {
+            GameManager.GoW.SetGdprConsent(true);
+            var special = new SpecialOffer { id = "1", product = Config.InAppSpecial1, countFactor = 2, priceFactor = 1, finishedAt = DateTime.UtcNow.AddHours(1) };
+            var gold = new SpecialOffer { id = "2", product = "Gold", countFactor = 2, priceFactor = 0.5f, finishedAt = DateTime.UtcNow.AddHours(1) };
+            Service("OnSpecialOfferAppeared", special);
+            Service("OnSpecialOfferAppeared", gold);
+            Tab(MainMenuView.Tab.Store);
+            play.Run("step 5");
+            Assert.Equal(2 * Config.SpecialOfferGems, GameManager.Player.Offer.RewardGems);
+            Assert.True(Store.specialOfferPresenter.gameObject.activeSelf);
+            Assert.Equal("0.5", Store.goldDeal.priceFactor);
+
+            Service("OnSpecialOfferedDisappeared", special);
+            Service("OnSpecialOfferedDisappeared", gold);
+            Tab(MainMenuView.Tab.Island);
+            Tab(MainMenuView.Tab.Store);
+            play.Run("step 5");
+            Assert.Null(GameManager.Player.Offer);
+            Assert.False(Store.specialOfferPresenter.gameObject.activeSelf);
+            Assert.Null(Store.goldDeal);
+            NoFaults(play);
+        }
+    }
+
+    // J28: the map's daily gift opens the week's boxes; a tap opens the next gift (given at once, the next a day
+    // away). Six days on, the sixth gift also gives the daily login hero and a new week begins.
+    [Fact]
+    public void SixDailyGiftsEndWithTheDailyLoginHero()
+    {
+        using (var play = Veteran())
+        {
+            DailyLogin daily = GameManager.Player.DailyLogin;
+            for (int day = 1; day <= 6; day++)
+            {
+                OpenDailyGift(play);
+                Assert.Equal(day % 6, daily.GetNextIndex());
+                Assert.InRange(daily.SecondsTillOpening, Config.DailyUnlockTimeInSeconds - 10, Config.DailyUnlockTimeInSeconds);
+                Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
+            }
+            Assert.True(GameManager.PlayerManager.HasHero(Config.DailyLoginHeroID));
+            Assert.Equal(6, GameManager.Player.Analytics.TotalDailyGiftClaimed);
+            Assert.Equal(0, daily.TeethCollected);
+            NoFaults(play);
+        }
+    }
+
+    // A gift waits its day: a tap before then opens nothing; once the day has passed the next box opens. A week
+    // after the first gift the gifts start again: the gift opened then is the last of that week, without the hero.
+    [Fact]
+    public void TheNextDailyGiftWaitsADayAndTheWeekEnds()
+    {
+        using (var play = Veteran())
+        {
+            DailyLogin daily = GameManager.Player.DailyLogin;
+            OpenDailyGift(play);
+            OpenDailyGift(play);
+            Assert.Equal(1, daily.GetNextIndex());
+
+            Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
+            OpenDailyGift(play);
+            Assert.Equal(2, daily.GetNextIndex());
+
+            Pass(daily, "NextGiftDate", Config.DailyUnlockTimeInSeconds);
+            Pass(daily, "DeadlineDate", Config.DailyDeadlineInSeconds);
+            OpenDailyGift(play);
+            Assert.Equal(0, daily.GetNextIndex());
+            Assert.Equal(3, GameManager.Player.Analytics.TotalDailyGiftClaimed);
+            Assert.False(GameManager.PlayerManager.HasHero(Config.DailyLoginHeroID));
+            NoFaults(play);
+        }
+    }
+
+    // J29: no part of the code delivers a daily event (nothing sets DailyEvent.EventInProgress or raises
+    // PlayerManager.OnGameEventReceived), so the test does what that source would. The map's event button then
+    // shows the event and opens its popup, whose play button completes it: its reward chest opens, the next event is a
+    // day away and the button leaves.
+    [Fact]
+    public void ADailyEventIsPlayedFromTheMap()
+    {
+        using (var play = Veteran())
+        {
+            ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstSkullChestID);
+            var daily = new GameEvent(7, chest, new[] { GameManager.Get.MonsterWithID(1) });
+            typeof(DailyEvent).GetProperty("EventInProgress").SetValue(GameManager.Player.DailyEvent, daily);
+            ((Delegate)Field(GameManager.PlayerManager, "OnGameEventReceived").GetValue(GameManager.PlayerManager)).DynamicInvoke(GameManager.Player, daily);
+            Assert.True(Map.DailyEventPresenter.DailyEventContainer.activeSelf);
+            int gold = GameManager.Player.Gold;
+            play.Run("step 5\nclick DailyEventPresenter\nstep 30\nclick TitlePopupButtonPrefab\nstep 30");
+            Assert.InRange(GameManager.Player.Gold - gold, chest.gold.from, chest.gold.to);
+            Assert.Equal(7, GameManager.Player.DailyEvent.LastCompletedEventId);
+            Assert.Null(GameManager.Player.DailyEvent.EventInProgress);
+            Assert.InRange(GameManager.Player.DailyEvent.TimeSpanTillNextEvent.TotalHours, 23.9, 24);
+            Assert.False(Map.DailyEventPresenter.DailyEventContainer.activeSelf);
+            NoFaults(play);
+        }
+    }
+
+    // J30: the store's free pouch opens the island's pouch chest (its gold and cards given) and locks the pouch for
+    // Config.FreePouchUnlockSeconds; both are in the save.
+    [Fact]
+    public void TheFreePouchOpensItsChestAndLocks()
+    {
+        using (var play = Veteran())
+        {
+            ChestDefinition pouch = GameManager.Get.ChestWithID(Config.FreePouchChestID);
+            int gold = GameManager.Player.Gold;
+            int cards = GameManager.Player.Heroes[0].CollectedCards;
+            play.Run("click freePouchPresenter/_Button\nstep 30");
+            Assert.InRange(GameManager.Player.Gold - gold, pouch.gold.from, pouch.gold.to);
+            Assert.InRange(GameManager.Player.Heroes[0].CollectedCards - cards, pouch.commonCards.from, pouch.commonCards.to);
+            NoFaults(play);
+            Restart(play);
+            Assert.InRange(GameManager.Player.FreePouch.SecondsTillOpening, Config.FreePouchUnlockSeconds - 10, Config.FreePouchUnlockSeconds);
+        }
+    }
+
+    // The pouch gives nothing while it waits, and opens again once its time has passed.
+    [Fact]
+    public void TheFreePouchWaitsItsTime()
+    {
+        using (var play = Veteran(player => player.FreePouch.Claim()))
+        {
+            int gold = GameManager.Player.Gold;
+            play.Run("click freePouchPresenter/_Button\nstep 30");
+            Assert.Equal(gold, GameManager.Player.Gold);
+
+            Pass(GameManager.Player.FreePouch, "m_OpenTime", Config.FreePouchUnlockSeconds);
+            play.Run("click freePouchPresenter/_Button\nstep 30");
+            Assert.True(GameManager.Player.Gold > gold);
+            Assert.False(GameManager.Player.FreePouch.CanBeOpened);
+            NoFaults(play);
+        }
+    }
+
+    // J18: the stargate after an island's last level, without the stars it asks, sells the next island for gems:
+    // the price is charged and the island opens, in the save.
+    [Fact]
+    public void TheStargateSellsTheNextIslandForGems()
+    {
+        using (var play = Veteran(player => { Won(8, 8, false); GameManager.PlayerManager.AddDiamonds(500); }))
+        {
+            int gems = GameManager.Player.Diamonds;
+            int price = Config.DiamondsUnlockIsland + Config.IslandStarRequirement * Config.DiamondsUnlockIslandMultiplier;
+            play.Run("click stargateView/button\nstep 30\nclick smallTitlePopupButtonPrefab\nstep 300");
+            Assert.Equal(2, GameManager.Player.Island);
+            Assert.Equal(gems - price, GameManager.Player.Diamonds);
+            NoFaults(play);
+            Restart(play);
+            Assert.Equal(2, GameManager.Player.Island);
+            Assert.True(GameManager.PlayerManager.IsLevelUnlocked(Config.NumLevelPerIsland + 1));
+        }
+    }
+
+    // Without the stars and without the gems the stargate opens nothing and takes nothing.
+    [Fact]
+    public void TheStargateRefusesWithoutStarsOrGems()
+    {
+        using (var play = Veteran(player => Won(8, 8, false)))
+        {
+            int gems = GameManager.Player.Diamonds;
+            play.Run("click stargateView/button\nstep 30\nclick smallTitlePopupButtonPrefab\nstep 300");
+            Assert.Equal(1, GameManager.Player.Island);
+            Assert.Equal(gems, GameManager.Player.Diamonds);
+            NoFaults(play);
+        }
+    }
+
+    // J19: with the stars it asks, the stargate opens the next island at once, and the story's character for that
+    // island speaks; a tap after its wait sends it away.
+    [Fact]
+    public void AnIslandOpenedWithItsStarsTellsItsStory()
+    {
+        using (var play = Veteran(player => Won(1, Config.NumLevelPerIsland, true)))
+        {
+            int gems = GameManager.Player.Diamonds;
+            play.Run("click stargateView/button\nstep 150");
+            Assert.Equal(2, GameManager.Player.Island);
+            Assert.Equal(gems, GameManager.Player.Diamonds);
+            var dialog = UnityEngine.Object.FindObjectOfType<CharacterDialogContentView>();
+            Assert.Equal(GameManager.StoryMode.FindStoryUnlockIsland(2).text.LocalizedString(), dialog.dialogText.GetComponent<UnityEngine.UI.Text>().text);
+
+            play.Run("step 30\ntouch 10,10\nstep 30");
+            Assert.False(dialog && dialog.isActiveAndEnabled);
+            NoFaults(play);
+        }
+    }
+
+    // J19: a new player's story frames, tapped through, end the first tutorial step and start the first tutorial
+    // level.
+    [Fact]
+    public void TheIntroStoryLeadsIntoTheFirstTutorialLevel()
+    {
+        using (var play = new Play())
+        {
+            var story = UnityEngine.Object.FindObjectOfType<StoryFrame>();
+            Assert.Equal("story_1".LocalizedString(), story.label.text);
+            play.Run("touch 10,10\nstep 5\ntouch 10,10\nstep 5\ntouch 10,10\nstep 30");
+            Assert.False(story);
+            Assert.Equal(1, GameManager.Player.TutsPlayed);
+            Assert.Equal(Config.TutorialMinLevel, GameManager.LevelState.levelID);
+            NoFaults(play);
+        }
+    }
+}
