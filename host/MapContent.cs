@@ -44,6 +44,25 @@ namespace Host
             }
         }
 
+        /// <summary>The map's tutorial overlays in the catalogue: each a prefab of its name; their canvas, images and hand are blanks.</summary>
+        public static void Overlays(ContentManager content)
+        {
+            Overlay<TutorialMenuIntro>(content);
+            Overlay<TutorialOverlay1>(content);
+            Overlay<TutorialOverlay2>(content);
+            Overlay<TutorialOverlay3>(content);
+            Overlay<TutorialOverlay4>(content);
+            Overlay<TutorialDailyLoginOverlay>(content);
+        }
+
+        static void Overlay<T>(ContentManager content) where T : Component
+        {
+            GameObject go = Engine.CreatePrefab(typeof(T).Name);
+            go.AddComponent<RectTransform>();
+            go.AddComponent<T>();
+            content.items.Add(new ContentItem(go, default));
+        }
+
         /// <summary>A level node: its tower sprite on the root (a tap finds the slot above it), the lock, stars and cage.</summary>
         static GameObject LevelPrefab()
         {

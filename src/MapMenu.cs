@@ -164,9 +164,10 @@ public class MapMenu : MonoBehaviour
         if (GameManager.PlayerManager.IsLevelCompleted(Config.UnlockCardPacksLevel)
          && !GameManager.Tutorial.DailyCardPacksIntroduced)
         {
-            // The flag is set before the dialog is shown, so this branch is taken only once.
+            // The flag is set and saved before the dialog is shown, so this branch is taken only once.
             GameManager.Tutorial.SetDailyCardPacksIntroduced();
             GameManager.PlayerManager.ResetCardPacks();
+            GameManager.PlayerManager.Save();
 
             // This is assigned inside the first callback and read in the last one, after
             // Config.CharacterDialogWait. Touch stays off until that wait ends.
