@@ -32,11 +32,12 @@ namespace Host
             particles.aroundBomb = particles.transform.Find("aroundBomb").GetComponent<SpriteRenderer>();
             Child(particles.aroundBomb.gameObject, "PS").AddComponent<ParticleSystem>();
 
-            foreach (var block in new[] { ("BlockUnlimited", 0), ("Block1", 1), ("Block2", 2), ("Block3", 3) })
-                Item<NonFallingBlock>(block.Item1, "Sprite", "AnimSprite").MatchesRequired = block.Item2;
-            Item<FallingBlock>("FallingBlock", "Sprite", "AnimSprite");
-            Item<SpreadingBlock>("SpreadingBlock", "Sprite", "AnimSprite");
-            Item<HealthPotion>("HealthPotion", "Sprite", "AnimSprite");
+            // Blocks by their type's asset name; the type tells the battle a block from a stone.
+            foreach (var block in new[] { (StoneType.NonDestroyableBlock, 0), (StoneType.Block, 1), (StoneType.DoubleBlock, 2), (StoneType.TripleBlock, 3) })
+                Block<NonFallingBlock>(block.Item1).MatchesRequired = block.Item2;
+            Block<FallingBlock>(StoneType.FallingBlock);
+            Block<SpreadingBlock>(StoneType.SpreadingBlock);
+            Block<HealthPotion>(StoneType.HealthPotion);
 
             // Stones by colour number 1..6; the hero specials also carry the hero's stone level (0..3) in their name.
             for (int c = 1; c <= 6; c++)
@@ -46,7 +47,24 @@ namespace Host
                 foreach (var bomb in new[] { (StoneType.VerticalBomb, BombDirection.Vertical), (StoneType.HorizontalBomb, BombDirection.Horizontal), (StoneType.AroundBomb, BombDirection.Around) })
                     foreach (string level in new[] { "", "0", "1", "2", "3" })
                         Stone(bomb.Item1.ToAssetString(color) + level, color, bomb.Item1).gameObject.AddComponent<BombStone>().direction = bomb.Item2;
+                Special<ConverterStone>(StoneType.Converter, color);
+                Special<AuraStone>(StoneType.AuraStone, color);
+                Special<SplashStone>(StoneType.SplashStone, color);
+                Special<LeachStone>(StoneType.LeachStone, color);
+                Special<ImmuneStone>(StoneType.ImmuneStone, color);
+                Special<StunStone>(StoneType.StunStone, color);
+                Special<ArmorStone>(StoneType.ArmorStone, color);
+                Special<DotStone>(StoneType.DotStone, color);
             }
+            // The colour stone, the whole-board bomb and the boosters (named as the booster table names them) join any colour.
+            const StoneColor all = StoneColor.Blue | StoneColor.Green | StoneColor.Red | StoneColor.Yellow | StoneColor.Purple | StoneColor.Orange;
+            Stone("ColorStone", all, StoneType.ColorStone).gameObject.AddComponent<ColorStone>();
+            BombStone allBomb = Stone("AllBomb", all, StoneType.AllBomb).gameObject.AddComponent<BombStone>();
+            allBomb.direction = BombDirection.Around;
+            allBomb.width = 12;
+            Stone("BoosterMegaGem", all, StoneType.BoosterMegaGem).gameObject.AddComponent<MegaGemBooster>();
+            Stone("BoosterEarthquakeGem", all, StoneType.BoosterEarthquakeGem).gameObject.AddComponent<EarthquakeGemBooster>();
+            Stone("BoosterDoubleRocket", all, StoneType.BoosterDoubleRocket).gameObject.AddComponent<DoubleRocketBooster>();
 
             // The first two tutorial levels' guided chains: three yellow stones on row 3, four blue ones on row 2.
             Tutorial(10000, "tutorial_pointer1", 3, (2, 3), (3, 3), (4, 3));
@@ -125,6 +143,20 @@ namespace Host
             tutorial.TranslationKey = key;
             tutorial.TutorialTiles = path.Select(p => new IntPosition(p.x, p.y)).ToList();
             tutorial.AnchorTile = new IntPosition(3, row);
+        }
+
+        /// <summary>A special stone of the colour, also under each stone level a hero's special carries in its name.</summary>
+        static void Special<T>(StoneType type, StoneColor color) where T : SpecialStone
+        {
+            foreach (string level in new[] { "", "0", "1", "2", "3" })
+                Stone(type.ToAssetString(color) + level, color, type).gameObject.AddComponent<T>();
+        }
+
+        static T Block<T>(StoneType type) where T : SpecialBlock
+        {
+            T block = Item<T>(type.ToAssetString(StoneColor.Null), "Sprite", "AnimSprite");
+            block.GetComponent<Block>().type = type;
+            return block;
         }
 
         static Stone Stone(string name, StoneColor color, StoneType type)

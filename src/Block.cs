@@ -17,7 +17,8 @@ public class Block : BoardObject {
 	public void Awake()
 	{
 		Board b = GameManager.LevelState.board;
-		// Subscribes on the shared board so every new selection clears CanSelectUnder.
+		// Subscribes on the shared board so every new selection clears CanSelectUnder and the hit mark
+		// (CanMultiply) of the last turn.
 		b.OnStartedSelection += StartedSelection;
 
 		GameObject go = this.transform.Find ("Sprite").gameObject;
@@ -155,7 +156,7 @@ public class Block : BoardObject {
 	// Callbacks
 	void StartedSelection(Tile tile)
 	{
-		this.flags = this.flags & (~BOFlags.CanSelectUnder);
+		this.flags = this.flags & (~(BOFlags.CanSelectUnder | BOFlags.CanMultiply));
 	}
 
     /// <summary>

@@ -13,7 +13,7 @@ public class FallingBlock : SpecialBlock
 
     // The required hit count is packed into the flag bits at NumOfHitsAsOffset alongside the
     // ordinary flags.
-    block.Flags = BOFlags.CanFall | BOFlags.Breakable | (BOFlags)((uint)MatchesRequired << BlockExtensions.NumOfHitsAsOffset) | BOFlags.DestroyableStoneOnTop;
+    block.Flags = BOFlags.Block | BOFlags.CanFall | BOFlags.Breakable | (BOFlags)((uint)MatchesRequired << BlockExtensions.NumOfHitsAsOffset) | BOFlags.DestroyableStoneOnTop;
   }
 
   public override void Triggered()

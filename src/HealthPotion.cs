@@ -13,7 +13,7 @@ public class HealthPotion : SpecialBlock
     parent = new System.WeakReference( block );
 
     // Always breaks after one hit, as the hit count is fixed at 1.
-    block.Flags = BOFlags.Breakable | BOFlags.Potion | BOFlags.CanFall | BOFlags.DestroyableStoneOnTop | (BOFlags)(1u << BlockExtensions.NumOfHitsAsOffset);
+    block.Flags = BOFlags.Block | BOFlags.Breakable | BOFlags.Potion | BOFlags.CanFall | BOFlags.DestroyableStoneOnTop | (BOFlags)(1u << BlockExtensions.NumOfHitsAsOffset);
   }
 
   public override void Triggered()

@@ -12,7 +12,7 @@ public class NonFallingBlock : SpecialBlock
     parent = new System.WeakReference( block );
 
     // With 0 hits the Breakable flag is cleared, so the block can never be broken by matches.
-    block.Flags = BOFlags.Breakable | BOFlags.DestroyableStoneOnTop | (BOFlags)((uint)MatchesRequired << BlockExtensions.NumOfHitsAsOffset);
+    block.Flags = BOFlags.Block | BOFlags.Breakable | BOFlags.DestroyableStoneOnTop | (BOFlags)((uint)MatchesRequired << BlockExtensions.NumOfHitsAsOffset);
     if (0 == MatchesRequired)
       block.Flags &= (~BOFlags.Breakable);
   }
