@@ -87,6 +87,9 @@ public class StoneRemover
             entry.Stone.ExecRemove(entry.Flags);
         }
 
+        // A sequence without waits ends inside StartCoroutine, before Update stores the coroutine;
+        // one frame more lets the reset below come after it.
+        yield return null;
         coExecRemove = null;
     }
 
