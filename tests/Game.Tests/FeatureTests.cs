@@ -138,25 +138,43 @@ public class FeatureTests
         }
     }
 
-    // J31: a completed island quest is claimed from its row on the log page: its gems, gold and team experience
-    // are given and it is saved as claimed.
+    // J31: a battle on the island counts for the island's quests: winning its dragon level (each wave killed as the
+    // debug menu does) completes the quest to defeat the dragon and adds the level's star to the star quest. The
+    // log page shows them and the dragon quest's row is claimed: its gold, gems and experience (a team level, with
+    // its gems) are given and it is saved as claimed.
     [Fact]
-    public void AnIslandQuestIsClaimedFromTheLogPage()
+    public void AnIslandQuestCountedInBattleIsClaimedFromTheLogPage()
     {
-        using (var play = Veteran(player => player.Islands[0].quests[1].ForceComplete()))
+        using (var play = Veteran())
         {
+            MersenneTwister.seed(1);
+            GameManager.Get.StartLevel(Config.NumLevelPerIsland);
+            play.Run("step 60");
+            while (GameManager.Battle.GetCurrentEnemy() != null)
+            {
+                GameManager.Battle.ForceKillWave();
+                play.Run("step 650");
+            }
+            while (UnityEngine.Object.FindObjectOfType<CardDiscoveredPopupContentView>())
+            {
+                play.Run("touch 540,960\nstep 60");
+            }
+            UnityEngine.Object.FindObjectOfType<WinPopupContentView>().ShowContinue();
+            play.Run("step 30\nclick TitlePopupButton\nstep 120");
+
             Player player = GameManager.Player;
-            Quest quest = player.Islands[0].quests[1];
-            var reward = (QuestGlobalDefinition)quest.Definition;
-            int gold = player.Gold, gems = player.Diamonds, experience = player.Team.ExperiencePoints;
+            Quest[] quests = player.Islands[0].quests;
+            var dragon = (QuestGlobalDefinition)quests[2].Definition;
+            int gold = player.Gold, gems = player.Diamonds;
             Tab(MainMenuView.Tab.Log);
+            Assert.Equal(new[] { "1/24", "0/10", "1/1" }, UnityEngine.Object.FindObjectsOfType<QuestAreaView>().Select(row => row.countLabel.text));
             play.Run("click claimButton\nstep 30");
-            Assert.Equal(gold + reward.RewardGold, player.Gold);
-            Assert.Equal(gems + reward.RewardGems, player.Diamonds);
-            Assert.Equal(experience + reward.RewardExperience, player.Team.ExperiencePoints);
+            Assert.Equal(gold + dragon.RewardGold, player.Gold);
+            Assert.Equal(gems + dragon.RewardGems + Config.LevelUpDiamonds, player.Diamonds);
+            Assert.Equal(2, player.Team.Level);
             NoFaults(play);
             Restart(play);
-            Assert.True(((Quest.StateGlobal)GameManager.Player.Islands[0].quests[1].CurrentState).claimed);
+            Assert.True(((Quest.StateGlobal)GameManager.Player.Islands[0].quests[2].CurrentState).claimed);
             Assert.Equal(0, GameManager.Player.Islands[0].GetClaimableCount());
         }
     }
