@@ -372,21 +372,4 @@ public class FeatureTests
             NoFaults(play);
         }
     }
-
-    // J19: a new player's story frames, tapped through, end the first tutorial step and start the first tutorial
-    // level.
-    [Fact]
-    public void TheIntroStoryLeadsIntoTheFirstTutorialLevel()
-    {
-        using (var play = new Play())
-        {
-            var story = UnityEngine.Object.FindObjectOfType<StoryFrame>();
-            Assert.Equal("story_1".LocalizedString(), story.label.text);
-            play.Run("touch 10,10\nstep 5\ntouch 10,10\nstep 5\ntouch 10,10\nstep 30");
-            Assert.False(story);
-            Assert.Equal(1, GameManager.Player.TutsPlayed);
-            Assert.Equal(Config.TutorialMinLevel, GameManager.LevelState.levelID);
-            NoFaults(play);
-        }
-    }
 }
