@@ -180,8 +180,8 @@ public class FeatureTests
     }
 
     // J34: with consent given, the offers service's special offer becomes the player's offer (its gems times the
-    // offer's count factor) and its gold offer the store's gold deal when the store tab opens; once both end, the
-    // next opening drops them.
+    // offer's count factor) and its gold offer the store's gold deal (more gold for fewer gems) when the store tab
+    // opens; once both end, the next opening drops them.
     [Fact]
     public void ServiceOffersShowInTheStoreUntilTheyEnd()
     {
@@ -196,7 +196,9 @@ public class FeatureTests
             play.Run("step 5");
             Assert.Equal(2 * Config.SpecialOfferGems, GameManager.Player.Offer.RewardGems);
             Assert.True(Store.specialOfferPresenter.gameObject.activeSelf);
-            Assert.Equal("0.5", Store.goldDeal.priceFactor);
+            GoldPack pack = GameManager.Store.Provider.GoldPacks[0];
+            Assert.Equal(2 * pack.OriginalEarnedGold, pack.EarnedGold);
+            Assert.Equal(pack.OriginalDiamondCost / 2, pack.DiamondCost);
 
             Service("OnSpecialOfferedDisappeared", special);
             Service("OnSpecialOfferedDisappeared", gold);
@@ -206,6 +208,8 @@ public class FeatureTests
             Assert.Null(GameManager.Player.Offer);
             Assert.False(Store.specialOfferPresenter.gameObject.activeSelf);
             Assert.Null(Store.goldDeal);
+            pack = GameManager.Store.Provider.GoldPacks[0];
+            Assert.Equal(pack.OriginalEarnedGold, pack.EarnedGold);
             NoFaults(play);
         }
     }
