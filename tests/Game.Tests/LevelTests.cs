@@ -25,7 +25,7 @@ public class LevelTests
     {
         MersenneTwister.seed(1);
         GameManager.Get.StartLevel(id);
-        play.Run("step 60");
+        play.Run("step 30");
         return GameManager.LevelState.board;
     }
 
@@ -67,7 +67,7 @@ public class LevelTests
         while (battle.GetCurrentEnemy() != null)
         {
             battle.ForceKillWave();
-            play.Run("step 650");
+            play.Run("step 200");
         }
     }
 
@@ -76,7 +76,7 @@ public class LevelTests
     {
         KillAll(play);
         while (Object.FindObjectOfType<CardDiscoveredPopupContentView>())
-            play.Run("touch 540,960\nstep 60");
+            play.Run("touch 540,960\nstep 30");
         return Object.FindObjectOfType<WinPopupContentView>();
     }
 
@@ -84,7 +84,7 @@ public class LevelTests
     static void Continue(Play play, WinPopupContentView win)
     {
         win.ShowContinue();
-        play.Run("step 30\nclick TitlePopupButton\nstep 120");
+        play.Run("step 30\nclick TitlePopupButton\nstep 60");
     }
 
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
@@ -274,7 +274,8 @@ public class LevelTests
         }
     }
 
-    // J15 rule: the level's cards come with the first win only; a later win shows no card.
+    // J15 rules: the level's cards come with the first win only; a later win shows no card and opens the island's
+    // pouch chest.
     [Fact]
     public void LevelCardsComeOnce()
     {
@@ -285,8 +286,13 @@ public class LevelTests
             Start(play, 2);
             KillAll(play);
             Assert.Null(Object.FindObjectOfType<CardDiscoveredPopupContentView>());
-            Assert.NotNull(Object.FindObjectOfType<WinPopupContentView>());
             Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
+
+            // Its reward claimed, the level gives the island's pouch chest instead; the map comes back once it is open.
+            Continue(play, Object.FindObjectOfType<WinPopupContentView>());
+            Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
+            play.Run(string.Join("\n", Enumerable.Repeat("touch 540,960\nstep 30", 6)));
+            Assert.Null(GameManager.LevelState);
         }
     }
 
