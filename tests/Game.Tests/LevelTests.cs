@@ -297,7 +297,7 @@ public class LevelTests
     }
 
     // J16: leaving through the top bar's close button and its yes ends the level lost: back to the map, the quests
-    // of the try undone, the battle counted.
+    // of the try undone, the win streak broken, the battle counted.
     [Fact]
     public void QuitLeavesLevelAndResetsQuests()
     {
@@ -309,11 +309,13 @@ public class LevelTests
             Paint(board, StoneColor.Yellow, yellow);
             play.Run(Drag(yellow) + "\nstep 450");
             Assert.Equal(1, level.CompletedQuests);
+            GameManager.PlayerManager.LevelUpWinStreak();
 
             play.Run("click closeButton\nstep 30\nclick TitlePopupButton\nstep 120");
 
             Assert.Null(GameManager.LevelState);
             Assert.Equal(0, level.CompletedQuests);
+            Assert.Equal(0, GameManager.Player.WinStreakLevel);
             Assert.False(level.Won);
             Assert.Equal(1, GameManager.Player.Analytics.TotalBattlesPlayed);
         }
