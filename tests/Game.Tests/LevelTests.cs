@@ -87,6 +87,24 @@ public class LevelTests
         play.Run("step 30\nclick TitlePopupButton\nstep 60");
     }
 
+    // Level 1's only hero, one hit from death, lets the enemy strike on its third turn; the revive popup opens.
+    static Battle LastHeroFalls(Play play)
+    {
+        Board board = Start(play, 1);
+        Battle battle = GameManager.Battle;
+        Hero hero = battle.heroes[0];
+        hero.TakeDamage(battle.GetCurrentEnemy(), hero.Health - 1, 0);
+        var red = new[] { (0, 1), (1, 1), (2, 1) };
+        for (int i = 0; i < 3; i++)
+        {
+            Paint(board, StoneColor.Red, red);
+            play.Run(Drag(red) + "\nstep 150");
+        }
+        Assert.True(hero.IsDead());
+        Assert.NotNull(Object.FindObjectOfType<PurchasePopupContentView>());
+        return battle;
+    }
+
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
 
     // J8: the map's StartLevel builds the level under GameRoot: a full board, the team against the first wave, the
@@ -328,18 +346,8 @@ public class LevelTests
     {
         using (var play = PastTutorial())
         {
-            Board board = Start(play, 1);
-            Battle battle = GameManager.Battle;
+            Battle battle = LastHeroFalls(play);
             Hero hero = battle.heroes[0];
-            hero.TakeDamage(battle.GetCurrentEnemy(), hero.Health - 1, 0);
-            var red = new[] { (0, 1), (1, 1), (2, 1) };
-            for (int i = 0; i < 3; i++)
-            {
-                Paint(board, StoneColor.Red, red);
-                play.Run(Drag(red) + "\nstep 150");
-            }
-            Assert.True(hero.IsDead());
-            Assert.NotNull(Object.FindObjectOfType<PurchasePopupContentView>());
 
             play.Run("click CloseButton\nstep 60");
             LosePopupContentView loss = Object.FindObjectOfType<LosePopupContentView>();
@@ -352,6 +360,24 @@ public class LevelTests
             Assert.NotSame(battle, GameManager.Battle);
             Assert.Equal(1, GameManager.LevelState.levelID);
             Assert.Equal(hero.Health, GameManager.Battle.heroes[0].CurrentHealth);
+        }
+    }
+
+    // J16 branch: the revive offered when the last hero falls, taken, costs gems by the wave and brings the heroes
+    // back at full health with one life left.
+    [Fact]
+    public void ReviveSpendsGems()
+    {
+        using (var play = PastTutorial())
+        {
+            int gems = GameManager.Player.Diamonds;
+            Battle battle = LastHeroFalls(play);
+
+            play.Run("click smallTitlePopupButtonPrefab\nstep 60");
+            Assert.Equal(gems - Config.ReviveGemCost, GameManager.Player.Diamonds);
+            Assert.Equal(battle.heroes[0].Health, battle.heroes[0].CurrentHealth);
+            Assert.Equal(1, battle.currentLives);
+            Assert.False(GameManager.Board.Paused);
         }
     }
 
