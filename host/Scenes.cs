@@ -48,6 +48,7 @@ namespace Host
                     store.diamondPresenters = Presenters(store, "gems", 3);
                     store.chestPresenters = Presenters(store, "chest", 3);
                     store.boosterPresenters = Presenters(store, "booster", 4);
+                    MapContent.Add(menu.MenuList[1].menuPrefab.GetComponent<MapMenu>());
                     // The team view shakes the cards of the hero menu's team grid.
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
@@ -93,6 +94,7 @@ namespace Host
             frames.storyFrames = new[] { "story_1", "story_2", "story_3" }.Select(key => new StoryFrame.StoryFramePanel { textKey = key }).ToArray();
             frames.AutoPlayDelay = 4f;
             LevelContent.Add(content);
+            MapContent.Overlays(content);
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
             Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
