@@ -25,7 +25,7 @@ public class LevelTests
     {
         MersenneTwister.seed(1);
         GameManager.Get.StartLevel(id);
-        play.Run("step 60");
+        play.Run("step 30");
         return GameManager.LevelState.board;
     }
 
@@ -67,7 +67,7 @@ public class LevelTests
         while (battle.GetCurrentEnemy() != null)
         {
             battle.ForceKillWave();
-            play.Run("step 650");
+            play.Run("step 200");
         }
     }
 
@@ -76,7 +76,7 @@ public class LevelTests
     {
         KillAll(play);
         while (Object.FindObjectOfType<CardDiscoveredPopupContentView>())
-            play.Run("touch 540,960\nstep 60");
+            play.Run("touch 540,960\nstep 30");
         return Object.FindObjectOfType<WinPopupContentView>();
     }
 
@@ -84,7 +84,25 @@ public class LevelTests
     static void Continue(Play play, WinPopupContentView win)
     {
         win.ShowContinue();
-        play.Run("step 30\nclick TitlePopupButton\nstep 120");
+        play.Run("step 30\nclick TitlePopupButton\nstep 60");
+    }
+
+    // Level 1's only hero, one hit from death, lets the enemy strike on its third turn; the revive popup opens.
+    static Battle LastHeroFalls(Play play)
+    {
+        Board board = Start(play, 1);
+        Battle battle = GameManager.Battle;
+        Hero hero = battle.heroes[0];
+        hero.TakeDamage(battle.GetCurrentEnemy(), hero.Health - 1, 0);
+        var red = new[] { (0, 1), (1, 1), (2, 1) };
+        for (int i = 0; i < 3; i++)
+        {
+            Paint(board, StoneColor.Red, red);
+            play.Run(Drag(red) + "\nstep 150");
+        }
+        Assert.True(hero.IsDead());
+        Assert.NotNull(Object.FindObjectOfType<PurchasePopupContentView>());
+        return battle;
     }
 
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
@@ -274,7 +292,8 @@ public class LevelTests
         }
     }
 
-    // J15 rule: the level's cards come with the first win only; a later win shows no card.
+    // J15 rules: the level's cards come with the first win only; a later win shows no card and opens the island's
+    // pouch chest.
     [Fact]
     public void LevelCardsComeOnce()
     {
@@ -285,13 +304,18 @@ public class LevelTests
             Start(play, 2);
             KillAll(play);
             Assert.Null(Object.FindObjectOfType<CardDiscoveredPopupContentView>());
-            Assert.NotNull(Object.FindObjectOfType<WinPopupContentView>());
             Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
+
+            // Its reward claimed, the level gives the island's pouch chest instead; the map comes back once it is open.
+            Continue(play, Object.FindObjectOfType<WinPopupContentView>());
+            Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
+            play.Run(string.Join("\n", Enumerable.Repeat("touch 540,960\nstep 30", 6)));
+            Assert.Null(GameManager.LevelState);
         }
     }
 
     // J16: leaving through the top bar's close button and its yes ends the level lost: back to the map, the quests
-    // of the try undone, the battle counted.
+    // of the try undone, the win streak broken, the battle counted.
     [Fact]
     public void QuitLeavesLevelAndResetsQuests()
     {
@@ -303,11 +327,13 @@ public class LevelTests
             Paint(board, StoneColor.Yellow, yellow);
             play.Run(Drag(yellow) + "\nstep 450");
             Assert.Equal(1, level.CompletedQuests);
+            GameManager.PlayerManager.LevelUpWinStreak();
 
             play.Run("click closeButton\nstep 30\nclick TitlePopupButton\nstep 120");
 
             Assert.Null(GameManager.LevelState);
             Assert.Equal(0, level.CompletedQuests);
+            Assert.Equal(0, GameManager.Player.WinStreakLevel);
             Assert.False(level.Won);
             Assert.Equal(1, GameManager.Player.Analytics.TotalBattlesPlayed);
         }
@@ -320,18 +346,8 @@ public class LevelTests
     {
         using (var play = PastTutorial())
         {
-            Board board = Start(play, 1);
-            Battle battle = GameManager.Battle;
+            Battle battle = LastHeroFalls(play);
             Hero hero = battle.heroes[0];
-            hero.TakeDamage(battle.GetCurrentEnemy(), hero.Health - 1, 0);
-            var red = new[] { (0, 1), (1, 1), (2, 1) };
-            for (int i = 0; i < 3; i++)
-            {
-                Paint(board, StoneColor.Red, red);
-                play.Run(Drag(red) + "\nstep 150");
-            }
-            Assert.True(hero.IsDead());
-            Assert.NotNull(Object.FindObjectOfType<PurchasePopupContentView>());
 
             play.Run("click CloseButton\nstep 60");
             LosePopupContentView loss = Object.FindObjectOfType<LosePopupContentView>();
@@ -344,6 +360,24 @@ public class LevelTests
             Assert.NotSame(battle, GameManager.Battle);
             Assert.Equal(1, GameManager.LevelState.levelID);
             Assert.Equal(hero.Health, GameManager.Battle.heroes[0].CurrentHealth);
+        }
+    }
+
+    // J16 branch: the revive offered when the last hero falls, taken, costs gems by the wave and brings the heroes
+    // back at full health with one life left.
+    [Fact]
+    public void ReviveSpendsGems()
+    {
+        using (var play = PastTutorial())
+        {
+            int gems = GameManager.Player.Diamonds;
+            Battle battle = LastHeroFalls(play);
+
+            play.Run("click smallTitlePopupButtonPrefab\nstep 60");
+            Assert.Equal(gems - Config.ReviveGemCost, GameManager.Player.Diamonds);
+            Assert.Equal(battle.heroes[0].Health, battle.heroes[0].CurrentHealth);
+            Assert.Equal(1, battle.currentLives);
+            Assert.False(GameManager.Board.Paused);
         }
     }
 
