@@ -80,6 +80,11 @@ namespace Host
             TopBar bar = Item<TopBar>("TopBar");
             bar.gameObject.AddComponent<Canvas>();
             bar.hearts = Enumerable.Range(0, 3).Select(i => Child(bar.gameObject, "Heart" + i).AddComponent<UnityEngine.UI.Image>()).ToArray();
+            // Its booster menu: a presenter for each active booster.
+            GameObject boosters = Child(bar.gameObject, "boostersMenu");
+            boosters.AddComponent<RectTransform>();
+            boosters.AddComponent<BoostersPresenter>().BoosterForLevel = Config.ActiveBoosters.Select(id => Child(boosters, "booster" + id).AddComponent<BoosterPresenter>()).ToList();
+            bar.boostersMenu = boosters.AddComponent<BoostersMenu>();
             Item<Canvas>("HeroCanvas");
             Item<LootSpawner>("LootSpawner");
             Item<FloatingGold>("FloatingGold");

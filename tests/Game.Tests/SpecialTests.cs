@@ -76,6 +76,39 @@ public class SpecialTests
         return destroyed;
     }
 
+    // Wins the levels 1..last as the debug menu's unlock does: each counted won with its reward claimed.
+    static void Won(int last)
+    {
+        foreach (LevelInfo info in GameManager.GameState.levels.Values.Where(l => l.levelID <= last))
+            GameManager.PlayerManager.GetLevelOrNew(info, true).LevelCompleted(true, true);
+    }
+
+    // The presenters of the level's booster menu, one for each active booster.
+    static List<BoosterPresenter> Boosters() => GameObject.Find("TopBar").GetComponent<TopBar>().boostersMenu.GetComponent<BoostersPresenter>().BoosterForLevel;
+
+    // Kills wave after wave until the level is won, shows the card popups away and gives the win popup.
+    static WinPopupContentView Win(Play play)
+    {
+        Battle battle = GameManager.Battle;
+        while (battle.GetCurrentEnemy() != null)
+        {
+            battle.ForceKillWave();
+            play.Run("step 200");
+        }
+        while (UnityEngine.Object.FindObjectOfType<CardDiscoveredPopupContentView>())
+            play.Run("touch 540,960\nstep 30");
+        return UnityEngine.Object.FindObjectOfType<WinPopupContentView>();
+    }
+
+    // The win popup's last animation event shows the continue button; continuing goes back to the map.
+    static void Continue(Play play, WinPopupContentView win)
+    {
+        win.ShowContinue();
+        play.Run("step 30\nclick TitlePopupButton\nstep 60");
+    }
+
+    static Player Saved(Play play) => Model.PlayerFromBytes(System.IO.File.ReadAllBytes(System.IO.Path.Combine(play.Dir, "player.sav")));
+
     // J10: a hero at its special's level charges the special with its shots; the shot after the full gauge throws its
     // special stone (for the first hero a vertical bomb of its colour) onto the board.
     [Fact]
@@ -191,6 +224,201 @@ public class SpecialTests
 
             play.Run(Drag(RedRow(board, block)) + "\nstep 200");
             Assert.True(block.HasStone());
+        }
+    }
+
+    // J12: a booster in stock is used from the level's booster menu: after its first-use confirmation its stone lands on
+    // the board and the stock (saved) goes down by one; a chain through the mega gem takes every stone of the chain's
+    // colour.
+    [Fact]
+    public void BoosterFromStockLandsOnTheBoard()
+    {
+        using (var play = PastTutorial())
+        {
+            Won(9);
+            GameManager.PlayerManager.AddBooster(GameManager.Get.BoosterWithID(1), 2);
+            Board board = Start(play, 10);
+
+            Boosters()[0].OnSelect();
+            play.Run("step 30\nclick TitlePopupButton\nstep 60");
+            Tile mega = board.Tiles.Single(t => t.IsBooster());
+            Assert.Equal(StoneType.BoosterMegaGem, mega.stone.type);
+            Assert.Equal(1, GameManager.PlayerManager.PlayerBoosterCount(1));
+            Assert.Equal(1, Saved(play).Boosters[1]);
+
+            int dy = mega.y >= 2 ? -1 : 1;
+            var chain = new[] { (mega.x, mega.y + 2 * dy), (mega.x, mega.y + dy), (mega.x, mega.y) };
+            Paint(board, StoneColor.Red, chain[0], chain[1]);
+            var expected = new HashSet<BoardObject>(board.Tiles.Where(t => t.GetColor() == StoneColor.Red || t == mega).Select(t => t.stone));
+            var destroyed = Destroyed(board);
+            play.Run(Drag(chain) + "\nstep 300");
+            Assert.True(expected.SetEquals(destroyed));
+        }
+    }
+
+    // J12 rules: with none in stock the booster's pack is offered for gems; bought, the gems go, the stone lands and one
+    // of the pack is used at once; without the gems the gem offer comes instead and nothing lands.
+    [Fact]
+    public void BoosterWithNoneInStockIsBoughtForGems()
+    {
+        using (var play = PastTutorial())
+        {
+            Won(9);
+            Board board = Start(play, 10);
+            BoosterProduct pack = GameManager.Store.Provider.GetBoosterUniqueProduct(2);
+            int gems = GameManager.Player.Diamonds;
+
+            Boosters()[1].OnSelect();
+            play.Run("step 30\nclick amountPopupButtonPrefab\nstep 60");
+            Assert.Equal(gems - pack.DiamondCost, GameManager.Player.Diamonds);
+            Assert.Equal(StoneType.BoosterEarthquakeGem, board.Tiles.Single(t => t.IsBooster()).stone.type);
+            Assert.Equal(pack.Amount - 1, GameManager.PlayerManager.PlayerBoosterCount(2));
+
+            GameManager.PlayerManager.SubtractDiamonds(GameManager.Player.Diamonds);
+            Boosters()[2].OnSelect();
+            play.Run("step 30\nclick amountPopupButtonPrefab\nstep 60");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<IAPPopupContentView>());
+            Assert.Single(board.Tiles, t => t.IsBooster());
+            Assert.Equal(0, GameManager.PlayerManager.PlayerBoosterCount(3));
+        }
+    }
+
+    // J13: before the first move the top bar's change button opens the hero switch; tapping an owned hero of a team
+    // colour puts it in the team (saved) and into the battle in its place; continue closes the switch.
+    [Fact]
+    public void HeroSwitchedBeforeFirstMove()
+    {
+        using (var play = PastTutorial())
+        {
+            GameManager.PlayerManager.AddHeroCard(GameManager.Get.HeroWithID(10), 1);
+            Start(play, 1);
+            Battle battle = GameManager.Battle;
+            Assert.Equal(4, battle.heroes[0].CurrentID);
+
+            play.Run("touch 540,960\nstep 10\nclick _ChangeHuntersButton\nstep 10\nclick _HeroSwitchPresenterPrefab/_HeroButton\nstep 30\nclick _ContinueButton\nstep 10");
+            Assert.Equal(10, battle.heroes[0].CurrentID);
+            Assert.Equal(10, GameManager.Player.Team.MemberHeroes[0].HeroIdentifier);
+            Assert.Equal(10, Saved(play).Team.MemberHeroes[0].HeroIdentifier);
+            Assert.False(GameManager.Board.IsPaused());
+        }
+    }
+
+    // J13 rules: a chain too short for a move leaves the switch open; the first move closes it for the level: the change
+    // button goes and the switch's heroes take no taps.
+    [Fact]
+    public void HeroSwitchClosesWithTheFirstMove()
+    {
+        using (var play = PastTutorial())
+        {
+            GameManager.Tutorial.SetHeroSwitcherIntroduced();
+            GameManager.PlayerManager.AddHeroCard(GameManager.Get.HeroWithID(10), 1);
+            Board board = Start(play, 1);
+            Paint(board, StoneColor.Red, (0, 0), (1, 0), (2, 0));
+
+            play.Run(Drag((0, 0), (1, 0)) + "\nstep 30");
+            Assert.Equal(0, CombatLog.movesTaken);
+            Assert.True(GameObject.Find("_ChangeHuntersButton").activeInHierarchy);
+
+            play.Run(Drag((0, 0), (1, 0), (2, 0)) + "\nstep 200");
+            Assert.Equal(1, CombatLog.movesTaken);
+            Assert.Null(GameObject.Find("_ChangeHuntersButton"));
+            play.Run("click _HeroSwitchPresenterPrefab/_HeroButton\nstep 30");
+            Assert.Equal(4, GameManager.Battle.heroes[0].CurrentID);
+            Assert.Equal(4, GameManager.Player.Team.MemberHeroes[0].HeroIdentifier);
+        }
+    }
+
+    // J32: a first win from the streak's first level on raises the win streak (saved, for a day); back on the map, after
+    // the overlay of the first keys, the win-streak popup shows it.
+    [Fact]
+    public void FirstWinRaisesTheWinStreak()
+    {
+        using (var play = PastTutorial())
+        {
+            Won(Config.EnableWinStreakMinGameLevelID - 1);
+            Start(play, Config.EnableWinStreakMinGameLevelID);
+            Continue(play, Win(play));
+            Assert.Equal(1, GameManager.Player.WinStreakLevel);
+            Assert.Equal(1, Saved(play).WinStreakLevel);
+            Assert.InRange(GameManager.BoosterManager.WinStreakExpirationInSeconds(), 24 * 3600 - 60, 24 * 3600);
+
+            // The first keys' key chest overlay comes first; the popup follows when its hand is tapped.
+            play.Run("step 40\nclick handButton\nstep 60");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinStreakPopupContentView>());
+        }
+    }
+
+    // J32 rules: a first win below the streak's first level or a second win of a level leaves the streak; on the next
+    // new level the streak gives its free booster (the stock stays untouched) and its gold bonus, and rises again.
+    [Fact]
+    public void WinStreakRisesOnNewLevelsOnlyAndGivesItsBonuses()
+    {
+        using (var play = PastTutorial())
+        {
+            GameManager.Tutorial.SetKeyChestIntroduced();
+            PlayerManager pm = GameManager.PlayerManager;
+            int first = Config.EnableWinStreakMinGameLevelID;
+            Won(first - 3);
+            Start(play, first - 2);
+            Continue(play, Win(play));
+            Assert.Equal(0, GameManager.Player.WinStreakLevel);
+
+            Won(first - 1);
+            Start(play, first);
+            Continue(play, Win(play));
+            Start(play, first);
+            Continue(play, Win(play));
+            Assert.Equal(1, GameManager.Player.WinStreakLevel);
+            // A won level's win opens the island's pouch chest; the map comes back once it is open.
+            play.Run(string.Join("\n", Enumerable.Repeat("touch 540,960\nstep 30", 6)));
+            Assert.Null(GameManager.LevelState);
+
+            Board board = Start(play, first + 1);
+            Boosters()[0].OnSelect();
+            play.Run("step 30\nclick TitlePopupButton\nstep 60");
+            Assert.Equal(StoneType.BoosterMegaGem, board.Tiles.Single(t => t.IsBooster()).stone.type);
+            Assert.Equal(0, pm.PlayerBoosterCount(1));
+
+            // The win popup shows the gold before the bonus.
+            int gold = GameManager.Player.Gold;
+            WinPopupContentView win = Win(play);
+            int baseGold = int.Parse(win.goldLabel.text.TrimStart('+'));
+            Assert.Equal(Mathf.CeilToInt(baseGold * Config.WinStreakGoldMultiplier[0]), GameManager.Player.Gold - gold);
+            Assert.Equal(2, GameManager.Player.WinStreakLevel);
+        }
+    }
+
+    // J32 rules: losing a level not won yet breaks the streak; back on the map the streak's button ends a streak whose
+    // day has run out.
+    [Fact]
+    public void WinStreakBreaksOnALossAndRunsOut()
+    {
+        using (var play = PastTutorial())
+        {
+            GameManager.Tutorial.SetKeyChestIntroduced();
+            PlayerManager pm = GameManager.PlayerManager;
+            Won(Config.EnableWinStreakMinGameLevelID);
+            pm.LevelUpWinStreak();
+            Board board = Start(play, Config.EnableWinStreakMinGameLevelID + 1);
+            Battle battle = GameManager.Battle;
+            Hero hero = battle.heroes[0];
+            hero.TakeDamage(battle.GetCurrentEnemy(), hero.Health - 1, 0);
+            for (int i = 0; i < 3; i++)
+                play.Run(Drag(RedRow(board)) + "\nstep 150");
+            Assert.True(hero.IsDead());
+            play.Run("click CloseButton\nstep 60");
+            Assert.Equal(0, GameManager.Player.WinStreakLevel);
+
+            UnityEngine.Object.FindObjectOfType<LosePopupContentView>().ShowContinue();
+            play.Run("step 30\nclick TitlePopupButton\nstep 60");
+            Assert.Null(GameManager.LevelState);
+            pm.LevelUpWinStreak();
+            play.Run("step 10");
+            Assert.Equal(1, GameManager.Player.WinStreakLevel);
+            pm.DebugWinStreakExpiration();
+            play.Run("step 10");
+            Assert.Equal(0, GameManager.Player.WinStreakLevel);
+            Assert.Equal(0, Saved(play).WinStreakLevel);
         }
     }
 }
