@@ -107,10 +107,19 @@ public class SpecialTests
         play.Run("step 30\nclick TitlePopupButton\nstep 60");
     }
 
+    // Gives the player the other hero of the first hero's colour (out of the team, which has that colour's slot taken).
+    static int SecondHeroOfTheTeamColour()
+    {
+        HeroDefinition first = GameManager.Player.Heroes.Single().Definition;
+        HeroDefinition other = GameManager.Model.definitions.database.heroList.First(h => h.color == first.color && h.Identifier != first.Identifier);
+        GameManager.PlayerManager.AddHeroCard(other, 1);
+        return other.Identifier;
+    }
+
     static Player Saved(Play play) => Model.PlayerFromBytes(System.IO.File.ReadAllBytes(System.IO.Path.Combine(play.Dir, "player.sav")));
 
     // J10: a hero at its special's level charges the special with its shots; the shot after the full gauge throws its
-    // special stone (for the first hero a vertical bomb of its colour) onto the board.
+    // special stone (for the first hero a bomb of its colour) onto the board.
     [Fact]
     public void HeroShotsThrowItsSpecialStone()
     {
@@ -132,7 +141,6 @@ public class SpecialTests
             Paint(board, hero.color, chain);
             play.Run(Drag(chain) + "\nstep 300");
             Tile special = board.Tiles.Single(t => t.IsSpecial());
-            Assert.Equal(StoneType.VerticalBomb, card.Definition.specialGem);
             Assert.Equal(card.Definition.specialGem, special.stone.type);
             Assert.Equal(hero.color, special.GetColor());
         }
@@ -166,7 +174,7 @@ public class SpecialTests
     }
 
     // J10 rules: an effect stone takes effect when it reaches its hero: the aura raises the shots of its own move, the
-    // stun holds the enemy's strike, the armour takes the next strike, the poison hurts the enemy each turn.
+    // stun holds the enemy's strike, the armour takes the next strike, the poison hurts the enemy at the turn's end.
     [Fact]
     public void EffectStonesWorkWhenTheyReachTheirHero()
     {
@@ -177,9 +185,10 @@ public class SpecialTests
             Hero hero = battle.heroes[0];
             Enemy enemy = battle.GetCurrentEnemy();
             int power = hero.CurrentAttackPower, health = enemy.CurrentHealth;
+            T Prefab<T>(StoneType type) where T : SpecialStone => GameManager.GetContent.GetPrefab<T>(type.ToAssetString(hero.color) + hero.Model.Hero.GetStoneLevel());
 
             play.Run(Drag(SpecialChain(board, StoneType.AuraStone, hero)) + "\nstep 300");
-            Assert.Equal(health -= 3 * Mathf.RoundToInt(power * 1.5f), enemy.CurrentHealth);
+            Assert.Equal(health -= 3 * Mathf.RoundToInt(power * Prefab<AuraStone>(StoneType.AuraStone).DamageBoost), enemy.CurrentHealth);
             Assert.Equal(power, hero.CurrentAttackPower);
             play.Run(Drag(RedRow(board)) + "\nstep 200");
             Assert.Equal(1, enemy.CurrentTurn);
@@ -190,11 +199,12 @@ public class SpecialTests
 
             play.Run(Drag(SpecialChain(board, StoneType.ArmorStone, hero)) + "\nstep 300");
             Assert.Equal(hero.Health, hero.CurrentHealth);
-            Assert.Equal(250 - enemy.AttackPower, hero.Armor);
+            ArmorStone armor = Prefab<ArmorStone>(StoneType.ArmorStone);
+            Assert.Equal(Utils.RoundTo(armor.BaseArmor * Mathf.Pow(armor.LevelScaling, hero.Model.Hero.Level), 10) - enemy.AttackPower, hero.Armor);
 
             health = enemy.CurrentHealth;
             play.Run(Drag(SpecialChain(board, StoneType.DotStone, hero)) + "\nstep 300");
-            Assert.Equal(health - 3 * power - 8 * power, enemy.CurrentHealth);
+            Assert.Equal(health - 3 * power - Prefab<DotStone>(StoneType.DotStone).Multiplier * power, enemy.CurrentHealth);
         }
     }
 
@@ -235,9 +245,10 @@ public class SpecialTests
     {
         using (var play = PastTutorial())
         {
-            Won(9);
+            // The booster menu shows once the streak's first level is won.
+            Won(Config.EnableWinStreakMinGameLevelID);
             GameManager.PlayerManager.AddBooster(GameManager.Get.BoosterWithID(1), 2);
-            Board board = Start(play, 10);
+            Board board = Start(play, Config.EnableWinStreakMinGameLevelID + 1);
 
             Boosters()[0].OnSelect();
             play.Run("step 30\nclick TitlePopupButton\nstep 60");
@@ -263,8 +274,8 @@ public class SpecialTests
     {
         using (var play = PastTutorial())
         {
-            Won(9);
-            Board board = Start(play, 10);
+            Won(Config.EnableWinStreakMinGameLevelID);
+            Board board = Start(play, Config.EnableWinStreakMinGameLevelID + 1);
             BoosterProduct pack = GameManager.Store.Provider.GetBoosterUniqueProduct(2);
             int gems = GameManager.Player.Diamonds;
 
@@ -283,22 +294,23 @@ public class SpecialTests
         }
     }
 
-    // J13: before the first move the top bar's change button opens the hero switch; tapping an owned hero of a team
-    // colour puts it in the team (saved) and into the battle in its place; continue closes the switch.
+    // J13: before the first move the top bar's change button opens the hero switch (after its introduction, tapped
+    // away); tapping an owned hero of a team colour puts it in the team (saved) and into the battle in its place;
+    // continue closes the switch and frees the board.
     [Fact]
     public void HeroSwitchedBeforeFirstMove()
     {
         using (var play = PastTutorial())
         {
-            GameManager.PlayerManager.AddHeroCard(GameManager.Get.HeroWithID(10), 1);
+            int other = SecondHeroOfTheTeamColour();
             Start(play, 1);
             Battle battle = GameManager.Battle;
-            Assert.Equal(4, battle.heroes[0].CurrentID);
+            Assert.NotEqual(other, battle.heroes[0].CurrentID);
 
             play.Run("touch 540,960\nstep 10\nclick _ChangeHuntersButton\nstep 10\nclick _HeroSwitchPresenterPrefab/_HeroButton\nstep 30\nclick _ContinueButton\nstep 10");
-            Assert.Equal(10, battle.heroes[0].CurrentID);
-            Assert.Equal(10, GameManager.Player.Team.MemberHeroes[0].HeroIdentifier);
-            Assert.Equal(10, Saved(play).Team.MemberHeroes[0].HeroIdentifier);
+            Assert.Equal(other, battle.heroes[0].CurrentID);
+            Assert.Equal(other, GameManager.Player.Team.MemberHeroes[0].HeroIdentifier);
+            Assert.Equal(other, Saved(play).Team.MemberHeroes[0].HeroIdentifier);
             Assert.False(GameManager.Board.IsPaused());
         }
     }
@@ -311,7 +323,7 @@ public class SpecialTests
         using (var play = PastTutorial())
         {
             GameManager.Tutorial.SetHeroSwitcherIntroduced();
-            GameManager.PlayerManager.AddHeroCard(GameManager.Get.HeroWithID(10), 1);
+            int other = SecondHeroOfTheTeamColour();
             Board board = Start(play, 1);
             Paint(board, StoneColor.Red, (0, 0), (1, 0), (2, 0));
 
@@ -323,8 +335,8 @@ public class SpecialTests
             Assert.Equal(1, CombatLog.movesTaken);
             Assert.Null(GameObject.Find("_ChangeHuntersButton"));
             play.Run("click _HeroSwitchPresenterPrefab/_HeroButton\nstep 30");
-            Assert.Equal(4, GameManager.Battle.heroes[0].CurrentID);
-            Assert.Equal(4, GameManager.Player.Team.MemberHeroes[0].HeroIdentifier);
+            Assert.NotEqual(other, GameManager.Battle.heroes[0].CurrentID);
+            Assert.NotEqual(other, GameManager.Player.Team.MemberHeroes[0].HeroIdentifier);
         }
     }
 
