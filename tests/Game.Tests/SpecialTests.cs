@@ -209,7 +209,7 @@ public class SpecialTests
     }
 
     // J10 rules: a block takes one hit (a chain beside it) for each of its levels and then leaves its place to the
-    // stones; a monster with blocks throws them onto the board when it strikes.
+    // stones; a monster with blocks throws them onto the board when it strikes; a health potion heals the heroes.
     [Fact]
     public void BlocksTakeOneHitPerLevelAndMonstersThrowThem()
     {
@@ -234,6 +234,16 @@ public class SpecialTests
 
             play.Run(Drag(RedRow(board, block)) + "\nstep 200");
             Assert.True(block.HasStone());
+
+            // A health potion breaks with one hit and heals the heroes by its share of their health.
+            Hero hero = GameManager.Battle.heroes[0];
+            hero.TakeDamage(enemy, hero.Health / 2, 0);
+            int health = hero.CurrentHealth;
+            Tile potion = board.CreateSpecialBlock(StoneType.HealthPotion.ToAssetString(StoneColor.Null));
+            float share = potion.stone.GetComponent<HealthPotion>().HealPercentage;
+            play.Run(Drag(RedRow(board, potion)) + "\nstep 200");
+            Assert.True(potion.HasStone());
+            Assert.Equal(health + (int)(hero.Health * share), hero.CurrentHealth);
         }
     }
 
