@@ -11,11 +11,6 @@ namespace Spine
     public class Animation
     {
         public string Name { get; }
-
-        internal Animation(string name)
-        {
-            Name = name;
-        }
     }
 
     public class SkeletonData

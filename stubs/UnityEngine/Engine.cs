@@ -119,8 +119,6 @@ namespace UnityEngine
 
         public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
 
-        public static void SendApplicationFocus(bool focused) => Broadcast("OnApplicationFocus", focused);
-
         public static void SendApplicationQuit()
         {
             Broadcast("OnApplicationQuit", null);
@@ -142,9 +140,6 @@ namespace UnityEngine
             mousePosition = position;
             mouseHeld[0] = leftButton;
         }
-
-        /// <summary>The touches that the next frames report.</summary>
-        public static void SetTouches(params Touch[] current) => touches = current ?? new Touch[0];
 
         // Input as this frame sees it (latched at the frame's start) and as the frame before saw it.
         static HashSet<KeyCode> keysNow = new HashSet<KeyCode>(), keysBefore = new HashSet<KeyCode>();

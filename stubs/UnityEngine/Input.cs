@@ -4,7 +4,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         A = 97,
         D = 100,
@@ -26,14 +25,12 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public float pressure { get; set; }
     }
 
-    /// <summary>What the host feeds through Engine.SetKey/SetMouse/SetTouches; Down/Up compare a frame with the one before.</summary>
+    /// <summary>What the host feeds through Engine.SetKey/SetMouse; Down/Up compare a frame with the one before.</summary>
     public static class Input
     {
         public static bool multiTouchEnabled { get; set; } = true;

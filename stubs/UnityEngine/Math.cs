@@ -311,7 +311,6 @@ namespace UnityEngine
 
         public Vector3 center => m_Center;
         public Vector3 size => m_Extents * 2f;
-        public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
     }
 
@@ -327,7 +326,6 @@ namespace UnityEngine
         public static float Log10(float f) => (float)Math.Log10(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;

@@ -58,7 +58,6 @@ namespace UnityEngine
     {
         None,
         ScriptOnly,
-        Full,
     }
 
     public enum NetworkReachability
