@@ -84,7 +84,7 @@ namespace DG.Tweening
         public static Tweener DOShakeScale(this Transform t, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f, bool fadeOut = true)
             => Tweener.Make(t, duration, () => t.localScale, v => t.localScale = v, a => a, (a, b, e) => a + Shake(e, vibrato, fadeOut) * strength);
 
-        public static Sequence DOJump(this Transform t, Vector3 endValue, float jumpPower, int numJumps, float duration, bool snapping = false)
+        public static Sequence DOJump(this Transform t, Vector3 endValue, float jumpPower, int numJumps, float duration)
             => Jump(t, duration, () => t.position, v => t.position = v, endValue, jumpPower, numJumps);
 
         public static Sequence DOLocalJump(this Transform t, Vector3 endValue, float jumpPower, int numJumps, float duration, bool snapping = false)
@@ -128,21 +128,21 @@ namespace DG.Tweening
         static Tweener Anchored(RectTransform t, float duration, Func<Vector2, Vector2> endFor)
             => Tweener.Make(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, endFor, ShortcutExtensions.Lerp);
 
-        public static Tweener DOAnchorPos(this RectTransform t, Vector2 endValue, float duration, bool snapping = false) => Anchored(t, duration, a => endValue);
-        public static Tweener DOAnchorPosX(this RectTransform t, float endValue, float duration, bool snapping = false) => Anchored(t, duration, a => new Vector2(endValue, a.y));
-        public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration, bool snapping = false) => Anchored(t, duration, a => new Vector2(a.x, endValue));
+        public static Tweener DOAnchorPos(this RectTransform t, Vector2 endValue, float duration) => Anchored(t, duration, a => endValue);
+        public static Tweener DOAnchorPosX(this RectTransform t, float endValue, float duration) => Anchored(t, duration, a => new Vector2(endValue, a.y));
+        public static Tweener DOAnchorPosY(this RectTransform t, float endValue, float duration) => Anchored(t, duration, a => new Vector2(a.x, endValue));
 
-        public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration, bool snapping = false)
+        public static Tweener DOSizeDelta(this RectTransform t, Vector2 endValue, float duration)
             => Tweener.Make(t, duration, () => t.sizeDelta, v => t.sizeDelta = v, a => endValue, ShortcutExtensions.Lerp);
 
-        public static Tweener DOPunchAnchorPos(this RectTransform t, Vector2 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false)
+        public static Tweener DOPunchAnchorPos(this RectTransform t, Vector2 punch, float duration, int vibrato = 10, float elasticity = 1f)
             => Tweener.Make(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, a => punch, (a, p, e) => a + p * ShortcutExtensions.Punch(e, vibrato));
 
-        public static Tweener DOShakeAnchorPos(this RectTransform t, float duration, float strength = 100f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
+        public static Tweener DOShakeAnchorPos(this RectTransform t, float duration, float strength = 100f, int vibrato = 10, float randomness = 90f, bool fadeOut = true)
             => Tweener.Make(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, a => a,
                 (a, b, e) => a + (Vector2)(ShortcutExtensions.Shake(e, vibrato, fadeOut) * strength));
 
-        public static Sequence DOJumpAnchorPos(this RectTransform t, Vector2 endValue, float jumpPower, int numJumps, float duration, bool snapping = false)
+        public static Sequence DOJumpAnchorPos(this RectTransform t, Vector2 endValue, float jumpPower, int numJumps, float duration)
             => ShortcutExtensions.Jump(t, duration, () => t.anchoredPosition, v => t.anchoredPosition = v, endValue, jumpPower, numJumps);
     }
 
