@@ -148,7 +148,10 @@ namespace Host
         static GameObject Canvas(string name)
         {
             var go = new GameObject(name);
-            Add<RectTransform>(go);
+            // A screen-space canvas: the screen's size, scaled to the camera's view (orthographic size 5).
+            RectTransform rect = Add<RectTransform>(go);
+            rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rect.localScale = Vector3.one * 10f / Screen.height;
             Add<Canvas>(go);
             Add<GraphicRaycaster>(go);
             return go;
@@ -158,7 +161,7 @@ namespace Host
         {
             var go = new GameObject(name);
             if (parent.transform is RectTransform)
-                go.AddComponent<RectTransform>();
+                Engine.Fill(go.AddComponent<RectTransform>());
             go.transform.SetParent(parent.transform, false);
             return go;
         }

@@ -515,9 +515,19 @@ namespace UnityEngine
             var go = new GameObject(field.Name, prefab, prefab || type == typeof(RectTransform) || owner.m_Transform is RectTransform) { blank = true };
             if (!prefab)
                 go.m_Transform.SetParent(owner.m_Transform, false);
+            if (go.m_Transform is RectTransform rt)
+                Fill(rt);
             Component comp = type == typeof(GameObject) || typeof(Transform).IsAssignableFrom(type) ? go.m_Transform : AddComponent(go, type);
             Wire(go, depth + 1);
             return type == typeof(GameObject) ? go : comp;
+        }
+
+        /// <summary>Stretches the rect over its parent's, as a scene's UI containers are set (blanks and the host's scene children).</summary>
+        public static void Fill(RectTransform rt)
+        {
+            rt.anchorMin = Vector2.zero;
+            rt.anchorMax = Vector2.one;
+            rt.sizeDelta = Vector2.zero;
         }
 
         /// <summary>What a blank adds when its code asks it for a component it lacks: the component, wired, then awake.</summary>

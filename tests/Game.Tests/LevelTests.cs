@@ -437,4 +437,19 @@ public class LevelTests
             Assert.Equal(1, CombatLog.movesTaken);
         }
     }
+
+    // J8 through the map: a tap on level 1's node opens its select-level popup; its play button starts the level.
+    [Fact]
+    public void TappingALevelOnTheMapStartsIt()
+    {
+        using (var play = CardsTests.PastTutorial())
+        {
+            play.Run("touch 580,960\nstep 30");
+            Assert.NotNull(Object.FindObjectOfType<SelectLevelPopupContentView>());
+
+            play.Run("click ButtonLayoutGroup/_newTitlePopupButtonPrefab\nstep 30");
+            Assert.Equal(1, GameManager.LevelState.levelID);
+            Assert.Equal(1, GameManager.CurrentLevel.ID);
+        }
+    }
 }
