@@ -11,7 +11,7 @@ public class LevelTests
     const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
 
     // A player whose four tutorial steps are counted done, the story closed.
-    static Play PastTutorial()
+    internal static Play PastTutorial()
     {
         var play = new Play();
         for (int i = 0; i < Config.MaxTutorialStep; i++)
@@ -21,7 +21,7 @@ public class LevelTests
     }
 
     // Starts the level the way the map does, on a board drawn from a fixed seed, and waits until it takes input.
-    static Board Start(Play play, int id)
+    internal static Board Start(Play play, int id)
     {
         MersenneTwister.seed(1);
         GameManager.Get.StartLevel(id);
@@ -29,7 +29,7 @@ public class LevelTests
         return GameManager.LevelState.board;
     }
 
-    static string Drag(params (int x, int y)[] path) => "drag " + string.Join(" ", path.Select(p => $"@{p.x},{p.y}"));
+    internal static string Drag(params (int x, int y)[] path) => "drag " + string.Join(" ", path.Select(p => $"@{p.x},{p.y}"));
 
     static (int x, int y)[] Hint(Board board)
     {
@@ -39,14 +39,14 @@ public class LevelTests
     }
 
     // Gives the stones at the places one colour (a board arranged for the move under test).
-    static void Paint(Board board, StoneColor color, params (int x, int y)[] at)
+    internal static void Paint(Board board, StoneColor color, params (int x, int y)[] at)
     {
         foreach (var p in at)
             ((Stone)board.GetTile(p.x, p.y).stone).color = color;
     }
 
     // A path through the board row by row, turning at the ends: n places from the bottom left.
-    static (int x, int y)[] Snake(int n) => Enumerable.Range(0, n).Select(i => (i / 7 % 2 == 0 ? i % 7 : 6 - i % 7, i / 7)).ToArray();
+    internal static (int x, int y)[] Snake(int n) => Enumerable.Range(0, n).Select(i => (i / 7 % 2 == 0 ? i % 7 : 6 - i % 7, i / 7)).ToArray();
 
     // Kills the current enemy with one chain of the first hero's colour, as long as its health asks, and lets the
     // shots, the wave change and the board settle.

@@ -12,38 +12,11 @@ using Xunit;
 /// </summary>
 public class SpecialTests
 {
-    const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
-
-    // A player whose four tutorial steps are counted done, the story closed.
-    static Play PastTutorial()
-    {
-        var play = new Play();
-        for (int i = 0; i < Config.MaxTutorialStep; i++)
-            GameManager.Get.IncrementTutorialStep();
-        play.Run(CloseStory);
-        return play;
-    }
-
-    // Starts the level the way the map does, on a board drawn from a fixed seed, and waits until it takes input.
-    static Board Start(Play play, int id)
-    {
-        MersenneTwister.seed(1);
-        GameManager.Get.StartLevel(id);
-        play.Run("step 30");
-        return GameManager.LevelState.board;
-    }
-
-    static string Drag(params (int x, int y)[] path) => "drag " + string.Join(" ", path.Select(p => $"@{p.x},{p.y}"));
-
-    // Gives the stones at the places one colour (a board arranged for the move under test).
-    static void Paint(Board board, StoneColor color, params (int x, int y)[] at)
-    {
-        foreach (var p in at)
-            ((Stone)board.GetTile(p.x, p.y).stone).color = color;
-    }
-
-    // A path through the board row by row, turning at the ends: n places from the bottom left.
-    static (int x, int y)[] Snake(int n) => Enumerable.Range(0, n).Select(i => (i / 7 % 2 == 0 ? i % 7 : 6 - i % 7, i / 7)).ToArray();
+    static Play PastTutorial() => LevelTests.PastTutorial();
+    static Board Start(Play play, int id) => LevelTests.Start(play, id);
+    static string Drag(params (int x, int y)[] path) => LevelTests.Drag(path);
+    static void Paint(Board board, StoneColor color, params (int x, int y)[] at) => LevelTests.Paint(board, color, at);
+    static (int x, int y)[] Snake(int n) => LevelTests.Snake(n);
 
     // Three red stones in a row of the board: beside the tile (one of them its straight neighbour below or above), or
     // with no block on or beside their row.
