@@ -161,6 +161,7 @@ public class FeatureTests
             }
             UnityEngine.Object.FindObjectOfType<WinPopupContentView>().ShowContinue();
             play.Run("step 30\nclick TitlePopupButton\nstep 120");
+            LevelTests.OpenChest(play);
 
             Player player = GameManager.Player;
             Quest[] quests = player.Islands[0].quests;

@@ -87,6 +87,13 @@ public class LevelTests
         play.Run("step 30\nclick TitlePopupButton\nstep 60");
     }
 
+    // The chest popup shows the chest's cards one tap at a time; the map comes back once it is open.
+    internal static void OpenChest(Play play)
+    {
+        for (int i = 0; i < 20 && Object.FindObjectOfType<OpenChestPopupContentView>(); i++)
+            play.Run("touch 540,960\nstep 30");
+    }
+
     // Level 1's only hero, one hit from death, lets the enemy strike on its third turn; the revive popup opens.
     static Battle LastHeroFalls(Play play)
     {
@@ -269,7 +276,8 @@ public class LevelTests
     }
 
     // J15: a first win pays the kill gold and the level's hero card (shown in its popup, the hero joins the team),
-    // the win popup's continue goes back to the map, and the won level is saved.
+    // the win popup's continue opens the level's chest (its gold and cards given) and goes back to the map, and the
+    // won level is saved.
     [Fact]
     public void FirstWinGivesGoldAndCard()
     {
@@ -284,8 +292,16 @@ public class LevelTests
             Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
             Assert.Contains(GameManager.Player.Team.MemberHeroes, h => h.HeroIdentifier == 2);
             Assert.True(GameManager.Player.Gold > gold);
+            gold = GameManager.Player.Gold;
+            int cards = GameManager.Player.Heroes.Sum(h => h.CollectedCards) + GameManager.Player.Items.Sum(i => i.CollectedCards);
             Continue(play, win);
 
+            // The level's wooden chest opens at once: its gold and cards are the player's.
+            ChestDefinition chest = GameManager.Get.ChestWithID(GameManager.Get.GetLevel(2).chestRewardID);
+            Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
+            Assert.InRange(GameManager.Player.Gold - gold, chest.gold.from, chest.gold.to);
+            Assert.True(GameManager.Player.Heroes.Sum(h => h.CollectedCards) + GameManager.Player.Items.Sum(i => i.CollectedCards) >= cards + chest.commonCards.from);
+            OpenChest(play);
             Assert.Null(GameManager.LevelState);
             Level saved = Saved(play).Progress[2];
             Assert.True(saved.Won && saved.ClaimedReward);
@@ -301,10 +317,12 @@ public class LevelTests
         {
             Start(play, 2);
             Continue(play, Win(play));
+            OpenChest(play);
+            int cards = GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards;
             Start(play, 2);
             KillAll(play);
             Assert.Null(Object.FindObjectOfType<CardDiscoveredPopupContentView>());
-            Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
+            Assert.Equal(cards, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
 
             // Its reward claimed, the level gives the island's pouch chest instead; the map comes back once it is open.
             Continue(play, Object.FindObjectOfType<WinPopupContentView>());

@@ -333,6 +333,7 @@ public class SpecialTests
             Won(Config.EnableWinStreakMinGameLevelID - 1);
             Start(play, Config.EnableWinStreakMinGameLevelID);
             Continue(play, Win(play));
+            LevelTests.OpenChest(play);
             Assert.Equal(1, GameManager.Player.WinStreakLevel);
             Assert.Equal(1, Saved(play).WinStreakLevel);
             Assert.InRange(GameManager.BoosterManager.WinStreakExpirationInSeconds(), 24 * 3600 - 60, 24 * 3600);
@@ -356,11 +357,13 @@ public class SpecialTests
             Won(first - 3);
             Start(play, first - 2);
             Continue(play, Win(play));
+            LevelTests.OpenChest(play);
             Assert.Equal(0, GameManager.Player.WinStreakLevel);
 
             Won(first - 1);
             Start(play, first);
             Continue(play, Win(play));
+            LevelTests.OpenChest(play);
             Start(play, first);
             Continue(play, Win(play));
             Assert.Equal(1, GameManager.Player.WinStreakLevel);
