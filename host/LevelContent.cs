@@ -18,8 +18,12 @@ namespace Host
         public static void Add(ContentManager to)
         {
             content = to;
+            // A wall's sprite is its side's entry for its level (-1, unbreakable, up to 2).
             for (int island = 0; island <= Config.NumIslands; island++)
-                Item<IslandAssets>(Config.AssetStringForIsland(island));
+            {
+                IslandAssets assets = Item<IslandAssets>(Config.AssetStringForIsland(island));
+                assets.WallTopLevels = assets.WallRightLevels = assets.WallBottomLevels = assets.WallLeftLevels = new Sprite[4];
+            }
             for (int island = 1; island <= Config.NumIslands; island++)
                 Background("BGDefault" + island);
 

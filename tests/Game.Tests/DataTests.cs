@@ -37,6 +37,16 @@ public class DataTests
         // The boss level ends with the island's dragon.
         Assert.True(definitions.MonsterWithID(levels[8].waves.Last().enemies.Last().monsterID).tracked);
 
+        // Island 1 (with the tutorial) puts a special stone, a block and a wall on the board, hands out a healer and a
+        // second hero of a colour the team has (for the hero switch).
+        TileInfo[] island1 = levels.Values.Where(l => l.GetIsland() == 1).SelectMany(l => l.tiles).ToArray();
+        Assert.Contains(island1, t => t.type == StoneType.HorizontalBomb || t.type == StoneType.AroundBomb || t.type == StoneType.ColorStone);
+        Assert.Contains(island1, t => t.type == StoneType.Block || t.type == StoneType.DoubleBlock || t.type == StoneType.TripleBlock);
+        Assert.Contains(island1, t => t.walls != TileSide.Null);
+        var given = levels.Values.Where(l => l.GetIsland() == 1 && l.heroRewardID > 0).Select(l => definitions.HeroWithID(l.heroRewardID)).ToList();
+        Assert.Contains(given, h => h.levels[0].healingPower > 0);
+        Assert.Contains(given.Append(definitions.HeroWithID(4)).GroupBy(h => h.color), g => g.Count() > 1);
+
         Assert.IsType<StarQuest>(Resources.Load("IslandQuests/StarQuest1"));
         foreach (string name in new[] { "DefeatEnemies1", "DefeatEnemy1" })
             Assert.NotNull(definitions.MonsterWithID(Assert.IsType<DefeatEnemyQuest>(Resources.Load("IslandQuests/" + name)).EnemyID));
