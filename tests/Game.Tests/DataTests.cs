@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Game.Model;
 using Game.Settings;
 using Kiloo.Common.Backend;
@@ -64,9 +66,18 @@ public class DataTests
         Assert.All(definitions.database.chestList, c => Assert.True(c.commonCards.from >= 1, c.ToString()));
         Assert.All(Config.ActiveBoosters, id => Assert.NotNull(definitions.BoosterWithID(id)));
 
-        Language english = Resources.Load<LocalizationData>("Localization").languages.Single();
+        // English first (the default), and a second language with the same keys for the settings' language button.
+        var languages = Resources.Load<LocalizationData>("Localization").languages;
+        Language english = languages[0];
         Assert.Equal("English", english.systemName);
         Assert.Equal("My Team", english["my_team"]);
+        Assert.Equal(2, languages.Count);
+        Assert.Equal(english.values.Select(v => v.key), languages[1].values.Select(v => v.key));
+        // Every key the code names in a "key".LocalizedString() call has its string (else the key shows raw).
+        string src = Path.Combine(AppContext.BaseDirectory, "../../../../../src");
+        var used = Directory.EnumerateFiles(src, "*.cs", SearchOption.AllDirectories)
+            .SelectMany(f => Regex.Matches(File.ReadAllText(f), "\"(\\w+)\"\\.LocalizedString\\(\\)").Select(m => m.Groups[1].Value));
+        Assert.All(used.Distinct(), key => Assert.True(english.Dictionary.ContainsKey(key), key));
         Assert.NotNull(SoundSettings.Get());
 
         var settings = new OnlineSettings<GeneralSettings>(new Uri(Config.KilooSettingsURL));
