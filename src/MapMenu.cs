@@ -62,6 +62,8 @@ public class MapMenu : MonoBehaviour
         RefreshKeyChest();
         RefreshSpinWheel();
         RefreshWinStreak();   
+        _playerManager.GiveDailyEvent();
+        RefreshDailyEvent();
         if (started)
         {
             StartTutorial();

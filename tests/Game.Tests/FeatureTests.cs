@@ -262,27 +262,53 @@ public class FeatureTests
         }
     }
 
-    // J29: no part of the code delivers a daily event (nothing sets DailyEvent.EventInProgress or raises
-    // PlayerManager.OnGameEventReceived), so the test does what that source would. The map's event button then
-    // shows the event and opens its popup, whose play button completes it: its reward chest opens, the next event is a
-    // day away and the button leaves.
+    // J29: the map gives the day's event, of the current island's monsters with its skull chest as the reward, saved.
+    // Its button opens the event's popup, whose play button completes it: the chest opens, and the button shows the
+    // cooldown to the next event, a day away.
     [Fact]
     public void ADailyEventIsPlayedFromTheMap()
     {
         using (var play = Veteran())
         {
             ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstSkullChestID);
-            var daily = new GameEvent(7, chest, new[] { GameManager.Get.MonsterWithID(1) });
-            typeof(DailyEvent).GetProperty("EventInProgress").SetValue(GameManager.Player.DailyEvent, daily);
-            ((Delegate)Field(GameManager.PlayerManager, "OnGameEventReceived").GetValue(GameManager.PlayerManager)).DynamicInvoke(GameManager.Player, daily);
-            Assert.True(Map.DailyEventPresenter.DailyEventContainer.activeSelf);
+            GameEvent daily = GameManager.Player.DailyEvent.EventInProgress;
+            Assert.Equal(chest.Identifier, daily.RewardChestId);
+            Assert.Contains(GameManager.Get.GetLevel(1).waves[0].enemies[0].monsterID, daily.MonsterIds);
             int gold = GameManager.Player.Gold;
-            play.Run("step 5\nclick DailyEventPresenter\nstep 30\nclick TitlePopupButtonPrefab\nstep 30");
+            play.Run("click DailyEventPresenter\nstep 30");
+            DailyEventPresenter shown = UnityEngine.Object.FindObjectOfType<EventPopupContentView>().Presenter;
+            Assert.Same(GameManager.Player.DailyEvent, Field(shown, "_displayedDailyEvent").GetValue(shown));
+            play.Run("click TitlePopupButtonPrefab\nstep 30");
             Assert.InRange(GameManager.Player.Gold - gold, chest.gold.from, chest.gold.to);
-            Assert.Equal(7, GameManager.Player.DailyEvent.LastCompletedEventId);
+            Assert.Equal(daily.EventId, GameManager.Player.DailyEvent.LastCompletedEventId);
             Assert.Null(GameManager.Player.DailyEvent.EventInProgress);
             Assert.InRange(GameManager.Player.DailyEvent.TimeSpanTillNextEvent.TotalHours, 23.9, 24);
-            Assert.False(Map.DailyEventPresenter.DailyEventContainer.activeSelf);
+            Assert.True(Map.DailyEventPresenter.EventCooldownContainer.activeSelf);
+            Assert.False(Map.DailyEventPresenter.EventAvailableContainer.activeSelf);
+            NoFaults(play);
+        }
+    }
+
+    // The cooldown holds the next event back, in the save too; once its day has passed the map gives the next one.
+    [Fact]
+    public void TheNextDailyEventWaitsForTheCooldown()
+    {
+        using (var play = Veteran())
+        {
+            int first = GameManager.Player.DailyEvent.EventInProgress.EventId;
+            play.Run("click DailyEventPresenter\nstep 30\nclick TitlePopupButtonPrefab\nstep 30");
+            Restart(play);
+            DailyEvent daily = GameManager.Player.DailyEvent;
+            Assert.Equal(DailyEvent.Status.Cooldown, daily.CurrentStatus);
+            Assert.Null(daily.EventInProgress);
+            Assert.True(Map.DailyEventPresenter.EventCooldownContainer.activeSelf);
+
+            typeof(DailyEvent).GetProperty("LastCompletedDate").SetValue(daily, DateTime.UtcNow.AddSeconds(-1));
+            GameManager.PlayerManager.Save();
+            Restart(play);
+            Assert.Equal(DailyEvent.Status.Received, GameManager.Player.DailyEvent.CurrentStatus);
+            Assert.Equal(first + 1, GameManager.Player.DailyEvent.EventInProgress.EventId);
+            Assert.True(Map.DailyEventPresenter.EventAvailableContainer.activeSelf);
             NoFaults(play);
         }
     }

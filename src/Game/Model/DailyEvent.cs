@@ -38,8 +38,8 @@ namespace Game.Model
 		public DateTime LastCompletedDate { get; internal set; }
 
 		/// <summary>
-		/// Without a valid completion date there is no cooldown; otherwise an expired date means
-		/// Cooldown.
+		/// The cooldown runs until the completion date (a day after the last event) has passed;
+		/// without a valid date there is none.
 		/// </summary>
 		public Status CurrentStatus
 		{
@@ -49,7 +49,7 @@ namespace Game.Model
 				{
 					return EventInProgress == null ? Status.WaitingForEvent : Status.Received;
 				}
-				return LastCompletedDate.IsExpired() ? Status.Cooldown
+				return !LastCompletedDate.IsExpired() ? Status.Cooldown
 					: EventInProgress == null ? Status.WaitingForEvent : Status.Received;
 			}
 		}

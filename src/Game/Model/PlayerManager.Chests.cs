@@ -276,6 +276,40 @@ namespace Game.Model
 		}
 
 		/// <summary>
+		/// Stands in for the game's server, which hands out the day's event: when none is in
+		/// progress and no cooldown runs, the monsters of the current island's levels and the
+		/// island's skull chest make the next event, saved and announced.
+		/// </summary>
+		public void GiveDailyEvent()
+		{
+			DailyEvent dailyEvent = Player.DailyEvent;
+			if (dailyEvent.CurrentStatus != DailyEvent.Status.WaitingForEvent)
+			{
+				return;
+			}
+			int island = LastUnlockedIsland();
+			var monsters = new List<MonsterDefinition>();
+			for (int id = (island - 1) * Config.NumLevelPerIsland + 1; id <= island * Config.NumLevelPerIsland; id++)
+			{
+				LevelInfo level = GameManager.Get.GetLevel(id);
+				for (int w = 0; level != null && w < level.num_waves; w++)
+				{
+					for (int e = 0; e < level.waves[w].num_enemies; e++)
+					{
+						MonsterDefinition monster = GameManager.Get.MonsterWithID(level.waves[w].enemies[e].monsterID);
+						if (!monsters.Contains(monster))
+							monsters.Add(monster);
+					}
+				}
+			}
+			ChestDefinition chest = GameManager.Get.ChestWithID(Config.FirstSkullChestID + island - 1);
+			dailyEvent.EventInProgress = new GameEvent(dailyEvent.LastCompletedEventId + 1, chest, monsters.ToArray());
+			Save();
+			if (OnGameEventReceived != null)
+				OnGameEventReceived(Player, dailyEvent.EventInProgress);
+		}
+
+		/// <summary>
 		/// The event's chest is the reward; the next event waits a day.
 		/// </summary>
 		public void CompletedDailyGameEvent()
