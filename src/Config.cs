@@ -44,7 +44,9 @@ public static class Config
     public const int IslandStarRequirement = 16;
     public const int TutorialMinLevel = 10000;
     public const int TutorialLevels = 3;
-    public const int MaxTutorialStep = 4;
+    // The story and the three tutorial levels are steps 0 to 3; the last level's win adds 3 more
+    // (Battle.EndTutorialStep) and the map's menu intro the last.
+    public const int MaxTutorialStep = 8;
     public const int LevelTutorialSteps = 3;
     public const int IntroduceFirstItem = 3;
     public const int IntroduceSpinWheel = 4;

@@ -29,6 +29,32 @@ public class TutorialTests
         }
     }
 
+    // J35 menu intro: once the last tutorial level (10002) is won, the map's menu intro points at level 1, the next
+    // level; the tap on the hand ends the tutorial, saved, and starts level 1. The win popup's continue button is shown
+    // by hand: its animation event is not wired yet.
+    [Fact]
+    public void MenuIntroAfterTheTutorialLevelsStartsLevelOne()
+    {
+        using (var play = new Play())
+        {
+            for (int i = 0; i < 3; i++)
+                GameManager.Get.IncrementTutorialStep();
+            CardsTests.Restart(play);
+            Assert.Equal(10002, GameManager.LevelState.levelID);
+            GameManager.Battle.ForceKillWave();
+            play.Run("step 200");
+            Object.FindObjectOfType<WinPopupContentView>().ShowContinue();
+            play.Run("step 30\nclick TitlePopupButton\nstep 60\ntouch 540,960\nstep 60\ntouch 540,960\nstep 60");
+            var intro = Object.FindObjectOfType<TutorialMenuIntro>();
+            Assert.Equal(GameManager.MainMenu.MapMenu.mapView.crosshair.position, intro.handButton.transform.position);
+            Assert.Equal(1, GameManager.MainMenu.MapMenu.mapView.crosshair.GetComponentInParent<LevelView>().index);
+            play.Run("click handButton\nstep 30");
+            Assert.Equal(1, GameManager.LevelState.levelID);
+            Assert.False(GameManager.PlayerManager.IsInTutorial());
+            Assert.Equal(Config.MaxTutorialStep, Saved(play).TutsPlayed);
+        }
+    }
+
     // J35 news: a player from before the items were removed gets the news once, with 250 gems on its button.
     [Fact]
     public void ItemRemovalNewsGivesGemsOnce()
