@@ -182,6 +182,10 @@ public class Store : IStoreListener
                     
                     // Must be a spec offer
                     if (success) {
+                        // A special pack brings the player's offer's gems and ends the offer.
+                        StoreOffer offer = GameManager.Player.Offer;
+                        this.PlayerManager.AddDiamonds (offer != null ? offer.RewardGems : 0);
+                        GameManager.Player.Offer = null;
                         GameManager.Player.Analytics.TotalDollarAmountIAP += def.cost;
                         GameManager.PlayerManager.Save();
 

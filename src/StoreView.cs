@@ -128,6 +128,11 @@ public class StoreView : MonoBehaviour
         }
 
         DiamondPack special = SpecialPack();
+        if (special != null)
+        {
+            // The special packs hold no gems of their own: they bring the offer's.
+            special.EarnedDiamonds = GameManager.Player.Offer.RewardGems;
+        }
         specialOfferPresenter.PresentProductContainer(special);
         if (special != null)
         {

@@ -180,7 +180,7 @@ public class FeatureTests
     }
 
     // J34: with consent given, the offers service's special offer becomes the player's offer (its gems times the
-    // offer's count factor) and its gold offer the store's gold deal (more gold for fewer gems) when the store tab
+    // offer's count factor, shown on the store's special card) and its gold offer the store's gold deal (more gold for fewer gems) when the store tab
     // opens; once both end, the next opening drops them.
     [Fact]
     public void ServiceOffersShowInTheStoreUntilTheyEnd()
@@ -196,6 +196,7 @@ public class FeatureTests
             play.Run("step 5");
             Assert.Equal(2 * Config.SpecialOfferGems, GameManager.Player.Offer.RewardGems);
             Assert.True(Store.specialOfferPresenter.gameObject.activeSelf);
+            Assert.Contains((2 * Config.SpecialOfferGems).ToString(), Store.specialOfferPresenter.ProductNameLabel.text);
             GoldPack pack = GameManager.Store.Provider.GoldPacks[0];
             Assert.Equal(2 * pack.OriginalEarnedGold, pack.EarnedGold);
             Assert.Equal(pack.OriginalDiamondCost / 2, pack.DiamondCost);
@@ -211,6 +212,38 @@ public class FeatureTests
             pack = GameManager.Store.Provider.GoldPacks[0];
             Assert.Equal(pack.OriginalEarnedGold, pack.EarnedGold);
             NoFaults(play);
+        }
+    }
+
+    // J34 rule: the special card sells the offer's gems: while the store leaves the purchase unpaid, gems and offer stay
+    // as they were; paid, the gems come and the offer ends, in the save.
+    [Fact]
+    public void TheSpecialOfferIsBoughtOnlyWhenPaid()
+    {
+        using (var play = Veteran(player => GameManager.PlayerManager.GiveSpecialOffer(Config.SpecialOfferDuration, StoreOfferReason.TeamExperience, 1f)))
+        {
+            int gems = GameManager.Player.Diamonds;
+            Tab(MainMenuView.Tab.Store);
+            play.Run("step 5\nclick specialOfferPresenter/Button\nstep 10\nclick smallTitlePopupButtonPrefab\nstep 10");
+            Assert.Equal(gems, GameManager.Player.Diamonds);
+            Assert.True(GameManager.Player.Offer.IsActive);
+            Assert.True(Store.specialOfferPresenter.gameObject.activeSelf);
+            try
+            {
+                UnityEngine.Purchasing.UnityPurchasing.TestPurchasesPay = true;
+                play.Run("click specialOfferPresenter/Button\nstep 10\nclick smallTitlePopupButtonPrefab\nstep 10");
+            }
+            finally
+            {
+                UnityEngine.Purchasing.UnityPurchasing.TestPurchasesPay = false;
+            }
+            Assert.Equal(gems + Config.SpecialOfferGems, GameManager.Player.Diamonds);
+            Assert.Null(GameManager.Player.Offer);
+            Assert.False(Store.specialOfferPresenter.gameObject.activeSelf);
+            NoFaults(play);
+            Restart(play);
+            Assert.Equal(gems + Config.SpecialOfferGems, GameManager.Player.Diamonds);
+            Assert.Null(GameManager.Player.Offer);
         }
     }
 
