@@ -1545,6 +1545,27 @@ public class PopupManager : MonoBehaviour
 
 	public void PresentRateUsPopup(UnityAction acceptTermsCallback)
 	{
+		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(autosizedPopupPrefab);
+		RateusPopupContentView rateusPopupContentView = global::GameManager.Pool.Instantiate(rateUSPopup);
+		rateusPopupContentView.Present();
+		popupView.AddContentView(rateusPopupContentView.gameObject);
+		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		titlePopupButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		{
+			popupView.Dismiss();
+		});
+		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		{
+			popupView.Dismiss();
+			global::GameManager.Tutorial.SetRateUsIntroduced();
+			global::GameManager.PlayerManager.Save();
+			acceptTermsCallback();
+		});
+		global::GameManager.Sound.Play(Sound.Alert_Open, sfx: true);
+		popupView.PresentFrom(this, animated: true);
 	}
 
 	public PopupView PresentWinStreakPopup()

@@ -366,7 +366,42 @@ public class MetaTests
     // J42 (debug build): the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
     // completes the levels, beats the dragon and reloads the scene.
     [Fact]
-    public void DebugMenuAddsGoldAndUnlocksAllLevels()
+    public void DebugMenuAddsGoldAndUnlocksAllLevels() => InDebugMenu(play =>
+    {
+        int gold = GameManager.Player.Gold;
+        Transform entry = Object.FindObjectsOfType<Text>().Single(t => t.isActiveAndEnabled && t.text == "Add gold:").transform.parent;
+        entry.Find("EntryInputField").GetComponent<InputField>().text = "500";
+        entry.Find("EntryButton").GetComponent<Button>().OnPointerClick(null);
+        Assert.Equal(gold + 500, GameManager.Player.Gold);
+
+        ClickLabel("Unlock all levels");
+        play.Run("step 30");
+        Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
+        Assert.Single(GameManager.Player.DefeatedMonsters);
+        Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
+    });
+
+    // J44 (debug build): the debug menu's "Show Rate Us" opens the rate-us popup; its yes opens the rate address and
+    // records, saved, that the player was asked.
+    [Fact]
+    public void RateUsYesOpensTheRateAddress() => InDebugMenu(play =>
+    {
+        ClickLabel("Show Rate Us");
+        play.Run("step 30");
+        Assert.NotNull(Object.FindObjectOfType<RateusPopupContentView>());
+        var lines = new System.Collections.Generic.List<string>();
+        Application.LogCallback log = (line, stack, type) => lines.Add(line);
+        Application.logMessageReceived += log;
+        play.Run("click TitlePopupButton\nstep 30");
+        Application.logMessageReceived -= log;
+        Assert.Contains("OpenURL: " + Config.RateURL, lines);
+        object asked = typeof(TutorialProgress).GetField("Progress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(SavedPlayer(GameManager.Model.SavePath).TutorialProgress);
+        Assert.Contains("RateUsIntroduced", asked.ToString());
+    });
+
+    /// <summary>A debug build's player past the tutorial, with the debug menu opened by the settings' DEBUG button.</summary>
+    static void InDebugMenu(Action<Play> test)
     {
         Engine.DebugBuild = true;
         try
@@ -376,17 +411,7 @@ public class MetaTests
                 play.Run("click SettingsButton\nstep 30");
                 ClickLabel("DEBUG");
                 play.Run("step 30");
-                int gold = GameManager.Player.Gold;
-                Transform entry = Object.FindObjectsOfType<Text>().Single(t => t.isActiveAndEnabled && t.text == "Add gold:").transform.parent;
-                entry.Find("EntryInputField").GetComponent<InputField>().text = "500";
-                entry.Find("EntryButton").GetComponent<Button>().OnPointerClick(null);
-                Assert.Equal(gold + 500, GameManager.Player.Gold);
-
-                ClickLabel("Unlock all levels");
-                play.Run("step 30");
-                Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
-                Assert.Single(GameManager.Player.DefeatedMonsters);
-                Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
+                test(play);
             }
         }
         finally
