@@ -23,6 +23,9 @@ public class TutorialMenuIntro : TutorialOverlay
             // counts it.
             Level last = GameManager.PlayerManager.LastLevel();
             GameManager.Sound.Play(Sound.UI_ButtonDown);
+            // The tap is the tutorial's last step, also when a quit at the last level's win popup
+            // kept an earlier step in the save.
+            GameManager.Player.TutsPlayed = Config.MaxTutorialStep - 1;
             GameManager.Get.IncrementTutorialStep();
             GameManager.Get.StartLevel(last == null ? 1 : last.ID + 1);
         }));

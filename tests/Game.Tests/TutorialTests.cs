@@ -35,11 +35,8 @@ public class TutorialTests
     [Fact]
     public void MenuIntroAfterTheTutorialLevelsStartsLevelOne()
     {
-        using (var play = new Play())
+        using (Play play = AtStep(3))
         {
-            for (int i = 0; i < 3; i++)
-                GameManager.Get.IncrementTutorialStep();
-            CardsTests.Restart(play);
             Assert.Equal(10002, GameManager.LevelState.levelID);
             GameManager.Battle.ForceKillWave();
             play.Run("step 200");
@@ -51,6 +48,19 @@ public class TutorialTests
             play.Run("click handButton\nstep 30");
             Assert.Equal(1, GameManager.LevelState.levelID);
             Assert.False(GameManager.PlayerManager.IsInTutorial());
+            Assert.Equal(Config.MaxTutorialStep, Saved(play).TutsPlayed);
+        }
+    }
+
+    // A quit at the last tutorial level's win popup keeps step 4 in the save: the next start shows the menu intro, and
+    // its tap still ends the tutorial.
+    [Fact]
+    public void MenuIntroAfterAQuitAtTheLastWinEndsTheTutorial()
+    {
+        using (Play play = AtStep(4))
+        {
+            play.Run("step 40\nclick handButton\nstep 30");
+            Assert.Equal(1, GameManager.LevelState.levelID);
             Assert.Equal(Config.MaxTutorialStep, Saved(play).TutsPlayed);
         }
     }
@@ -241,6 +251,16 @@ public class TutorialTests
             GameManager.PopupManager.PresentSelectLevelPopup(level, view, ok => { });
             Assert.False(pm.CanStartLevel(level));
         }
+    }
+
+    /// <summary>A new player whose tutorial has reached the step, saved and started again.</summary>
+    static Play AtStep(int step)
+    {
+        var play = new Play();
+        while (GameManager.Player.TutsPlayed < step)
+            GameManager.Get.IncrementTutorialStep();
+        CardsTests.Restart(play);
+        return play;
     }
 
     /// <summary>A player past the onboarding levels, set up as the game would have it, saved and started again: the map is up.</summary>
