@@ -180,8 +180,8 @@ public class FeatureTests
     }
 
     // J34: with consent given, the offers service's special offer becomes the player's offer (its gems times the
-    // offer's count factor, shown on the store's special card) and its gold offer the store's gold deal (more gold for fewer gems) when the store tab
-    // opens; once both end, the next opening drops them.
+    // offer's count factor, shown on the store's special card) and its gold offer the store's gold deal (more gold
+    // for fewer gems) when the store tab opens; once both end, the next opening drops them.
     [Fact]
     public void ServiceOffersShowInTheStoreUntilTheyEnd()
     {
