@@ -119,10 +119,22 @@ namespace UnityEngine
 
         public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
 
+        public static void SendApplicationFocus(bool focused) => Broadcast("OnApplicationFocus", focused);
+
         public static void SendApplicationQuit()
         {
             Broadcast("OnApplicationQuit", null);
             PlayerPrefs.Save();
+        }
+
+        /// <summary>The engine quits: OnApplicationQuit (unless Application.Quit has sent it), then every object is destroyed (OnDisable, OnDestroy).</summary>
+        public static void Quit()
+        {
+            if (!QuitRequested)
+                SendApplicationQuit();
+            QuitRequested = true;
+            foreach (GameObject root in SceneRoots())
+                DestroyNow(root);
         }
 
         /// <summary>Holds a key down (true) or lets it go (false) from the next frame on.</summary>

@@ -50,7 +50,7 @@ public class CardsTests
             play.Run("step 10\nclick GreenTitlePopupButton\nstep 10");
             Assert.Same(second, slot.EquippedItem);
 
-            play.Run("click heroCardGridView/heroCardPrefab\nstep 5\nclick GreenMiniButtonPrefab\nstep 20\nclick teamCardGridView/heroEquipCardPrefab\nstep 30");
+            play.Run("click Heroes\nclick heroCardGridView/heroCardPrefab\nstep 5\nclick GreenMiniButtonPrefab\nstep 20\nclick teamCardGridView/heroEquipCardPrefab\nstep 30");
             Assert.Same(rival, slot.Hero);
             Assert.Null(slot.EquippedItem);
 

@@ -169,14 +169,12 @@ public class EconomyTests
             CardPack free = GameManager.Store.Provider.CardPacks.Single(p => p.CardID == -1);
             CardPack cards = GameManager.Store.Provider.CardPacks.Single(p => p.CardID == hero.HeroIdentifier);
             CardPackPresenter[] presenters = Object.FindObjectsOfType<CardPackPresenter>();
-            System.Action<CardPack> click = pack => presenters.Single(p => p.CardPack == pack)._Button.OnPointerClick(null);
+            System.Func<CardPack, string> click = pack => $"click _DailyCardsContainer/_HeroDailyCardPresenterPrefab/_Button#{System.Array.FindIndex(presenters, p => p.CardPack == pack) + 1}\n";
             int gold = player.Gold;
 
-            click(free);
-            click(free);
+            play.Run("click store\n" + click(free) + click(free));
             Assert.Equal(gold + free.Amount, player.Gold);
-            click(cards);
-            click(cards);
+            play.Run(click(cards) + click(cards));
             Assert.Equal(1 + 2, hero.CollectedCards);
             Assert.Equal(gold + free.Amount - Config.CardsGoldCost - 2 * Config.CardsGoldCost, player.Gold);
 

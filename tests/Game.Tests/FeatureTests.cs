@@ -64,9 +64,10 @@ public class FeatureTests
     {
         play.Run("click DailyLoginPresenter/button\nstep 30");
         DailyLoginPopupContentView popup = UnityEngine.Object.FindObjectsOfType<DailyLoginPopupContentView>().Last();
-        Enumerable.Range(0, popup.rewardContainer.childCount).Select(i => popup.rewardContainer.GetChild(i).GetComponent<DailyRewardViewer>())
-            .First(box => !box.Collected).button.OnPointerClick(null);
-        play.Run("step 120");
+        // The boxes of the popup on top come last.
+        DailyRewardViewer[] boxes = UnityEngine.Object.FindObjectsOfType<DailyRewardViewer>();
+        int next = Array.FindIndex(boxes, boxes.Length - popup.rewardContainer.childCount, box => !box.Collected);
+        play.Run($"click dailyRewardPrefab/button#{next + 1}\nstep 120");
     }
 
     /// <summary>Nothing the game ran since its last start failed (a logged exception, a tween stopped by one).</summary>
@@ -83,8 +84,6 @@ public class FeatureTests
     static StoreView Store => Page(MainMenuView.Tab.Store).GetComponent<StoreView>();
 
     /// <summary>A tap on the tab bar's button.</summary>
-    static void Tab(MainMenuView.Tab tab) => GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton((int)tab).OnPointerClick(null);
-
     static FieldInfo Field(object target, string name) => target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
     /// <summary>Moves a saved time stamp back, as if that many seconds had passed.</summary>
@@ -166,7 +165,7 @@ public class FeatureTests
             Quest[] quests = player.Islands[0].quests;
             var dragon = (QuestGlobalDefinition)quests[2].Definition;
             int gold = player.Gold, gems = player.Diamonds;
-            Tab(MainMenuView.Tab.Log);
+            play.Run("click log");
             Assert.Equal(new[] { "1/24", "0/10", "1/1" }, UnityEngine.Object.FindObjectsOfType<QuestAreaView>().Select(row => row.countLabel.text));
             play.Run("click claimButton\nstep 30");
             Assert.Equal(gold + dragon.RewardGold, player.Gold);
@@ -192,8 +191,7 @@ public class FeatureTests
             var gold = new SpecialOffer { id = "2", product = "Gold", countFactor = 2, priceFactor = 0.5f, finishedAt = DateTime.UtcNow.AddHours(1) };
             Service("OnSpecialOfferAppeared", special);
             Service("OnSpecialOfferAppeared", gold);
-            Tab(MainMenuView.Tab.Store);
-            play.Run("step 5");
+            play.Run("click store\nstep 5");
             Assert.Equal(2 * Config.SpecialOfferGems, GameManager.Player.Offer.RewardGems);
             Assert.True(Store.specialOfferPresenter.gameObject.activeSelf);
             GoldPack pack = GameManager.Store.Provider.GoldPacks[0];
@@ -202,9 +200,7 @@ public class FeatureTests
 
             Service("OnSpecialOfferedDisappeared", special);
             Service("OnSpecialOfferedDisappeared", gold);
-            Tab(MainMenuView.Tab.Island);
-            Tab(MainMenuView.Tab.Store);
-            play.Run("step 5");
+            play.Run("click map\nclick store\nstep 5");
             Assert.Null(GameManager.Player.Offer);
             Assert.False(Store.specialOfferPresenter.gameObject.activeSelf);
             Assert.Null(Store.goldDeal);
@@ -297,7 +293,7 @@ public class FeatureTests
             ChestDefinition pouch = GameManager.Get.ChestWithID(Config.FreePouchChestID);
             int gold = GameManager.Player.Gold;
             int cards = GameManager.Player.Heroes[0].CollectedCards;
-            play.Run("click freePouchPresenter/_Button\nstep 30");
+            play.Run("click store\nclick freePouchPresenter/_Button\nstep 30");
             Assert.InRange(GameManager.Player.Gold - gold, pouch.gold.from, pouch.gold.to);
             Assert.InRange(GameManager.Player.Heroes[0].CollectedCards - cards, pouch.commonCards.from, pouch.commonCards.to);
             NoFaults(play);
@@ -313,7 +309,7 @@ public class FeatureTests
         using (var play = Veteran(player => player.FreePouch.Claim()))
         {
             int gold = GameManager.Player.Gold;
-            play.Run("click freePouchPresenter/_Button\nstep 30");
+            play.Run("click store\nclick freePouchPresenter/_Button\nstep 30");
             Assert.Equal(gold, GameManager.Player.Gold);
 
             Pass(GameManager.Player.FreePouch, "m_OpenTime", Config.FreePouchUnlockSeconds);

@@ -179,19 +179,16 @@ public class MetaTests
     {
         using (var play = InMenu())
         {
-            Engine.SendApplicationPause(true);
+            play.Run("pause");
             Assert.Null(GameManager.CurrentSession);
             Assert.Contains("id:\"SessionEventEnd\"", play.Log);
-            Engine.SendApplicationPause(false);
+            play.Run("resume");
             Assert.NotNull(GameManager.CurrentSession);
             play.Run("step 30");
             Assert.Equal(2, GameManager.Player.Starts);
 
             int sessions = GameManager.Player.Analytics.AppSessions;
-            Engine.SendApplicationPause(true);
-            play.Run("step " + (int)(61 / Engine.FrameTime));
-            Engine.SendApplicationPause(false);
-            play.Run("step 60");
+            play.Run("pause\nstep " + (int)(61 / Engine.FrameTime) + "\nresume\nstep 60");
             Assert.Equal(sessions + 1, GameManager.Player.Analytics.AppSessions);
             Assert.Equal(3, GameManager.Player.Starts);
         }
@@ -211,7 +208,7 @@ public class MetaTests
             Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
             Assert.NotEqual(0, ActiveChildren(log.nextGridView));
             Assert.True(dragon.IsNew);
-            play.Run("click DefeatedMonsterCard\nstep 30");
+            play.Run("click log\nclick DefeatedMonsterCard\nstep 30");
             Assert.False(dragon.IsNew);
             Assert.NotNull(Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
         }
@@ -228,7 +225,7 @@ public class MetaTests
             Assert.False(GamePrefs.SoundEnabled);
             Assert.Equal(0f, GameManager.Sound.BGVolume);
             Assert.Equal(0f, GameManager.Sound.FXVolume);
-            Engine.SendApplicationQuit();
+            play.Run("quit");
             Restart(play);
             Assert.False(GamePrefs.MusicEnabled);
             Assert.Equal(0f, GameManager.Sound.FXVolume);
@@ -308,12 +305,12 @@ public class MetaTests
         {
             GameManager.Get.RegisterForLocalNotifications(true);
             GameManager.PlayerManager.SubtractEnergy(3);
-            Engine.SendApplicationPause(true);
+            play.Run("pause");
             Assert.Single(GameManager.Player.Notifications);
-            Engine.SendApplicationPause(false);
+            play.Run("resume");
             Assert.Empty(GameManager.Player.Notifications);
             GameManager.PlayerManager.SubtractEnergy(1);
-            Engine.SendApplicationPause(true);
+            play.Run("pause");
             Assert.Equal(2, GameManager.Player.Notifications.Count);
         }
     }
@@ -357,8 +354,7 @@ public class MetaTests
 
             GameManager.Get.StartLevel(1);
             play.Run("step 60");
-            Object.Destroy(GameManager.Get.gameObject);
-            play.Run("step 1");
+            play.Run("quit");
             Assert.Contains("Level 1 started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
         }
     }
@@ -373,17 +369,12 @@ public class MetaTests
         {
             using (var play = InMenu())
             {
-                play.Run("click SettingsButton\nstep 30");
-                ClickLabel("DEBUG");
-                play.Run("step 30");
+                play.Run("click SettingsButton\nstep 30\nclick DEBUG\nstep 30");
                 int gold = GameManager.Player.Gold;
-                Transform entry = Object.FindObjectsOfType<Text>().Single(t => t.isActiveAndEnabled && t.text == "Add gold:").transform.parent;
-                entry.Find("EntryInputField").GetComponent<InputField>().text = "500";
-                entry.Find("EntryButton").GetComponent<Button>().OnPointerClick(null);
+                play.Run("type \"Gold amount\" 500\nclick EntryButton#4");
                 Assert.Equal(gold + 500, GameManager.Player.Gold);
 
-                ClickLabel("Unlock all levels");
-                play.Run("step 30");
+                play.Run("click \"Unlock all levels\"\nstep 30");
                 Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
                 Assert.Single(GameManager.Player.DefeatedMonsters);
                 Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
@@ -435,16 +426,16 @@ public class MetaTests
         }
     }
 
-    // J45: Escape on the main menu asks, and yes quits the app.
+    // J45: Escape on the main menu asks; no closes the question, yes quits the app.
     [Fact]
     public void EscapeAsksAndQuits()
     {
         using (var play = InMenu())
         {
-            Engine.SetKey(KeyCode.Escape, true);
-            play.Run("step 1");
-            Engine.SetKey(KeyCode.Escape, false);
-            play.Run("step 30\nclick TitlePopupButton\nstep 1");
+            play.Run("key Escape\nstep 30\nclick No\nstep 30");
+            Assert.False(GameManager.PopupManager.IsPopupOpen());
+            Assert.False(Engine.QuitRequested);
+            play.Run("key Escape\nstep 30\nclick Yes\nstep 1");
             Assert.True(Engine.QuitRequested);
         }
     }
@@ -459,12 +450,6 @@ public class MetaTests
         return play;
     }
 
-    /// <summary>Taps the last active button that shows the label (on it or on a child), as a finger would.</summary>
-    static void ClickLabel(string label)
-    {
-        var labels = Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && t.text == label).Select(t => t.transform).ToList();
-        Object.FindObjectsOfType<Button>().Last(b => b.isActiveAndEnabled && labels.Any(t => t == b.transform || t.parent == b.transform)).OnPointerClick(null);
-    }
 
     static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
 }

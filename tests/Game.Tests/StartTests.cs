@@ -20,16 +20,15 @@ public class StartTests
             Engine.Reset();
             Engine.PersistentDataPath = dir;
             Assert.Equal(0, Host.Program.Run(new StringReader("step 10\nchoose _MonthDropDown 3\nchoose _YearDropDown 20\nclick TitlePopupButton\nstep 30\nquit\n")));
-            Assert.True(File.Exists(Path.Combine(dir, "player.sav")));
-            Assert.Equal(1, GameManager.Player.Starts);
-            Assert.Equal(0, GameManager.Player.TutsPlayed);
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<StoryFrame>());
+            Assert.Equal(1, Saved(dir).Starts);
+            Assert.Equal(0, Saved(dir).TutsPlayed);
+            Assert.Contains("StartTutorialStep | step = 0", File.ReadAllText(Path.Combine(dir, "game.log")));
             Assert.DoesNotContain("[EXCEPTION]", File.ReadAllText(Path.Combine(dir, "game.log")));
 
             Engine.Reset();
             Engine.PersistentDataPath = dir;
-            Host.Program.Run(new StringReader("step 40\nquit\n"));
-            Assert.Equal(2, GameManager.Player.Starts);
+            Host.Program.Run(new StringReader("step 40\n"));
+            Assert.Equal(2, Saved(dir).Starts);
         }
         finally
         {
@@ -37,4 +36,6 @@ public class StartTests
             Directory.Delete(dir, true);
         }
     }
+
+    static Player Saved(string dir) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(dir, "player.sav")));
 }

@@ -145,8 +145,7 @@ public class TutorialTests
             Assert.NotNull(Object.FindObjectOfType<TutorialOverlay3>());
             Assert.True(Saved(play).TutorialProgress.Island2Introduced);
             play.Run("step 40\ntouch 540,960\nclick handImage\nstep 10");
-            GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton(TabBarController.Menu.Island).onClick.Invoke();
-            play.Run("step 100");
+            play.Run("click map\nstep 100");
             Assert.NotNull(Object.FindObjectOfType<CharacterDialogContentView>());
             play.Run("touch 540,960\nstep 30");
             Assert.Null(Object.FindObjectOfType<TutorialOverlay3>());
@@ -186,8 +185,7 @@ public class TutorialTests
             GameManager.PlayerManager.AddItemCard(GameManager.Get.ItemWithID(2), 1);
         }))
         {
-            GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton(TabBarController.Menu.Cards).onClick.Invoke();
-            play.Run("step 10");
+            play.Run("click Heroes\nstep 10");
             Assert.True(Object.FindObjectOfType<FuseItemsHelpContentView>().isActiveAndEnabled);
             Assert.True(Saved(play).TutorialProgress.FusingIntroduced);
         }
