@@ -353,6 +353,20 @@ public class FeatureTests
         }
     }
 
+    // J18: a drag on the map pages to the next island and back (the paging scroll view snaps to an island).
+    [Fact]
+    public void DraggingTheMapPagesBetweenIslands()
+    {
+        using (var play = Veteran())
+        {
+            RectTransform content = UnityEngine.Object.FindObjectOfType<MapView>().scrollRect.content;
+            play.Run("drag 540,960 540,900 540,800 540,700\nstep 60");
+            Assert.InRange(content.anchoredPosition.y, -510f, -508f);
+            play.Run("drag 540,960 540,1020 540,1120 540,1220\nstep 60");
+            Assert.InRange(content.anchoredPosition.y, -1f, 1f);
+        }
+    }
+
     // J19: with the stars it asks, the stargate opens the next island at once, and the story's character for that
     // island speaks; a tap after its wait sends it away.
     [Fact]

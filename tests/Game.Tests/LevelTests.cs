@@ -268,6 +268,22 @@ public class LevelTests
         }
     }
 
+    // J14: a touch held on the top bar's quest list opens it while held and closes it on release.
+    [Fact]
+    public void HoldingTheQuestListShowsItWhileHeld()
+    {
+        using (var play = PastTutorial())
+        {
+            Start(play, 1);
+            QuestsPresenter quests = Object.FindObjectOfType<TopBar>().quests;
+            var held = new List<bool>();
+            quests.holdButton.OnHoldChange += hold => held.Add(hold);
+            play.Run("drag 540,1850 540,1850 540,1850\nstep 30");
+            Assert.Equal(new[] { true, false }, held);
+            Assert.Equal(0f, quests.container.alpha);
+        }
+    }
+
     // J15: a first win pays the kill gold and the level's hero card (shown in its popup, the hero joins the team),
     // the win popup's continue goes back to the map, and the won level is saved.
     [Fact]
