@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -31,7 +32,7 @@ namespace Host
             if (level?.board != null && level.board.isActiveAndEnabled)
                 Level(level);
             MapView map = Object.FindObjectOfType<MapView>();
-            if (map != null && GameManager.MainMenu.TabBarController.SelectedIndex == 1)
+            if (map != null && GameManager.MainMenu.TabBarController.SelectedIndex == (int)MainMenuView.Tab.Island)
                 foreach (LevelView node in Object.FindObjectsOfType<LevelView>().Where(v => v.level != null))
                 {
                     Vector3 p = ScreenPoint(node.level.transform.position + Vector3.down * 0.75f);
@@ -103,9 +104,12 @@ namespace Host
 
         static Transform LabelText(Selectable c) => Tree(c.transform, new HashSet<GameObject>()).FirstOrDefault(t => !string.IsNullOrWhiteSpace(Text(t)));
 
-        // (GetComponents: GetComponent would give a blank the part it asks for.)
-        static string Text(Transform t) =>
-            t.GetComponents<Text>().FirstOrDefault(x => x.enabled)?.text ?? t.GetComponents<TextMeshProUGUI>().FirstOrDefault(x => x.enabled)?.text;
+        /// <summary>The text of a UI text on the object, rich-text tags left out (GetComponents: GetComponent would give a blank the part).</summary>
+        static string Text(Transform t)
+        {
+            string text = t.GetComponents<Text>().FirstOrDefault(x => x.enabled)?.text ?? t.GetComponents<TextMeshProUGUI>().FirstOrDefault(x => x.enabled)?.text;
+            return text == null ? null : Regex.Replace(text, "<[^>]*>", "");
+        }
 
         /// <summary>The board, a row a line from the top, and the heroes and the monsters of the wave.</summary>
         static void Level(LevelState level)
@@ -133,7 +137,7 @@ namespace Host
             if (specials.Count > 0)
                 Console.WriteLine("specials: " + string.Join(", ", specials));
             Battle battle = level.battle;
-            if (battle == null)
+            if (battle?.enemies == null)
                 return;
             foreach (Hero hero in battle.heroes.Where(h => h != null))
                 Console.WriteLine($"hero {hero.CurrentID} {hero.color}: health {hero.CurrentHealth}/{hero.Health}, charge {hero.Charge:0.#}" +

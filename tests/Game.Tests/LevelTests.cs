@@ -416,17 +416,24 @@ public class LevelTests
         }
     }
 
-    // J35: after the story the first tutorial level guides the chain of three yellow stones; playing it wins the level,
-    // finishes the first tutorial step with the first hero card, and the next tutorial level follows.
+    // J35: after the story the first tutorial level guides the chain of three yellow stones; playing it as the screen
+    // shows it wins the level, finishes the first tutorial step with the first hero card, and the next tutorial level
+    // follows.
     [Fact]
     public void TutorialLevelGuidesFirstChain()
     {
         using (var play = new Play())
         {
+            MersenneTwister.seed(1);
             play.Run(CloseStory + "\nstep 60");
             Assert.Equal(10000, GameManager.LevelState.levelID);
 
-            play.Run(Drag((2, 3), (3, 3), (4, 3)) + "\nstep 300");
+            string screen = play.Show();
+            Assert.Contains("Drag across the three yellow stones", screen);
+            // Show prints a row a line ("3 " and three characters a column); the guided stones stand side by side.
+            string row = screen.Split('\n').Single(line => line.StartsWith(" 3 "));
+            int x = (row.IndexOf("Y  Y  Y") - 3) / 3;
+            play.Run(Drag((x, 3), (x + 1, 3), (x + 2, 3)) + "\nstep 300");
             Assert.Equal(2, GameManager.Player.TutsPlayed);
             Assert.True(GameManager.PlayerManager.HasHero(1));
 

@@ -27,6 +27,23 @@ public sealed class Play : IDisposable
 
     public string Log => File.ReadAllText(Path.Combine(Dir, "game.log"));
 
+    /// <summary>What the show command prints.</summary>
+    public string Show()
+    {
+        TextWriter console = Console.Out;
+        var screen = new StringWriter();
+        Console.SetOut(screen);
+        try
+        {
+            Run("show");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return screen.ToString();
+    }
+
     public void Dispose()
     {
         Engine.Reset();
