@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Game.Model;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
