@@ -102,11 +102,32 @@ namespace Host
             }
         }
 
-        /// <summary>The loss popup names the tips it picks from.</summary>
+        /// <summary>
+        /// The win and loss popups, each with its animation's events (the last shows the way on); the loss popup names the
+        /// tips it picks from. The full-screen popups that hold them are left only by their content's buttons.
+        /// </summary>
         public static void Popups(PopupManager popups)
         {
+            popups.winPopupPrefab = Engine.CreatePrefab("winPopupPrefab").AddComponent<WinPopupContentView>();
+            Clip.Add(popups.winPopupPrefab, 2f, "PlaySoundWon", "PlayDust", "PlayConfetti", "PlaySoundDropChest", "ShowGoldBonus",
+                "PlaySoundGoldBonus", "RemoveSortingLayerOverride", "ShowContinue");
             popups.losePopupPrefab = Engine.CreatePrefab("losePopupPrefab").AddComponent<LosePopupContentView>();
             popups.losePopupPrefab.tipsKeys = Enumerable.Range(0, 10).Select(i => "tip" + i).ToArray();
+            Clip.Add(popups.losePopupPrefab, 1f, "PlaySoundLost", "ShowContinue");
+            popups.fullScreenPopupView = FullScreen("fullScreenPopupView");
+            popups.fullScreenLostPopupView = FullScreen("fullScreenLostPopupView");
+        }
+
+        /// <summary>A full-screen popup: its close button is off, as it would close the popup past its content's callbacks.</summary>
+        static PopupView FullScreen(string name)
+        {
+            GameObject go = Engine.CreatePrefab(name);
+            go.AddComponent<RectTransform>();
+            go.AddComponent<CanvasGroup>();
+            var view = go.AddComponent<PopupView>();
+            view.CloseButton = Child(go, "CloseButton").AddComponent<UnityEngine.UI.Button>();
+            view.CloseButton.gameObject.SetActive(false);
+            return view;
         }
 
         /// <summary>The label manager carries the text animations the floating labels take from it.</summary>
@@ -187,6 +208,34 @@ namespace Host
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);
             return go;
+        }
+    }
+
+    /// <summary>
+    /// The clip a prefab's Animator plays: once it has played its length (sooner as the Animator's speed rises), its
+    /// animation events call the named methods of the object's components in order, as the engine's would.
+    /// </summary>
+    [RequireComponent(typeof(Animator))]
+    public sealed class Clip : MonoBehaviour
+    {
+        public float length;
+        public string[] events;
+        float played;
+
+        public static void Add(Component view, float length, params string[] events)
+        {
+            Clip clip = view.gameObject.AddComponent<Clip>();
+            clip.length = length;
+            clip.events = events;
+        }
+
+        void Update()
+        {
+            if (played >= length || (played += Time.deltaTime * GetComponent<Animator>().speed) < length)
+                return;
+            foreach (string name in events)
+                foreach (MonoBehaviour target in GetComponents<MonoBehaviour>())
+                    target.GetType().GetMethod(name)?.Invoke(target, null);
         }
     }
 }

@@ -38,6 +38,8 @@ namespace Host
                     Add<StandaloneInputModule>(Add<EventSystem>(new GameObject("EventSystem")).gameObject);
                     new GameObject("MainBackground");
                     Add<BoardOverlay>(new GameObject("BoardOverlay"));
+                    // Sound wakes before the main menu, whose OnEnable starts the menu music.
+                    Add<Sound>(new GameObject("Sound"));
                     GameObject canvas = Canvas("Canvas");
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
@@ -69,7 +71,6 @@ namespace Host
                     Add<Button>(Child(entry, "EntryButton"));
                     menu.DebugMenuPopoverContentViewPrefab = debugMenu;
                     Popups(Canvas("CanvasPopup"));
-                    Add<Sound>(new GameObject("Sound"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
                     typeof(StoryMode).GetField("database", BindingFlags.NonPublic | BindingFlags.Instance)
                         .SetValue(Add<StoryMode>(new GameObject("StoryMode")), Resources.Load<StoryModeDatabase>("StoryModeDatabase"));

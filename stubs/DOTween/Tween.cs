@@ -68,6 +68,19 @@ namespace DG.Tweening
         internal int Loops => loops < 0 && sequenced ? 1 : loops;
         internal float Span => Loops < 0 ? float.PositiveInfinity : delay + duration * Loops;
 
+        // DOTween's safe mode (on by default): an error inside a callback is logged and the tween goes on.
+        internal static void Call(TweenCallback callback)
+        {
+            try
+            {
+                callback?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("An error inside a tween callback was taken care of: " + e);
+            }
+        }
+
         internal virtual void Startup() { }
         internal abstract void Render(float time);
         internal virtual void LoopRestart() { }
@@ -106,7 +119,7 @@ namespace DG.Tweening
                 completedLoops++;
                 if (Loops >= 0 && completedLoops >= Loops)
                 {
-                    onUpdate?.Invoke();
+                    Call(onUpdate);
                     Finish();
                     return;
                 }
@@ -115,14 +128,14 @@ namespace DG.Tweening
                 if (duration <= 0f)
                     break;
             }
-            onUpdate?.Invoke();
+            Call(onUpdate);
         }
 
         void Finish()
         {
             complete = true;
             playing = false;
-            onComplete?.Invoke();
+            Call(onComplete);
             if (autoKill && !sequenced)
                 Kill();
         }
@@ -342,7 +355,7 @@ namespace DG.Tweening
                 if (next.tween == null)
                 {
                     next.state = 2;
-                    next.callback?.Invoke();
+                    Call(next.callback);
                 }
                 else if (next.state == 0)
                 {
@@ -418,8 +431,8 @@ namespace DG.Tweening
                 }
                 catch (Exception e)
                 {
-                    // As DOTween's safe mode does, a tween whose callback or target fails is
-                    // dropped with a warning instead of stopping the others.
+                    // As DOTween's safe mode does, a tween whose target fails is dropped with a
+                    // warning instead of stopping the others.
                     Debug.LogWarning("A tween was killed after an error: " + e);
                     tween.Kill();
                 }

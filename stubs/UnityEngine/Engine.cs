@@ -500,7 +500,9 @@ namespace UnityEngine
         static Object Blank(GameObject owner, FieldInfo field, int depth)
         {
             Type type = field.FieldType;
-            bool prefab = new[] { "prefab", "popup", "contentview" }.Any(w => field.Name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0);
+            // A field named contentView alone is the view's own container; a longer name with it names a prefab.
+            bool prefab = new[] { "prefab", "popup", "contentview" }.Any(w => field.Name.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0)
+                && field.Name != "contentView";
             Component own = typeof(Transform).IsAssignableFrom(type) || prefab ? null : owner.components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
             if (own != null)
                 return own;

@@ -270,7 +270,7 @@ public class MetaTests
     }
 
     // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
-    // lack plays nothing; music fades in on a background source and loops.
+    // lack plays nothing; the menu music fades in on a background source from the start and loops.
     [Fact]
     public void SoundPlaysNamedSounds()
     {
@@ -291,10 +291,10 @@ public class MetaTests
                 sound.Play(Sound.Enemy_TakeDamage);
             Assert.Equal(24, fx.Count(s => s.isPlaying));
 
-            AudioClip music = sound.Play(Sound.BG_Menu);
-            AudioSource bg = sound.gameObject.GetComponentsInChildren<AudioSource>().Single(s => s.clip == music && s.isPlaying);
+            // The main menu's music has played since the start.
+            AudioSource bg = Assert.Single(sound.gameObject.GetComponentsInChildren<AudioSource>(), s => s.name.StartsWith("bg") && s.isPlaying);
+            Assert.Contains(bg.clip, SoundSettings.Get().Sounds.Single(s => s.Name == Sound.BG_Menu).Sounds);
             Assert.True(bg.loop);
-            play.Run("step 60");
             Assert.Equal(sound.BGVolume, bg.volume);
         }
     }
