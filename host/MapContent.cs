@@ -7,7 +7,8 @@ namespace Host
     /// The map page's scroll view as the map code reads it: a paging scroll rect whose content is the MapView, whose
     /// children are the islands "Island1".. (one more than the game has: the coming-soon island), each with its "Levels"
     /// slots "Level1".."Level8" that take a level prefab. The map's other parts sit beside the scroll view, out of the
-    /// islands' list.
+    /// islands' list. The scroll view, its viewport, the parts and the clickable area cover the page; the MapView hangs
+    /// from the viewport's left edge (SetupIslands centres the islands in its width) and holds one island a page.
     /// </summary>
     public static class MapContent
     {
@@ -29,17 +30,27 @@ namespace Host
             view.comingSoonLabel = Child(parts, "comingSoonLabel").transform;
             view.particleSmoke = Child(parts, "particleSmoke").AddComponent<ParticleSystem>();
             view.particleNewLevel = Child(parts, "particleNewLevel").AddComponent<ParticleSystem>();
+            foreach (GameObject part in new[] { scroll, parts, view.viewport.gameObject, view.clickableArea.gameObject })
+                Engine.Fill((RectTransform)part.transform);
+            paging.content.anchorMin = paging.content.anchorMax = paging.content.pivot = new Vector2(0f, 0.5f);
             view.normalPrefab = view.mediumPrefab = view.hardPrefab = new[] { LevelPrefab() };
 
+            // A world unit in the islands' units: the canvas shows the world 10 units high, and MapView draws at 1.3 times.
+            float unit = Screen.height / 10f / 1.3f;
             for (int i = 1; i <= Config.NumIslands + 1; i++)
             {
+                // Island n lies one page of the paging scroll rect (509 of the viewport's units) above island n-1.
                 GameObject island = Child(view.gameObject, "Island" + i);
+                island.transform.localPosition = new Vector3(0f, (i - 1) * 509f / 1.3f);
                 var islandView = island.AddComponent<IslandView>();
                 islandView.index = i;
                 islandView.sprite = island.AddComponent<SpriteRenderer>();
                 islandView.levelsObject = Child(island, "Levels");
-                for (int j = 1; j <= Config.NumLevelPerIsland; j++)
-                    Child(islandView.levelsObject, "Level" + j);
+                // Its slots in two rows of four, 1.2 units apart, the second row back from the right: each node's touch
+                // point, 0.75 below it, lies within the island's page.
+                for (int j = 0; j < Config.NumLevelPerIsland; j++)
+                    Child(islandView.levelsObject, "Level" + (j + 1)).transform.localPosition =
+                        new Vector3((j < 4 ? j - 1.5f : 5.5f - j) * 1.2f, (j < 4 ? -0.6f : 0.6f) + 0.75f) * unit;
                 islandView.level = new LevelView[Config.NumLevelPerIsland];
                 islandView.island = island.transform;
                 islandView.clouds = Child(island, "Clouds");

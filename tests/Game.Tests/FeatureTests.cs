@@ -325,7 +325,7 @@ public class FeatureTests
     }
 
     // J18: the stargate after an island's last level, without the stars it asks, sells the next island for gems:
-    // the price is charged and the island opens, in the save.
+    // the price is charged and the island opens, in the save; the map shows it, and its first level's node starts it.
     [Fact]
     public void TheStargateSellsTheNextIslandForGems()
     {
@@ -340,6 +340,8 @@ public class FeatureTests
             Restart(play);
             Assert.Equal(2, GameManager.Player.Island);
             Assert.True(GameManager.PlayerManager.IsLevelUnlocked(Config.NumLevelPerIsland + 1));
+            play.Run("touch 207,845\nstep 30\nclick ButtonLayoutGroup/_newTitlePopupButtonPrefab\nstep 30");
+            Assert.Equal(Config.NumLevelPerIsland + 1, GameManager.LevelState.levelID);
         }
     }
 

@@ -438,18 +438,20 @@ public class LevelTests
         }
     }
 
-    // J8 through the map: a tap on level 1's node opens its select-level popup; its play button starts the level.
+    // J8 through the map: with level 1 won, a tap on level 2's node opens its select-level popup; its play button
+    // starts level 2.
     [Fact]
     public void TappingALevelOnTheMapStartsIt()
     {
         using (var play = CardsTests.PastTutorial())
         {
-            play.Run("touch 580,960\nstep 30");
+            GameManager.PlayerManager.GetLevelOrNew(GameManager.Get.GetLevel(1), true).LevelCompleted(true, true);
+            play.Run("touch 438,845\nstep 30");
             Assert.NotNull(Object.FindObjectOfType<SelectLevelPopupContentView>());
 
             play.Run("click ButtonLayoutGroup/_newTitlePopupButtonPrefab\nstep 30");
-            Assert.Equal(1, GameManager.LevelState.levelID);
-            Assert.Equal(1, GameManager.CurrentLevel.ID);
+            Assert.Equal(2, GameManager.LevelState.levelID);
+            Assert.Equal(2, GameManager.CurrentLevel.ID);
         }
     }
 }
