@@ -55,13 +55,28 @@ namespace Host
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
                     heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
-                    Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea")).questSlots = 3;
+                    // The hero details show the unequip button on the equipped item, which hides without an item.
+                    var details = Prefab<HeroDetailsPopupContentView>("heroDetailPopupContentViewPrefab");
+                    heroMenu.GetComponent<HeroMenuPopupPresenter>().heroDetailPopupContentViewPrefab = details;
+                    details.equippedItemPresenter = Add<ItemPresenter>(Child(details.gameObject, "equippedItemPresenter"));
+                    details.equippedItemPresenter.containerGameObject = Child(details.equippedItemPresenter.gameObject, "containerGameObject");
+                    details.unequipButton = Add<Button>(Child(details.equippedItemPresenter.containerGameObject, "unequipButton"));
+                    // A quest row's claim button sits in the content that a claim makes non-interactable.
+                    var quests = Add<QuestAreaMenu>(Child(menu.MenuList[3].menuPrefab, "questArea"));
+                    quests.questSlots = 3;
+                    var row = Prefab<QuestAreaView>("questAreaItemPrefab");
+                    row.claimButton = Contained(row, "contentContainer", "claimButton", out row.contentContainer);
+                    quests.questAreaItemPrefab = row.gameObject;
                     // The dragon log's defeated card: a button with two row backgrounds and the dragon's attributes.
                     GameObject card = Prefab<MonsterPresenter>("DefeatedMonsterCard").gameObject;
                     Add<Button>(card);
                     Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
                     Add<AttributePresenter>(Child(card, "Attributes"));
-                    menu.MenuList[3].menuPrefab.GetComponent<LogView>().defeatedMonsterCardPrefab = card;
+                    var log = menu.MenuList[3].menuPrefab.GetComponent<LogView>();
+                    log.defeatedMonsterCardPrefab = card;
+                    // Its next-dragon card: a button showing the dragon.
+                    log.nextMonsterCardPrefab = Prefab<MonsterPresenter>("NextMonsterCard").gameObject;
+                    Add<Button>(log.nextMonsterCardPrefab);
                     // The debug menu: its entries' container, and its text entry (a label, an input field and an OK button, found by name).
                     var debugMenu = Prefab<DebugMenuPopoverContentView>("DebugMenu");
                     debugMenu.ContentView = (RectTransform)Child(debugMenu.gameObject, "ContentView").transform;
@@ -70,6 +85,11 @@ namespace Host
                     Add<InputField>(Child(entry, "EntryInputField"));
                     Add<Button>(Child(entry, "EntryButton"));
                     menu.DebugMenuPopoverContentViewPrefab = debugMenu;
+                    // The settings hide the containers of the consent and sign-in buttons from an underage player.
+                    var settings = menu.SettingsPopupContentViewPrefab = Prefab<SettingsPopupContentView>("SettingsPopupContentViewPrefab");
+                    settings.ConsentButton = Contained(settings, "ConsentContainer", "ConsentButton", out settings.ConsentContainer);
+                    settings.FacebookButton = Contained(settings, "FacebookContainer", "FacebookButton", out settings.FacebookContainer);
+                    settings.GooglePlayButton = Contained(settings, "GooglePlayContainer", "GooglePlayButton", out settings.GooglePlayContainer);
                     Popups(Canvas("CanvasPopup"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
                     typeof(StoryMode).GetField("database", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -111,6 +131,13 @@ namespace Host
             ok.button = Add<Button>(ok.gameObject);
             var popups = Add<PopupManager>(Child(canvas, "PopupManager"));
             popups.titlePopupButtonPrefab = ok;
+            // The select-level popup's play button for each level of the win streak.
+            popups._winStreakButtonPrefabs = Enumerable.Range(1, Config.WinStreakMaxLevel).Select(level =>
+            {
+                NewTitlePopupButton play = Prefab<NewTitlePopupButton>("_winStreakButtonPrefab" + level);
+                Add<Button>(play.gameObject);
+                return play;
+            }).ToArray();
             LevelContent.Popups(popups);
             // Besides its popups it holds Config.StaticChildren children: the white box container and the currency bar.
             popups.whiteBoxContainer = Child(popups.gameObject, "whiteBoxContainer").transform;
@@ -134,6 +161,13 @@ namespace Host
             T page = Prefab<T>(name);
             page.gameObject.AddComponent<CanvasGroup>();
             return new TabBarController.Menu { menuName = name, menuPrefab = page.gameObject };
+        }
+
+        /// <summary>A button of the view inside a container of the view (a canvas group).</summary>
+        static Button Contained(Component view, string containerName, string buttonName, out CanvasGroup container)
+        {
+            container = Add<CanvasGroup>(Child(view.gameObject, containerName));
+            return Add<Button>(Child(container.gameObject, buttonName));
         }
 
         static ProductPresenter[] Presenters(Component page, string name, int count) =>

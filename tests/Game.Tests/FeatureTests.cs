@@ -141,15 +141,14 @@ public class FeatureTests
     // J31: a battle on the island counts for the island's quests: winning its dragon level (each wave killed as the
     // debug menu does) completes the quest to defeat the dragon and adds the level's star to the star quest. The
     // log page shows them and the dragon quest's row is claimed: its gold, gems and experience (a team level, with
-    // its gems) are given and it is saved as claimed.
+    // its gems) are given once and it is saved as claimed.
     [Fact]
     public void AnIslandQuestCountedInBattleIsClaimedFromTheLogPage()
     {
         using (var play = Veteran())
         {
-            MersenneTwister.seed(1);
-            GameManager.Get.StartLevel(Config.NumLevelPerIsland);
-            play.Run("step 60");
+            Won(1, Config.NumLevelPerIsland - 1, false);
+            LevelTests.Start(play, Config.NumLevelPerIsland);
             while (GameManager.Battle.GetCurrentEnemy() != null)
             {
                 GameManager.Battle.ForceKillWave();
@@ -159,8 +158,7 @@ public class FeatureTests
             {
                 play.Run("touch 540,960\nstep 60");
             }
-            UnityEngine.Object.FindObjectOfType<WinPopupContentView>().ShowContinue();
-            play.Run("step 30\nclick TitlePopupButton\nstep 120");
+            play.Run("step 90\nclick TitlePopupButton\nstep 120");
 
             Player player = GameManager.Player;
             Quest[] quests = player.Islands[0].quests;
@@ -168,7 +166,7 @@ public class FeatureTests
             int gold = player.Gold, gems = player.Diamonds;
             Tab(MainMenuView.Tab.Log);
             Assert.Equal(new[] { "1/24", "0/10", "1/1" }, UnityEngine.Object.FindObjectsOfType<QuestAreaView>().Select(row => row.countLabel.text));
-            play.Run("click claimButton\nstep 30");
+            play.Run("click claimButton\nstep 30\nclick claimButton\nstep 30");
             Assert.Equal(gold + dragon.RewardGold, player.Gold);
             Assert.Equal(gems + dragon.RewardGems + Config.LevelUpDiamonds, player.Diamonds);
             Assert.Equal(2, player.Team.Level);

@@ -10,23 +10,42 @@ public class LevelTests
 {
     const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
 
-    // A player whose four tutorial steps are counted done, the story closed.
+    // A player whose four tutorial steps are counted done, the story closed, and who has seen the map's introductions
+    // of the key chest, the wheel, island 2 and the daily card packs (each would hold the map until tapped).
     internal static Play PastTutorial()
     {
         var play = new Play();
         for (int i = 0; i < Config.MaxTutorialStep; i++)
             GameManager.Get.IncrementTutorialStep();
+        GameManager.Tutorial.SetKeyChestIntroduced();
+        GameManager.Tutorial.SetSpinWheelIntroduced();
+        GameManager.Tutorial.SetIsland2Introduced();
+        GameManager.Tutorial.SetDailyCardPacksIntroduced();
         play.Run(CloseStory);
         return play;
     }
 
-    // Starts the level the way the map does, on a board drawn from a fixed seed, and waits until it takes input.
+    // Starts the level from its node on the map and the select-level popup's play button, on a board drawn from a
+    // fixed seed, and waits until it takes input.
     internal static Board Start(Play play, int id)
     {
         MersenneTwister.seed(1);
-        GameManager.Get.StartLevel(id);
-        play.Run("step 30");
+        // The node takes a touch 0.75 below it; the screen shows the world 10 units high around the camera.
+        Vector3 node = Object.FindObjectsOfType<LevelView>().Single(v => v.index == id).level.transform.position
+            + Vector3.down * 0.75f - Camera.main.transform.position;
+        play.Run($"touch {Screen.width / 2 + node.x * Screen.height / 10:0},{Screen.height / 2 + node.y * Screen.height / 10:0}\nstep 30");
+        play.Run($"click ButtonLayoutGroup/{Object.FindObjectOfType<NewTitlePopupButton>().name.Replace("(Clone)", "")}\nstep 30");
         return GameManager.LevelState.board;
+    }
+
+    // Wins the levels 1..last as the debug menu's unlock does, each counted won with its reward claimed, and opens the
+    // next level's island.
+    internal static void Won(int last)
+    {
+        foreach (LevelInfo info in GameManager.GameState.levels.Values.Where(l => l.levelID <= last))
+            GameManager.PlayerManager.GetLevelOrNew(info, true).LevelCompleted(true, true);
+        while (GameManager.Player.Island < last / Config.NumLevelPerIsland + 1)
+            GameManager.PlayerManager.UnlockNextIsland(0);
     }
 
     internal static string Drag(params (int x, int y)[] path) => "drag " + string.Join(" ", path.Select(p => $"@{p.x},{p.y}"));
@@ -80,11 +99,13 @@ public class LevelTests
         return Object.FindObjectOfType<WinPopupContentView>();
     }
 
-    // The win popup's last animation event shows the continue button; continuing goes back to the map.
-    static void Continue(Play play, WinPopupContentView win)
+    // The win popup's animation shows the continue button at its end; continuing goes back to the map, through the
+    // cards of the level's chest if it opens one and the stars' hint the first time (a tap each).
+    internal static void Continue(Play play)
     {
-        win.ShowContinue();
-        play.Run("step 30\nclick TitlePopupButton\nstep 60");
+        play.Run("step 90\nclick TitlePopupButton\nstep 60");
+        while (Object.FindObjectOfType<OpenChestPopupContentView>() || Object.FindObjectOfType<WhiteBoxOverlay>())
+            play.Run("touch 540,960\nstep 60");
     }
 
     // Level 1's only hero, one hit from death, lets the enemy strike on its third turn; the revive popup opens.
@@ -252,7 +273,8 @@ public class LevelTests
             var yellow = Snake(15);
             Paint(board, StoneColor.Yellow, yellow);
             play.Run(Drag(yellow) + "\nstep 300");
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
             Level level = GameManager.PlayerManager.GetProgressLevel(1);
             Assert.Equal(new[] { true, false, true }, level.Quests.Select(q => q.Completed));
             Assert.Equal(2, GameManager.Player.KeyChest.Keys);
@@ -275,6 +297,7 @@ public class LevelTests
     {
         using (var play = PastTutorial())
         {
+            Won(1);
             int gold = GameManager.Player.Gold;
             Start(play, 2);
             Assert.False(GameManager.PlayerManager.HasHero(2));
@@ -284,7 +307,7 @@ public class LevelTests
             Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
             Assert.Contains(GameManager.Player.Team.MemberHeroes, h => h.HeroIdentifier == 2);
             Assert.True(GameManager.Player.Gold > gold);
-            Continue(play, win);
+            Continue(play);
 
             Assert.Null(GameManager.LevelState);
             Level saved = Saved(play).Progress[2];
@@ -299,15 +322,17 @@ public class LevelTests
     {
         using (var play = PastTutorial())
         {
+            Won(1);
             Start(play, 2);
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
             Start(play, 2);
             KillAll(play);
             Assert.Null(Object.FindObjectOfType<CardDiscoveredPopupContentView>());
             Assert.Equal(1, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
 
             // Its reward claimed, the level gives the island's pouch chest instead; the map comes back once it is open.
-            Continue(play, Object.FindObjectOfType<WinPopupContentView>());
+            play.Run("step 90\nclick TitlePopupButton\nstep 60");
             Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
             play.Run(string.Join("\n", Enumerable.Repeat("touch 540,960\nstep 30", 6)));
             Assert.Null(GameManager.LevelState);
@@ -355,8 +380,7 @@ public class LevelTests
             Assert.False(GameManager.PlayerManager.IsLevelCompleted(1));
 
             // The popup's animation shows its buttons at the end.
-            loss.ShowContinue();
-            play.Run("step 30\nclick retryPopupButtonPrefab\nstep 60");
+            play.Run("step 60\nclick retryPopupButtonPrefab\nstep 60");
             Assert.NotSame(battle, GameManager.Battle);
             Assert.Equal(1, GameManager.LevelState.levelID);
             Assert.Equal(hero.Health, GameManager.Battle.heroes[0].CurrentHealth);
@@ -445,7 +469,7 @@ public class LevelTests
     {
         using (var play = CardsTests.PastTutorial())
         {
-            GameManager.PlayerManager.GetLevelOrNew(GameManager.Get.GetLevel(1), true).LevelCompleted(true, true);
+            Won(1);
             play.Run("touch 438,845\nstep 30");
             Assert.NotNull(Object.FindObjectOfType<SelectLevelPopupContentView>());
 

@@ -17,6 +17,8 @@ public class SpecialTests
     static string Drag(params (int x, int y)[] path) => LevelTests.Drag(path);
     static void Paint(Board board, StoneColor color, params (int x, int y)[] at) => LevelTests.Paint(board, color, at);
     static (int x, int y)[] Snake(int n) => LevelTests.Snake(n);
+    static void Continue(Play play) => LevelTests.Continue(play);
+    static void Won(int last) => LevelTests.Won(last);
 
     // Three red stones in a row of the board: beside the tile (one of them its straight neighbour below or above), or
     // with no block on or beside their row.
@@ -49,13 +51,6 @@ public class SpecialTests
         return destroyed;
     }
 
-    // Wins the levels 1..last as the debug menu's unlock does: each counted won with its reward claimed.
-    static void Won(int last)
-    {
-        foreach (LevelInfo info in GameManager.GameState.levels.Values.Where(l => l.levelID <= last))
-            GameManager.PlayerManager.GetLevelOrNew(info, true).LevelCompleted(true, true);
-    }
-
     // The presenters of the level's booster menu, one for each active booster.
     static List<BoosterPresenter> Boosters() => GameObject.Find("TopBar").GetComponent<TopBar>().boostersMenu.GetComponent<BoostersPresenter>().BoosterForLevel;
 
@@ -71,13 +66,6 @@ public class SpecialTests
         while (UnityEngine.Object.FindObjectOfType<CardDiscoveredPopupContentView>())
             play.Run("touch 540,960\nstep 30");
         return UnityEngine.Object.FindObjectOfType<WinPopupContentView>();
-    }
-
-    // The win popup's last animation event shows the continue button; continuing goes back to the map.
-    static void Continue(Play play, WinPopupContentView win)
-    {
-        win.ShowContinue();
-        play.Run("step 30\nclick TitlePopupButton\nstep 60");
     }
 
     // Gives the player the other hero of the first hero's colour (out of the team, which has that colour's slot taken).
@@ -103,6 +91,9 @@ public class SpecialTests
             GameManager.PlayerManager.AddGold(100000);
             while (card.Level < Config.HeroSpecialStoneUnlockLevel)
                 Assert.True(GameManager.Store.BuyHeroLevelUp(card));
+            // Each level-up (and the special stone's unlock) shows its popup; a tap each sends them away.
+            for (int i = 0; i < 10 && GameManager.PopupManager.IsPopupOpen(); i++)
+                play.Run("step 60\ntouch 10,10\nstep 10");
             Board board = Start(play, 1);
             Hero hero = GameManager.Battle.heroes[0];
             var chain = Snake(card.Definition.specialCount);
@@ -188,6 +179,7 @@ public class SpecialTests
     {
         using (var play = PastTutorial())
         {
+            Won(6);
             Board board = Start(play, 7);
             Enemy enemy = GameManager.Battle.GetCurrentEnemy();
             Tile block = board.CreateSpecialBlock(StoneType.DoubleBlock.ToAssetString(StoneColor.Null));
@@ -323,8 +315,8 @@ public class SpecialTests
         }
     }
 
-    // J32: a first win from the streak's first level on raises the win streak (saved, for a day); back on the map, after
-    // the overlay of the first keys, the win-streak popup shows it.
+    // J32: a first win from the streak's first level on raises the win streak (saved, for a day); back on the map the
+    // win-streak popup shows it.
     [Fact]
     public void FirstWinRaisesTheWinStreak()
     {
@@ -332,13 +324,13 @@ public class SpecialTests
         {
             Won(Config.EnableWinStreakMinGameLevelID - 1);
             Start(play, Config.EnableWinStreakMinGameLevelID);
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
             Assert.Equal(1, GameManager.Player.WinStreakLevel);
             Assert.Equal(1, Saved(play).WinStreakLevel);
             Assert.InRange(GameManager.BoosterManager.WinStreakExpirationInSeconds(), 24 * 3600 - 60, 24 * 3600);
 
-            // The first keys' key chest overlay comes first; the popup follows when its hand is tapped.
-            play.Run("step 40\nclick handButton\nstep 60");
+            play.Run("step 60");
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<WinStreakPopupContentView>());
         }
     }
@@ -350,22 +342,24 @@ public class SpecialTests
     {
         using (var play = PastTutorial())
         {
-            GameManager.Tutorial.SetKeyChestIntroduced();
             PlayerManager pm = GameManager.PlayerManager;
             int first = Config.EnableWinStreakMinGameLevelID;
             Won(first - 3);
             Start(play, first - 2);
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
             Assert.Equal(0, GameManager.Player.WinStreakLevel);
 
             Won(first - 1);
             Start(play, first);
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
+            // Back on the map the win-streak popup shows the streak; its continue closes it.
+            play.Run("step 60\nclick TitlePopupButton\nstep 30");
             Start(play, first);
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
             Assert.Equal(1, GameManager.Player.WinStreakLevel);
-            // A won level's win opens the island's pouch chest; the map comes back once it is open.
-            play.Run(string.Join("\n", Enumerable.Repeat("touch 540,960\nstep 30", 6)));
             Assert.Null(GameManager.LevelState);
 
             Board board = Start(play, first + 1);
@@ -390,7 +384,6 @@ public class SpecialTests
     {
         using (var play = PastTutorial())
         {
-            GameManager.Tutorial.SetKeyChestIntroduced();
             PlayerManager pm = GameManager.PlayerManager;
             Won(Config.EnableWinStreakMinGameLevelID);
             pm.LevelUpWinStreak();
@@ -404,8 +397,7 @@ public class SpecialTests
             play.Run("click CloseButton\nstep 60");
             Assert.Equal(0, GameManager.Player.WinStreakLevel);
 
-            UnityEngine.Object.FindObjectOfType<LosePopupContentView>().ShowContinue();
-            play.Run("step 30\nclick TitlePopupButton\nstep 60");
+            play.Run("step 60\nclick TitlePopupButton\nstep 60");
             Assert.Null(GameManager.LevelState);
             pm.LevelUpWinStreak();
             play.Run("step 10");
