@@ -25,6 +25,9 @@ namespace Facebook.Unity
     {
         public static bool IsInitialized { get; private set; }
 
+        // An engine reset starts the game as a fresh process does.
+        static FB() => UnityEngine.Engine.Resetting += () => IsInitialized = false;
+
         public static bool IsLoggedIn { get; }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)

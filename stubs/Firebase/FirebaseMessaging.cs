@@ -7,6 +7,13 @@ namespace Firebase.Messaging
     {
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+
+        // An engine reset starts the game as a fresh process does: no listeners.
+        static FirebaseMessaging() => UnityEngine.Engine.Resetting += () =>
+        {
+            TokenReceived = null;
+            MessageReceived = null;
+        };
     }
 
     public sealed class TokenReceivedEventArgs : EventArgs

@@ -15,6 +15,16 @@ public static class GameOfWhales
     private static string store;
     private static bool pushNotificationsEnabled;
 
+    // An engine reset starts the game as a fresh process does: no listeners, nothing set.
+    static GameOfWhales() => UnityEngine.Engine.Resetting += () =>
+    {
+        OnPushDelivered = null;
+        OnSpecialOfferAppeared = null;
+        OnSpecialOfferedDisappeared = null;
+        store = null;
+        pushNotificationsEnabled = false;
+    };
+
     public static string GetCurrentStore()
     {
         return "GooglePlay";

@@ -8,6 +8,9 @@ namespace Kiloo.Common.Backend
     {
         public static EventLogger instance = new EventLogger();
 
+        // An engine reset starts the game as a fresh process does: with a logger not yet initialised.
+        static EventLogger() => UnityEngine.Engine.Resetting += () => instance = new EventLogger();
+
         private readonly List<(DateTime time, string id, object data)> pending = new List<(DateTime, string, object)>();
         private Uri url;
         private int maxAgeSeconds;

@@ -14,7 +14,10 @@ namespace Kiloo.Common.Plugins.Notifications
 
     public class Notifications : INotifications
     {
-        public static INotifications instance { get; } = new Notifications();
+        public static INotifications instance { get; private set; } = new Notifications();
+
+        // An engine reset starts the game as a fresh process does.
+        static Notifications() => UnityEngine.Engine.Resetting += () => instance = new Notifications();
 
         public string registrationId { get; private set; }
 
@@ -62,6 +65,15 @@ namespace Kiloo.Common.Backend.Notifications
 
         private static NotificationSubscriptionServer server;
         private static string registrationId;
+
+        // An engine reset starts the game as a fresh process does.
+        static NotificationSubscription() => UnityEngine.Engine.Resetting += () =>
+        {
+            minimumResendInterval = 0;
+            subscription = default;
+            server = null;
+            registrationId = null;
+        };
 
         public static void Init(NotificationSubscriptionServer server)
         {

@@ -8,7 +8,10 @@ namespace UTNotifications
     {
         public delegate void OnNotificationClickedHandler(ReceivedNotification notification);
 
-        public static Manager Instance { get; } = new Manager();
+        public static Manager Instance { get; private set; } = new Manager();
+
+        // An engine reset starts the game as a fresh process does: a manager not yet initialised.
+        static Manager() => UnityEngine.Engine.Resetting += () => Instance = new Manager();
 
         public event OnNotificationClickedHandler OnNotificationClicked;
 

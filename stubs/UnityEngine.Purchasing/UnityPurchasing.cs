@@ -152,6 +152,13 @@ namespace UnityEngine.Purchasing
 
         private static int transactions;
 
+        // An engine reset starts the game as a fresh process does: purchases unpaid again.
+        static UnityPurchasing() => Engine.Resetting += () =>
+        {
+            TestPurchasesPay = false;
+            transactions = 0;
+        };
+
         // The store answers on the next frame.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {

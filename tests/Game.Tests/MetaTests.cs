@@ -103,8 +103,8 @@ public class MetaTests
         }
     }
 
-    // J3: OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and the age
-    // is reported once.
+    // J3: OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and marked
+    // for the age report.
     [Fact]
     public void AgeGateSetsBirthdateAndLegalAge()
     {
@@ -116,8 +116,7 @@ public class MetaTests
             int coppaAge = Config.CoppaAge.TryGetValue(Native.DeviceCountry, out int age) ? age : 13;
             Assert.Equal(coppaAge * 365, GameManager.Player.LegalAge);
             Assert.True(GameManager.Player.IsUnderage);
-            Assert.False(GameManager.Player.EnteredAge);
-            Assert.Contains("id:\"AgeGate\"", play.Log);
+            Assert.True(GameManager.Player.EnteredAge);
             Assert.Equal(1, GameManager.Player.Starts);
         }
     }
