@@ -29,7 +29,8 @@ public class CardsTests
     }
 
     // J20: in the Cards tab a hero card's "use" and a tap on the team slot put the hero of that colour in the slot
-    // (its item comes off); the hero menu's popups equip an item, swap it for another and unequip it. Saved.
+    // (its item comes off); the hero menu's popups equip an item, swap it for another and the team card's details
+    // unequip it (with nothing left to unequip, its button is gone). Saved.
     [Fact]
     public void HeroMenuChangesTheTeamAndItsItems()
     {
@@ -56,8 +57,9 @@ public class CardsTests
 
             popups.PresentEquipItemPopup(slot, first);
             play.Run("step 10\nclick GreenTitlePopupButton\nstep 10");
-            popups.PresentHeroEquipDetailsPopup(slot);
-            play.Run("step 10\nclick unequipButton\nstep 10\nclick TitlePopupButton\nstep 10");
+            // The team card's details: its unequip button takes the item off, then hides with the item.
+            play.Run("click teamCardGridView/heroEquipCardPrefab\nstep 20\nclick YellowMiniButtonPrefab\nstep 10");
+            play.Run("click unequipButton\nstep 10\nclick TitlePopupButton\nstep 10\nclick unequipButton\nstep 10");
             Assert.Null(slot.EquippedItem);
 
             Assert.Equal(exceptions, Exceptions(play));

@@ -39,8 +39,8 @@ public class EconomyTests
             int exceptions = CardsTests.Exceptions(play);
             Player player = GameManager.Player;
             LevelInfo level = GameManager.Get.GetLevel(3);
-            GameManager.Get.StartLevel(level.levelID);
-            play.Run("step 60");
+            LevelTests.Won(2);
+            LevelTests.Start(play, level.levelID);
             play.Run(HintMove() + "\nstep 60");
             Assert.Equal(player.MaxEnergyNew - GameManager.PlayerManager.EnergyRequired(level), player.CurrentEnergy);
             play.Run(HintMove() + "\nstep 60");
@@ -98,7 +98,7 @@ public class EconomyTests
             while (pm.CanStartLevel(level))
                 pm.StartLevel(level);
             Assert.True(GameManager.Player.CurrentEnergy < pm.EnergyRequired(level));
-            GameManager.PopupManager.PresentSelectLevelPopup(level, null, started => { });
+            play.Run("touch 207,845\nstep 30");
             Assert.Equal(GameManager.Player.MaxEnergyNew, GameManager.Player.CurrentEnergy);
             Assert.True(GameManager.Tutorial.FreeRefillShown);
             while (pm.CanStartLevel(level))

@@ -8,7 +8,7 @@ using Xunit;
 
 public class LevelTests
 {
-    const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
+    internal const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
 
     // A player whose four tutorial steps are counted done, the story closed, and who has seen the map's introductions
     // of the key chest, the wheel, island 2 and the daily card packs (each would hold the map until tapped).
@@ -128,15 +128,14 @@ public class LevelTests
 
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
 
-    // J8: the map's StartLevel builds the level under GameRoot: a full board, the team against the first wave, the
+    // J8: a level started from the map is built under GameRoot: a full board, the team against the first wave, the
     // island's background; energy is taken only with the first move.
     [Fact]
     public void StartLevelBuildsBoardBattleAndBackground()
     {
         using (var play = PastTutorial())
         {
-            GameManager.Get.StartLevel(1);
-            play.Run("step 60");
+            Start(play, 1);
 
             LevelState state = GameManager.LevelState;
             Transform root = GameObject.Find("GameRoot").transform;
@@ -239,8 +238,8 @@ public class LevelTests
         }
     }
 
-    // J14: the quests of a level follow the board and the battle; a win with all three done gives three stars and a
-    // key for each, and the level is saved with them.
+    // J14: the top bar's quest button lists the level's three quests in its popup; the quests follow the board and the
+    // battle; a win with all three done gives three stars and a key for each, and the level is saved with them.
     [Fact]
     public void WinningLevelCompletesItsQuests()
     {
@@ -249,6 +248,10 @@ public class LevelTests
             Board board = Start(play, 1);
             Level level = GameManager.CurrentLevel;
             Assert.Equal(0, level.CompletedQuests);
+            play.Run("click questButton\nstep 30");
+            PopupView quests = Assert.Single(Object.FindObjectsOfType<PopupView>());
+            Assert.Equal(level.Quests.Select(q => q.Description), quests.gameObject.GetComponentsInChildren<QuestPresenter>().Select(row => row.descriptionLabel.text));
+            play.Run("click autosizedPaperPopupPrefab/CloseButton\nstep 30");
 
             KillWithChain(play, board);
             Assert.True(level.Quests[1].Completed);

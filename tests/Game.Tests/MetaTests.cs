@@ -354,11 +354,10 @@ public class MetaTests
             flat = GameManager.Get.FlattenJSON(new { a = new { b = 1 }, x = new object[] { true, null, new { y = "z" } } });
             Assert.Equal(new[] { "a.b=1", "x[0]=true", "x[2].y=z" }, flat.Select(p => p.Key + "=" + p.Value).OrderBy(p => p));
 
-            GameManager.Get.StartLevel(1);
-            play.Run("step 60");
+            play.Run(LevelTests.CloseStory + "\nstep 50");
             Object.Destroy(GameManager.Get.gameObject);
             play.Run("step 1");
-            Assert.Contains("Level 1 started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
+            Assert.Contains($"Level {Config.TutorialMinLevel} started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
         }
     }
 

@@ -202,17 +202,17 @@ public class TutorialTests
         {
             PlayerManager pm = GameManager.PlayerManager;
             LevelInfo level = GameManager.Get.GetLevel(1);
-            LevelView view = GameManager.MainMenu.MapMenu.mapView.transform.GetChild(0).GetComponent<IslandView>().level[0];
             pm.SubtractEnergy(GameManager.Player.MaxEnergyNew);
-            GameManager.PopupManager.PresentSelectLevelPopup(level, view, ok => { });
+            play.Run("touch 207,845\nstep 30");
             Assert.True(pm.CanStartLevel(level));
             Assert.True(Saved(play).TutorialProgress.FreeRefillShown);
             play.Run("step 40\ntouch 540,960\nstep 30");
             Assert.NotNull(Object.FindObjectOfType<SelectLevelPopupContentView>());
 
-            GameManager.PopupManager.DismissAllPopups();
+            play.Run("click autosizedPopupPrefab/CloseButton\nstep 30");
             pm.SubtractEnergy(GameManager.Player.MaxEnergyNew);
-            GameManager.PopupManager.PresentSelectLevelPopup(level, view, ok => { });
+            play.Run("touch 207,845\nstep 30");
+            Assert.NotNull(Object.FindObjectOfType<SelectLevelPopupContentView>());
             Assert.False(pm.CanStartLevel(level));
         }
     }
