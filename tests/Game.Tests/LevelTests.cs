@@ -446,6 +446,30 @@ public class LevelTests
         }
     }
 
+    // J35 multiple enemies: level 3's first wave of two after the start (its third) brings its board tutorial; a tap
+    // ends it and the board takes a chain (the first move takes the level's energy).
+    [Fact]
+    public void MultipleEnemiesTutorialGivesTheBoardBack()
+    {
+        using (var play = PastTutorial())
+        {
+            Won(2);
+            Board board = Start(play, 3);
+            while (GameManager.Battle.currentWave < 2)
+            {
+                GameManager.Battle.ForceKillWave();
+                play.Run("step 200");
+            }
+            play.Run("step 100");
+            Assert.True(GameManager.Tutorial.MultipleEnemies);
+            play.Run("touch 540,960\nstep 30");
+            var red = new[] { (0, 1), (1, 1), (2, 1) };
+            Paint(board, StoneColor.Red, red);
+            play.Run(Drag(red) + "\nstep 150");
+            Assert.Equal(GameManager.Player.MaxEnergyNew - GameManager.PlayerManager.EnergyRequired(GameManager.Get.GetLevel(3)), GameManager.Player.CurrentEnergy);
+        }
+    }
+
     // J35 rule: on the guided board only the guided stones take a chain, and only all of them.
     [Fact]
     public void TutorialBoardTakesOnlyGuidedChain()
