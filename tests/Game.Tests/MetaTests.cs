@@ -196,8 +196,8 @@ public class MetaTests
         }
     }
 
-    // J33: the dragon log lists the next dragons and, once the boss level's dragon is beaten, the defeated one; tapping
-    // it opens its details and clears its "new" mark.
+    // J33: the dragon log lists the next dragons (a tap on one says where it waits) and, once the boss level's dragon is
+    // beaten, the defeated one; tapping it opens its details and clears its "new" mark.
     [Fact]
     public void DragonLogListsNextAndDefeatedDragons()
     {
@@ -210,6 +210,8 @@ public class MetaTests
             Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
             Assert.NotEqual(0, ActiveChildren(log.nextGridView));
             Assert.True(dragon.IsNew);
+            play.Run("click NextMonsterCard\nstep 10");
+            Assert.Contains(Object.FindObjectsOfType<FloatingLabel>(), label => label.text.text == "next_dragons_label".LocalizedString());
             play.Run("click DefeatedMonsterCard\nstep 30");
             Assert.False(dragon.IsNew);
             Assert.NotNull(Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
@@ -234,6 +236,18 @@ public class MetaTests
             play.Run("click SettingsButton\nstep 30\nclick MusicButton\nstep 5");
             Assert.True(GamePrefs.MusicEnabled);
             Assert.Equal(1f, GameManager.Sound.BGVolume);
+        }
+    }
+
+    // J36 rule: for an underage player the settings hide the containers of the consent and sign-in buttons.
+    [Fact]
+    public void UnderageSettingsHideConsentAndSignIn()
+    {
+        using (var play = InMenu("step 10\nchoose _MonthDropDown 3\nchoose _YearDropDown 8\nclick TitlePopupButton\nstep 30"))
+        {
+            play.Run("click SettingsButton\nstep 30");
+            Assert.True(Object.FindObjectOfType<SettingsPopupContentView>().MusicButton.isActiveAndEnabled);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Button>(), b => b.isActiveAndEnabled && new[] { "ConsentButton", "FacebookButton", "GooglePlayButton" }.Contains(b.name));
         }
     }
 
@@ -448,9 +462,9 @@ public class MetaTests
     }
 
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
-    static Play InMenu()
+    static Play InMenu(string ageGate = null)
     {
-        var play = new Play();
+        var play = ageGate == null ? new Play() : new Play(ageGate);
         Set(GameManager.Player, "TutsPlayed", Config.MaxTutorialStep);
         GameManager.PlayerManager.Save();
         Restart(play);
