@@ -79,12 +79,11 @@ public class CardsTests
             int exceptions = Exceptions(play);
             PlayerManager pm = GameManager.PlayerManager;
             Game.Model.Hero hero = GameManager.Player.Heroes.Single();
-            var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
             pm.AddHeroCard(hero.Definition, Config.UpgradeCardsRequired[1][0] - 1);
             int gold = GameManager.Player.Gold;
 
-            popups.PresentHeroDetailsPopup(hero);
-            play.Run("step 10\nclick GreenAmountPopupButton\nstep 30");
+            // The team card's "upgrade" opens its details.
+            play.Run("click teamCardGridView/heroEquipCardPrefab\nstep 20\nclick GreenMiniAmountButtonPrefab/button\nstep 10\nclick GreenAmountPopupButton\nstep 30");
             Assert.Equal(2, hero.Level);
             Assert.Equal(0, hero.CollectedCards);
             Assert.Equal(gold - Config.UpgradeGoldRequired[1][0], GameManager.Player.Gold);
@@ -111,15 +110,13 @@ public class CardsTests
             var popups = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Cards).GetComponent<HeroMenuPopupPresenter>();
             int gold = GameManager.Player.Gold;
 
-            popups.PresentHeroDetailsPopup(hero);
-            play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
+            play.Run("click teamCardGridView/heroEquipCardPrefab\nstep 20\nclick YellowMiniButtonPrefab\nstep 10\nclick GreenAmountPopupButton\nstep 10");
             Assert.Equal(1, hero.Level);
             Assert.Equal(gold, GameManager.Player.Gold);
 
             pm.AddHeroCard(hero.Definition, 100);
             pm.SubtractGold(gold - 1);
-            popups.PresentHeroDetailsPopup(hero);
-            play.Run("step 10\nclick GreenAmountPopupButton\nstep 10");
+            play.Run("click CloseButton\nstep 10\nclick teamCardGridView/heroEquipCardPrefab\nstep 20\nclick GreenMiniAmountButtonPrefab/button\nstep 10\nclick GreenAmountPopupButton\nstep 10");
             Assert.Equal(1, hero.Level);
             Assert.Equal(store.Provider.GoldPacks[0].ProductName.LocalizedString(), Object.FindObjectOfType<PurchasePopupContentView>().title.text);
 
