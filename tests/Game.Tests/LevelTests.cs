@@ -8,25 +8,44 @@ using Xunit;
 
 public class LevelTests
 {
-    const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
+    internal const string CloseStory = "touch 540,960\nstep 5\ntouch 540,960\nstep 5\ntouch 540,960\nstep 10";
 
-    // A player whose four tutorial steps are counted done, the story closed.
+    // A player whose four tutorial steps are counted done, the story closed, and who has seen the map's introductions
+    // of the key chest, the wheel, island 2 and the daily card packs (each would hold the map until tapped).
     internal static Play PastTutorial()
     {
         var play = new Play();
         for (int i = 0; i < Config.MaxTutorialStep; i++)
             GameManager.Get.IncrementTutorialStep();
+        GameManager.Tutorial.SetKeyChestIntroduced();
+        GameManager.Tutorial.SetSpinWheelIntroduced();
+        GameManager.Tutorial.SetIsland2Introduced();
+        GameManager.Tutorial.SetDailyCardPacksIntroduced();
         play.Run(CloseStory);
         return play;
     }
 
-    // Starts the level the way the map does, on a board drawn from a fixed seed, and waits until it takes input.
+    // Starts the level from its node on the map and the select-level popup's play button, on a board drawn from a
+    // fixed seed, and waits until it takes input.
     internal static Board Start(Play play, int id)
     {
         MersenneTwister.seed(1);
-        GameManager.Get.StartLevel(id);
-        play.Run("step 30");
+        // The node takes a touch 0.75 below it; the screen shows the world 10 units high around the camera.
+        Vector3 node = Object.FindObjectsOfType<LevelView>().Single(v => v.index == id).level.transform.position
+            + Vector3.down * 0.75f - Camera.main.transform.position;
+        play.Run($"touch {Screen.width / 2 + node.x * Screen.height / 10:0},{Screen.height / 2 + node.y * Screen.height / 10:0}\nstep 30");
+        play.Run($"click ButtonLayoutGroup/{Object.FindObjectOfType<NewTitlePopupButton>().name.Replace("(Clone)", "")}\nstep 30");
         return GameManager.LevelState.board;
+    }
+
+    // Wins the levels 1..last as the debug menu's unlock does, each counted won with its reward claimed, and opens the
+    // next level's island.
+    internal static void Won(int last)
+    {
+        foreach (LevelInfo info in GameManager.GameState.levels.Values.Where(l => l.levelID <= last))
+            GameManager.PlayerManager.GetLevelOrNew(info, true).LevelCompleted(true, true);
+        while (GameManager.Player.Island < last / Config.NumLevelPerIsland + 1)
+            GameManager.PlayerManager.UnlockNextIsland(0);
     }
 
     internal static string Drag(params (int x, int y)[] path) => "drag " + string.Join(" ", path.Select(p => $"@{p.x},{p.y}"));
@@ -80,18 +99,19 @@ public class LevelTests
         return Object.FindObjectOfType<WinPopupContentView>();
     }
 
-    // The win popup's last animation event shows the continue button; continuing goes back to the map.
-    static void Continue(Play play, WinPopupContentView win)
+    // The win popup's animation shows the continue button at its end; continuing goes back to the map, through the
+    // cards of the level's chest if it opens one and the stars' hint the first time (a tap each).
+    internal static void Continue(Play play)
     {
-        win.ShowContinue();
-        play.Run("step 30\nclick TitlePopupButton\nstep 60");
+        play.Run("step 90\nclick TitlePopupButton\nstep 60");
+        OpenChest(play);
     }
 
-    // The chest popup shows the chest's cards one tap at a time; the map comes back once it is open.
+    // The chest popup shows the chest's cards one tap at a time, then the stars' hint; the map comes back after them.
     internal static void OpenChest(Play play)
     {
-        for (int i = 0; i < 20 && Object.FindObjectOfType<OpenChestPopupContentView>(); i++)
-            play.Run("touch 540,960\nstep 30");
+        while (Object.FindObjectOfType<OpenChestPopupContentView>() || Object.FindObjectOfType<WhiteBoxOverlay>())
+            play.Run("touch 540,960\nstep 60");
     }
 
     // Level 1's only hero, one hit from death, lets the enemy strike on its third turn; the revive popup opens.
@@ -114,15 +134,14 @@ public class LevelTests
 
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
 
-    // J8: the map's StartLevel builds the level under GameRoot: a full board, the team against the first wave, the
+    // J8: a level started from the map is built under GameRoot: a full board, the team against the first wave, the
     // island's background; energy is taken only with the first move.
     [Fact]
     public void StartLevelBuildsBoardBattleAndBackground()
     {
         using (var play = PastTutorial())
         {
-            GameManager.Get.StartLevel(1);
-            play.Run("step 60");
+            Start(play, 1);
 
             LevelState state = GameManager.LevelState;
             Transform root = GameObject.Find("GameRoot").transform;
@@ -225,8 +244,8 @@ public class LevelTests
         }
     }
 
-    // J14: the quests of a level follow the board and the battle; a win with all three done gives three stars and a
-    // key for each, and the level is saved with them.
+    // J14: the top bar's quest button lists the level's three quests in its popup; the quests follow the board and the
+    // battle; a win with all three done gives three stars and a key for each, and the level is saved with them.
     [Fact]
     public void WinningLevelCompletesItsQuests()
     {
@@ -235,6 +254,10 @@ public class LevelTests
             Board board = Start(play, 1);
             Level level = GameManager.CurrentLevel;
             Assert.Equal(0, level.CompletedQuests);
+            play.Run("click questButton\nstep 30");
+            PopupView quests = Assert.Single(Object.FindObjectsOfType<PopupView>());
+            Assert.Equal(level.Quests.Select(q => q.Description), quests.gameObject.GetComponentsInChildren<QuestPresenter>().Select(row => row.descriptionLabel.text));
+            play.Run("click autosizedPaperPopupPrefab/CloseButton\nstep 30");
 
             KillWithChain(play, board);
             Assert.True(level.Quests[1].Completed);
@@ -259,7 +282,8 @@ public class LevelTests
             var yellow = Snake(15);
             Paint(board, StoneColor.Yellow, yellow);
             play.Run(Drag(yellow) + "\nstep 300");
-            Continue(play, Win(play));
+            Win(play);
+            Continue(play);
             Level level = GameManager.PlayerManager.GetProgressLevel(1);
             Assert.Equal(new[] { true, false, true }, level.Quests.Select(q => q.Completed));
             Assert.Equal(2, GameManager.Player.KeyChest.Keys);
@@ -299,6 +323,7 @@ public class LevelTests
     {
         using (var play = PastTutorial())
         {
+            Won(1);
             int gold = GameManager.Player.Gold;
             Start(play, 2);
             Assert.False(GameManager.PlayerManager.HasHero(2));
@@ -310,7 +335,7 @@ public class LevelTests
             Assert.True(GameManager.Player.Gold > gold);
             gold = GameManager.Player.Gold;
             int cards = GameManager.Player.Heroes.Sum(h => h.CollectedCards) + GameManager.Player.Items.Sum(i => i.CollectedCards);
-            Continue(play, win);
+            play.Run("step 90\nclick TitlePopupButton\nstep 60");
 
             // The level's wooden chest opens at once: its gold and cards are the player's.
             ChestDefinition chest = GameManager.Get.ChestWithID(GameManager.Get.GetLevel(2).chestRewardID);
@@ -331,9 +356,10 @@ public class LevelTests
     {
         using (var play = PastTutorial())
         {
+            Won(1);
             Start(play, 2);
-            Continue(play, Win(play));
-            OpenChest(play);
+            Win(play);
+            Continue(play);
             int cards = GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards;
             Start(play, 2);
             KillAll(play);
@@ -341,7 +367,7 @@ public class LevelTests
             Assert.Equal(cards, GameManager.Player.OwnedHeroWithIdentifier(2).CollectedCards);
 
             // Its reward claimed, the level gives the island's pouch chest instead; the map comes back once it is open.
-            Continue(play, Object.FindObjectOfType<WinPopupContentView>());
+            play.Run("step 90\nclick TitlePopupButton\nstep 60");
             Assert.NotNull(Object.FindObjectOfType<OpenChestPopupContentView>());
             play.Run(string.Join("\n", Enumerable.Repeat("touch 540,960\nstep 30", 6)));
             Assert.Null(GameManager.LevelState);
@@ -389,8 +415,7 @@ public class LevelTests
             Assert.False(GameManager.PlayerManager.IsLevelCompleted(1));
 
             // The popup's animation shows its buttons at the end.
-            loss.ShowContinue();
-            play.Run("step 30\nclick retryPopupButtonPrefab\nstep 60");
+            play.Run("step 60\nclick retryPopupButtonPrefab\nstep 60");
             Assert.NotSame(battle, GameManager.Battle);
             Assert.Equal(1, GameManager.LevelState.levelID);
             Assert.Equal(hero.Health, GameManager.Battle.heroes[0].CurrentHealth);
@@ -460,6 +485,30 @@ public class LevelTests
         }
     }
 
+    // J35 multiple enemies: level 3's first wave of two after the start (its third) brings its board tutorial; a tap
+    // ends it and the board takes a chain (the first move takes the level's energy).
+    [Fact]
+    public void MultipleEnemiesTutorialGivesTheBoardBack()
+    {
+        using (var play = PastTutorial())
+        {
+            Won(2);
+            Board board = Start(play, 3);
+            while (GameManager.Battle.currentWave < 2)
+            {
+                GameManager.Battle.ForceKillWave();
+                play.Run("step 200");
+            }
+            play.Run("step 100");
+            Assert.True(GameManager.Tutorial.MultipleEnemies);
+            play.Run("touch 540,960\nstep 30");
+            var red = new[] { (0, 1), (1, 1), (2, 1) };
+            Paint(board, StoneColor.Red, red);
+            play.Run(Drag(red) + "\nstep 150");
+            Assert.Equal(GameManager.Player.MaxEnergyNew - GameManager.PlayerManager.EnergyRequired(GameManager.Get.GetLevel(3)), GameManager.Player.CurrentEnergy);
+        }
+    }
+
     // J35 rule: on the guided board only the guided stones take a chain, and only all of them.
     [Fact]
     public void TutorialBoardTakesOnlyGuidedChain()
@@ -479,18 +528,20 @@ public class LevelTests
         }
     }
 
-    // J8 through the map: a tap on level 1's node opens its select-level popup; its play button starts the level.
+    // J8 through the map: with level 1 won, a tap on level 2's node opens its select-level popup; its play button
+    // starts level 2.
     [Fact]
     public void TappingALevelOnTheMapStartsIt()
     {
         using (var play = CardsTests.PastTutorial())
         {
-            play.Run("touch 580,960\nstep 30");
+            Won(1);
+            play.Run("touch 438,845\nstep 30");
             Assert.NotNull(Object.FindObjectOfType<SelectLevelPopupContentView>());
 
             play.Run("click ButtonLayoutGroup/_newTitlePopupButtonPrefab\nstep 30");
-            Assert.Equal(1, GameManager.LevelState.levelID);
-            Assert.Equal(1, GameManager.CurrentLevel.ID);
+            Assert.Equal(2, GameManager.LevelState.levelID);
+            Assert.Equal(2, GameManager.CurrentLevel.ID);
         }
     }
 }

@@ -102,8 +102,8 @@ public class MetaTests
         }
     }
 
-    // J3: OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and the age
-    // is reported once.
+    // J3: OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and marked
+    // for the age report.
     [Fact]
     public void AgeGateSetsBirthdateAndLegalAge()
     {
@@ -115,8 +115,7 @@ public class MetaTests
             int coppaAge = Config.CoppaAge.TryGetValue(Native.DeviceCountry, out int age) ? age : 13;
             Assert.Equal(coppaAge * 365, GameManager.Player.LegalAge);
             Assert.True(GameManager.Player.IsUnderage);
-            Assert.False(GameManager.Player.EnteredAge);
-            Assert.Contains("id:\"AgeGate\"", play.Log);
+            Assert.True(GameManager.Player.EnteredAge);
             Assert.Equal(1, GameManager.Player.Starts);
         }
     }
@@ -193,8 +192,8 @@ public class MetaTests
         }
     }
 
-    // J33: the dragon log lists the next dragons and, once the boss level's dragon is beaten, the defeated one; tapping
-    // it opens its details and clears its "new" mark.
+    // J33: the dragon log lists the next dragons (a tap on one says where it waits) and, once the boss level's dragon is
+    // beaten, the defeated one; tapping it opens its details and clears its "new" mark.
     [Fact]
     public void DragonLogListsNextAndDefeatedDragons()
     {
@@ -207,7 +206,9 @@ public class MetaTests
             Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
             Assert.NotEqual(0, ActiveChildren(log.nextGridView));
             Assert.True(dragon.IsNew);
-            play.Run("click Log\nclick DefeatedMonsterCard\nstep 30");
+            play.Run("click Log\nclick NextMonsterCard\nstep 10");
+            Assert.Contains(Object.FindObjectsOfType<FloatingLabel>(), label => label.text.text == "next_dragons_label".LocalizedString());
+            play.Run("click DefeatedMonsterCard\nstep 30");
             Assert.False(dragon.IsNew);
             Assert.NotNull(Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
         }
@@ -231,6 +232,18 @@ public class MetaTests
             play.Run("click SettingsButton\nstep 30\nclick MusicButton\nstep 5");
             Assert.True(GamePrefs.MusicEnabled);
             Assert.Equal(1f, GameManager.Sound.BGVolume);
+        }
+    }
+
+    // J36 rule: for an underage player the settings hide the containers of the consent and sign-in buttons.
+    [Fact]
+    public void UnderageSettingsHideConsentAndSignIn()
+    {
+        using (var play = InMenu("step 10\nchoose _MonthDropDown 3\nchoose _YearDropDown 8\nclick TitlePopupButton\nstep 30"))
+        {
+            play.Run("click SettingsButton\nstep 30");
+            Assert.True(Object.FindObjectOfType<SettingsPopupContentView>().MusicButton.isActiveAndEnabled);
+            Assert.DoesNotContain(Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.isActiveAndEnabled && new[] { "ConsentButton", "FacebookButton", "GooglePlayButton" }.Contains(b.name));
         }
     }
 
@@ -266,7 +279,7 @@ public class MetaTests
     }
 
     // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
-    // lack plays nothing; music fades in on a background source and loops.
+    // lack plays nothing; the menu music fades in on a background source from the start and loops.
     [Fact]
     public void SoundPlaysNamedSounds()
     {
@@ -287,10 +300,10 @@ public class MetaTests
                 sound.Play(Sound.Enemy_TakeDamage);
             Assert.Equal(24, fx.Count(s => s.isPlaying));
 
-            AudioClip music = sound.Play(Sound.BG_Menu);
-            AudioSource bg = sound.gameObject.GetComponentsInChildren<AudioSource>().Single(s => s.clip == music && s.isPlaying);
+            // The main menu's music has played since the start.
+            AudioSource bg = Assert.Single(sound.gameObject.GetComponentsInChildren<AudioSource>(), s => s.name.StartsWith("bg") && s.isPlaying);
+            Assert.Contains(bg.clip, SoundSettings.Get().Sounds.Single(s => s.Name == Sound.BG_Menu).Sounds);
             Assert.True(bg.loop);
-            play.Run("step 60");
             Assert.Equal(sound.BGVolume, bg.volume);
         }
     }
@@ -351,10 +364,8 @@ public class MetaTests
             flat = GameManager.Get.FlattenJSON(new { a = new { b = 1 }, x = new object[] { true, null, new { y = "z" } } });
             Assert.Equal(new[] { "a.b=1", "x[0]=true", "x[2].y=z" }, flat.Select(p => p.Key + "=" + p.Value).OrderBy(p => p));
 
-            GameManager.Get.StartLevel(1);
-            play.Run("step 60");
-            play.Run("quit");
-            Assert.Contains("Level 1 started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
+            play.Run(LevelTests.CloseStory + "\nstep 50\nquit");
+            Assert.Contains($"Level {Config.TutorialMinLevel} started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
         }
     }
 
@@ -464,9 +475,9 @@ public class MetaTests
     }
 
     /// <summary>A player past the tutorial, started again on the main menu.</summary>
-    static Play InMenu()
+    static Play InMenu(string ageGate = null)
     {
-        var play = new Play();
+        var play = ageGate == null ? new Play() : new Play(ageGate);
         Set(GameManager.Player, "TutsPlayed", Config.MaxTutorialStep);
         GameManager.PlayerManager.Save();
         Restart(play);
