@@ -645,7 +645,7 @@ public class MainMenu : MonoBehaviour
 
                     if (GameManager.Tutorial.KeyChestIntroduced)
                     {
-                        mapMenu.KeyChestPresenter.PresentKeyChest(_player.KeyChest);
+                        MapMenu.KeyChestPresenter.PresentKeyChest(_player.KeyChest);
                     }
                 }
                 else

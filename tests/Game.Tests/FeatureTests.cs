@@ -138,9 +138,9 @@ public class FeatureTests
     }
 
     // J31: a battle on the island counts for the island's quests: winning its dragon level (each wave killed as the
-    // debug menu does) completes the quest to defeat the dragon and adds the level's star to the star quest. The
-    // log page shows them and the dragon quest's row is claimed: its gold, gems and experience (a team level, with
-    // its gems) are given once and it is saved as claimed.
+    // debug menu does) completes the quest to defeat the dragon and adds the level's star to the star quest. At the
+    // next start the log page shows them and the dragon quest's row is claimed: its gold, gems and experience (a team
+    // level, with its gems) are given once and it is saved as claimed.
     [Fact]
     public void AnIslandQuestCountedInBattleIsClaimedFromTheLogPage()
     {
@@ -158,6 +158,7 @@ public class FeatureTests
                 play.Run("touch 540,960\nstep 60");
             }
             LevelTests.Continue(play);
+            Restart(play);
 
             Player player = GameManager.Player;
             Quest[] quests = player.Islands[0].quests;
