@@ -30,8 +30,7 @@ public class TutorialTests
     }
 
     // J35 menu intro: once the last tutorial level (10002) is won, the map's menu intro points at level 1, the next
-    // level; the tap on the hand ends the tutorial, saved, and starts level 1. The win popup's continue button is shown
-    // by hand: its animation event is not wired yet.
+    // level; the tap on the hand ends the tutorial, saved, and starts level 1.
     [Fact]
     public void MenuIntroAfterTheTutorialLevelsStartsLevelOne()
     {
@@ -39,9 +38,7 @@ public class TutorialTests
         {
             Assert.Equal(10002, GameManager.LevelState.levelID);
             GameManager.Battle.ForceKillWave();
-            play.Run("step 200");
-            Object.FindObjectOfType<WinPopupContentView>().ShowContinue();
-            play.Run("step 30\nclick TitlePopupButton\nstep 60\ntouch 540,960\nstep 60\ntouch 540,960\nstep 60");
+            play.Run("step 230\nclick TitlePopupButton\nstep 60\ntouch 540,960\nstep 60\ntouch 540,960\nstep 60");
             var intro = Object.FindObjectOfType<TutorialMenuIntro>();
             Assert.Equal(GameManager.MainMenu.MapMenu.mapView.crosshair.position, intro.handButton.transform.position);
             Assert.Equal(1, GameManager.MainMenu.MapMenu.mapView.crosshair.GetComponentInParent<LevelView>().index);
