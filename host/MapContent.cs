@@ -34,6 +34,14 @@ namespace Host
                 Engine.Fill((RectTransform)part.transform);
             paging.content.anchorMin = paging.content.anchorMax = paging.content.pivot = new Vector2(0f, 0.5f);
             view.normalPrefab = view.mediumPrefab = view.hardPrefab = new[] { LevelPrefab() };
+            // The daily event's button, and its popup's presenter with an image for each of the day's first monsters.
+            menu.DailyEventPresenter = EventPresenter(Child(parts, "DailyEventPresenter"));
+            menu.DailyEventPresenter.gameObject.AddComponent<UnityEngine.UI.Button>();
+            GameObject popup = Engine.CreatePrefab("EventPopupContentViewPrefab");
+            popup.AddComponent<RectTransform>();
+            menu.EventPopupContentViewPrefab = popup.AddComponent<EventPopupContentView>();
+            var shown = menu.EventPopupContentViewPrefab.Presenter = EventPresenter(Child(popup, "Presenter"));
+            shown.EnemyImages = Enumerable.Range(1, 3).Select(i => Child(shown.gameObject, "Enemy" + i).AddComponent<UnityEngine.UI.Image>()).ToArray();
 
             // A world unit in the islands' units: the canvas shows the world 10 units high, and MapView draws at 1.3 times.
             float unit = Screen.height / 10f / 1.3f;
@@ -58,6 +66,22 @@ namespace Host
                 islandView.bridgeSpriteRenderer = Child(island, "Bridge").AddComponent<SpriteRenderer>();
             }
         }
+
+        /// <summary>A daily event presenter: its play label and its cooldown's labels inside the containers its state shows.</summary>
+        static DailyEventPresenter EventPresenter(GameObject go)
+        {
+            var presenter = go.AddComponent<DailyEventPresenter>();
+            presenter.EventAvailableContainer = Child(go, "EventAvailableContainer");
+            presenter.EventAvailableTitleLabel = Label(presenter.EventAvailableContainer, "EventAvailableTitleLabel");
+            presenter.EventAvailablePlayLabel = Label(presenter.EventAvailableContainer, "EventAvailablePlayLabel");
+            presenter.EventCooldownContainer = Child(go, "EventCooldownContainer");
+            presenter.EventCooldownTitleLabel = Label(presenter.EventCooldownContainer, "EventCooldownTitleLabel");
+            presenter.EventCooldownPlayInLabel = Label(presenter.EventCooldownContainer, "EventCooldownPlayInLabel");
+            presenter.EventCooldownTimeLeftLabel = Label(presenter.EventCooldownContainer, "EventCooldownTimeLeftLabel");
+            return presenter;
+        }
+
+        static UnityEngine.UI.Text Label(GameObject parent, string name) => Child(parent, name).AddComponent<UnityEngine.UI.Text>();
 
         /// <summary>The map's tutorial overlays in the catalogue: each a prefab of its name; their canvas, images and hand are blanks.</summary>
         public static void Overlays(ContentManager content)

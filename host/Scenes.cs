@@ -118,7 +118,10 @@ namespace Host
             MapContent.Overlays(content);
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
-            Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
+            var database = Resources.Load<Database>("Database");
+            // The monsters' icons: blank art under their names.
+            content.sprites.AddRange(database.monsterList.Select(monster => new Sprite { name = monster.iconName }));
+            Add<Model>(go).definitions = new Definitions { database = database, boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
             Add<FPSDisplay>(go);
             LevelContent.Labels(Add<FloatingLabelManager>(Child(go, "FloatingLabelManager")).gameObject);
             return go;

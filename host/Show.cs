@@ -27,6 +27,8 @@ namespace Host
                     Console.WriteLine($"{Kind(c)} {Name(c, controls)} \"{Label(c)}\"{State(c)}");
                 else if (!labels.Contains(t) && !string.IsNullOrWhiteSpace(Text(t)))
                     Console.WriteLine($"{Clean(t.name)}: {Text(t).Replace('\n', ' ')}");
+                else if (t.GetComponents<Image>().FirstOrDefault(i => i.enabled)?.sprite is Sprite art && !string.IsNullOrEmpty(art.name))
+                    Console.WriteLine($"{Clean(t.name)}: image {art.name}");
             }
             LevelState level = GameManager.Get != null ? GameManager.LevelState : null;
             if (level?.board != null && level.board.isActiveAndEnabled)

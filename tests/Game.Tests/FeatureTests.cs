@@ -289,8 +289,8 @@ public class FeatureTests
     }
 
     // J29: the map gives the day's event, of the current island's monsters with its skull chest as the reward, saved.
-    // Its button opens the event's popup, whose play button completes it: the chest opens, and the button shows the
-    // cooldown to the next event, a day away.
+    // Its button opens the event's popup, which shows the monsters, whose play button completes it: the chest opens,
+    // and the button shows the cooldown to the next event, a day away, instead of its play label.
     [Fact]
     public void ADailyEventIsPlayedFromTheMap()
     {
@@ -304,13 +304,15 @@ public class FeatureTests
             play.Run("click DailyEventPresenter\nstep 30");
             DailyEventPresenter shown = UnityEngine.Object.FindObjectOfType<EventPopupContentView>().Presenter;
             Assert.Same(GameManager.Player.DailyEvent, Field(shown, "_displayedDailyEvent").GetValue(shown));
+            Assert.Contains("Enemy1: image " + daily.MonsterDefinitions[0].iconName, play.Show());
             play.Run("click TitlePopupButtonPrefab\nstep 30");
             Assert.InRange(GameManager.Player.Gold - gold, chest.gold.from, chest.gold.to);
             Assert.Equal(daily.EventId, GameManager.Player.DailyEvent.LastCompletedEventId);
             Assert.Null(GameManager.Player.DailyEvent.EventInProgress);
             Assert.InRange(GameManager.Player.DailyEvent.TimeSpanTillNextEvent.TotalHours, 23.9, 24);
-            Assert.True(Map.DailyEventPresenter.EventCooldownContainer.activeSelf);
-            Assert.False(Map.DailyEventPresenter.EventAvailableContainer.activeSelf);
+            string map = play.Show();
+            Assert.Contains("EventCooldownPlayInLabel: Play in", map);
+            Assert.DoesNotContain("EventAvailablePlayLabel", map);
             NoFaults(play);
         }
     }
