@@ -155,8 +155,21 @@ namespace Host
             var wheel = popups.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
             wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
             wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            // The rate-us popup's title and question, by their keys.
+            var rate = popups.rateUSPopup = Prefab<RateusPopupContentView>("rateUSPopup");
+            rate._TitleLabel = Keyed(rate.gameObject, "_TitleLabel", "rate_us");
+            rate._DescriptionLabel = Keyed(rate.gameObject, "_DescriptionLabel", "rate_us_d");
             var daily = popups.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
             daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
+        }
+
+        static LocalTextMeshUGUI Keyed(GameObject parent, string name, string key)
+        {
+            GameObject go = Child(parent, name);
+            Add<TextMeshProUGUI>(go);
+            LocalTextMeshUGUI text = Add<LocalTextMeshUGUI>(go);
+            text.key = key;
+            return text;
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component

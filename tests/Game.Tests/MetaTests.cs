@@ -384,13 +384,13 @@ public class MetaTests
         Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
     });
 
-    // J44 (debug build): the debug menu's "Show Rate Us" opens the rate-us popup; its yes opens the rate address and
-    // records, saved, that the player was asked.
+    // J44 (debug build): the debug menu's "Show Rate Us" opens the rate-us popup, which asks for a rating; its yes
+    // opens the rate address and records, saved, that the player was asked.
     [Fact]
     public void RateUsYesOpensTheRateAddress() => InDebugMenu(play =>
     {
         play.Run("click \"Show Rate Us\"\nstep 30");
-        Assert.NotNull(Object.FindObjectOfType<RateusPopupContentView>());
+        Assert.Contains("_DescriptionLabel: " + "rate_us_d".LocalizedString(), play.Show());
         var lines = new System.Collections.Generic.List<string>();
         Application.LogCallback log = (line, stack, type) => lines.Add(line);
         Application.logMessageReceived += log;
