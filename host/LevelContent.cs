@@ -108,7 +108,8 @@ namespace Host
 
         /// <summary>
         /// The win and loss popups, each with its animation's events (the last shows the way on); the loss popup names the
-        /// tips it picks from. The full-screen popups that hold them are left only by their content's buttons.
+        /// tips it picks from. The full-screen popups that hold them, and the characters' dialogs, are left only through
+        /// their content.
         /// </summary>
         public static void Popups(PopupManager popups)
         {
@@ -120,6 +121,8 @@ namespace Host
             Clip.Add(popups.losePopupPrefab, 1f, "PlaySoundLost", "ShowContinue");
             popups.fullScreenPopupView = FullScreen("fullScreenPopupView");
             popups.fullScreenLostPopupView = FullScreen("fullScreenLostPopupView");
+            // The characters' dialogs: a tap on the dialog goes on.
+            popups.darkenPopupView = FullScreen("darkenPopupView");
         }
 
         /// <summary>A full-screen popup: its close button is off, as it would close the popup past its content's callbacks.</summary>

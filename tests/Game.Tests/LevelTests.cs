@@ -461,7 +461,7 @@ public class LevelTests
 
     // J35: after the story the first tutorial level guides the chain of three yellow stones; playing it as the screen
     // shows it wins the level, finishes the first tutorial step with the first hero card, and the next tutorial level
-    // follows.
+    // follows, its new hero's dialog left only by a tap.
     [Fact]
     public void TutorialLevelGuidesFirstChain()
     {
@@ -482,6 +482,7 @@ public class LevelTests
 
             play.Run("touch 540,960\nstep 60");
             Assert.Equal(10001, GameManager.LevelState.levelID);
+            Assert.DoesNotContain("CloseButton", play.Show());
         }
     }
 
