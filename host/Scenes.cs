@@ -118,7 +118,10 @@ namespace Host
             MapContent.Overlays(content);
             content.sprites.AddRange(new[] { "menu-update-bubble", "menu-update-bubble-green" }.Select(name => new Sprite { name = name }));
             Add<Localization>(go).data = Resources.Load<LocalizationData>("Localization");
-            Add<Model>(go).definitions = new Definitions { database = Resources.Load<Database>("Database"), boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
+            var database = Resources.Load<Database>("Database");
+            // The monsters' icons: blank art under their names.
+            content.sprites.AddRange(database.monsterList.Select(monster => new Sprite { name = monster.iconName }));
+            Add<Model>(go).definitions = new Definitions { database = database, boosterDatabase = Resources.Load<BoosterDatabase>("BoosterDatabase") };
             Add<FPSDisplay>(go);
             LevelContent.Labels(Add<FloatingLabelManager>(Child(go, "FloatingLabelManager")).gameObject);
             return go;
@@ -152,8 +155,21 @@ namespace Host
             var wheel = popups.spinWheelPopupContentView = Prefab<SpinWheelPopupContentView>("SpinWheel");
             wheel.rewardPresenters = Enumerable.Range(0, 6).Select(i => Add<SpinWheelRewardPresenter>(Child(wheel.gameObject, "slot" + i))).ToArray();
             wheel.spinAnimationCurves = new[] { new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)) };
+            // The rate-us popup's title and question, by their keys.
+            var rate = popups.rateUSPopup = Prefab<RateusPopupContentView>("rateUSPopup");
+            rate._TitleLabel = Keyed(rate.gameObject, "_TitleLabel", "rate_us");
+            rate._DescriptionLabel = Keyed(rate.gameObject, "_DescriptionLabel", "rate_us_d");
             var daily = popups.dailyLoginPopupContentView = Prefab<DailyLoginPopupContentView>("DailyLogin");
             daily.teethImages = Enumerable.Range(0, 3).Select(i => Add<Image>(Child(daily.gameObject, "tooth" + i))).ToArray();
+        }
+
+        static LocalTextMeshUGUI Keyed(GameObject parent, string name, string key)
+        {
+            GameObject go = Child(parent, name);
+            Add<TextMeshProUGUI>(go);
+            LocalTextMeshUGUI text = Add<LocalTextMeshUGUI>(go);
+            text.key = key;
+            return text;
         }
 
         static TabBarController.Menu Page<T>(string name) where T : Component
