@@ -380,23 +380,31 @@ namespace UnityEngine
             return rect;
         }
 
-        /// <summary>Brings the messages of the object (and its children) in line with its state: Awake once live, OnEnable/OnDisable as it turns on or off.</summary>
+        /// <summary>
+        /// Brings the messages of the object (and its children) in line with its state: Awake once live, OnEnable/OnDisable
+        /// as it turns on or off; once all have woken, OnApplicationPause(false) to each that just woke, as a starting object gets.
+        /// </summary>
         internal static void Refresh(GameObject go, bool subtree)
         {
             if (defer > 0)
                 return;
+            var woken = new List<MonoBehaviour>();
             foreach (GameObject g in subtree ? Subtree(go) : new List<GameObject> { go })
                 foreach (Component c in g.components.ToArray())
-                    Refresh(c);
+                    Refresh(c, woken);
+            foreach (MonoBehaviour mb in woken)
+                if (!mb.destroyed && mb.m_GameObject.IsLive)
+                    Send(mb, "OnApplicationPause", false);
         }
 
         /// <summary>The same for one component (a new one, or one turned on or off, awakes alone as in the engine).</summary>
-        internal static void Refresh(Component c)
+        internal static void Refresh(Component c, List<MonoBehaviour> woken = null)
         {
             if (!(c is MonoBehaviour mb) || mb.destroyed)
                 return;
             GameObject g = mb.m_GameObject;
-            if (!mb.awoken && g.IsLive)
+            bool woke = !mb.awoken && g.IsLive;
+            if (woke)
             {
                 mb.awoken = true;
                 Send(mb, "Awake", null);
@@ -412,8 +420,22 @@ namespace UnityEngine
                 mb.enableSent = false;
                 Send(mb, "OnDisable", null);
             }
+            if (woke && woken != null)
+                woken.Add(mb);
+            else if (woke && !mb.destroyed && g.IsLive)
+                Send(mb, "OnApplicationPause", false);
             if (!g.IsLive)
                 StopRoutines(mb);
+        }
+
+        /// <summary>OnTransformChildrenChanged to the enabled behaviours of a transform whose children changed.</summary>
+        internal static void ChildrenChanged(Transform t)
+        {
+            if (t == null)
+                return;
+            foreach (Component c in t.m_GameObject.components.ToArray())
+                if (c is MonoBehaviour mb && mb.enableSent && !mb.destroyed)
+                    Send(mb, "OnTransformChildrenChanged", null);
         }
 
         static void StopRoutines(MonoBehaviour mb)
@@ -463,6 +485,7 @@ namespace UnityEngine
                     g.destroyed = true;
                 }
                 go.m_Transform.m_Parent?.children.Remove(go.m_Transform);
+                ChildrenChanged(go.m_Transform.m_Parent);
             }
             else if (obj is Component comp && !(obj is Transform))
             {

@@ -83,6 +83,7 @@ namespace UnityEngine
                 return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
+            Transform old = m_Parent;
             m_Parent?.children.Remove(this);
             m_Parent = parent;
             parent?.children.Add(this);
@@ -94,6 +95,8 @@ namespace UnityEngine
                 m_LocalScale = new Vector3(ps.x != 0f ? scale.x / ps.x : 0f, ps.y != 0f ? scale.y / ps.y : 0f, ps.z != 0f ? scale.z / ps.z : 0f);
             }
             Engine.Refresh(m_GameObject, true);
+            Engine.ChildrenChanged(old);
+            Engine.ChildrenChanged(parent);
         }
 
         /// <summary>A child by name; "a/b" walks down the path.</summary>

@@ -460,12 +460,15 @@ public class MetaTests
         }
     }
 
-    // J45: Escape on the main menu asks; no closes the question, yes quits the app.
+    // J45: Escape on the main menu asks (not while a popup is open: it closes the settings alone); no closes the
+    // question, yes quits the app.
     [Fact]
     public void EscapeAsksAndQuits()
     {
         using (var play = InMenu())
         {
+            play.Run("click SettingsButton\nstep 30\nkey Escape\nstep 30");
+            Assert.DoesNotContain("Quit the game?", play.Show());
             play.Run("key Escape\nstep 30\nclick No\nstep 30");
             Assert.False(GameManager.PopupManager.IsPopupOpen());
             Assert.False(Engine.QuitRequested);

@@ -10,7 +10,8 @@ using Xunit;
 public class StartTests
 {
     // The start through the host's own scenes: a new player answers the age gate, reaches the Game scene with the
-    // first tutorial step (the story) begun and is saved; a second run loads that player and counts one more start.
+    // first tutorial step (the story) begun, the event logger's session started with no pause (Start's resume goes
+    // straight to the session's first event), and is saved; a second run loads that player and counts one more start.
     [Fact]
     public void NewPlayerIsSavedAndLoadedBack()
     {
@@ -24,6 +25,7 @@ public class StartTests
             Assert.Equal(0, Saved(dir).TutsPlayed);
             Assert.Contains("StartTutorialStep | step = 0", File.ReadAllText(Path.Combine(dir, "game.log")));
             Assert.DoesNotContain("[EXCEPTION]", File.ReadAllText(Path.Combine(dir, "game.log")));
+            Assert.Matches("OnResume\r?\n[^\n]*id:\"SessionEventStart\"", File.ReadAllText(Path.Combine(dir, "game.log")));
 
             Engine.Reset();
             Engine.PersistentDataPath = dir;
