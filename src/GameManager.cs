@@ -429,8 +429,8 @@ public class GameManager : MonoBehaviour {
 
         InitNotifications();
 
-        // Runs the resume path again at start-up: the engine's OnApplicationPause(false) after Awake
-        // comes before the logger is set up, so the session starts here.
+        // Runs the resume path once at start-up so the session, Facebook and logging start even
+        // though no pause event has fired yet.
         OnApplicationPause(false); // Init as resumed
     }
 
