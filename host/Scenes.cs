@@ -43,7 +43,7 @@ namespace Host
                     GameObject canvas = Canvas("Canvas");
                     Add<CanvasScaler>(canvas);
                     var menu = Add<MainMenu>(Child(canvas, "MainMenu"));
-                    menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<LogView>("log") };
+                    menu.MenuList = new[] { Page<StoreView>("store"), Page<MapMenu>("map"), Page<HeroMenu>("heroes"), Page<RectTransform>("log") };
                     // The store page's product presenters: gold and gem packs, chests and booster packs.
                     var store = menu.MenuList[0].menuPrefab.GetComponent<StoreView>();
                     store.goldPresenters = Presenters(store, "gold", 3);
@@ -72,7 +72,10 @@ namespace Host
                     Add<Button>(card);
                     Add<BackgroundPresenter>(card).sprites = new[] { new Sprite(), new Sprite() };
                     Add<AttributePresenter>(Child(card, "Attributes"));
-                    var log = menu.MenuList[3].menuPrefab.GetComponent<LogView>();
+                    // The log reloads its grids as it turns on: it sits a level below them, so they wake first (the stand-in wakes by levels).
+                    var log = Add<LogView>(Child(Child(menu.MenuList[3].menuPrefab, "content"), "LogView"));
+                    log.nextGridView = Add<GridView>(Child(menu.MenuList[3].menuPrefab, "nextGridView"));
+                    log.defeatedGridView = Add<GridView>(Child(menu.MenuList[3].menuPrefab, "defeatedGridView"));
                     log.defeatedMonsterCardPrefab = card;
                     // Its next-dragon card: a button showing the dragon.
                     log.nextMonsterCardPrefab = Prefab<MonsterPresenter>("NextMonsterCard").gameObject;

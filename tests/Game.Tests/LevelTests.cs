@@ -91,7 +91,7 @@ public class LevelTests
     }
 
     // Wins the running level, shows the card popups away and gives the win popup.
-    static WinPopupContentView Win(Play play)
+    internal static WinPopupContentView Win(Play play)
     {
         KillAll(play);
         while (Object.FindObjectOfType<CardDiscoveredPopupContentView>())

@@ -192,22 +192,29 @@ public class MetaTests
         }
     }
 
-    // J33: the dragon log lists the next dragons (a tap on one says where it waits) and, once the boss level's dragon is
-    // beaten, the defeated one; tapping it opens its details and clears its "new" mark.
+    // J33: the Log tab lists the next dragons, from island 1's (a tap on one says where it waits); once level 8 is won
+    // its dragon is the defeated one and island 2's is next; tapping the defeated one opens its details and clears its
+    // "new" mark.
     [Fact]
     public void DragonLogListsNextAndDefeatedDragons()
     {
         using (var play = InMenu())
         {
-            LogView log = Object.FindObjectOfType<LogView>();
-            Monster dragon = GameManager.PlayerManager.AwardDragonKill(GameManager.Get.GetLevel(8));
-            Assert.Equal(1, ActiveChildren(log.defeatedGridView));
-            Assert.False(log.emptyDefeatedView.activeSelf);
-            Assert.Equal(GameManager.Player.NextMonsters.Count, ActiveChildren(log.nextGridView));
-            Assert.NotEqual(0, ActiveChildren(log.nextGridView));
-            Assert.True(dragon.IsNew);
-            play.Run("click Log\nclick NextMonsterCard\nstep 10");
+            play.Run("click Log\nstep 10");
+            Assert.Contains("button NextMonsterCard#1 \"Meadow Dragon\"", play.Show());
+            play.Run("click NextMonsterCard#1\nstep 10");
             Assert.Contains(Object.FindObjectsOfType<FloatingLabel>(), label => label.text.text == "next_dragons_label".LocalizedString());
+            play.Run("click Map\nstep 10");
+            LevelTests.Won(7);
+            LevelTests.Start(play, 8);
+            LevelTests.Win(play);
+            LevelTests.Continue(play);
+            play.Run("click Log\nstep 10");
+            string shown = play.Show();
+            Assert.Contains("button NextMonsterCard \"Mist Dragon\"", shown);
+            Assert.Contains("button DefeatedMonsterCard", shown);
+            Monster dragon = GameManager.Player.DefeatedMonsters.Single();
+            Assert.True(dragon.IsNew);
             play.Run("click DefeatedMonsterCard\nstep 30");
             Assert.False(dragon.IsNew);
             Assert.NotNull(Object.FindObjectOfType<MonsterDetailsPopupContentView>().transform.parent);
@@ -370,7 +377,7 @@ public class MetaTests
     }
 
     // J42 (debug build): the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
-    // completes the levels, beats the dragon and reloads the scene.
+    // completes the levels, beats the dragons and reloads the scene.
     [Fact]
     public void DebugMenuAddsGoldAndUnlocksAllLevels() => InDebugMenu(play =>
     {
@@ -380,7 +387,7 @@ public class MetaTests
 
         play.Run("click \"Unlock all levels\"\nstep 30");
         Assert.True(GameManager.PlayerManager.IsLevelCompleted(8));
-        Assert.Single(GameManager.Player.DefeatedMonsters);
+        Assert.Equal(2, GameManager.Player.DefeatedMonsters.Count);
         Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
     });
 
@@ -483,7 +490,4 @@ public class MetaTests
         Restart(play);
         return play;
     }
-
-
-    static int ActiveChildren(GridView grid) => Enumerable.Range(0, grid.transform.childCount).Count(i => grid.transform.GetChild(i).gameObject.activeSelf);
 }
