@@ -84,10 +84,10 @@ namespace Host
             TopBar bar = Item<TopBar>("TopBar");
             bar.gameObject.AddComponent<Canvas>();
             bar.hearts = Enumerable.Range(0, 3).Select(i => Child(bar.gameObject, "Heart" + i).AddComponent<UnityEngine.UI.Image>()).ToArray();
-            // Its booster menu: a presenter for each active booster.
+            // Its booster menu: a presenter for each active booster, its object the button that selects it (BoosterButton).
             GameObject boosters = Child(bar.gameObject, "boostersMenu");
             boosters.AddComponent<RectTransform>();
-            boosters.AddComponent<BoostersPresenter>().BoosterForLevel = Config.ActiveBoosters.Select(id => Child(boosters, "booster" + id).AddComponent<BoosterPresenter>()).ToList();
+            boosters.AddComponent<BoostersPresenter>().BoosterForLevel = Config.ActiveBoosters.Select(id => Child(boosters, "booster" + id).AddComponent<BoosterButton>().gameObject.AddComponent<BoosterPresenter>()).ToList();
             bar.boostersMenu = boosters.AddComponent<BoostersMenu>();
             Item<Canvas>("HeroCanvas");
             Item<LootSpawner>("LootSpawner");
@@ -215,6 +215,17 @@ namespace Host
             var go = new GameObject(name);
             go.transform.SetParent(parent.transform, false);
             return go;
+        }
+    }
+
+    /// <summary>The booster's button as its prefab wires it: a tap selects the booster (BoosterPresenter.OnSelect).</summary>
+    [RequireComponent(typeof(UnityEngine.UI.Button))]
+    public sealed class BoosterButton : MonoBehaviour
+    {
+        void Awake()
+        {
+            BoosterPresenter presenter = GetComponent<BoosterPresenter>();
+            presenter.button.onClick.AddListener(presenter.OnSelect);
         }
     }
 

@@ -124,7 +124,7 @@ public static class Config
     public const int EnergyInfiniteGemCost = 50;
     public const int ReviveGemCost = 10;
     public const int SecondsEnergyInfinite = 2 * 3600;
-    public const double SecondsPerEnergy = 300;
+    public const double SecondsPerEnergy = 600;
 
     // Daily login, pouch and offers (seconds)
 

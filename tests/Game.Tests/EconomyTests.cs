@@ -81,7 +81,7 @@ public class EconomyTests
             LevelInfo level = GameManager.Get.GetLevel(3);
             pm.StartLevel(level);
             foreach (TimeStamp stamp in GameManager.Player.MissingEnergyStamp)
-                stamp.date = stamp.date.AddSeconds(-Config.SecondsPerEnergy - 350);
+                stamp.date = stamp.date.AddSeconds(250 - 3 * Config.SecondsPerEnergy);
             Assert.InRange(pm.GetTimeTillNextEnergy(), 245, 250);
             Assert.Equal(GameManager.Player.MaxEnergyNew - 1, GameManager.Player.CurrentEnergy);
 

@@ -51,9 +51,6 @@ public class SpecialTests
         return destroyed;
     }
 
-    // The presenters of the level's booster menu, one for each active booster.
-    static List<BoosterPresenter> Boosters() => GameObject.Find("TopBar").GetComponent<TopBar>().boostersMenu.GetComponent<BoostersPresenter>().BoosterForLevel;
-
     // Kills wave after wave until the level is won, shows the card popups away and gives the win popup.
     static WinPopupContentView Win(Play play)
     {
@@ -212,9 +209,9 @@ public class SpecialTests
         }
     }
 
-    // J12: a booster in stock is used from the level's booster menu: after its first-use confirmation its stone lands on
-    // the board and the stock (saved) goes down by one; a chain through the mega gem takes every stone of the chain's
-    // colour.
+    // J12: a tap on a booster in stock in the level's booster menu uses it: after its first-use confirmation its stone
+    // lands on the board and the stock (saved) goes down by one; a chain through the mega gem takes every stone of the
+    // chain's colour.
     [Fact]
     public void BoosterFromStockLandsOnTheBoard()
     {
@@ -225,8 +222,7 @@ public class SpecialTests
             GameManager.PlayerManager.AddBooster(GameManager.Get.BoosterWithID(1), 2);
             Board board = Start(play, Config.EnableWinStreakMinGameLevelID + 1);
 
-            Boosters()[0].OnSelect();
-            play.Run("step 30\nclick TitlePopupButton\nstep 60");
+            play.Run("click booster1\nstep 30\nclick TitlePopupButton\nstep 60");
             Tile mega = board.Tiles.Single(t => t.IsBooster());
             Assert.Equal(StoneType.BoosterMegaGem, mega.stone.type);
             Assert.Equal(1, GameManager.PlayerManager.PlayerBoosterCount(1));
@@ -254,15 +250,13 @@ public class SpecialTests
             BoosterProduct pack = GameManager.Store.Provider.GetBoosterUniqueProduct(2);
             int gems = GameManager.Player.Diamonds;
 
-            Boosters()[1].OnSelect();
-            play.Run("step 30\nclick amountPopupButtonPrefab\nstep 60");
+            play.Run("click booster2\nstep 30\nclick amountPopupButtonPrefab\nstep 60");
             Assert.Equal(gems - pack.DiamondCost, GameManager.Player.Diamonds);
             Assert.Equal(StoneType.BoosterEarthquakeGem, board.Tiles.Single(t => t.IsBooster()).stone.type);
             Assert.Equal(pack.Amount - 1, GameManager.PlayerManager.PlayerBoosterCount(2));
 
             GameManager.PlayerManager.SubtractDiamonds(GameManager.Player.Diamonds);
-            Boosters()[2].OnSelect();
-            play.Run("step 30\nclick amountPopupButtonPrefab\nstep 60");
+            play.Run("click booster3\nstep 30\nclick amountPopupButtonPrefab\nstep 60");
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<IAPPopupContentView>());
             Assert.Single(board.Tiles, t => t.IsBooster());
             Assert.Equal(0, GameManager.PlayerManager.PlayerBoosterCount(3));
@@ -363,8 +357,7 @@ public class SpecialTests
             Assert.Null(GameManager.LevelState);
 
             Board board = Start(play, first + 1);
-            Boosters()[0].OnSelect();
-            play.Run("step 30\nclick TitlePopupButton\nstep 60");
+            play.Run("click booster1\nstep 30\nclick TitlePopupButton\nstep 60");
             Assert.Equal(StoneType.BoosterMegaGem, board.Tiles.Single(t => t.IsBooster()).stone.type);
             Assert.Equal(0, pm.PlayerBoosterCount(1));
 
