@@ -55,6 +55,11 @@ namespace Host
                     var heroMenu = menu.MenuList[2].menuPrefab.GetComponent<HeroMenu>();
                     heroMenu.teamView = Add<TeamView>(Child(heroMenu.gameObject, "teamView"));
                     heroMenu.teamView.heroTeamGridView = heroMenu.teamCardGridView = Add<GridView>(Child(heroMenu.gameObject, "teamCardGridView"));
+                    // Each new-card count sits in its bubble, which the menu hides at a count of 0.
+                    heroMenu.heroNewBadgeImage = Add<Image>(Child(heroMenu.gameObject, "heroNewBadgeImage"));
+                    heroMenu.heroNewBadgeCountLabel = Add<TextMeshProUGUI>(Child(heroMenu.heroNewBadgeImage.gameObject, "heroNewBadgeCountLabel"));
+                    heroMenu.itemNewBadgeImage = Add<Image>(Child(heroMenu.gameObject, "itemNewBadgeImage"));
+                    heroMenu.itemNewBadgeCountLabel = Add<TextMeshProUGUI>(Child(heroMenu.itemNewBadgeImage.gameObject, "itemNewBadgeCountLabel"));
                     // The hero details show the unequip button on the equipped item, which hides without an item.
                     var details = Prefab<HeroDetailsPopupContentView>("heroDetailPopupContentViewPrefab");
                     heroMenu.GetComponent<HeroMenuPopupPresenter>().heroDetailPopupContentViewPrefab = details;
@@ -90,6 +95,10 @@ namespace Host
                     settings.ConsentButton = Contained(settings, "ConsentContainer", "ConsentButton", out settings.ConsentContainer);
                     settings.FacebookButton = Contained(settings, "FacebookContainer", "FacebookButton", out settings.FacebookContainer);
                     settings.GooglePlayButton = Contained(settings, "GooglePlayContainer", "GooglePlayButton", out settings.GooglePlayContainer);
+                    // Their labels on the buttons, inside the containers.
+                    settings.ConsentButtonLabel = Add<LocalTextMeshUGUI>(Child(settings.ConsentButton.gameObject, "ConsentButtonLabel"));
+                    settings.FacebookButtonLabelLocal = Add<LocalTextMeshUGUI>(Child(settings.FacebookButton.gameObject, "FacebookButtonLabelLocal"));
+                    settings.GooglePlayButtonLabel = Add<LocalTextMeshUGUI>(Child(settings.GooglePlayButton.gameObject, "GooglePlayButtonLabel"));
                     Popups(Canvas("CanvasPopup"));
                     Add<BoosterManager>(new GameObject("BoosterManager"));
                     typeof(StoryMode).GetField("database", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -108,7 +117,24 @@ namespace Host
             Add<GameManager>(go);
             var content = Add<ContentManager>(go);
             content.items.Add(new ContentItem(Prefab<WhiteBoxOverlay>("WhiteBoxOverlay").gameObject, default));
-            content.items.Add(new ContentItem(Prefab<DebugLog>("DebugLog").gameObject, default));
+            // The debug console: its closed view holds the buttons that open it and the debug menu, its open view the log's
+            // and the message's scroll views (the log rows and the message their content) and the buttons on them.
+            DebugLog console = Prefab<DebugLog>("DebugLog");
+            content.items.Add(new ContentItem(console.gameObject, default));
+            console.InactiveView = Child(console.gameObject, "InactiveView");
+            console.ShowButton = Add<Button>(Child(console.InactiveView, "ShowButton"));
+            console.DebugButton = Add<Button>(Child(console.InactiveView, "DebugButton"));
+            console.ActiveView = Child(console.gameObject, "ActiveView");
+            console.CloseButton = Add<Button>(Child(console.ActiveView, "CloseButton"));
+            console.ClearButton = Add<Button>(Child(console.ActiveView, "ClearButton"));
+            console.CopyButton = Add<Button>(Child(console.ActiveView, "CopyButton"));
+            console.LogScrollRect = Add<ScrollRect>(Child(console.ActiveView, "LogScrollRect"));
+            console.LogViewContentView = Child(console.LogScrollRect.gameObject, "LogViewContentView");
+            console.LogScrollRect.content = (RectTransform)console.LogViewContentView.transform;
+            console.MessageScrollRect = Add<ScrollRect>(Child(console.ActiveView, "MessageScrollRect"));
+            console.MessageViewText = Add<TextMeshProUGUI>(Child(console.MessageScrollRect.gameObject, "MessageViewText"));
+            console.MessageScrollRect.content = (RectTransform)console.MessageViewText.transform;
+            console.MessageButton = Add<Button>(Child(console.MessageScrollRect.gameObject, "MessageButton"));
             StoryFrame frames = Prefab<StoryFrame>("StoryFrames");
             content.items.Add(new ContentItem(frames.gameObject, default));
             frames.frames = new Sprite[3];

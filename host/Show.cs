@@ -10,9 +10,9 @@ using Object = UnityEngine.Object;
 namespace Host
 {
     /// <summary>
-    /// The screen as text (the show command): the active controls and texts of the UI in the order of the scene's
-    /// tree (menu pages other than the one shown left out), the board and the battle during a level, the level nodes
-    /// on the map. Controls() is the list that click, choose and type pick from.
+    /// The screen as text (the show command): the active controls and texts of the UI and the floating messages in the
+    /// order of the scene's tree (menu pages other than the one shown left out), the board and the battle during a level,
+    /// the level nodes on the map (while the main camera is on). Controls() is the list that click, choose and type pick from.
     /// </summary>
     public static class Show
     {
@@ -34,7 +34,7 @@ namespace Host
             if (level?.board != null && level.board.isActiveAndEnabled)
                 Level(level);
             MapView map = Object.FindObjectOfType<MapView>();
-            if (map != null && GameManager.MainMenu.TabBarController.SelectedIndex == (int)MainMenuView.Tab.Island)
+            if (map != null && Camera.main != null && GameManager.MainMenu.TabBarController.SelectedIndex == (int)MainMenuView.Tab.Island)
                 foreach (LevelView node in Object.FindObjectsOfType<LevelView>().Where(v => v.level != null))
                 {
                     Vector3 p = ScreenPoint(node.level.transform.position + Vector3.down * 0.75f);
@@ -106,10 +106,11 @@ namespace Host
 
         static Transform LabelText(Selectable c) => Tree(c.transform, new HashSet<GameObject>()).FirstOrDefault(t => !string.IsNullOrWhiteSpace(Text(t)));
 
-        /// <summary>The text of a UI text on the object, rich-text tags left out (GetComponents: GetComponent would give a blank the part).</summary>
+        /// <summary>The text of a UI text or a floating message (a world text, while not faded out) on the object, rich-text tags left out (GetComponents: GetComponent would give a blank the part).</summary>
         static string Text(Transform t)
         {
-            string text = t.GetComponents<Text>().FirstOrDefault(x => x.enabled)?.text ?? t.GetComponents<TextMeshProUGUI>().FirstOrDefault(x => x.enabled)?.text;
+            string text = t.GetComponents<Text>().FirstOrDefault(x => x.enabled)?.text
+                ?? t.GetComponents<TMP_Text>().FirstOrDefault(x => x.enabled && (x is TextMeshProUGUI || x.color.a > 0f && t.parent != null && t.parent.GetComponents<FloatingLabel>().Any()))?.text;
             return text == null ? null : Regex.Replace(text, "<[^>]*>", "");
         }
 

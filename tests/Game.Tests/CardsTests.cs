@@ -70,7 +70,7 @@ public class CardsTests
     }
 
     // J21: the hero details popup's upgrade button buys the next level with the cards and gold the tables ask for and
-    // shows the level-up popup. Saved.
+    // shows the level-up popup. Saved. With no hero left to upgrade the Heroes tab still shows the team.
     [Fact]
     public void HeroDetailsUpgradeBuysTheNextLevel()
     {
@@ -88,10 +88,13 @@ public class CardsTests
             Assert.Equal(0, hero.CollectedCards);
             Assert.Equal(gold - Config.UpgradeGoldRequired[1][0], GameManager.Player.Gold);
             Assert.NotNull(Object.FindObjectOfType<LevelUpPopupContentView>());
+            Assert.Contains("heroEquipCardPrefab", play.Show());
 
             Assert.Equal(exceptions, Exceptions(play));
             Restart(play);
             Assert.Equal(2, GameManager.Player.Heroes.Single().Level);
+            play.Run("click Heroes");
+            Assert.Contains("heroEquipCardPrefab", play.Show());
         }
     }
 

@@ -414,17 +414,26 @@ public class FeatureTests
         }
     }
 
-    // J18: a drag on the map pages to the next island and back (the paging scroll view snaps to an island).
+    // J18: a drag on the map pages to the next island and back (the paging scroll view snaps to an island), in a debug
+    // build too: its closed debug console takes no drag.
     [Fact]
     public void DraggingTheMapPagesBetweenIslands()
     {
-        using (var play = Veteran())
+        Engine.DebugBuild = true;
+        try
         {
-            RectTransform content = UnityEngine.Object.FindObjectOfType<MapView>().scrollRect.content;
-            play.Run("drag 540,960 540,900 540,800 540,700\nstep 60");
-            Assert.InRange(content.anchoredPosition.y, -510f, -508f);
-            play.Run("drag 540,960 540,1020 540,1120 540,1220\nstep 60");
-            Assert.InRange(content.anchoredPosition.y, -1f, 1f);
+            using (var play = Veteran())
+            {
+                RectTransform content = UnityEngine.Object.FindObjectOfType<MapView>().scrollRect.content;
+                play.Run("drag 540,960 540,900 540,800 540,700\nstep 60");
+                Assert.InRange(content.anchoredPosition.y, -510f, -508f);
+                play.Run("drag 540,960 540,1020 540,1120 540,1220\nstep 60");
+                Assert.InRange(content.anchoredPosition.y, -1f, 1f);
+            }
+        }
+        finally
+        {
+            Engine.DebugBuild = false;
         }
     }
 

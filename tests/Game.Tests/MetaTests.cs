@@ -171,7 +171,8 @@ public class MetaTests
         }
     }
 
-    // J7: a pause ends the session and a resume starts the next; a pause over a minute loads the start scenes again.
+    // J7: a pause ends the session and a resume starts the next; a pause over a minute loads the start scenes again
+    // (the screen shows meanwhile).
     [Fact]
     public void PauseEndsTheSessionAndALongPauseResyncs()
     {
@@ -185,8 +186,9 @@ public class MetaTests
             play.Run("step 30");
             Assert.Equal(2, GameManager.Player.Starts);
 
-            int sessions = GameManager.Player.Analytics.AppSessions;
-            play.Run("pause\nstep " + (int)(61 / Engine.FrameTime) + "\nresume\nstep 60");
+            int sessions = GameManager.Player.Analytics.AppSessions, exceptions = CardsTests.Exceptions(play);
+            play.Run("pause\nstep " + (int)(61 / Engine.FrameTime) + "\nresume\nshow\nstep 60");
+            Assert.Equal(exceptions, CardsTests.Exceptions(play));
             Assert.Equal(sessions + 1, GameManager.Player.Analytics.AppSessions);
             Assert.Equal(3, GameManager.Player.Starts);
         }
@@ -235,7 +237,8 @@ public class MetaTests
         }
     }
 
-    // J36 rule: for an underage player the settings hide the containers of the consent and sign-in buttons.
+    // J36 rule: for an underage player the settings hide the containers of the consent and sign-in buttons, labels
+    // and all. The player ID button says the ID is copied.
     [Fact]
     public void UnderageSettingsHideConsentAndSignIn()
     {
@@ -244,6 +247,9 @@ public class MetaTests
             play.Run("click SettingsButton\nstep 30");
             Assert.True(Object.FindObjectOfType<SettingsPopupContentView>().MusicButton.isActiveAndEnabled);
             Assert.DoesNotContain(Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.isActiveAndEnabled && new[] { "ConsentButton", "FacebookButton", "GooglePlayButton" }.Contains(b.name));
+            play.Run("click UUIDButton\nstep 5");
+            Assert.DoesNotContain("connect".LocalizedString(), play.Show());
+            Assert.Contains("player_id_copied".LocalizedString(), play.Show());
         }
     }
 
