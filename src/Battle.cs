@@ -899,7 +899,7 @@ public class Battle : MonoBehaviour {
 
         // Health is scaled only upward, by levelAudit / enemyLevel. Each enemy gets the same
         // factor, taken from its own wave model.
-        if(levelAudit > enemyLevel) {
+        if(levelAudit > enemyLevel && enemyLevel > 0f) {
             float balanceFactor = (levelAudit / enemyLevel);
             Log.d("Enemies balanced by %@", balanceFactor);
 
@@ -1675,7 +1675,8 @@ public class Battle : MonoBehaviour {
                 }
                 // When the target dies, CheckLoss either triggers the revive prompt or a new
                 // living target is picked for the next enemy.
-                if(target.IsDead() && !CheckLoss()) {
+                if(target.IsDead()) {
+                    if(CheckLoss()) yield break;
                     target = GetRandomHero();
                 }
             }
@@ -1683,6 +1684,7 @@ public class Battle : MonoBehaviour {
 
         if(CheckWin()) {
             yield return WaveWon(true);
+            GameWon();
             yield break;
         }
 
