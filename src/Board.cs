@@ -668,10 +668,10 @@ public class Board : MonoBehaviour
             if ((initialMatchColor & stone.color) != 0)
             {
                 // This tile is a candidate and belongs on the next matchlevel
-                t.MatchLevel = level;
+                t.MatchLevel = level + 1;
                 // The previous attempt at this depth is dropped before the new candidate is
                 // pushed, so only one tile per depth is kept.
-                if (match.Peek().MatchLevel == level)
+                if (match.Peek().MatchLevel == level + 1)
                     match.Pop();
 
                 match.Push(t);
@@ -688,7 +688,7 @@ public class Board : MonoBehaviour
                 }
                 // If a deeper level is now on top of the stack, the stack holds a longer chain
                 // than this level. Iteration stops so that chain is not popped.
-                if (match.Peek().MatchLevel != level)
+                if (match.Peek().MatchLevel != level + 1)
                     return false;
                 // Don't iterate over the rest of the stones arround if a match was found
                 return !success;
@@ -880,6 +880,7 @@ public class Board : MonoBehaviour
 
             match.Reset();
             match.Push(a);
+            a.MatchLevel = 0;
             if(DetectSingleMatch(a, match, 2, 0)) {
 
                 IterateSurroundingTilesWithWalls(a, (t, d) => {
