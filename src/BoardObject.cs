@@ -42,6 +42,7 @@ public abstract class BoardObject : MonoBehaviour
     protected BOFlags1 flags1;
     protected BOFlags flagsSaved;
     protected BOFlags1 flags1Saved;
+    private bool killingSeqs;
 
     public abstract void Remove(RMFlags flags, int selectedIndex = -1);
     public abstract void MatchNear();
@@ -170,11 +171,13 @@ public abstract class BoardObject : MonoBehaviour
         if (this.throwSeq != null)
             this.throwSeq.Kill(true);
 
+        this.killingSeqs = true;
         if (this.Seq0 != null)
             this.Seq0.Kill(true);
 
         if (this.Seq1 != null)
             this.Seq1.Kill(true);
+        this.killingSeqs = false;
     }
     #endregion
 
@@ -186,6 +189,8 @@ public abstract class BoardObject : MonoBehaviour
     /// </summary>
     private void SelectionIdle()
     {
+        if (this.killingSeqs)
+            return;
         Transform spriteT = this.SpriteTransform;
         Transform specialT = this.SpecialTransform;
         if (this.Seq0 != null)
@@ -198,10 +203,12 @@ public abstract class BoardObject : MonoBehaviour
 
     private void KillOld()
     {
+        this.killingSeqs = true;
         if (this.Seq0 != null)
             this.Seq0.Kill(true);
         if (this.Seq1 != null)
             this.Seq1.Kill(true);
+        this.killingSeqs = false;
     }
 
     /// <summary>
