@@ -141,9 +141,7 @@ public class BoardTutorial : MonoBehaviour
 
     private void RestoreFlags()
     {
-        // Flags were only saved when input was disabled, so there is nothing to restore otherwise.
-        if(!DisableInput) return;
-
+        // Tile flags were only saved when input was disabled, so they are restored only then.
         LevelState levelState = GameManager.LevelState;
         if(levelState != null)
         {
@@ -157,7 +155,7 @@ public class BoardTutorial : MonoBehaviour
                 Tile[] tiles = board.Tiles;
                 for(int i = 0, cnt = tiles.Length; i < cnt; i++)
                 {
-                    board.Tiles[i].RestoreFlags();
+                    if(DisableInput) board.Tiles[i].RestoreFlags();
                     if(board.Tiles[i].stone != null) board.Tiles[i].stone.Renderer.sortingOrder = C.BASE_LAYER + 1;
                 }
             }
