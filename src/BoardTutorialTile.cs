@@ -56,8 +56,8 @@ public class BoardTutorialTile : MonoBehaviour
         // only after the stone lands.
         if(m_AnimationThrow != null && m_AnimationThrow.IsPlaying())
         {
-            m_AnimationThrow
-                .AppendInterval(0.1f)
+            DOTween.Sequence()
+                .AppendInterval(m_AnimationThrow.Duration(false) - m_AnimationThrow.Elapsed(false) + 0.1f)
                 .AppendCallback(() =>
                 {
                     AnimateInWhiteOverlay(m_Tile, m_Message);
@@ -73,7 +73,7 @@ public class BoardTutorialTile : MonoBehaviour
                 .AppendCallback(() =>
                 {
                     AnimateInWhiteOverlay(m_Tile, m_Message);
-                    m_Tile.stone.Renderer.sortingOrder = C.HERO_LAYER - 1;
+                    if(m_Tile != null) m_Tile.stone.Renderer.sortingOrder = C.HERO_LAYER - 1;
                 })
                 .AppendInterval(0.5f)
                 .AppendCallback(() => m_EnableInput = true);

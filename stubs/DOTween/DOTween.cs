@@ -174,6 +174,8 @@ namespace DG.Tweening
         public static float Duration(this Tween t, bool includeLoops = true)
             => !includeLoops ? t.duration : t.loops < 0 ? float.PositiveInfinity : t.duration * t.loops;
 
+        public static float Elapsed(this Tween t, bool includeLoops = true) => includeLoops ? t.played : t.loopTime;
+
         // Yielded in a coroutine, these hold it until the tween is complete (or rewound) or killed.
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => new WaitWhile(() => t.active && !t.complete);
 
