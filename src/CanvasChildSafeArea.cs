@@ -52,7 +52,7 @@ public class CanvasChildSafeArea : UIBehaviour
         // if this gameobject have the aspect ratio fitter component, it will be recommended to disable this component for better understanding
 
         Vector2 baseScreenSize     = new Vector2(Screen.width, Screen.height);
-        Vector2 referenceResolution= m_canvasScaler.referenceResolution; // recommend ScaleWithScreenSize
+        Vector2 referenceResolution= ((RectTransform)m_canvas.transform).rect.size; // actual canvas size in canvas units, recommend ScaleWithScreenSize
         Rect    safeArea           = ScreenExt.getSafeArea();
 
         // caclulating all inset values.
