@@ -88,6 +88,7 @@ public class CardPackPresenter : MonoBehaviour {
         }
         else if (cardPack.CardID == -1) // Currency pack
         {
+            Hero = null;
             _HeroContainerCG.SetVisible(false);
             _CurrencyContainerCG.SetVisible(true);
             _ProgressBar.gameObject.SetActive(false);
