@@ -172,8 +172,7 @@ public class CardPackPresenter : MonoBehaviour {
     }
 
 	/// <summary>
-	/// Pops the pack in from zero scale after the given delay; it is activated first so a
-	/// previously hidden pack becomes visible.
+	/// Pops the pack in from zero scale after the given delay.
 	/// </summary>
 	public void AnimateCardIntroduction(float delay)
 	{

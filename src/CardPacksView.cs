@@ -131,6 +131,10 @@ public class CardPacksView : MonoBehaviour
         for (int i = 0, length = m_CardPackPresenters.Length; i < length; i++)
         {
             // Staggers the cards: delays are 0.15, 0.35 and 0.55 seconds.
+            if (!m_CardPackPresenters[i].gameObject.activeSelf)
+            {
+                continue;
+            }
             m_CardPackPresenters[i].AnimateCardIntroduction(0.15f + i * 0.2f);
         }
     }
