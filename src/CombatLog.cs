@@ -38,9 +38,10 @@ public static class CombatLog
     {
         if(Stream == null)
         {
-            // The file is opened lazily; if opening fails Stream stays null and the write below
-            // throws.
+            // The file is opened lazily; if opening fails Stream stays null and the event is not
+            // written.
             Init();
+            if(Stream == null) return;
         }
 
         String date = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssK");
