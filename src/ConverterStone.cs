@@ -316,13 +316,13 @@ public class ConverterStone : SpecialStone
         {
             j = y - 1;
             if (j > -1 && j < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
             j = y;
             if (y > -1 && y < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
             j = y + 1;
             if (j > -1 && j < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
         }
 
         i = x;
@@ -330,10 +330,10 @@ public class ConverterStone : SpecialStone
         {
             j = y - 1;
             if (j > -1 && j < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
             j = y + 1;
             if (j > -1 && j < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
         }
 
         i = x + 1;
@@ -341,13 +341,13 @@ public class ConverterStone : SpecialStone
         {
             j = y - 1;
             if (j > -1 && j < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
             j = y;
             if (y > -1 && y < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
             j = y + 1;
             if (j > -1 && j < h)
-                fp(board.Tiles[i * w + j]);
+                fp(board.Tiles[i * h + j]);
         }
     }
     #endregion
