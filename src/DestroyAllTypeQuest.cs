@@ -57,7 +57,7 @@ public class DestroyAllTypeQuest : QuestDefinition
 
 		// Register completed method
 		levelState.battle.OnLevelCompleted += state.levelCompleted = (bool won) => {
-			state.gameWon = true;
+			state.gameWon = won;
 			if (IsComplete(quest)) {
 				quest.Notify(); // Will trigger undo check
 			}

@@ -70,7 +70,6 @@ public class GetNeverHitQuest : QuestDefinition
 		};
 
 		levelState.battle.OnLevelCompleted += state.levelCompleted = (bool won) => {
-			// Unlike the goals that set this flag on any level end, a loss leaves it false here.
 			state.gameWon = won;
 			if (IsComplete(quest)) {
 				quest.Notify(); // Will trigger undo check
