@@ -78,7 +78,11 @@ public class DestroyStoneColorQuest : QuestDefinition
 			}
 
 			// Compare colors
-			StoneColor color = ((Stone)obj).color;
+			Stone stone = obj as Stone;
+			if (stone == null) {
+				return;
+			}
+			StoneColor color = stone.color;
 			// Any shared bit counts, e.g. Color = Red|Blue counts a red stone.
 			if ((color & Color) != 0) {
 				state.currentAmount++;

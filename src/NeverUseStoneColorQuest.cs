@@ -31,12 +31,13 @@ public class NeverUseStoneColorQuest : QuestDefinition
         levelState.board.OnObjectDestroyed += state.objectDestroyed = delegate (BoardObject obj)
         {
             if(obj == null) return;
-            // Objects flagged Block are skipped; everything else is cast to Stone below.
+            // Objects flagged Block are skipped, and so are other objects that are not stones.
             if ((obj.Flags & BOFlags.Block) == BOFlags.Block) return;
             // Loss is permanent, so Notify(false) is sent only on the first matching destruction.
             if(state.lost) return;
-            // Any non-block object reaching here must be a Stone, or the cast throws.
-            StoneColor color = ((Stone)obj).color;
+            Stone stone = obj as Stone;
+            if(stone == null) return;
+            StoneColor color = stone.color;
             if ((color & Color) != 0) state.lost = true;
             if (IsFailed(quest)) quest.Notify(false);
         };
