@@ -33,7 +33,8 @@ public class Dispatch : MonoBehaviour
 
     public void OnDestroy()
     {
-        m_Instance = null;
+        if(m_Instance == this)
+            m_Instance = null;
     }
 
     public void Update()
