@@ -41,8 +41,7 @@ public class EarthquakeGemBooster : BoosterStone, IStoneRemoveSorter
   [ Range(1,4) ]  public uint multiplier = 2;
 
   /// <summary>
-  /// Guards against applying multipliers twice, since both preview and activation can reach
-  /// SelectMultipliers.
+  /// Guards against applying multipliers twice.
   /// </summary>
   bool wasMultiplied = false;
 
@@ -120,11 +119,17 @@ public class EarthquakeGemBooster : BoosterStone, IStoneRemoveSorter
     ((Stone)parent.Target).Flags |= BOFlags.Triggered;
 
     // Multipliers are raised before removal so the removed stones carry the boosted value.
-    SelectMultipliers( pos );
+    bool applyMult = !wasMultiplied;
+    if( applyMult )
+    {
+      wasMultiplied = true;
+      ApplyMultiplierToTile( GameManager.Board.GetTile( pos ), true );
+    }
 
     // remove stones around
     IterateTiles( pos, tile => 
     {
+      if( applyMult ) ApplyMultiplierToTile( tile );
       tile.DeselectedByBomb();
 
       // The booster's own tile is skipped so it does not remove itself through this path.
