@@ -65,13 +65,13 @@ namespace Game.Model
 		}
 				
 		/// <summary>
-		/// Reads _hero directly, with no null check unlike the other stats.
+		/// Reads _hero directly; reads 0 when the hero is missing, like the other stats.
 		/// </summary>
 		public int DeathCount
 		{
 			get
 			{
-				return _hero.Definition.deathCount;
+				return _hero != null ? _hero.Definition.deathCount : 0;
 			}
 		}
 
