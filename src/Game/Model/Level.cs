@@ -74,8 +74,8 @@ namespace Game.Model
             int questsSize = Quests.Length;
             int levelQuestsSize = 0;
 
-            // Only non-null definitions are counted, yet the filling loop below indexes
-            // levelInfo.quests by position.
+            // Only non-null definitions are counted, and the filling loop below skips null
+            // entries in levelInfo.quests.
             for (int i = 0, length = levelInfo.quests.Length; i < length; i++)
             {
                 if (levelInfo.quests[i] != null)
@@ -86,23 +86,25 @@ namespace Game.Model
             if (Quests.Length != levelQuestsSize)
             {
                 var quests = new Quest[levelQuestsSize];
-                Array.Copy(Quests, quests, Quests.Length);
+                Array.Copy(Quests, quests, Math.Min(Quests.Length, levelQuestsSize));
                 Quests = quests;
             }
 
-            for (int i = 0; i < levelQuestsSize; i++)
+            for (int i = 0, d = 0; i < levelQuestsSize; i++, d++)
             {
+                while (levelInfo.quests[d] == null)
+                    d++;
                 // A saved quest gets the current definition again and is re-initialised, keeping
                 // its progress.
                 if (i < questsSize && Quests[i] != null)
                 {
-                    Quests[i].definition = levelInfo.quests[i];
+                    Quests[i].definition = levelInfo.quests[d];
                     Quests[i].Initialize();
                 }
-                else if (levelInfo.quests[i] != null)
+                else
                 {
                     var quest = new Quest();
-                    quest.definition = levelInfo.quests[i];
+                    quest.definition = levelInfo.quests[d];
                     Quests[i] = quest;
                     Quests[i].Initialize();
                 }
