@@ -84,6 +84,7 @@ namespace Game.Utils{
             // A reversed or empty range returns lower without consuming a random number.
             if(lower >= upper) return lower;
             long range = upper - lower + 1;
+            if (range > b32_mask) return lower + generate();
             // Rejects draws at or above the largest multiple of range, so every bucket gets
             // equally many values; e.g. range 6 gives max 4294967292.
             long max = b32_mask - b32_mask % range; //avoid modulo bias implementation
@@ -103,6 +104,7 @@ namespace Game.Utils{
             // Widened to long so upper-lower+1 cannot overflow int when the bounds span the full
             // int range.
             long range = (long) upper - (long) lower + 1;
+            if (range > b32_mask) return (int) (((long) lower) + generate());
             long max = b32_mask - b32_mask % range;
             long r;
             do {
