@@ -771,7 +771,7 @@ public class GoWManager
 			text = "shop";
 		}
 		// Acquires are added before consumes. If the same resource name shows up twice,
-		// Dictionary.Add in AddConvert throws.
+		// AddConvert sums its quantities into one entry.
 		foreach (ResourceQuantity acquire in acquires)
 		{
 			AddConvert(acquire, dictionary, true);
@@ -796,7 +796,8 @@ public class GoWManager
 			string resourceName = GetResourceName(rq.Resource);
 			if (!string.IsNullOrEmpty(resourceName))
 			{
-				convert.Add(resourceName, acquire ? rq.Quantity : (-rq.Quantity));
+				convert.TryGetValue(resourceName, out long existing);
+				convert[resourceName] = existing + (acquire ? rq.Quantity : (-rq.Quantity));
 			}
 		}
 	}
