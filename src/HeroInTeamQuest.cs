@@ -62,15 +62,18 @@ public class HeroInTeamQuest : QuestDefinition
 			// marks the goal failed.
 			state.completed = false;
 						
-			// n counts matching pairs, so a duplicate in HeroIDs or two team slots with one ID can
-			// push n off the length, e.g. IDs {3,3} with one hero 3 gives n = 2.
+			// n counts entries of HeroIDs that have a matching hero in the team, each entry at most
+			// once, e.g. IDs {3,3} with one hero 3 gives n = 2.
 			int n = 0;
 			for (int i = 0, k = HeroIDs.Length; i < k; i++)
 			{
 				for (int j = 0, l = battle.heroes.Length; j < l; j++)
 				{
 					if (battle.heroes[j].Model.HeroIdentifier == HeroIDs[i])
+					{
 						n++;
+						break;
+					}
 				}
 			}
 
