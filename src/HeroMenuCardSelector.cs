@@ -89,6 +89,10 @@ public class HeroMenuCardSelector : MonoBehaviour
 		{
 			FadeFadeableCanvasGroups(0.0f, 1.0f);
 		}
+		else
+		{
+			SetFadeableCanvasGroupsAlpha(1.0f);
+		}
 
 		heroMenu.teamView.SetTeamCardsShaking(false);
 
