@@ -67,6 +67,8 @@ public class HeroMenuPopupPresenter : MonoBehaviour
 		// item upgrade is bought there and not here.
 		UnityAction ItemInfoClicked = () => 
 		{
+			if (heroEquip.EquippedItem == null)
+				return;
 			GameManager.Sound.Play(Sound.UI_ButtonDown);
 			popupView.Dismiss(true);
 			PresentItemDetailsPopup(heroEquip.EquippedItem);
@@ -97,6 +99,8 @@ public class HeroMenuPopupPresenter : MonoBehaviour
 
 		contentView.unequipButton.onClick.AddListener(() =>
 		{
+			if (heroEquip.EquippedItem == null)
+				return;
 			GameManager.Sound.Play(Sound.UI_ButtonDown);
 			
 			PresentUnequipItemPopup(heroEquip, (bool yes) => 
