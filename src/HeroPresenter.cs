@@ -254,6 +254,7 @@ public class HeroPresenter : MonoBehaviour {
 
             if (levelIcon) {
                 levelIcon.gameObject.SetActive(true);
+                levelIcon.enabled = true;
                 levelIcon.sprite = LevelBackgroundForColor(hero.Definition.color);
             }
 
@@ -483,6 +484,14 @@ public class HeroPresenter : MonoBehaviour {
 
             if (descriptionLabel2) {
                 descriptionLabel2.text = string.Empty;
+            }
+
+            if (descriptionLabelLocal) {
+                descriptionLabelLocal.Key = string.Empty;
+            }
+
+            if (descriptionLabelLocal2) {
+                descriptionLabelLocal2.Key = string.Empty;
             }
 
             if (newBadge) {
