@@ -64,14 +64,15 @@ public class LevelUpPopupContentView : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears the hero presenter. selectedHero is not reset here, so a view that presented a hero
-    /// earlier would still take the hero branch.
+    /// Clears the hero presenter. selectedHero is reset here, so a view that presented a hero
+    /// earlier takes the item branch.
     /// </summary>
     public void PresentItem(Item item, int experience, UnityEngine.Events.UnityAction dismiss)
     {
         touchEnabled = false;
         dismissAction = dismiss;
         selectedItem = item;
+        selectedHero = null;
         itemPresenter.PresentItem(item);
         heroPresenter.PresentHero(null);
 
