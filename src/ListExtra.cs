@@ -18,6 +18,9 @@ public static class ListExtra
         }
     }
     public static void Resize<T>(this List<T> list, int sz) where T : new(){
-        Resize(list, sz, new T());
+        if(sz < list.Count)
+            Resize(list, sz, default(T));
+        while(list.Count < sz)
+            list.Add(new T());
     }
 }
