@@ -190,9 +190,12 @@ public class LoadingScreen : MonoBehaviour {
         }
         
         // Stored so the auth callback can stop the timeout; if the timeout fires first, NoSync
-        // runs and a late callback can still run a second path.
+        // runs and a late callback is ignored.
         StartCoroutine (socialTimeOutRoutine = SocialTimeOut ());
         GameManager.Social.Authenticate ((bool success) => {
+            if (syncingComplete) {
+                return;
+            }
             if (socialTimeOutRoutine != null) {
                 StopCoroutine (socialTimeOutRoutine);
             }
