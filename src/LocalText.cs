@@ -41,9 +41,10 @@ public class LocalText : ILocalText {
     }
 
     public void OnEnable() {
-        // Subscribes only while enabled, so hidden objects skip updates and miss language changes
-        // until refreshed.
+        // Subscribes only while enabled, so hidden objects skip updates; a language change made
+        // meanwhile is picked up by the refresh on enable.
         Localization.LanguageChanged += LanguageChanged;
+        UpdateText();
     }
 
     public void OnDisable() {

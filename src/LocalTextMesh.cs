@@ -40,8 +40,9 @@ public class LocalTextMesh : ILocalText {
     }
 
     public void OnEnable() {
-        // Subscribes only while enabled, so inactive objects do not update.
+        // Subscribes only while enabled, so inactive objects do not update until enabled again.
         Localization.LanguageChanged += LanguageChanged;
+        UpdateText();
     }
 
     public void OnDisable() {
