@@ -16,11 +16,12 @@ public class LocalText : ILocalText {
 				textComponent = GetComponent<Text>();
 			}
             // Only keys known to the current language are stored; anything else is shown as
-            // literal text and the stored key is left unchanged.
+            // literal text and the stored key is cleared.
             if (GameManager.Localization && GameManager.Localization.ContainsKey(value)) {
 				key = value;
 				UpdateText();
 			} else {
+				key = string.Empty;
 				textComponent.text = value;
 			}
         }

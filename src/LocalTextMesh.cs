@@ -20,6 +20,7 @@ public class LocalTextMesh : ILocalText {
 				key = value;
 				UpdateText();
 			} else {
+				key = string.Empty;
 				textComponent.text = value;
 			}
         }

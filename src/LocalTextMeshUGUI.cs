@@ -24,6 +24,7 @@ public class LocalTextMeshUGUI : ILocalText {
 				key = value;
 				UpdateText();
 			} else {
+				key = string.Empty;
 				textComponent.text = value;
 			}
         }
