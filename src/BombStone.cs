@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Game.Container;
 using UnityEngine;
@@ -15,6 +16,7 @@ public class BombStone : SpecialStone
     [SerializeField] public BombDirection direction;
 
     private bool wasMultiplied;
+    private Dictionary<Tile, uint> prevMultipliers = new Dictionary<Tile, uint>();
 
     /// <summary>
     /// Radius in tiles on each side. With Around, a value of 12 means the whole board.
@@ -54,6 +56,7 @@ public class BombStone : SpecialStone
         // Resets preview state, because a pooled stone can be enabled again after an earlier use.
         this.oldPosition = IntPosition.Invalid;
         this.wasMultiplied = false;
+        this.prevMultipliers.Clear();
     }
 
     protected override void OnDeselected()
@@ -314,6 +317,7 @@ public class BombStone : SpecialStone
 
         if (newMull > currMull)
         {
+            this.prevMultipliers[tile] = currMull;
             Tile.MultiplyStone(bo, newMull);
 
             // The chain count follows the multiplier: one selection call per added step, or only
@@ -347,18 +351,26 @@ public class BombStone : SpecialStone
         if (bo.type.IsSpecial())
             return;
 
-        // Read before the reset, so the same count of deselections undoes what was added.
+        // Read before the reset, so the same count of deselections undoes what was added; a tile
+        // this bomb did not raise is left alone, and a raised one gets its earlier value back.
         uint oldMul = tile.GetMultiplier();
+        uint prevMul;
+        if (!this.prevMultipliers.TryGetValue(tile, out prevMul))
+            return;
+        this.prevMultipliers.Remove(tile);
         Tile.ResetMultiplier(bo);
+        if (prevMul > 0)
+            Tile.MultiplyStone(bo, prevMul);
+        uint added = oldMul > prevMul ? oldMul - prevMul : 0;
 
         if (select)
         {
-            for (int i = 0; i < oldMul; ++i)
+            for (int i = 0; i < added; ++i)
                 GameManager.Board.OnTileDeselected(tile);
         }
         else if (tile.IsSelected())
         {
-            for (int i = 0; i < oldMul; ++i)
+            for (int i = 0; i < added; ++i)
                 GameManager.Board.OnTileDeselected(tile);
         }
     }

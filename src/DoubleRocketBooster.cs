@@ -10,6 +10,7 @@ public class DoubleRocketBooster : BoosterStone
 	#region Booster
 
 	private bool wasMultiplied = false;
+	private Dictionary<Tile, uint> prevMultipliers = new Dictionary<Tile, uint>();
 
 	[Header("Booster")]
 	[Range(1, 4)]
@@ -38,6 +39,7 @@ public class DoubleRocketBooster : BoosterStone
 		stone.Flags &= ~BOFlags.CanMatch;
 		oldPosition = IntPosition.Invalid;
 		wasMultiplied = false;
+		prevMultipliers.Clear();
 
 		// remember our initial booster color
 		initialBoosterColor = ((Stone)parent.Target).color;
@@ -299,6 +301,7 @@ public class DoubleRocketBooster : BoosterStone
 
 		if (newMultiplier > currentMultiplier)
 		{
+			prevMultipliers[tile] = currentMultiplier;
 			Tile.MultiplyStone(boardObject, newMultiplier, false);
 
 			if (select)
@@ -334,20 +337,30 @@ public class DoubleRocketBooster : BoosterStone
 		}
 
 		uint currentMultiplier = tile.GetMultiplier();
-		// Drops the multiplier to zero, so any value the tile had before the booster is lost as
-		// well.
+		// Only a tile this booster raised is reset, back to the value it had before.
+		uint previousMultiplier;
+		if (!prevMultipliers.TryGetValue(tile, out previousMultiplier))
+		{
+			return;
+		}
+		prevMultipliers.Remove(tile);
 		Tile.ResetMultiplier(boardObject, 0);
+		if (previousMultiplier > 0)
+		{
+			Tile.MultiplyStone(boardObject, previousMultiplier, false);
+		}
+		uint added = currentMultiplier > previousMultiplier ? currentMultiplier - previousMultiplier : 0;
 
 		if (select)
 		{
-			for (int i = 0; i < currentMultiplier; i++)
+			for (int i = 0; i < added; i++)
 			{
 				GameManager.Board.OnTileDeselected(tile);
 			}
 		}
 		else if (tile.IsSelected())
 		{
-			for (int i = 0; i < currentMultiplier; i++)
+			for (int i = 0; i < added; i++)
 			{
 				GameManager.Board.OnTileDeselected(tile);
 			}

@@ -20,6 +20,7 @@ public class MegaGemBooster : BoosterStone
   [ Range(1,4) ]  public uint multiplier = 2;
 
   bool wasMultiplied = false;
+  Dictionary< Tile, uint > prevMultipliers = new Dictionary< Tile, uint >();
 
   Container.IntPosition oldPosition = Container.IntPosition.Invalid;
   /// <summary>
@@ -42,6 +43,7 @@ public class MegaGemBooster : BoosterStone
     oldPosition = Container.IntPosition.Invalid;
 
     wasMultiplied = false;
+    prevMultipliers.Clear();
     initialBoosterColor = (parent.Target as Stone).color;
   }
 
@@ -226,6 +228,7 @@ public class MegaGemBooster : BoosterStone
 
     if( desiredMult > tileMult )
     {
+      prevMultipliers[ tile ] = tileMult;
       Tile.MultiplyStone( obj, desiredMult ); 
 
       if( select )
@@ -255,18 +258,23 @@ public class MegaGemBooster : BoosterStone
     if( obj.type.IsBooster() ) return;
 
     uint tileMult = tile.GetMultiplier();
+    uint prevMult;
+    if( !prevMultipliers.TryGetValue( tile, out prevMult ) ) return;
+    prevMultipliers.Remove( tile );
 
     Tile.ResetMultiplier( obj, 0 );
+    if( prevMult > 0 ) Tile.MultiplyStone( obj, prevMult );
+    uint added = tileMult > prevMult ? tileMult - prevMult : 0;
 
     if( select )
     {
-      for( uint i = 0; i < tileMult; ++i ) GameManager.Board.OnTileDeselected( tile );
+      for( uint i = 0; i < added; ++i ) GameManager.Board.OnTileDeselected( tile );
     }
     else
     {
       if( tile.IsSelected() )
       {
-        for( uint i = 0; i < tileMult; ++i ) GameManager.Board.OnTileDeselected( tile );
+        for( uint i = 0; i < added; ++i ) GameManager.Board.OnTileDeselected( tile );
       }
     }
 
