@@ -66,8 +66,9 @@ public class NTP
             m_ThreadRunning = false;
             // We have to unblock the thread
             m_Semaphore.Release();
-            // Join comes before Close, so the worker has left its loop before its client is
-            // closed.
+            // Close comes before Join, so a worker blocked in Receive is woken and can leave its
+            // loop; the client it makes after that error is closed once it has left.
+            m_Client.Close();
             m_Thread.Join();
             m_Client.Close();
         }
@@ -95,15 +96,22 @@ public class NTP
         static void ThreadEntry(object data)
         {
             var _this = (NTPInternal) data;
-            var hostEntry = Dns.Resolve("time.google.com");
             IPAddress iPAddress = new IPAddress(new byte[]{0,0,0,0});
-            for (int i=0, n=hostEntry.AddressList.Length ; i!=n; ++i)
+            try
             {
-                iPAddress = hostEntry.AddressList[i];
-                if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+                var hostEntry = Dns.Resolve("time.google.com");
+                for (int i=0, n=hostEntry.AddressList.Length ; i!=n; ++i)
                 {
-                    break;
+                    iPAddress = hostEntry.AddressList[i];
+                    if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+                    {
+                        break;
+                    }
                 }
+            }
+            catch (Exception e)
+            {
+                _this.Log(e.ToString());
             }
             int size = Marshal.SizeOf(typeof(NTPData));
             var packet = new byte[size];
@@ -148,6 +156,7 @@ public class NTP
 
                         var sender = new IPEndPoint(iPAddress, 123);
 
+                        _this.m_Client.Client.ReceiveTimeout = 5000;
                         _this.m_Client.Send(packet, size, sender);
 
                         var recvpacket = _this.m_Client.Receive(ref sender);
@@ -178,7 +187,7 @@ public class NTP
                         // The socket is replaced after any socket error, but only the first such
                         // error per request retries.
                         _this.m_Client = new UdpClient();
-                        if (retryCount++ == 0)
+                        if (retryCount++ == 0 && _this.m_ThreadRunning)
                         {
                             _this.Log("Retry!");
                             retry = true;
