@@ -433,6 +433,8 @@ public class OpenChestPopupContentView : MonoBehaviour
         for (int i = 0, l = cardPicks.Length; i < l; ++i)
         {
             PlayerManager.CardPick pick = cardPicks[i];
+            if (pick.type == PlayerManager.CardPick.CardType.None)
+                continue;
 
             var obj = Instantiate(cardPrefab, t);
             obj.transform.localScale = Vector3.zero;
