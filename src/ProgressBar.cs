@@ -157,8 +157,8 @@ public class ProgressBar : MonoBehaviour
 		float delay = 1.0f - (Time.time - Mathf.Floor(Time.time));
 
 		// Waits until the next whole second of game time so every arrow on screen bounces in
-		// phase; animSeq stays null during this wait.
-		DOTween.Sequence()
+		// phase; animSeq holds this wait so it can be stopped before the loop starts.
+		animSeq = DOTween.Sequence()
 			.AppendInterval(delay)
 			.OnComplete(() => 
 					animSeq = DOTween.Sequence()
