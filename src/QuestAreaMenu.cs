@@ -259,7 +259,7 @@ public class QuestAreaMenu : MonoBehaviour
         {
             tabFocused = true;
 
-            if (GameManager.Player.Dragons < island.id)
+            if (island != null && GameManager.Player.Dragons < island.id)
             {
                 GameManager.Player.Dragons = island.id;
                 GameManager.PlayerManager.Save();
