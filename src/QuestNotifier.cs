@@ -62,8 +62,8 @@ public class QuestNotifier : MonoBehaviour, IPointerClickHandler
 	}
 
 	/// <summary>
-	/// Level-completion quests are dropped without animation; PopQueue is then not called again
-	/// until another event arrives.
+	/// Level-completion quests are dropped without animation, and the queue moves on to the next
+	/// waiting quest.
 	/// </summary>
 	void Notify(Quest quest) 
 	{
@@ -72,7 +72,10 @@ public class QuestNotifier : MonoBehaviour, IPointerClickHandler
 
 		// Skip level completions
 		if (quest.definition is CompleteLevelQuest)
+		{
+			PopQueue();
 			return;
+		}
 
 		questPresenter.PresentQuest(quest, false, true);
 
