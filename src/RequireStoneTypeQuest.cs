@@ -113,11 +113,14 @@ public class RequireStoneTypeQuest : QuestDefinition
     {
         State state = (State)quest.CurrentState;
 
-        // Returns after the first handler it removes, so when both are set only
-        // OnSpecialStoneCreated is detached in this call.
+        // When both handlers are set, both are detached in this call.
         if (state.stoneCreated != null)
         {
             levelState.board.OnSpecialStoneCreated -= state.stoneCreated;
+            if (state.turnEnded != null)
+            {
+                levelState.board.OnCurrentTurnEnded -= state.turnEnded;
+            }
             return IsComplete(quest) ? SubStatus.Complete : SubStatus.Success;
         }
 
