@@ -235,7 +235,7 @@ public class SocialManager : MonoBehaviour
         }
 
         // With no open handle, the file is opened first and the write retried once that succeeds.
-        // If the open fails, cb is never called on this path.
+        // If the open fails, cb receives false.
         if (this.saveGame == null || this.saveGame.IsOpen == false)
         {
             InitSaveGame(fileName, delegate (bool success)
@@ -243,6 +243,10 @@ public class SocialManager : MonoBehaviour
                 if (success)
                 {
                     WriteSaveGame(fileName, player, cb);
+                }
+                else
+                {
+                    cb?.Invoke(false);
                 }
             });
             return true;
