@@ -455,10 +455,11 @@ public class Sound : MonoBehaviour {
 			}
 			return selectedClip;
 		} else {
-			// Without fading, bg1 always becomes current; st1 and st2 keep whatever state they
-			// had.
+			// Without fading, bg1 always becomes current; st1 and st2 are cleared.
 			bg1.Stop ();
 			bg2.Stop ();
+			st1 = FadingState.None;
+			st2 = FadingState.None;
 			return SetPlaying (bg1, setting);
 		}
 	}
