@@ -42,8 +42,8 @@ public abstract class SpecialStone : MonoBehaviour
                 Stone stone = (Stone)this.parent.Target;
                 if (stone != null)
                 {
-                    // The hero is cached after the first successful lookup and never refreshed,
-                    // even if the stone's colour changes later.
+                    // The hero is cached after the first successful lookup and not refreshed until
+                    // the stone is enabled again, even if the stone's colour changes earlier.
                     this.hero = GameManager.Battle.GetHeroByColor(stone.color);
                 }
             }
@@ -79,6 +79,7 @@ public abstract class SpecialStone : MonoBehaviour
     void OnEnable()
     {
         this.Active = false;
+        this.hero = null;
         Stone stone = gameObject.GetComponent<Stone>();
         this.parent = new WeakReference(stone);
         if (stone != null)
