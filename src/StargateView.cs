@@ -31,10 +31,10 @@ public class StargateView : MonoBehaviour
 	{
 		this.visible = visible;
 
-        // Kill skips OnComplete by default, so interrupting the unlock sequence leaves its visuals
-        // mid-animation without the reset.
+        // Kill skips OnComplete by default, so the running tween is completed first to let the
+        // unlock sequence run its reset.
         if (fadeTween != null && fadeTween.IsPlaying()) {
-            fadeTween.Kill();
+            fadeTween.Kill(true);
         }
 
         if (animated) {
