@@ -265,7 +265,7 @@ public class Stone : BoardObject
         // the board.
         if ((this.Flags & BOFlags.Clawed) == BOFlags.Clawed)
         {
-            this.Flags &= ~BOFlags.Clawed;
+            this.Flags &= ~(BOFlags.Clawed | BOFlags.Destroyed | BOFlags.MarkedForRemove);
             this.Flags |= BOFlags.DeClaw;
             this.srenderer.sprite = sprite;
             this.PlayMetalDestroy();
