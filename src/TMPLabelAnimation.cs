@@ -67,7 +67,9 @@ public abstract class TMPLabelAnimation : MonoBehaviour
         if (vertOrigin == null || vertOrigin.Length == 0) {
             Debug.Log("Couldn't find any vertices");
 
-            if (text.mesh.vertices.Length == 0)
+            Reload();
+
+            if (vertOrigin == null || vertOrigin.Length == 0)
                 return;
         }
 
