@@ -63,7 +63,7 @@ public class TextEffect : MonoBehaviour
 
         IterateChars((int i, int v) =>
         {
-            Vector3 pos = Vector3.up * (Mathf.Rad2Deg * Mathf.Sin(Mathf.PI * i)) * magnitude;
+            Vector3 pos = Vector3.up * (Mathf.Rad2Deg * Mathf.Sin(Mathf.PI * t + i)) * magnitude;
             vertices[v] += pos;
             vertices[v + 1] += pos;
             vertices[v + 2] += pos;
