@@ -22,6 +22,7 @@ public class TextMeshProAnimator : MonoBehaviour
                 text = GetComponent<TextMeshPro>();
                 text.ForceMeshUpdate();
                 vertOrigin = text.mesh.vertices;
+                colors = text.mesh.colors32;
             }
 
             return text;
