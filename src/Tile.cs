@@ -338,8 +338,8 @@ public class Tile : MonoBehaviour {
     }
 
     public bool CanBeShuffled(){
-        // Returns true when the DoNotShuffle flag is set.
-        return (stone.Flags1 & BOFlags1.DoNotShuffle) != 0;
+        // Returns true when the DoNotShuffle flag is not set.
+        return (stone.Flags1 & BOFlags1.DoNotShuffle) == 0;
     }
 
     //--------------------
