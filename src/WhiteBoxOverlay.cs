@@ -167,11 +167,12 @@ public class WhiteBoxOverlay : MonoBehaviour
         pointerRect.anchorMax = anchor;
         pointerRect.anchoredPosition = new Vector2(pointerOffsetX, 0);
 
-        // Bottom orientations mirror the pointer vertically so it points down; calling this twice
-        // on the same pointer flips it back.
+        // Bottom orientations mirror the pointer vertically so it points down, however often this
+        // is called on the same pointer.
         if (v == 0)
         {
-            pointerRect.localScale = Vector3.Reflect(pointerRect.localScale, Vector3.up);
+            Vector3 pointerScale = pointerRect.localScale;
+            pointerRect.localScale = new Vector3(pointerScale.x, -Mathf.Abs(pointerScale.y), pointerScale.z);
         }
 
         LayoutRebuilder.ForceRebuildLayoutImmediate(whiteBoxRect);
@@ -196,7 +197,8 @@ public class WhiteBoxOverlay : MonoBehaviour
 
         if (v == 0)
         {
-            pointerRect.localScale = Vector3.Reflect(pointerRect.localScale, Vector3.up);
+            Vector3 pointerScale = pointerRect.localScale;
+            pointerRect.localScale = new Vector3(pointerScale.x, -Mathf.Abs(pointerScale.y), pointerScale.z);
         }
 
         // Swaps sides so the box pivot is opposite the pointer anchor; e.g. BottomLeft (u 0, v 0)
