@@ -47,6 +47,12 @@ public class WinStreakGaugePresenter : MonoBehaviour {
       }
       return;
     }
+    if (cursor) {
+      cursor.Image.enabled = true;
+    }
+    if (imageFill) {
+      imageFill.Image.enabled = true;
+    }
     int winStreakIndex = winStreakLevel - 1;
 
     if (animated) { // animation
@@ -121,6 +127,7 @@ public class WinStreakGaugePresenter : MonoBehaviour {
 
     return DOTween.Sequence().
       Append(cursor.gameObject.transform.DOScaleX(0.9f, 0.2f).SetEase(Ease.InCubic)).
+      Join(cursor.Image.DOFade(1f, 0.1f)).
       Join(cursor.gameObject.transform.DOScaleY(1.2f, 0.2f).SetEase(Ease.InCubic)).
       Append(cursor.gameObject.transform.DOScale(1f, 0.2f).SetEase(Ease.OutCubic));
   }
