@@ -299,6 +299,27 @@ public class LevelTests
         }
     }
 
+    // J14 rules: a saved level holding more quests than its level lists now loads at the next start with the
+    // level's quests, still won.
+    [Fact]
+    public void SavedLevelWithMoreQuestsLoads()
+    {
+        using (var play = PastTutorial())
+        {
+            Won(1);
+            Level level = GameManager.PlayerManager.GetProgressLevel(1);
+            typeof(Level).GetProperty("Quests").SetValue(level, level.Quests.Append(new Quest()).ToArray());
+            GameManager.PlayerManager.Save();
+            Engine.Reset();
+            Engine.PersistentDataPath = play.Dir;
+            Host.Program.Boot();
+            play.Run("step 40");
+            level = GameManager.PlayerManager.GetProgressLevel(1);
+            Assert.True(level.Won);
+            Assert.Equal(3, level.Quests.Length);
+        }
+    }
+
     // J14: a touch held on the top bar's quest list opens it while held and closes it on release.
     [Fact]
     public void HoldingTheQuestListShowsItWhileHeld()
