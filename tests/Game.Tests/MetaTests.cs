@@ -357,7 +357,7 @@ public class MetaTests
 
     // J41: a tracked event is flattened to string pairs for the event logger: nested names joined with dots and
     // indexes, JSON names kept, nulls left out; a level start goes to the combat log file, written out when the game
-    // manager goes.
+    // manager goes; with the file held by another program the level still starts.
     [Fact]
     public void TrackedEventsAreFlattened()
     {
@@ -379,6 +379,9 @@ public class MetaTests
 
             play.Run(LevelTests.CloseStory + "\nstep 50\nquit");
             Assert.Contains($"Level {Config.TutorialMinLevel} started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
+            using (File.Open(Path.Combine(play.Dir, "CombatLog.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+                Restart(play, null, "step 40\n" + LevelTests.CloseStory + "\nstep 50");
+            Assert.NotNull(GameManager.LevelState);
         }
     }
 
