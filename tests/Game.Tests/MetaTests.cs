@@ -292,7 +292,8 @@ public class MetaTests
     }
 
     // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
-    // lack plays nothing; the menu music fades in on a background source from the start and loops.
+    // lack plays nothing; the menu music fades in on a background source from the start and loops; music started
+    // without a fade right after a faded change plays on.
     [Fact]
     public void SoundPlaysNamedSounds()
     {
@@ -318,6 +319,11 @@ public class MetaTests
             Assert.Contains(bg.clip, SoundSettings.Get().Sounds.Single(s => s.Name == Sound.BG_Menu).Sounds);
             Assert.True(bg.loop);
             Assert.Equal(sound.BGVolume, bg.volume);
+
+            sound.Play(Sound.BG_Lose);
+            sound.Play(Sound.BG_Win, false);
+            play.Run("step 30");
+            Assert.Single(sound.gameObject.GetComponentsInChildren<AudioSource>(), s => s.name.StartsWith("bg") && s.isPlaying);
         }
     }
 
