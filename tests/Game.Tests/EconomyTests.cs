@@ -166,9 +166,12 @@ public class EconomyTests
             StoreView store = GameManager.MainMenu.ContentAtIndex(TabBarController.Menu.Store).GetComponent<StoreView>();
             store.ReloadCardPacks();
             store._CardPacksView.ReloadData();
+            store._CardPacksView.AnimateCardsIntroduction();
             CardPack free = GameManager.Store.Provider.CardPacks.Single(p => p.CardID == -1);
             CardPack cards = GameManager.Store.Provider.CardPacks.Single(p => p.CardID == hero.HeroIdentifier);
             CardPackPresenter[] presenters = Object.FindObjectsOfType<CardPackPresenter>();
+            // The third slot has no pack and stays hidden through the intro.
+            Assert.Equal(2, presenters.Length);
             System.Func<CardPack, string> click = pack => $"click _DailyCardsContainer/_HeroDailyCardPresenterPrefab/_Button#{System.Array.FindIndex(presenters, p => p.CardPack == pack) + 1}\n";
             int gold = player.Gold;
 
