@@ -57,9 +57,10 @@ public class CardsTests
 
             popups.PresentEquipItemPopup(slot, first);
             play.Run("step 10\nclick GreenTitlePopupButton\nstep 10");
-            // The team card's details: its unequip button takes the item off, then hides with the item.
+            // The team card's details: its unequip button takes the item off, then hides with the item; the item's info
+            // button then opens nothing.
             play.Run("click teamCardGridView/heroEquipCardPrefab\nstep 20\nclick YellowMiniButtonPrefab\nstep 10");
-            play.Run("click unequipButton\nstep 10\nclick TitlePopupButton\nstep 10\nclick unequipButton\nstep 10");
+            play.Run("click unequipButton\nstep 10\nclick TitlePopupButton\nstep 10\nclick unequipButton\nstep 10\nclick infoButton\nstep 10");
             Assert.Null(slot.EquippedItem);
 
             Assert.Equal(exceptions, Exceptions(play));
