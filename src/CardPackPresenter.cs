@@ -88,6 +88,7 @@ public class CardPackPresenter : MonoBehaviour {
         }
         else if (cardPack.CardID == -1) // Currency pack
         {
+            Hero = null;
             _HeroContainerCG.SetVisible(false);
             _CurrencyContainerCG.SetVisible(true);
             _ProgressBar.gameObject.SetActive(false);
@@ -171,8 +172,7 @@ public class CardPackPresenter : MonoBehaviour {
     }
 
 	/// <summary>
-	/// Pops the pack in from zero scale after the given delay; it is activated first so a
-	/// previously hidden pack becomes visible.
+	/// Pops the pack in from zero scale after the given delay.
 	/// </summary>
 	public void AnimateCardIntroduction(float delay)
 	{

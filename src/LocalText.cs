@@ -16,11 +16,12 @@ public class LocalText : ILocalText {
 				textComponent = GetComponent<Text>();
 			}
             // Only keys known to the current language are stored; anything else is shown as
-            // literal text and the stored key is left unchanged.
+            // literal text and the stored key is cleared.
             if (GameManager.Localization && GameManager.Localization.ContainsKey(value)) {
 				key = value;
 				UpdateText();
 			} else {
+				key = string.Empty;
 				textComponent.text = value;
 			}
         }
@@ -41,9 +42,10 @@ public class LocalText : ILocalText {
     }
 
     public void OnEnable() {
-        // Subscribes only while enabled, so hidden objects skip updates and miss language changes
-        // until refreshed.
+        // Subscribes only while enabled, so hidden objects skip updates; a language change made
+        // meanwhile is picked up by the refresh on enable.
         Localization.LanguageChanged += LanguageChanged;
+        UpdateText();
     }
 
     public void OnDisable() {

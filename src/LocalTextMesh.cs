@@ -20,6 +20,7 @@ public class LocalTextMesh : ILocalText {
 				key = value;
 				UpdateText();
 			} else {
+				key = string.Empty;
 				textComponent.text = value;
 			}
         }
@@ -40,8 +41,9 @@ public class LocalTextMesh : ILocalText {
     }
 
     public void OnEnable() {
-        // Subscribes only while enabled, so inactive objects do not update.
+        // Subscribes only while enabled, so inactive objects do not update until enabled again.
         Localization.LanguageChanged += LanguageChanged;
+        UpdateText();
     }
 
     public void OnDisable() {

@@ -292,7 +292,8 @@ public class MetaTests
     }
 
     // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
-    // lack plays nothing; the menu music fades in on a background source from the start and loops.
+    // lack plays nothing; the menu music fades in on a background source from the start and loops; music started
+    // without a fade right after a faded change plays on.
     [Fact]
     public void SoundPlaysNamedSounds()
     {
@@ -318,6 +319,11 @@ public class MetaTests
             Assert.Contains(bg.clip, SoundSettings.Get().Sounds.Single(s => s.Name == Sound.BG_Menu).Sounds);
             Assert.True(bg.loop);
             Assert.Equal(sound.BGVolume, bg.volume);
+
+            sound.Play(Sound.BG_Lose);
+            sound.Play(Sound.BG_Win, false);
+            play.Run("step 30");
+            Assert.Single(sound.gameObject.GetComponentsInChildren<AudioSource>(), s => s.name.StartsWith("bg") && s.isPlaying);
         }
     }
 
@@ -357,7 +363,7 @@ public class MetaTests
 
     // J41: a tracked event is flattened to string pairs for the event logger: nested names joined with dots and
     // indexes, JSON names kept, nulls left out; a level start goes to the combat log file, written out when the game
-    // manager goes.
+    // manager goes; with the file held by another program the level still starts.
     [Fact]
     public void TrackedEventsAreFlattened()
     {
@@ -379,6 +385,9 @@ public class MetaTests
 
             play.Run(LevelTests.CloseStory + "\nstep 50\nquit");
             Assert.Contains($"Level {Config.TutorialMinLevel} started", File.ReadAllText(Path.Combine(play.Dir, "CombatLog.txt")));
+            using (File.Open(Path.Combine(play.Dir, "CombatLog.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+                Restart(play, null, "step 40\n" + LevelTests.CloseStory + "\nstep 50");
+            Assert.NotNull(GameManager.LevelState);
         }
     }
 
