@@ -28,7 +28,7 @@ public class CardsTests
         return play;
     }
 
-    // J20: in the Cards tab a hero card's "use" and a tap on the team slot put the hero of that colour in the slot
+    // In the Cards tab a hero card's "use" and a tap on the team slot put the hero of that colour in the slot
     // (its item comes off); the hero menu's popups equip an item, swap it for another and the team card's details
     // unequip it (with nothing left to unequip, its button is gone). Saved.
     [Fact]
@@ -70,7 +70,7 @@ public class CardsTests
         }
     }
 
-    // J21: the hero details popup's upgrade button buys the next level with the cards and gold the tables ask for and
+    // The hero details popup's upgrade button buys the next level with the cards and gold the tables ask for and
     // shows the level-up popup. Saved. With no hero left to upgrade the Heroes tab still shows the team.
     [Fact]
     public void HeroDetailsUpgradeBuysTheNextLevel()
@@ -99,7 +99,7 @@ public class CardsTests
         }
     }
 
-    // J21 rules: without the cards the upgrade is refused; without the gold the store offers a gold pack instead;
+    // Rules: without the cards the upgrade is refused; without the gold the store offers a gold pack instead;
     // tapping away the level-up popup at the special stone's level brings its unlock popup; an item's upgrade takes
     // the cards and gold of its quality's column.
     [Fact]
@@ -142,7 +142,7 @@ public class CardsTests
         }
     }
 
-    // J22: from an item's details popup, fuse, pick the other item and confirm: the first item goes, half its cards
+    // From an item's details popup, fuse, pick the other item and confirm: the first item goes, half its cards
     // (rounded up) go into the picked one and the fuse cost of the picked one's level is paid in gold. Saved.
     [Fact]
     public void ItemDetailsFuseMovesCardsIntoThePickedItem()
@@ -167,7 +167,7 @@ public class CardsTests
         }
     }
 
-    // J22 rules: the fuse button refuses, saying why, an item when no other is owned, when it has no spare card and
+    // Rules: the fuse button refuses, saying why, an item when no other is owned, when it has no spare card and
     // when it is equipped; with too little gold for the picked item's level the confirmation offers gold instead.
     [Fact]
     public void FuseIsRefusedForUnfusableItemsAndWithoutGold()

@@ -5,7 +5,7 @@ using Xunit;
 
 public class EconomyTests
 {
-    // J23: team experience past the next level's need raises the team level: one more point of max energy, the
+    // Team experience past the next level's need raises the team level: one more point of max energy, the
     // level-up gems and, on the main menu, the team level-up popup. Saved.
     [Fact]
     public void TeamExperienceLevelsUpTheTeam()
@@ -29,7 +29,7 @@ public class EconomyTests
         }
     }
 
-    // J24: a level's first move takes its energy, the next move none; back on the map the top bar's energy button opens
+    // A level's first move takes its energy, the next move none; back on the map the top bar's energy button opens
     // the energy shop, whose refill, confirmed, fills the energy for its gems. Saved.
     [Fact]
     public void EnergyIsSpentAndRefilledInTheEnergyShop()
@@ -68,7 +68,7 @@ public class EconomyTests
         return "drag " + string.Join(" ", match.arr.Take(match.Length()).Select(t => "@" + t.x + "," + t.y));
     }
 
-    // J24 rules: only the first missing point counts down, so time gone by (the game open or closed) brings back
+    // Rules: only the first missing point counts down, so time gone by (the game open or closed) brings back
     // several points at once and the next starts counting from when the last came back; without the energy a level
     // cannot start and the level popup refills it once for free; infinite energy lets it start and takes none.
     [Fact]
@@ -111,7 +111,7 @@ public class EconomyTests
         }
     }
 
-    // J25: the top bar's "+" opens the store tab, where a gold pack, confirmed, turns gems into gold; a gem pack's
+    // The top bar's "+" opens the store tab, where a gold pack, confirmed, turns gems into gold; a gem pack's
     // purchase is refused while the store leaves it unpaid and, paid, brings its gems. Saved.
     [Fact]
     public void StoreTabSellsGoldAndGems()
@@ -150,7 +150,7 @@ public class EconomyTests
         }
     }
 
-    // J25 rules: the daily packs hold a free gold pack, claimed once, and the player's hero that can still level, whose
+    // Rules: the daily packs hold a free gold pack, claimed once, and the player's hero that can still level, whose
     // cards sell one at a time for gold, each dearer than the last; a booster pack bought in the store tab turns gems
     // into its boosters.
     [Fact]
@@ -192,7 +192,7 @@ public class EconomyTests
         }
     }
 
-    // J26: the keys for a key chest fill the map's key chest; its button opens the chest that the keys' average worth
+    // The keys for a key chest fill the map's key chest; its button opens the chest that the keys' average worth
     // picks, gives its gold and cards and shows them in the open-chest popup, tapped through to its end; the keys are
     // used up. Saved.
     [Fact]
@@ -223,7 +223,7 @@ public class EconomyTests
         }
     }
 
-    // J26 rules: a chest's roll stays within its definition: gold, gems when they come, the common cards (always, over
+    // Rules: a chest's roll stays within its definition: gold, gems when they come, the common cards (always, over
     // at most numCommonCards of the player's heroes and common items) and each rarer kind over the player's items of
     // that quality; a chest bought in the store tab costs its gems and opens with its chest's gold.
     [Fact]

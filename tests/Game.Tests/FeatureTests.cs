@@ -94,7 +94,7 @@ public class FeatureTests
     static void Service(string offerEvent, SpecialOffer offer) =>
         ((Delegate)typeof(GameOfWhales).GetField(offerEvent, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).DynamicInvoke(offer);
 
-    // J27: the map's wheel opens; the first ad spins it, gives the slot drawn and locks the wheel for
+    // The map's wheel opens; the first ad spins it, gives the slot drawn and locks the wheel for
     // Cfg.SpinWheelTimer; a second ad gives the reward again. Both are in the save.
     [Fact]
     public void SpinWheelGivesTheDrawnSlotAndASecondAdDoublesIt()
@@ -137,7 +137,7 @@ public class FeatureTests
         }
     }
 
-    // J31: a battle on the island counts for the island's quests: winning its dragon level (each wave killed as the
+    // A battle on the island counts for the island's quests: winning its dragon level (each wave killed as the
     // debug menu does) completes the quest to defeat the dragon and adds the level's star to the star quest. At the
     // next start the log page shows them and the dragon quest's row is claimed: its gold, gems and experience (a team
     // level, with its gems) are given once and it is saved as claimed.
@@ -177,7 +177,7 @@ public class FeatureTests
         }
     }
 
-    // J34: with consent given, the offers service's special offer becomes the player's offer (its gems times the
+    // With consent given, the offers service's special offer becomes the player's offer (its gems times the
     // offer's count factor, shown on the store's special card) and its gold offer the store's gold deal (more gold
     // for fewer gems) when the store tab opens; once both end, the next opening drops them.
     [Fact]
@@ -210,7 +210,7 @@ public class FeatureTests
         }
     }
 
-    // J34 rule: the special card sells the offer's gems: while the store leaves the purchase unpaid, gems and offer stay
+    // Rule: the special card sells the offer's gems: while the store leaves the purchase unpaid, gems and offer stay
     // as they were; paid, the gems come and the offer ends, in the save.
     [Fact]
     public void TheSpecialOfferIsBoughtOnlyWhenPaid()
@@ -241,7 +241,7 @@ public class FeatureTests
         }
     }
 
-    // J28: the map's daily gift opens the week's boxes; a tap opens the next gift (given at once, the next a day
+    // The map's daily gift opens the week's boxes; a tap opens the next gift (given at once, the next a day
     // away). Six days on, the sixth gift also gives the daily login hero and a new week begins.
     [Fact]
     public void SixDailyGiftsEndWithTheDailyLoginHero()
@@ -289,7 +289,7 @@ public class FeatureTests
         }
     }
 
-    // J29: the map gives the day's event, of the current island's monsters with its skull chest as the reward, saved.
+    // The map gives the day's event, of the current island's monsters with its skull chest as the reward, saved.
     // Its button opens the event's popup, which shows the monsters, whose play button completes it: the chest opens,
     // and the button shows the cooldown to the next event, a day away, instead of its play label.
     [Fact]
@@ -342,7 +342,7 @@ public class FeatureTests
         }
     }
 
-    // J30: the store's free pouch opens the island's pouch chest (its gold and cards given) and locks the pouch for
+    // The store's free pouch opens the island's pouch chest (its gold and cards given) and locks the pouch for
     // Config.FreePouchUnlockSeconds; both are in the save.
     [Fact]
     public void TheFreePouchOpensItsChestAndLocks()
@@ -379,7 +379,7 @@ public class FeatureTests
         }
     }
 
-    // J18: the stargate after an island's last level, without the stars it asks, sells the next island for gems:
+    // The stargate after an island's last level, without the stars it asks, sells the next island for gems:
     // the price is charged and the island opens, in the save; the map shows it, and its first level's node starts it.
     [Fact]
     public void TheStargateSellsTheNextIslandForGems()
@@ -414,7 +414,7 @@ public class FeatureTests
         }
     }
 
-    // J18: a drag on the map pages to the next island and back (the paging scroll view snaps to an island), in a debug
+    // A drag on the map pages to the next island and back (the paging scroll view snaps to an island), in a debug
     // build too: its closed debug console takes no drag.
     [Fact]
     public void DraggingTheMapPagesBetweenIslands()
@@ -437,7 +437,7 @@ public class FeatureTests
         }
     }
 
-    // J19: with the stars it asks, the stargate opens the next island at once, and the story's character for that
+    // With the stars it asks, the stargate opens the next island at once, and the story's character for that
     // island speaks; a tap after its wait sends it away.
     [Fact]
     public void AnIslandOpenedWithItsStarsTellsItsStory()

@@ -134,7 +134,7 @@ public class LevelTests
 
     static Player Saved(Play play) => Model.PlayerFromBytes(File.ReadAllBytes(Path.Combine(play.Dir, "player.sav")));
 
-    // J8: a level started from the map is built under GameRoot: a full board, the team against the first wave, the
+    // A level started from the map is built under GameRoot: a full board, the team against the first wave, the
     // island's background; energy is taken only with the first move.
     [Fact]
     public void StartLevelBuildsBoardBattleAndBackground()
@@ -158,7 +158,7 @@ public class LevelTests
         }
     }
 
-    // J9: dragging through a chain removes its stones (the board tells the battle and the quests), gravity and the
+    // Dragging through a chain removes its stones (the board tells the battle and the quests), gravity and the
     // generators fill the board again, and the first move takes the level's energy.
     [Fact]
     public void ChainIsRemovedAndBoardRefilled()
@@ -182,7 +182,7 @@ public class LevelTests
         }
     }
 
-    // J9 rules: a chain joins stones of one colour touching in any of eight directions, skips a stone of another
+    // Rules: a chain joins stones of one colour touching in any of eight directions, skips a stone of another
     // colour or one out of reach, and needs three stones; a shorter chain is no move.
     [Fact]
     public void ChainNeedsThreeAdjacentStonesOfOneColour()
@@ -207,7 +207,7 @@ public class LevelTests
         }
     }
 
-    // J11: stones of a hero's colour charge it and it shoots the enemy in the hero turn; other colours do no damage;
+    // Stones of a hero's colour charge it and it shoots the enemy in the hero turn; other colours do no damage;
     // the enemy counts its turns down and strikes on the third; a dead enemy brings the next wave.
     [Fact]
     public void HeroTurnDamagesEnemyAndEnemyTurnStrikesBack()
@@ -244,7 +244,7 @@ public class LevelTests
         }
     }
 
-    // J14: the top bar's quest button lists the level's three quests in its popup; the quests follow the board and the
+    // The top bar's quest button lists the level's three quests in its popup; the quests follow the board and the
     // battle; a win with all three done gives three stars and a key for each, and the level is saved with them.
     [Fact]
     public void WinningLevelCompletesItsQuests()
@@ -272,7 +272,7 @@ public class LevelTests
         }
     }
 
-    // J14 rules: a quest done stays done and pays its key once; one not done on a win starts over next time.
+    // Rules: a quest done stays done and pays its key once; one not done on a win starts over next time.
     [Fact]
     public void QuestKeysArePaidOnce()
     {
@@ -299,7 +299,7 @@ public class LevelTests
         }
     }
 
-    // J14 rules: a saved level holding more quests than its level lists now loads at the next start with the
+    // Rules: a saved level holding more quests than its level lists now loads at the next start with the
     // level's quests, still won.
     [Fact]
     public void SavedLevelWithMoreQuestsLoads()
@@ -320,7 +320,7 @@ public class LevelTests
         }
     }
 
-    // J14: a touch held on the top bar's quest list opens it while held and closes it on release.
+    // A touch held on the top bar's quest list opens it while held and closes it on release.
     [Fact]
     public void HoldingTheQuestListShowsItWhileHeld()
     {
@@ -336,7 +336,7 @@ public class LevelTests
         }
     }
 
-    // J15: a first win pays the kill gold and the level's hero card (shown in its popup, the hero joins the team),
+    // A first win pays the kill gold and the level's hero card (shown in its popup, the hero joins the team),
     // the win popup's continue opens the level's chest (its gold and cards given) and goes back to the map, and the
     // won level is saved.
     [Fact]
@@ -370,7 +370,7 @@ public class LevelTests
         }
     }
 
-    // J15 rules: the level's cards come with the first win only; a later win shows no card and opens the island's
+    // Rules: the level's cards come with the first win only; a later win shows no card and opens the island's
     // pouch chest.
     [Fact]
     public void LevelCardsComeOnce()
@@ -395,7 +395,7 @@ public class LevelTests
         }
     }
 
-    // J16: leaving through the top bar's close button and its yes ends the level lost: back to the map, the quests
+    // Leaving through the top bar's close button and its yes ends the level lost: back to the map, the quests
     // of the try undone, the win streak broken, the battle counted.
     [Fact]
     public void QuitLeavesLevelAndResetsQuests()
@@ -420,7 +420,7 @@ public class LevelTests
         }
     }
 
-    // J16: when the last hero falls the revive is offered; declined, the level is lost and its popup's retry starts
+    // When the last hero falls the revive is offered; declined, the level is lost and its popup's retry starts
     // it again.
     [Fact]
     public void LossOffersReviveThenRetry()
@@ -443,7 +443,7 @@ public class LevelTests
         }
     }
 
-    // J16 branch: the revive offered when the last hero falls, taken, costs gems by the wave and brings the heroes
+    // The revive offered when the last hero falls, taken, costs gems by the wave and brings the heroes
     // back at full health with one life left.
     [Fact]
     public void ReviveSpendsGems()
@@ -461,7 +461,7 @@ public class LevelTests
         }
     }
 
-    // J17: stopping a level takes its objects down, unhooks its quests and brings the menu back.
+    // Stopping a level takes its objects down, unhooks its quests and brings the menu back.
     [Fact]
     public void StopLevelGoesBackToMap()
     {
@@ -480,7 +480,7 @@ public class LevelTests
         }
     }
 
-    // J35: after the story the first tutorial level guides the chain of three yellow stones; playing it as the screen
+    // After the story the first tutorial level guides the chain of three yellow stones; playing it as the screen
     // shows it wins the level, finishes the first tutorial step with the first hero card, and the next tutorial level
     // follows, its new hero's dialog left only by a tap.
     [Fact]
@@ -507,7 +507,7 @@ public class LevelTests
         }
     }
 
-    // J35 multiple enemies: level 3's first wave of two after the start (its third) brings its board tutorial; a tap
+    // Multiple enemies: level 3's first wave of two after the start (its third) brings its board tutorial; a tap
     // ends it and the board takes a chain (the first move takes the level's energy).
     [Fact]
     public void MultipleEnemiesTutorialGivesTheBoardBack()
@@ -531,7 +531,7 @@ public class LevelTests
         }
     }
 
-    // J35 rule: on the guided board only the guided stones take a chain, and only all of them.
+    // Rule: on the guided board only the guided stones take a chain, and only all of them.
     [Fact]
     public void TutorialBoardTakesOnlyGuidedChain()
     {
@@ -550,7 +550,7 @@ public class LevelTests
         }
     }
 
-    // J8 through the map: with level 1 won, a tap on level 2's node opens its select-level popup; its play button
+    // Through the map: with level 1 won, a tap on level 2's node opens its select-level popup; its play button
     // starts level 2.
     [Fact]
     public void TappingALevelOnTheMapStartsIt()

@@ -26,7 +26,7 @@ public class MetaTests
 
     static Player SavedPlayer(string file) => Model.PlayerFromBytes(File.ReadAllBytes(file));
 
-    // J2: the new player is saved, loads back on the next start with what it won (kept as player-000.sav, the copy of the
+    // The new player is saved, loads back on the next start with what it won (kept as player-000.sav, the copy of the
     // start), and a reset makes a new one.
     [Fact]
     public void ProfileIsSavedLoadedAndReset()
@@ -46,7 +46,7 @@ public class MetaTests
         }
     }
 
-    // J2: each save first copies the last save to the next of ten backups; the eleventh save wraps to the first.
+    // Each save first copies the last save to the next of ten backups; the eleventh save wraps to the first.
     [Fact]
     public void BackupsRotateThroughTenFiles()
     {
@@ -63,7 +63,7 @@ public class MetaTests
         }
     }
 
-    // J2: an unreadable player.sav is replaced by the newest good backup; with no backup left it is kept aside and a new
+    // An unreadable player.sav is replaced by the newest good backup; with no backup left it is kept aside and a new
     // player starts.
     [Fact]
     public void CorruptSaveIsRecoveredFromTheNewestBackup()
@@ -87,7 +87,7 @@ public class MetaTests
         }
     }
 
-    // J2: a player saved by an older version runs the migrations after it on load (v14 moves the birthdate on a year).
+    // A player saved by an older version runs the migrations after it on load (v14 moves the birthdate on a year).
     [Fact]
     public void OlderSaveRunsTheMigrations()
     {
@@ -102,7 +102,7 @@ public class MetaTests
         }
     }
 
-    // J3: OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and marked
+    // OK stays off until month and year are chosen; the birthdate is kept with the country's legal age, and marked
     // for the age report.
     [Fact]
     public void AgeGateSetsBirthdateAndLegalAge()
@@ -120,7 +120,7 @@ public class MetaTests
         }
     }
 
-    // J5: sign-in answers "not signed in": the start skips the cloud save, the local player stays and saves schedule no
+    // Sign-in answers "not signed in": the start skips the cloud save, the local player stays and saves schedule no
     // upload.
     [Fact]
     public void CloudSyncIsSkippedWhenNotSignedIn()
@@ -142,7 +142,7 @@ public class MetaTests
         }
     }
 
-    // J6: the start reads the online settings file into Cfg; an unreadable file keeps the in-code defaults.
+    // The start reads the online settings file into Cfg; an unreadable file keeps the in-code defaults.
     [Fact]
     public void OnlineSettingsFileSetsCfgAndABadFileKeepsDefaults()
     {
@@ -171,7 +171,7 @@ public class MetaTests
         }
     }
 
-    // J7: a pause ends the session and a resume starts the next; a pause over a minute loads the start scenes again
+    // A pause ends the session and a resume starts the next; a pause over a minute loads the start scenes again
     // (the screen shows meanwhile).
     [Fact]
     public void PauseEndsTheSessionAndALongPauseResyncs()
@@ -194,7 +194,7 @@ public class MetaTests
         }
     }
 
-    // J33: the Log tab lists the next dragons, from island 1's (a tap on one says where it waits); once level 8 is won
+    // The Log tab lists the next dragons, from island 1's (a tap on one says where it waits); once level 8 is won
     // its dragon is the defeated one and island 2's is next; tapping the defeated one opens its details and clears its
     // "new" mark.
     [Fact]
@@ -223,7 +223,7 @@ public class MetaTests
         }
     }
 
-    // J36: the settings popup's music and sound buttons switch the volumes off and on, and are kept for the next start.
+    // The settings popup's music and sound buttons switch the volumes off and on, and are kept for the next start.
     [Fact]
     public void SettingsTogglesPersistAcrossARestart()
     {
@@ -244,7 +244,7 @@ public class MetaTests
         }
     }
 
-    // J36 rule: for an underage player the settings hide the containers of the consent and sign-in buttons, labels
+    // Rule: for an underage player the settings hide the containers of the consent and sign-in buttons, labels
     // and all. The player ID button says the ID is copied.
     [Fact]
     public void UnderageSettingsHideConsentAndSignIn()
@@ -260,7 +260,7 @@ public class MetaTests
         }
     }
 
-    // J37: with no saved language the system's is picked over the first; a saved one is picked at the start, and a key it
+    // With no saved language the system's is picked over the first; a saved one is picked at the start, and a key it
     // lacks shows as the key; the settings' language button moves to the next language, saves it, and the labels follow.
     [Fact]
     public void LanguageIsPickedAndToggled()
@@ -291,7 +291,7 @@ public class MetaTests
         }
     }
 
-    // J38: a named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
+    // A named effect plays its clip on a free effect source at its volume, up to 24 at once; a name the settings
     // lack plays nothing; the menu music fades in on a background source from the start and loops; music started
     // without a fade right after a faded change plays on.
     [Fact]
@@ -327,7 +327,7 @@ public class MetaTests
         }
     }
 
-    // J39: with notifications allowed, a pause schedules the 72-hour reminder, and the energy one only when more than
+    // With notifications allowed, a pause schedules the 72-hour reminder, and the energy one only when more than
     // three energy are missing; a resume cancels them.
     [Fact]
     public void PauseSchedulesNotifications()
@@ -346,7 +346,7 @@ public class MetaTests
         }
     }
 
-    // J40: gems and the last tutorial step report their achievements; not signed in, nothing is uploaded or kept.
+    // Gems and the last tutorial step report their achievements; not signed in, nothing is uploaded or kept.
     [Fact]
     public void AchievementsStayUnsentWhenNotSignedIn()
     {
@@ -361,7 +361,7 @@ public class MetaTests
         }
     }
 
-    // J41: a tracked event is flattened to string pairs for the event logger: nested names joined with dots and
+    // A tracked event is flattened to string pairs for the event logger: nested names joined with dots and
     // indexes, JSON names kept, nulls left out; a level start goes to the combat log file, written out when the game
     // manager goes; with the file held by another program the level still starts.
     [Fact]
@@ -391,7 +391,7 @@ public class MetaTests
         }
     }
 
-    // J42 (debug build): the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
+    // Debug build: the settings' DEBUG button opens the debug menu; its gold entry adds gold and "Unlock all levels"
     // completes the levels, beats the dragons and reloads the scene.
     [Fact]
     public void DebugMenuAddsGoldAndUnlocksAllLevels() => InDebugMenu(play =>
@@ -406,7 +406,7 @@ public class MetaTests
         Assert.Equal(gold + 500, SavedPlayer(GameManager.Model.SavePath).Gold);
     });
 
-    // J44 (debug build): the debug menu's "Show Rate Us" opens the rate-us popup, which asks for a rating; its yes
+    // Debug build: the debug menu's "Show Rate Us" opens the rate-us popup, which asks for a rating; its yes
     // opens the rate address and records, saved, that the player was asked.
     [Fact]
     public void RateUsYesOpensTheRateAddress() => InDebugMenu(play =>
@@ -442,7 +442,7 @@ public class MetaTests
         }
     }
 
-    // J43 (debug build): an exception captures a screenshot, asks for a note in the crash popup and posts the report
+    // Debug build: an exception captures a screenshot, asks for a note in the crash popup and posts the report
     // (screenshot, log, note) to the bug report address on this machine.
     [Fact]
     public void CrashReportIsPostedWithTheNote()
@@ -482,7 +482,7 @@ public class MetaTests
         }
     }
 
-    // J45: Escape on the main menu asks (not while a popup is open: it closes the settings alone); no closes the
+    // Escape on the main menu asks (not while a popup is open: it closes the settings alone); no closes the
     // question, yes quits the app.
     [Fact]
     public void EscapeAsksAndQuits()

@@ -7,8 +7,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Special stones and blocks (J10), in-level boosters (J12), the hero switch before the first move (J13) and the win
-/// streak (J32), played through the host-started game.
+/// Special stones and blocks, in-level boosters, the hero switch before the first move and the win
+/// streak, played through the host-started game.
 /// </summary>
 public class SpecialTests
 {
@@ -76,7 +76,7 @@ public class SpecialTests
 
     static Player Saved(Play play) => Model.PlayerFromBytes(System.IO.File.ReadAllBytes(System.IO.Path.Combine(play.Dir, "player.sav")));
 
-    // J10: a hero at its special's level charges the special with its shots; the shot after the full gauge throws its
+    // A hero at its special's level charges the special with its shots; the shot after the full gauge throws its
     // special stone (for the first hero a bomb of its colour) onto the board.
     [Fact]
     public void HeroShotsThrowItsSpecialStone()
@@ -107,7 +107,7 @@ public class SpecialTests
         }
     }
 
-    // J10 rules: a bomb in a chain goes off at the chain's last stone: a line bomb clears two stones either side of it
+    // Rules: a bomb in a chain goes off at the chain's last stone: a line bomb clears two stones either side of it
     // along its row or column, the around bomb the square two stones around it, the all bomb the whole board; nothing
     // else but the chain goes.
     [Fact]
@@ -134,7 +134,7 @@ public class SpecialTests
         }
     }
 
-    // J10 rules: an effect stone takes effect when it reaches its hero: the aura raises the shots of its own move, the
+    // Rules: an effect stone takes effect when it reaches its hero: the aura raises the shots of its own move, the
     // stun holds the enemy's strike, the armour takes the next strike, the poison hurts the enemy at the turn's end.
     [Fact]
     public void EffectStonesWorkWhenTheyReachTheirHero()
@@ -169,7 +169,7 @@ public class SpecialTests
         }
     }
 
-    // J10 rules: a block takes one hit (a chain beside it) for each of its levels and then leaves its place to the
+    // Rules: a block takes one hit (a chain beside it) for each of its levels and then leaves its place to the
     // stones; a monster with blocks throws them onto the board when it strikes; a health potion heals the heroes.
     [Fact]
     public void BlocksTakeOneHitPerLevelAndMonstersThrowThem()
@@ -209,7 +209,7 @@ public class SpecialTests
         }
     }
 
-    // J12: a tap on a booster in stock in the level's booster menu uses it: after its first-use confirmation its stone
+    // A tap on a booster in stock in the level's booster menu uses it: after its first-use confirmation its stone
     // lands on the board and the stock (saved) goes down by one; a chain through the mega gem takes every stone of the
     // chain's colour.
     [Fact]
@@ -238,7 +238,7 @@ public class SpecialTests
         }
     }
 
-    // J12 rules: with none in stock the booster's pack is offered for gems; bought, the gems go, the stone lands and one
+    // Rules: with none in stock the booster's pack is offered for gems; bought, the gems go, the stone lands and one
     // of the pack is used at once; without the gems the gem offer comes instead and nothing lands.
     [Fact]
     public void BoosterWithNoneInStockIsBoughtForGems()
@@ -263,7 +263,7 @@ public class SpecialTests
         }
     }
 
-    // J13: before the first move the top bar's change button opens the hero switch (after its introduction, tapped
+    // Before the first move the top bar's change button opens the hero switch (after its introduction, tapped
     // away); tapping an owned hero of a team colour puts it in the team (saved) and into the battle in its place;
     // continue closes the switch and frees the board.
     [Fact]
@@ -284,7 +284,7 @@ public class SpecialTests
         }
     }
 
-    // J13 rules: a chain too short for a move leaves the switch open; the first move closes it for the level: the change
+    // Rules: a chain too short for a move leaves the switch open; the first move closes it for the level: the change
     // button goes and the switch's heroes take no taps.
     [Fact]
     public void HeroSwitchClosesWithTheFirstMove()
@@ -309,7 +309,7 @@ public class SpecialTests
         }
     }
 
-    // J32: a first win from the streak's first level on raises the win streak (saved, for a day); back on the map the
+    // A first win from the streak's first level on raises the win streak (saved, for a day); back on the map the
     // win-streak popup shows it.
     [Fact]
     public void FirstWinRaisesTheWinStreak()
@@ -329,7 +329,7 @@ public class SpecialTests
         }
     }
 
-    // J32 rules: a first win below the streak's first level or a second win of a level leaves the streak; on the next
+    // Rules: a first win below the streak's first level or a second win of a level leaves the streak; on the next
     // new level the streak gives its free booster (the stock stays untouched) and its gold bonus, and rises again.
     [Fact]
     public void WinStreakRisesOnNewLevelsOnlyAndGivesItsBonuses()
@@ -370,7 +370,7 @@ public class SpecialTests
         }
     }
 
-    // J32 rules: losing a level not won yet breaks the streak; back on the map the streak's button ends a streak whose
+    // Rules: losing a level not won yet breaks the streak; back on the map the streak's button ends a streak whose
     // day has run out.
     [Fact]
     public void WinStreakBreaksOnALossAndRunsOut()

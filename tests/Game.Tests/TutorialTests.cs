@@ -7,12 +7,12 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The tutorials and onboarding outside the levels (J35): the intro story, the map's tutorial chain, the key chest
+/// The tutorials and onboarding outside the levels: the intro story, the map's tutorial chain, the key chest
 /// overlay, the fuse help and the free energy refill. Each shows once: its flag is saved.
 /// </summary>
 public class TutorialTests
 {
-    // J35 step 0: a new player sees the intro story; a tap moves on a frame, and after the last one the step is saved
+    // Step 0: a new player sees the intro story; a tap moves on a frame, and after the last one the step is saved
     // and the first tutorial level starts.
     [Fact]
     public void IntroStoryLeadsToTheFirstTutorialLevel()
@@ -29,7 +29,7 @@ public class TutorialTests
         }
     }
 
-    // J35 menu intro: once the last tutorial level (10002) is won, the map's menu intro points at level 1, the next
+    // Menu intro: once the last tutorial level (10002) is won, the map's menu intro points at level 1, the next
     // level; the tap on the hand ends the tutorial, saved, and starts level 1.
     [Fact]
     public void MenuIntroAfterTheTutorialLevelsStartsLevelOne()
@@ -62,7 +62,7 @@ public class TutorialTests
         }
     }
 
-    // J35 news: a player from before the items were removed gets the news once, with 250 gems on its button.
+    // News: a player from before the items were removed gets the news once, with 250 gems on its button.
     [Fact]
     public void ItemRemovalNewsGivesGemsOnce()
     {
@@ -83,7 +83,7 @@ public class TutorialTests
         }
     }
 
-    // J35 TutorialOverlay1: the first keys earned show the key chest overlay; a tap on the hand ends it, saved, and
+    // TutorialOverlay1: the first keys earned show the key chest overlay; a tap on the hand ends it, saved, and
     // later keys don't show it again.
     [Fact]
     public void FirstKeysIntroduceTheKeyChest()
@@ -105,7 +105,7 @@ public class TutorialTests
         }
     }
 
-    // J35 TutorialOverlay2: after the first item is awarded the map points at the cards tab; the tap opens it. Saved.
+    // TutorialOverlay2: after the first item is awarded the map points at the cards tab; the tap opens it. Saved.
     [Fact]
     public void FirstItemOverlayOpensTheCardsTab()
     {
@@ -125,7 +125,7 @@ public class TutorialTests
         }
     }
 
-    // J35 daily login intro: it waits Config.DailyLoginHiddenHours after the install; then the button shows, saved,
+    // Daily login intro: it waits Config.DailyLoginHiddenHours after the install; then the button shows, saved,
     // and the tap on the hand opens the daily gifts.
     [Fact]
     public void DailyLoginIntroWaitsADayThenOpensTheGifts()
@@ -148,7 +148,7 @@ public class TutorialTests
         }
     }
 
-    // J35 TutorialOverlay4: once level Config.IntroduceSpinWheel is won the overlay moves onto the wheel; the tap
+    // TutorialOverlay4: once level Config.IntroduceSpinWheel is won the overlay moves onto the wheel; the tap
     // saves the flag and opens the wheel.
     [Fact]
     public void SpinWheelOverlayOpensTheWheel()
@@ -163,7 +163,7 @@ public class TutorialTests
         }
     }
 
-    // J35 TutorialOverlay3: the first island won, island 2 is introduced (saved at once): the hand, then the map tab
+    // TutorialOverlay3: the first island won, island 2 is introduced (saved at once): the hand, then the map tab
     // pans to the island and the knight speaks; a tap ends it and gives the map back.
     [Fact]
     public void IslandTwoOverlayPansToTheNewIsland()
@@ -187,7 +187,7 @@ public class TutorialTests
         }
     }
 
-    // J35 daily card packs: once level Config.UnlockCardPacksLevel is won a villager tells of them; the tap opens the
+    // Daily card packs: once level Config.UnlockCardPacksLevel is won a villager tells of them; the tap opens the
     // store. Shown once: a restart doesn't show it again.
     [Fact]
     public void DailyCardPacksDialogOpensTheStoreOnce()
@@ -206,7 +206,7 @@ public class TutorialTests
         }
     }
 
-    // J35/J22 fuse help: after island 2, with more items than heroes, the first visit to the cards tab explains
+    // Fuse help: after island 2, with more items than heroes, the first visit to the cards tab explains
     // fusing with two of the player's items; saved, and shown once.
     [Fact]
     public void FuseHelpShowsOnTheCardsTabOnce()
@@ -224,7 +224,7 @@ public class TutorialTests
         }
     }
 
-    // J35/J24 free refill: the first time a level is chosen without enough energy it is refilled for free (saved),
+    // Free refill: the first time a level is chosen without enough energy it is refilled for free (saved),
     // and the level popup follows the villager's word; the next time there is no refill.
     [Fact]
     public void FreeEnergyRefillIsGivenOnce()
