@@ -280,35 +280,35 @@ public class GoWManager
 
 	public void OpenChest(PlayerManager.ChestOpenResult chest, GoWPlace place = GoWPlace.Shop)
 	{
-		int num = 0;
+		int entryCount = 0;
 		// The array is sized to hold only the gold and card entries that are non-zero. Gems in the
 		// chest are not reported here.
 		if (chest.gold > 0)
 		{
-			num++;
+			entryCount++;
 		}
 		IEnumerable<int> source = chest.picks.Select((PlayerManager.CardPick c) => c.amount);
-		int num2 = source.Sum();
-		if (num2 > 0)
+		int cardCount = source.Sum();
+		if (cardCount > 0)
 		{
-			num++;
+			entryCount++;
 		}
-		ResourceQuantity[] array = new ResourceQuantity[num];
-		int num3 = 0;
+		ResourceQuantity[] acquires = new ResourceQuantity[entryCount];
+		int index = 0;
 		if (chest.gold > 0)
 		{
-			array[num3] = new ResourceQuantity(GoWResource.Gold, chest.gold);
-			num3++;
+			acquires[index] = new ResourceQuantity(GoWResource.Gold, chest.gold);
+			index++;
 		}
-		if (num2 > 0)
+		if (cardCount > 0)
 		{
-			array[num3] = new ResourceQuantity(GoWResource.Card, num2);
-			num3++;
+			acquires[index] = new ResourceQuantity(GoWResource.Card, cardCount);
+			index++;
 		}
 		ConvertResources(new ResourceQuantity[1]
 		{
 			new ResourceQuantity(GoWResource.Chest, 1)
-		}, array, place);
+		}, acquires, place);
 	}
 
 	public void PurchaseWithGem(int gems, IEnumerable<ResourceQuantity> resources, GoWPlace place = GoWPlace.Shop)
@@ -483,8 +483,8 @@ public class GoWManager
 			case GoWResource.Chest:
 			case GoWResource.Gold:
 			{
-				string text = null;
-				bool flag = true;
+				string replacedKey = null;
+				bool isLatest = true;
 				// Only one active offer is kept per resource. A new offer replaces the current one
 				// only if it finishes later, so an offer that ends sooner or at the same time is
 				// dropped.
@@ -494,20 +494,20 @@ public class GoWManager
 					{
 						if (activeOffer.Value.SpecialOffer.finishedAt < newOffer.Value.SpecialOffer.finishedAt)
 						{
-							text = activeOffer.Key;
+							replacedKey = activeOffer.Key;
 						}
 						else
 						{
-							flag = false;
+							isLatest = false;
 						}
 						break;
 					}
 				}
-				if (text != null)
+				if (replacedKey != null)
 				{
-					m_activeOffers.Remove(text);
+					m_activeOffers.Remove(replacedKey);
 				}
-				if (flag)
+				if (isLatest)
 				{
 					m_activeOffers.Add(newOffer.Key, newOffer.Value);
 					switch (newOffer.Value.Resource)
@@ -568,27 +568,27 @@ public class GoWManager
 				// A negative last-level id (no level completed) is clamped to 0, and the next
 				// level is then 1. If that level does not exist, the player is reported as having
 				// enough energy.
-				int num = Mathf.Max(0, PlayerManager.LastLevelID(player));
-				int num2 = num + 1;
-				LevelInfo level = get.GetLevel(num2);
+				int lastLevelID = Mathf.Max(0, PlayerManager.LastLevelID(player));
+				int nextLevelID = lastLevelID + 1;
+				LevelInfo level = get.GetLevel(nextLevelID);
 				bool hasEnoughEnergy = (!(level != null)) ? true : playerManager.CanStartLevel(level);
 				int diamonds = player.Diamonds;
 				int gold = player.Gold;
 				int totalDailyGiftClaimed = player.Analytics.TotalDailyGiftClaimed;
 				int keyChestsOpened = player.Analytics.KeyChestsOpened;
-				int num3 = CountUpgradableHeroes(player);
+				int upgradableHeroes = CountUpgradableHeroes(player);
 				int count = player.Heroes.Count;
-				int num4 = CountCompletedLevelQuests(player);
-				int num5 = CountRewardClaimedAreaQuests(player);
+				int completedLevelQuests = CountCompletedLevelQuests(player);
+				int claimedAreaQuests = CountRewardClaimedAreaQuests(player);
 				int winStreakLevel = player.WinStreakLevel;
-				int num6 = player.Boosters.Values.Sum();
+				int boosterCount = player.Boosters.Values.Sum();
 				int totalCountGemPurchases = player.Analytics.TotalCountGemPurchases;
 				int totalCountGoldPurchases = player.Analytics.TotalCountGoldPurchases;
 				Dictionary<string, object> dictionary = new Dictionary<string, object>
 				{
 					{
 						"Max tower level completed",
-						num
+						lastLevelID
 					},
 					{
 						"Enough energy to progress",
@@ -612,7 +612,7 @@ public class GoWManager
 					},
 					{
 						"Total number of upgradable heroes",
-						num3
+						upgradableHeroes
 					},
 					{
 						"Total number of owned heroes",
@@ -620,11 +620,11 @@ public class GoWManager
 					},
 					{
 						"Total number of quests completed",
-						num4
+						completedLevelQuests
 					},
 					{
 						"Total Number of logs completed",
-						num5
+						claimedAreaQuests
 					},
 					{
 						"Current win streak",
@@ -632,7 +632,7 @@ public class GoWManager
 					},
 					{
 						"Total number of available boosters",
-						num6
+						boosterCount
 					},
 					{
 						"Total number of hard currency purchases",
@@ -653,29 +653,26 @@ public class GoWManager
 	{
 		// A hero counts only if it can level up and its next level costs strictly less gold than
 		// the player owns. Equal gold does not count.
-		int num = player.Heroes.Where((Game.Model.Hero h) => h.CanBeLeveledUp && h.RequiredGoldForNextLevel < player.Gold).Count();
-		return num;
+		return player.Heroes.Where((Game.Model.Hero h) => h.CanBeLeveledUp && h.RequiredGoldForNextLevel < player.Gold).Count();
 	}
 
 	protected int CountCompletedLevelQuests(Player player)
 	{
 		ProgressDict progress = player.Progress;
 		IEnumerable<KeyValuePair<int, Level>> source = progress.Where(IsWonEarlyLevel);
-		int result = source.Select(GetCompletedQuests).Sum();
-		return result;
+		return source.Select(GetCompletedQuests).Sum();
 	}
 
 	protected int CountRewardClaimedAreaQuests(Player player)
 	{
 		IEnumerable<Island> source = player.Islands.Where((Island i) => i != null);
-		int result = source.Select((Island i) => i.quests.Where(delegate(Quest q)
+		return source.Select((Island i) => i.quests.Where(delegate(Quest q)
 		{
 			// A quest counts only when its current state is a StateGlobal that has been claimed.
 			// Null islands and null quests are skipped.
 			Quest.StateGlobal state = (q != null) ? (q.CurrentState as Quest.StateGlobal) : null;
 			return state != null && state.claimed;
 		}).Count()).Sum();
-		return result;
 	}
 
 	protected GoWResource GetResourceFromCurrency(StoreCurrency currency)
@@ -764,11 +761,11 @@ public class GoWManager
 		// Acquired quantities are stored as positive numbers and consumed ones as negative.
 		// Example: 50 gems for 1 chest becomes {"Chests": +1, "Gems": -50}.
 		Dictionary<string, long> dictionary = new Dictionary<string, long>(consumes.Count() + acquires.Count());
-		string text = GetPlaceName(place);
+		string placeName = GetPlaceName(place);
 		// An unmapped place falls back to "shop".
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(placeName))
 		{
-			text = "shop";
+			placeName = "shop";
 		}
 		// Acquires are added before consumes. If the same resource name shows up twice,
 		// AddConvert sums its quantities into one entry.
@@ -780,10 +777,10 @@ public class GoWManager
 		{
 			AddConvert(consume, dictionary, false);
 		}
-		Log.d("[GoWManager] Converting:%@ Place:\"%@\"", dictionary.ToLongString(), text);
+		Log.d("[GoWManager] Converting:%@ Place:\"%@\"", dictionary.ToLongString(), placeName);
 		if (dictionary.Count > 0)
 		{
-			GameOfWhales.Converting(dictionary, text);
+			GameOfWhales.Converting(dictionary, placeName);
 		}
 	}
 
