@@ -233,12 +233,11 @@ public class PopupManager : MonoBehaviour
 		{
 			// Only PopupView components count here. Other children under this transform do not
 			// turn on the dimmed background or input blocking.
-			int num = base.gameObject.GetComponentsInChildren<PopupView>().Length;
-			bool flag = num > 0;
-			popupManagerBackground.enabled = flag;
+			bool anyPopupOpen = base.gameObject.GetComponentsInChildren<PopupView>().Length > 0;
+			popupManagerBackground.enabled = anyPopupOpen;
 			// Input blocking follows the background. With no popup open, the GraphicRaycaster is
 			// off so touches pass through this canvas.
-			graphicRaycaster.enabled = flag;
+			graphicRaycaster.enabled = anyPopupOpen;
 		}
 	}
 
@@ -272,10 +271,10 @@ public class PopupManager : MonoBehaviour
 		int childCount = whiteBoxContainer.childCount;
 		while (i < childCount)
 		{
-			WhiteBoxOverlay component = whiteBoxContainer.GetChild(i).GetComponent<WhiteBoxOverlay>();
-			if (component)
+			WhiteBoxOverlay whiteBox = whiteBoxContainer.GetChild(i).GetComponent<WhiteBoxOverlay>();
+			if (whiteBox)
 			{
-				component.Hide();
+				whiteBox.Hide();
 			}
 			i++;
 		}
@@ -292,14 +291,14 @@ public class PopupManager : MonoBehaviour
 	{
 		// FindObjectsOfType looks through the whole scene, so this also reaches PopupViews that
 		// are not under this manager. It returns only active objects.
-		PopupView[] array = FindObjectsOfType(typeof(PopupView)) as PopupView[];
-		if (array != null)
+		PopupView[] popupViews = FindObjectsOfType(typeof(PopupView)) as PopupView[];
+		if (popupViews != null)
 		{
 			int i = 0;
-			int num = array.Length;
-			while (i < num)
+			int count = popupViews.Length;
+			while (i < count)
 			{
-				array[i].Dismiss(false);
+				popupViews[i].Dismiss(false);
 				i++;
 			}
 		}
@@ -549,9 +548,9 @@ public class PopupManager : MonoBehaviour
 
 	public PopupView PresentSelectLevelPopup(LevelInfo level, LevelView levelContainer, Action<bool> dismiss)
 	{
-		bool flag = global::GameManager.PlayerManager.IsLevelUnlocked(level.levelID);
+		bool unlocked = global::GameManager.PlayerManager.IsLevelUnlocked(level.levelID);
 		bool enoughEnergy = global::GameManager.PlayerManager.CanStartLevel(level);
-		if (!flag)
+		if (!unlocked)
 		{
 			global::GameManager.FloatingLabelManager.ShowMessage("locked".LocalizedString(), true);
 			return null;
@@ -565,11 +564,11 @@ public class PopupManager : MonoBehaviour
 			// reopened from the callback sees enough energy.
 			global::GameManager.PlayerManager.RefundAllEnergy();
 			global::GameManager.MainMenu.UpdateEnergy();
-			PopupView popUpView2 = global::GameManager.PopupManager.PresentCharacterPopup("tutorial-villager", "energy_free_refill", CharacterDialogContentView.Side.Right);
-			CharacterDialogContentView characterPopup = popUpView2.ContentView.GetComponent<CharacterDialogContentView>();
+			PopupView characterPopupView = global::GameManager.PopupManager.PresentCharacterPopup("tutorial-villager", "energy_free_refill", CharacterDialogContentView.Side.Right);
+			CharacterDialogContentView characterPopup = characterPopupView.ContentView.GetComponent<CharacterDialogContentView>();
 			characterPopup.Callback = delegate
 			{
-				popUpView2.Dismiss();
+				characterPopupView.Dismiss();
 				// This re-enters with the same arguments. FreeRefillShown is now set, so this
 				// branch is skipped and the normal select-level popup opens.
 				PresentSelectLevelPopup(level, levelContainer, dismiss);
@@ -580,7 +579,7 @@ public class PopupManager : MonoBehaviour
 			{
 				characterPopup.EnableTouch();
 			});
-			return popUpView2;
+			return characterPopupView;
 		}
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(autosizedPopupPrefab);
 		popupView.SetCloseButtonActions(null, delegate
@@ -592,33 +591,33 @@ public class PopupManager : MonoBehaviour
 		SelectLevelPopupContentView selectLevelPopupContentView = global::GameManager.Pool.Instantiate<SelectLevelPopupContentView>(selectLevelPopupPrefab);
 		selectLevelPopupContentView.PresentLevel(level, levelContainer);
 		popupView.AddContentView(selectLevelPopupContentView.gameObject);
-		NewTitlePopupButton newTitlePopupButton = _newTitlePopupButtonPrefab;
+		NewTitlePopupButton playButtonPrefab = _newTitlePopupButtonPrefab;
 		// A win-streak play button replaces the default one only when the streak bonus applies to
 		// this level and win-streak prefabs are set.
 		if (global::GameManager.BoosterManager.IsWSBonusActiveForGameLevel(level.levelID) && _winStreakButtonPrefabs != null && _winStreakButtonPrefabs.Length > 0)
 		{
 			// The streak level is 1-based and the array is 0-based, so streak level 1 uses element
 			// 0. A level of 0, or one past the array length, keeps the default button.
-			int num = global::GameManager.BoosterManager.WinStreakLevel() - 1;
-			if (num >= 0 && num < _winStreakButtonPrefabs.Length)
+			int streakIndex = global::GameManager.BoosterManager.WinStreakLevel() - 1;
+			if (streakIndex >= 0 && streakIndex < _winStreakButtonPrefabs.Length)
 			{
-				newTitlePopupButton = _winStreakButtonPrefabs[num];
+				playButtonPrefab = _winStreakButtonPrefabs[streakIndex];
 			}
 		}
-		NewTitlePopupButton newTitlePopupButton2 = global::GameManager.Pool.Instantiate<NewTitlePopupButton>(newTitlePopupButton);
-		newTitlePopupButton2.Enabled = flag;
-		newTitlePopupButton2._titleLabel.text = $"{"play".LocalizedString()} <sprite name=\"EnergyIcon\">{GameManager.PlayerManager.EnergyRequired(level)}";
-		popupView.AddButtonView(newTitlePopupButton2.gameObject, delegate
+		NewTitlePopupButton playButton = global::GameManager.Pool.Instantiate<NewTitlePopupButton>(playButtonPrefab);
+		playButton.Enabled = unlocked;
+		playButton._titleLabel.text = $"{"play".LocalizedString()} <sprite name=\"EnergyIcon\">{GameManager.PlayerManager.EnergyRequired(level)}";
+		popupView.AddButtonView(playButton.gameObject, delegate
 		{
-			// flag and enoughEnergy were captured when the popup opened, so they are not checked
+			// unlocked and enoughEnergy were captured when the popup opened, so they are not checked
 			// again at tap time. Energy gained while the popup is open still leads to the
 			// too-few-resources prompt.
-			if (flag && enoughEnergy)
+			if (unlocked && enoughEnergy)
 			{
 				popupView.Dismiss();
 				dismiss(obj: true);
 			}
-			else if (!flag)
+			else if (!unlocked)
 			{
 				global::GameManager.FloatingLabelManager.ShowMessage("level_locked".LocalizedString(), true);
 			}
@@ -705,27 +704,27 @@ public class PopupManager : MonoBehaviour
 
 	public PopupView PresentQuitGameplayPopup(Action<bool> onClick)
 	{
-		bool flag = global::GameManager.BoosterManager.IsWSBonusActiveForCurrentGameLevel();
+		bool winStreakBonus = global::GameManager.BoosterManager.IsWSBonusActiveForCurrentGameLevel();
 		PopupView popupView = global::GameManager.Pool.Instantiate<PopupView>(autosizedPopupPrefab);
 		// The win-streak version of the quit content is used when the streak bonus applies to the
 		// current level.
-		GameObject content = global::GameManager.Pool.Instantiate((!flag) ? quitGameplayContentView : quitGameplayWinStreakContentView);
+		GameObject content = global::GameManager.Pool.Instantiate((!winStreakBonus) ? quitGameplayContentView : quitGameplayWinStreakContentView);
 		popupView.AddContentView(content);
 		popupView.SetCloseButtonActions(delegate
 		{
 			global::GameManager.Sound.Play(Sound.Popup_Close, sfx: true);
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton.titleLabel.text = "no".LocalizedString();
-		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		TitlePopupButton noButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		noButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(noButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
-		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		TitlePopupButton yesButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		yesButton.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(yesButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: true);
@@ -777,16 +776,16 @@ public class PopupManager : MonoBehaviour
 			global::GameManager.Sound.Play(Sound.Popup_Close, sfx: true);
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton.titleLabel.text = "no".LocalizedString();
-		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		TitlePopupButton noButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		noButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(noButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
-		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		TitlePopupButton yesButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		yesButton.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(yesButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: true);
@@ -812,16 +811,16 @@ public class PopupManager : MonoBehaviour
 			global::GameManager.Sound.Play(Sound.Popup_Close, sfx: true);
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton.titleLabel.text = "no".LocalizedString();
-		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		TitlePopupButton noButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		noButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(noButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
-		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		TitlePopupButton yesButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		yesButton.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(yesButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: true);
@@ -848,16 +847,16 @@ public class PopupManager : MonoBehaviour
 			global::GameManager.Sound.Play(Sound.Popup_Close, sfx: true);
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton.titleLabel.text = "no".LocalizedString();
-		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		TitlePopupButton noButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		noButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(noButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
-		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		TitlePopupButton yesButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		yesButton.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(yesButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: true);
@@ -936,26 +935,26 @@ public class PopupManager : MonoBehaviour
 	{
 		// product must be a ChestProduct, or the cast throws InvalidCastException.
 		ChestProduct chestProduct = (ChestProduct)product;
-		ChestInformationPresenter componentInChildren = popupView.Container.GetComponentInChildren<ChestInformationPresenter>();
-		componentInChildren.UpdateChestDefinitionPresentation(chestProduct);
-		SmallPricePopupButton componentInChildren2 = popupView.ButtonLayoutGroup.GetComponentInChildren<SmallPricePopupButton>();
+		ChestInformationPresenter chestInformationPresenter = popupView.Container.GetComponentInChildren<ChestInformationPresenter>();
+		chestInformationPresenter.UpdateChestDefinitionPresentation(chestProduct);
+		SmallPricePopupButton priceButton = popupView.ButtonLayoutGroup.GetComponentInChildren<SmallPricePopupButton>();
 		// Old and new prices show only when the current cost is below the original cost. Otherwise
 		// only the normal price label is set.
-		componentInChildren2.IsPriceReduced = (chestProduct.DiamondCost < chestProduct.OriginalDiamondCost);
-		if (componentInChildren2.IsPriceReduced)
+		priceButton.IsPriceReduced = (chestProduct.DiamondCost < chestProduct.OriginalDiamondCost);
+		if (priceButton.IsPriceReduced)
 		{
-			componentInChildren2.newPriceLabel.text = $"{chestProduct.DiamondCost}";
-			componentInChildren2.oldPriceLabel.text = $"{chestProduct.OriginalDiamondCost}";
+			priceButton.newPriceLabel.text = $"{chestProduct.DiamondCost}";
+			priceButton.oldPriceLabel.text = $"{chestProduct.OriginalDiamondCost}";
 		}
 		else
 		{
-			componentInChildren2.normalPriceLabel.text = $"{chestProduct.DiamondCost}";
+			priceButton.normalPriceLabel.text = $"{chestProduct.DiamondCost}";
 		}
 		// Only the normal price label turns red when gems fall short. The reduced-price labels
 		// keep their color.
 		if (GameManager.Player.Diamonds < chestProduct.DiamondCost)
 		{
-			componentInChildren2.normalPriceLabel.color = Colors.AmountRed;
+			priceButton.normalPriceLabel.color = Colors.AmountRed;
 		}
 	}
 
@@ -1151,13 +1150,13 @@ public class PopupManager : MonoBehaviour
 		// forceNotNested defaults to true, so by default this popup does not dim the one below.
 		if (forceNotNested)
 		{
-			PopupNestedBackground component = popupView.GetComponent<PopupNestedBackground>();
+			PopupNestedBackground nestedBackground = popupView.GetComponent<PopupNestedBackground>();
 			// When forceNotNested is true, the nested background is turned off and dropped, so
 			// this popup does not dim the popup below it.
-			if ((bool)component && (bool)component.background)
+			if (nestedBackground && nestedBackground.background)
 			{
-				component.background.enabled = false;
-				component.background = null;
+				nestedBackground.background.enabled = false;
+				nestedBackground.background = null;
 			}
 		}
 		popupView.AddButtonView(smallTitlePopupButton.gameObject, delegate
@@ -1271,52 +1270,52 @@ public class PopupManager : MonoBehaviour
 	{
 		// product must be a BoosterProduct, or the cast throws InvalidCastException.
 		BoosterProduct boosterProduct = (BoosterProduct)product;
-		PurchasePopupContentView componentInChildren = popupView.Container.GetComponentInChildren<PurchasePopupContentView>();
+		PurchasePopupContentView purchaseContentView = popupView.Container.GetComponentInChildren<PurchasePopupContentView>();
 		// The lookup expects a ReduceableAmountPopupButton to be added already, so this may be
 		// called only after the buttons are set up.
-		ReduceableAmountPopupButton componentInChildren2 = popupView.ButtonLayoutGroup.GetComponentInChildren<ReduceableAmountPopupButton>();
+		ReduceableAmountPopupButton priceButton = popupView.ButtonLayoutGroup.GetComponentInChildren<ReduceableAmountPopupButton>();
 		// When a promotion raises the amount, each booster line shows the old amount struck
 		// through before the new one, for example "x2" struck, then "x3".
 		if (boosterProduct.Amount > boosterProduct.OriginalAmount)
 		{
-			string text = string.Empty;
+			string description = string.Empty;
 			int[] boosterIdentifiers = boosterProduct.Definition.BoosterIdentifiers;
 			foreach (int id in boosterIdentifiers)
 			{
 				BoosterDefinition boosterDefinition = GameManager.BoosterManager.GetBoosterDefinition(id);
 				if (boosterDefinition != null)
 				{
-					text += $"{boosterDefinition.name.LocalizedString()} <color=#695F55><s>x{boosterProduct.OriginalAmount}</s></color> x{boosterProduct.Amount}\n";
+					description += $"{boosterDefinition.name.LocalizedString()} <color=#695F55><s>x{boosterProduct.OriginalAmount}</s></color> x{boosterProduct.Amount}\n";
 				}
 			}
-			componentInChildren.description.text = text;
+			purchaseContentView.description.text = description;
 		}
 		else
 		{
-			string text2 = string.Empty;
+			string description = string.Empty;
 			int[] boosterIdentifiers = boosterProduct.Definition.BoosterIdentifiers;
-			foreach (int id2 in boosterIdentifiers)
+			foreach (int id in boosterIdentifiers)
 			{
-				BoosterDefinition boosterDefinition2 = GameManager.BoosterManager.GetBoosterDefinition(id2);
-				if (boosterDefinition2 != null)
+				BoosterDefinition boosterDefinition = GameManager.BoosterManager.GetBoosterDefinition(id);
+				if (boosterDefinition != null)
 				{
-					text2 += $"{boosterDefinition2.name.LocalizedString()} x{boosterProduct.Amount}\n";
+					description += $"{boosterDefinition.name.LocalizedString()} x{boosterProduct.Amount}\n";
 				}
 			}
-			componentInChildren.description.text = text2;
+			purchaseContentView.description.text = description;
 		}
-		componentInChildren2.IsPriceReduced = (boosterProduct.DiamondCost < boosterProduct.OriginalDiamondCost);
-		if (componentInChildren2.IsPriceReduced)
+		priceButton.IsPriceReduced = (boosterProduct.DiamondCost < boosterProduct.OriginalDiamondCost);
+		if (priceButton.IsPriceReduced)
 		{
-			componentInChildren2.newAmountLabel.text = boosterProduct.DiamondCost.ToString();
-			componentInChildren2.oldAmountLabel.text = boosterProduct.OriginalDiamondCost.ToString();
+			priceButton.newAmountLabel.text = boosterProduct.DiamondCost.ToString();
+			priceButton.oldAmountLabel.text = boosterProduct.OriginalDiamondCost.ToString();
 		}
 		else
 		{
-			componentInChildren2.amountLabel.text = boosterProduct.DiamondCost.ToString();
+			priceButton.amountLabel.text = boosterProduct.DiamondCost.ToString();
 		}
-		componentInChildren2.Enabled = true;
-		componentInChildren2.CanBeBought = (GameManager.Player.Diamonds >= boosterProduct.DiamondCost);
+		priceButton.Enabled = true;
+		priceButton.CanBeBought = (GameManager.Player.Diamonds >= boosterProduct.DiamondCost);
 	}
 
 	public PopupView PresentBoosterPackPurchasePopup(BoosterProduct boosterProduct, int diamonds, bool canBeBought, UnityAction<bool> onValidate)
@@ -1549,15 +1548,15 @@ public class PopupManager : MonoBehaviour
 		RateusPopupContentView rateusPopupContentView = global::GameManager.Pool.Instantiate(rateUSPopup);
 		rateusPopupContentView.Present();
 		popupView.AddContentView(rateusPopupContentView.gameObject);
-		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton.titleLabel.text = "no".LocalizedString();
-		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		TitlePopupButton noButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		noButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(noButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 		});
-		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
-		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		TitlePopupButton yesButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		yesButton.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(yesButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			global::GameManager.Tutorial.SetRateUsIntroduced();
@@ -1571,11 +1570,11 @@ public class PopupManager : MonoBehaviour
 	public PopupView PresentWinStreakPopup()
 	{
 		// Tab index 1 is the only main-menu tab where the win-streak popup may appear.
-		bool flag = global::GameManager.MainMenu.TabBarController.SelectedIndex == 1;
+		bool islandTabSelected = global::GameManager.MainMenu.TabBarController.SelectedIndex == 1;
 		// The popup is deferred while another popup is open, during the tutorial, or when tab 1 is
 		// not selected. It then retries every 0.75 s and returns null; the retry keeps going until
 		// all three conditions allow it.
-		if (GameManager.PopupManager.IsPopupOpen() || GameManager.Player.IsInTutorial || !flag)
+		if (GameManager.PopupManager.IsPopupOpen() || GameManager.Player.IsInTutorial || !islandTabSelected)
 		{
 			Utils.DispatchAfter0(this, delegate
 			{
@@ -1611,16 +1610,16 @@ public class PopupManager : MonoBehaviour
 			global::GameManager.Sound.Play(Sound.Popup_Close, sfx: true);
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton.titleLabel.text = "no".LocalizedString();
-		popupView.AddButtonView(titlePopupButton.gameObject, delegate
+		TitlePopupButton noButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		noButton.titleLabel.text = "no".LocalizedString();
+		popupView.AddButtonView(noButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: false);
 		});
-		TitlePopupButton titlePopupButton2 = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
-		titlePopupButton2.titleLabel.text = "yes".LocalizedString();
-		popupView.AddButtonView(titlePopupButton2.gameObject, delegate
+		TitlePopupButton yesButton = global::GameManager.Pool.Instantiate<TitlePopupButton>(titlePopupButtonPrefab);
+		yesButton.titleLabel.text = "yes".LocalizedString();
+		popupView.AddButtonView(yesButton.gameObject, delegate
 		{
 			popupView.Dismiss();
 			onClick(obj: true);
