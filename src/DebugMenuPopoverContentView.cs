@@ -611,7 +611,7 @@ public class DebugMenuPopoverContentView : MonoBehaviour
 			GameManager.PlayerManager.ResetCardPacks();
 
 			//reach into the store to reload the cards
-			StoreView storeView = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
+			StoreView storeView = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
 			storeView.ReloadCardPacks();
 
 			CardPacksView cardView = (CardPacksView)FindObjectOfType(typeof(CardPacksView));

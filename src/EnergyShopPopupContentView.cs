@@ -147,7 +147,7 @@ public class EnergyShopPopupContentView : MonoBehaviour {
     {
         SetButtonsActive(false);
 
-        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
+        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
 
         RefillEnergy refillEnergyPack = GameManager.Store.Provider.RefillEnergyPack;
         bool canBuyEnergyRefill = GameManager.Store.CanBuyEnergyRefill();
@@ -165,7 +165,7 @@ public class EnergyShopPopupContentView : MonoBehaviour {
             {
                 sv.PresentToFewDiamondsPopup(()=> {
                     // Tab 0 is the store view fetched above, scrolled to the gem offers.
-                    GameManager.MainMenu.TabBarController.SelectedIndex = 0;
+                    GameManager.MainMenu.TabBarController.SelectedIndex = TabBarController.Menu.Store;
                     sv.ScrollToDiamondStore();
                 }, null);
             }
@@ -180,7 +180,7 @@ public class EnergyShopPopupContentView : MonoBehaviour {
     {
         SetButtonsActive(false);
 
-        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
+        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
 
         InfiniteEnergy infiniteEnergyPack = GameManager.Store.Provider.InfiniteEnergyPack;
         bool canBuyInfiniteEnergy = GameManager.Store.CanBuyInfiniteEnergy();
@@ -193,7 +193,7 @@ public class EnergyShopPopupContentView : MonoBehaviour {
             if (!GameManager.Store.BuyInfiniteEnergy())
             {
                 sv.PresentToFewDiamondsPopup(()=> {
-                    GameManager.MainMenu.TabBarController.SelectedIndex = 0;
+                    GameManager.MainMenu.TabBarController.SelectedIndex = TabBarController.Menu.Store;
                     sv.ScrollToDiamondStore();
                 }, null);
             }

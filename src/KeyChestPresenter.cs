@@ -190,14 +190,14 @@ public class KeyChestPresenter : MonoBehaviour
             Transform destTransform;
             // Tab 1 is taken to be the tab holding the chest; on any other tab keys fly to that
             // tab's bar button instead.
-            if (GameManager.MainMenu.TabBarController.SelectedIndex == 1)
+            if (GameManager.MainMenu.TabBarController.SelectedIndex == TabBarController.Menu.Island)
             {
                 dest = keyChestIconContainer.position;
                 destTransform = keyChestIconContainer;                
             }
             else
             {
-                destTransform = GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton(1).icon.transform;
+                destTransform = GameManager.MainMenu.TabBarController.tabBarMenu.GetTabBarButton(TabBarController.Menu.Island).icon.transform;
                 dest = destTransform.position;
             }
 

@@ -400,7 +400,7 @@ public class MainMenu : MonoBehaviour
     private void AddDiamondsButtonWasSelected()
     {
         // The Store content is expected at page index 0.
-        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
+        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
         GameManager.MainMenu.TabBarController.SelectedIndex = (int)TabBarController.Menu.Store;
         // The store scroll runs 0.1 s after the tab switch, so it happens after the page's own
         // jump back to the top.
@@ -423,7 +423,7 @@ public class MainMenu : MonoBehaviour
 
     private void AddGoldButtonWasSelected()
     {
-        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
+        StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
         GameManager.MainMenu.TabBarController.SelectedIndex = (int)TabBarController.Menu.Store;
         DOTween.Sequence().AppendInterval(0.1f).OnComplete(() => sv.ScrollToGoldStore()); // something scrolls me to the top right after jumping to the store, so i need that delay
     }

@@ -187,8 +187,8 @@ public class MapMenu : MonoBehaviour
 
                             // Tab 0 is taken to hold the StoreView. The store is selected before
                             // scrolling to the daily card packs.
-                            StoreView storeView = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
-                            GameManager.MainMenu.TabBarController.SelectedIndex = 0;
+                            StoreView storeView = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
+                            GameManager.MainMenu.TabBarController.SelectedIndex = TabBarController.Menu.Store;
                             storeView.ScrollToDailyCardPacks();
                             storeView._CardPacksView.AnimateCardsIntroduction();
 

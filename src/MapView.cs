@@ -168,7 +168,7 @@ public class MapView : MonoBehaviour {
 			return;
 		}
 
-		if (GameManager.MainMenu.TabBarController.SelectedIndex != 1)
+		if (GameManager.MainMenu.TabBarController.SelectedIndex != TabBarController.Menu.Island)
 			return;
 
 		if (Utils.GetTouchUp() && touchDown && GameManager.MainMenu.InputEnabled) {
@@ -455,9 +455,9 @@ public class MapView : MonoBehaviour {
 					if (canbebought) {
 						UnlockNextIsland(requiredGems);
 					} else {
-						StoreView view = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(0).GetComponent<StoreView>();
+						StoreView view = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
 						view.PresentToFewDiamondsPopup(delegate() {
-							GameManager.MainMenu.TabBarController.SelectedIndex = 0;
+							GameManager.MainMenu.TabBarController.SelectedIndex = TabBarController.Menu.Store;
 							view.ScrollToDiamondStore();
 						}, null);
 					}

@@ -1570,7 +1570,7 @@ public class PopupManager : MonoBehaviour
 	public PopupView PresentWinStreakPopup()
 	{
 		// Tab index 1 is the only main-menu tab where the win-streak popup may appear.
-		bool islandTabSelected = global::GameManager.MainMenu.TabBarController.SelectedIndex == 1;
+		bool islandTabSelected = global::GameManager.MainMenu.TabBarController.SelectedIndex == TabBarController.Menu.Island;
 		// The popup is deferred while another popup is open, during the tutorial, or when tab 1 is
 		// not selected. It then retries every 0.75 s and returns null; the retry keeps going until
 		// all three conditions allow it.

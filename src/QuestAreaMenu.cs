@@ -255,7 +255,7 @@ public class QuestAreaMenu : MonoBehaviour
     private void IndexChanged(TabBarMenu tabBarMenu)
     {
         // Tab index 3 is the tab for this menu; the animations run only while it is focused.
-        if (tabBarMenu.SelectedButtonIndex == 3)
+        if (tabBarMenu.SelectedButtonIndex == (int)MainMenuView.Tab.Log)
         {
             tabFocused = true;
 

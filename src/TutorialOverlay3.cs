@@ -98,7 +98,7 @@ public class TutorialOverlay3 : MonoBehaviour
 
                 // Selecting tab 3 fires OnSelectedButtonIndexChange, which does nothing for any
                 // index but 1.
-                tabBarMenu.SetSelectedButtonIndex(3, true);
+                tabBarMenu.SetSelectedButtonIndex((int)MainMenuView.Tab.Log, true);
                 GotoStep(++currentStep);
 
                 break;
@@ -183,7 +183,7 @@ public class TutorialOverlay3 : MonoBehaviour
 
         // Content view 1 is taken to be the map tab, matching the SelectedButtonIndex == 1 check
         // below.
-        mapView = tabBarController.tabBarTransitionView.GetContentView(1).GetComponent<MapMenu>().mapView;
+        mapView = tabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Island).GetComponent<MapMenu>().mapView;
 
         tabBarMenu.OnSelectedButtonIndexChange += OnSelectedButtonIndexChange;
     }
@@ -199,7 +199,7 @@ public class TutorialOverlay3 : MonoBehaviour
     /// </summary>
     void OnSelectedButtonIndexChange(TabBarMenu tabBarMenu)
     {
-        if (tabBarMenu.SelectedButtonIndex == 1)
+        if (tabBarMenu.SelectedButtonIndex == TabBarController.Menu.Island)
         {
             // Stops taps from advancing the step while the camera is moving.
             touchEnabled = false;
