@@ -62,7 +62,7 @@ public class BoosterManager : MonoBehaviour
                 {
                     var stonePrefab = GameManager.GetContent.GetPrefab<Stone>( def.stonePrefab );
 
-                    if( (bool)stonePrefab )
+                    if( stonePrefab )
                     {
                         // Dictionary.Add throws if two definitions share a stone type or an
                         // identifier.

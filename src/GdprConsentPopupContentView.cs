@@ -39,9 +39,9 @@ public class GdprConsentPopupContentView : MonoBehaviour
     /// The bool cast is Unity's destroyed-or-unassigned check, so a missing toggle counts as no
     /// consent.
     /// </summary>
-    public bool ConsentAds => (bool)m_toggleConsentAds ? m_toggleConsentAds.isOn : false;
-    public bool ConsentOffers => (bool)m_toggleConsentOffers ? m_toggleConsentOffers.isOn : false;
-    public bool ConsentOutsideAds => (bool)m_toggleConsentOutsideAds ? m_toggleConsentOutsideAds.isOn : false;
+    public bool ConsentAds => m_toggleConsentAds ? m_toggleConsentAds.isOn : false;
+    public bool ConsentOffers => m_toggleConsentOffers ? m_toggleConsentOffers.isOn : false;
+    public bool ConsentOutsideAds => m_toggleConsentOutsideAds ? m_toggleConsentOutsideAds.isOn : false;
     public GdprConsentPopupParam Consents => new GdprConsentPopupParam(ConsentAds, ConsentOffers, ConsentOutsideAds);
     /// <summary>
     /// Select-all applies only while the button is not in play-only mode.
@@ -50,27 +50,27 @@ public class GdprConsentPopupContentView : MonoBehaviour
 
     void Awake()
     {
-        if ((bool)m_buttonSelectAll)
+        if (m_buttonSelectAll)
         {
             m_buttonSelectAll.onClick.AddListener(SelectAll);
         }
 
-        if ((bool)m_toggleConsentAds)
+        if (m_toggleConsentAds)
         {
             m_toggleConsentAds.onValueChanged.AddListener(ConsentAdsChanged);
         }
 
-        if ((bool)m_toggleConsentOffers)
+        if (m_toggleConsentOffers)
         {
             m_toggleConsentOffers.onValueChanged.AddListener(ConsentOffersChanged);
         }
 
-        if ((bool)m_toggleConsentOutsideAds)
+        if (m_toggleConsentOutsideAds)
         {
             m_toggleConsentOutsideAds.onValueChanged.AddListener(ConsentOutsideAdsChanged);
         }
 
-        if ((bool)m_linkPrivacyPolicy)
+        if (m_linkPrivacyPolicy)
         {
             m_linkPrivacyPolicy.OnLinkClicked += OpenPrivacyPolicy;
         }
@@ -87,27 +87,27 @@ public class GdprConsentPopupContentView : MonoBehaviour
 
     void OnDestroy()
     {
-        if ((bool)m_buttonSelectAll)
+        if (m_buttonSelectAll)
         {
             m_buttonSelectAll.onClick.RemoveListener(PrepareCloseAndSelectAll);
         }
 
-        if ((bool)m_toggleConsentAds)
+        if (m_toggleConsentAds)
         {
             m_toggleConsentAds.onValueChanged.RemoveListener(ConsentAdsChanged);
         }
 
-        if ((bool)m_toggleConsentOffers)
+        if (m_toggleConsentOffers)
         {
             m_toggleConsentOffers.onValueChanged.RemoveListener(ConsentOffersChanged);
         }
 
-        if ((bool)m_toggleConsentOutsideAds)
+        if (m_toggleConsentOutsideAds)
         {
             m_toggleConsentOutsideAds.onValueChanged.RemoveListener(ConsentOutsideAdsChanged);
         }
 
-        if ((bool)m_linkPrivacyPolicy)
+        if (m_linkPrivacyPolicy)
         {
             m_linkPrivacyPolicy.OnLinkClicked -= OpenPrivacyPolicy;
         }
@@ -144,17 +144,17 @@ public class GdprConsentPopupContentView : MonoBehaviour
 
     protected void SetConsentToggles(bool consentAds, bool consentOffers, bool consentOutsideAds)
     {
-        if ((bool)m_toggleConsentAds)
+        if (m_toggleConsentAds)
         {
             m_toggleConsentAds.isOn = consentAds;
         }
 
-        if ((bool)m_toggleConsentOffers)
+        if (m_toggleConsentOffers)
         {
             m_toggleConsentOffers.isOn = consentOffers;
         }
 
-        if ((bool)m_toggleConsentOutsideAds)
+        if (m_toggleConsentOutsideAds)
         {
             m_toggleConsentOutsideAds.isOn = consentOutsideAds;
         }
@@ -198,7 +198,7 @@ public class GdprConsentPopupContentView : MonoBehaviour
 
         // At app start in play-only mode at least one consent must be on; in every other case
         // confirming is allowed.
-        bool enable = m_startApp && m_buttonPlayOnly ? (((bool)m_toggleConsentAds && m_toggleConsentAds.isOn) || ((bool)m_toggleConsentOffers && m_toggleConsentOffers.isOn) || ((bool)m_toggleConsentOutsideAds && m_toggleConsentOutsideAds.isOn)) : true;
+        bool enable = m_startApp && m_buttonPlayOnly ? ((m_toggleConsentAds && m_toggleConsentAds.isOn) || (m_toggleConsentOffers && m_toggleConsentOffers.isOn) || (m_toggleConsentOutsideAds && m_toggleConsentOutsideAds.isOn)) : true;
 
         if (m_actionEnableValidation != null)
         {

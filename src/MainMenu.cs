@@ -94,7 +94,7 @@ public class MainMenu : MonoBehaviour
             if (!mapMenu)
             {
                 mapMenu = GameManager.MainMenu.TabBarController.tabBarTransitionView
-                    .GetContentView((int)TabBarController.Menu.Island).GetComponent<MapMenu>();
+                    .GetContentView(TabBarController.Menu.Island).GetComponent<MapMenu>();
             }
             return mapMenu;
         }
@@ -266,7 +266,7 @@ public class MainMenu : MonoBehaviour
 
     private void CheckFuseHelpTutorial(TabBarMenu tabBarMenu)
     {
-        if (tabBarMenu.SelectedButtonIndex == (int)TabBarController.Menu.Cards)
+        if (tabBarMenu.SelectedButtonIndex == TabBarController.Menu.Cards)
         {
             // The fusing help needs two items. With fewer, it waits for a later tab change.
             if (_player.Items.Count < 2)
@@ -401,7 +401,7 @@ public class MainMenu : MonoBehaviour
     {
         // The Store content is expected at page index 0.
         StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
-        GameManager.MainMenu.TabBarController.SelectedIndex = (int)TabBarController.Menu.Store;
+        GameManager.MainMenu.TabBarController.SelectedIndex = TabBarController.Menu.Store;
         // The store scroll runs 0.1 s after the tab switch, so it happens after the page's own
         // jump back to the top.
         DOTween.Sequence().AppendInterval(0.1f).OnComplete(() => sv.ScrollToDiamondStore()); // something scrolls me to the top right after jumping to the store, so i need that delay
@@ -424,7 +424,7 @@ public class MainMenu : MonoBehaviour
     private void AddGoldButtonWasSelected()
     {
         StoreView sv = GameManager.MainMenu.TabBarController.tabBarTransitionView.GetContentView(TabBarController.Menu.Store).GetComponent<StoreView>();
-        GameManager.MainMenu.TabBarController.SelectedIndex = (int)TabBarController.Menu.Store;
+        GameManager.MainMenu.TabBarController.SelectedIndex = TabBarController.Menu.Store;
         DOTween.Sequence().AppendInterval(0.1f).OnComplete(() => sv.ScrollToGoldStore()); // something scrolls me to the top right after jumping to the store, so i need that delay
     }
 
@@ -592,7 +592,7 @@ public class MainMenu : MonoBehaviour
         {
             // Cards pass 0 as the total and no label, so only the coins and the tab-icon bounce
             // show.
-            AnimateFlyingResources(accumulatedCards, () => 0 /* Amount is reset to zero after each openCard, so a hack for now */, "menu-heroes-icon", Sound.UI_Flying_Card, TabBarController.tabBarMenu.GetTabBarButton((int)TabBarController.Menu.Cards).icon.transform, null);
+            AnimateFlyingResources(accumulatedCards, () => 0 /* Amount is reset to zero after each openCard, so a hack for now */, "menu-heroes-icon", Sound.UI_Flying_Card, TabBarController.tabBarMenu.GetTabBarButton(TabBarController.Menu.Cards).icon.transform, null);
             accumulatedCards = 0;
         }
     }
