@@ -419,14 +419,14 @@ namespace Game.Model {
 		private Hero[] GetNotOwnedHeroes() {
 			int i, max;
 			var definitions = GameManager.Model.definitions;
-			var array = new List<Hero>();
+			var list = new List<Hero>();
 			// Hero identifiers run from 1 to NumberOfHeroes inclusive; 0 is never looked up.
 			for (i = 1, max = Config.NumberOfHeroes + 1; i < max; ++i) {
 				if (OwnedHeroWithIdentifier(i) == null) {
-					array.Add(new Hero(definitions.HeroWithID(i)));
+					list.Add(new Hero(definitions.HeroWithID(i)));
 				}
 			}
-			return array.ToArray();
+			return list.ToArray();
 		}
 
 		private Item[] GetNotOwnedItems() {
