@@ -182,7 +182,7 @@ public class DebugMenuPopoverContentView : MonoBehaviour
 			{
 				// IDs of 10000 and above are never completed here, so they stay out of
 				// lastCompleteLvl and out of the island count.
-				if(info.levelID >= 10000) continue;
+				if(info.levelID >= Config.TutorialMinLevel) continue;
 
 				//complete the level with all quests complete
 				Level level = GameManager.PlayerManager.GetLevelOrNew(info, false);
@@ -204,7 +204,7 @@ public class DebugMenuPopoverContentView : MonoBehaviour
 			CompleteAllTutorials();
 			// Integer division picks the island, eight levels to one. For example, a last level of
 			// 23 gives 23 / 8 = island 2.
-			GameManager.Player.Island = lastCompleteLvl / 8;
+			GameManager.Player.Island = lastCompleteLvl / Config.NumLevelPerIsland;
 			GameManager.PlayerManager.Save();
 
 			SceneManager.LoadScene(curScene.name);
@@ -231,7 +231,7 @@ public class DebugMenuPopoverContentView : MonoBehaviour
 				// The range is inclusive: an input of 12 completes every level up to and including
 				// ID 12.
 				if (info.levelID > unlockToLevel) continue;
-				if (info.levelID >= 10000) continue;
+				if (info.levelID >= Config.TutorialMinLevel) continue;
 
 				//complete the level with all quests complete
 				Level level = GameManager.PlayerManager.GetLevelOrNew(info, false);

@@ -248,7 +248,7 @@ public class GameManager : MonoBehaviour {
             });
             story.StartAtFrame(0);
         } else if (step == 1) {
-            StartLevel(10000, false);
+            StartLevel(Config.TutorialMinLevel, false);
         } else if (step == 2) {
             StartLevel(10001, false);
         } else if (step == 3) {
@@ -595,7 +595,7 @@ public class GameManager : MonoBehaviour {
 
         // Assumes eight levels per island with 1-based level IDs: level 1..8 gives island 1, level
         // 9 gives island 2. Tutorial IDs (10000+) give large island numbers here.
-        int island = (levelState.levelID - 1) / 8 + 1;
+        int island = (levelState.levelID - 1) / Config.NumLevelPerIsland + 1;
 
         // The quest status array is taken from the island before the objects are destroyed and
         // levelState is cleared.
@@ -836,7 +836,7 @@ public class GameManager : MonoBehaviour {
 
         int qStars = PlayerManager.GetIslandStars(islandInx);
         int qKilledMonster = PlayerManager.GetEnemiesKilledOnIsland(islandInx);
-        bool qFinished = PlayerManager.IsLevelCompleted(islandID * 8);
+        bool qFinished = PlayerManager.IsLevelCompleted(islandID * Config.NumLevelPerIsland);
 
         var evQuestStatus = new QuestStatusEvent(islandID, qStars, qKilledMonster, qFinished);
         evQuestStatus.Init();

@@ -30,7 +30,7 @@ public class IslandTeaserView : MonoBehaviour {
     public void UpdateTeaserView(int islandID) {
 
         // Islands hold 8 levels each: island 1 covers levels 1 to 8, and island 3 covers 17 to 24.
-        var levelID = (islandID - 1) * 8 + 1;
+        var levelID = (islandID - 1) * Config.NumLevelPerIsland + 1;
         int heroCount = 0, itemCount = 0;
         for (int to = levelID + 8; levelID < to; levelID++) {
             var level = GameManager.Get.GetLevel(levelID);

@@ -66,7 +66,7 @@ public class LevelInfo : ScriptableObject
 			return false;
 
 		// Every eighth level closes an island as a boss: 8, 16, 24.
-		return (levelID % 8) == 0;
+		return (levelID % Config.NumLevelPerIsland) == 0;
 	}
 
 	public bool IsHardLevel()
@@ -74,7 +74,7 @@ public class LevelInfo : ScriptableObject
 		if(levelID >= Config.TutorialMinLevel)
 			return false;
 
-		int i = levelID % 8;
+		int i = levelID % Config.NumLevelPerIsland;
 		// The third and sixth level of each eight-level island are hard.
 		return (i == 3 || i == 6);
 	}
@@ -85,7 +85,7 @@ public class LevelInfo : ScriptableObject
 			return 1;
 
 		// Eight levels per island: levels 1 to 8 are island 1, level 9 starts island 2.
-		return ((levelID - 1) / 8) + 1;
+		return ((levelID - 1) / Config.NumLevelPerIsland) + 1;
 	}
 
 	public bool IsTutorial()

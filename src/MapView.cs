@@ -781,7 +781,7 @@ public class MapView : MonoBehaviour {
 			int nextLevelId = levelIndex + 1;
 			// Eight is the last level slot of an island; winning the last level opens no lock on
 			// this island, the boss branch below moves on instead.
-			if (nextLevelId < 8) {
+			if (nextLevelId < Config.NumLevelPerIsland) {
 				SpriteRenderer lockRenderer = island.level[nextLevelId].check;
 				particleNewLevel.transform.SetParent(lockRenderer.transform.parent, false);
 				particleNewLevel.Emit(75);

@@ -44,7 +44,7 @@ public class StarQuest : QuestGlobalDefinition {
             delegate (bool won) {
                 // Levels wrap every 8, so each slot uses bits (id-1)%8*2. For example, level 3
                 // uses bits 4 and 5, and level 11 uses the same bits.
-                int shift = ((levelState.levelID - 1) % 8) * 2;
+                int shift = ((levelState.levelID - 1) % Config.NumLevelPerIsland) * 2;
                 // Clears the slot before writing so a replay overwrites the old stars instead of
                 // merging with them. The new value has no mask, so a star count above 3 spills
                 // into the next slot.
@@ -95,7 +95,7 @@ public class StarQuest : QuestGlobalDefinition {
             return string.Format("{0}/{1}", GetCurrentCount(quest), GetTotalCount());
         }
         else {
-            return string.Format("q_collect_stars".LocalizedString(), 8 * 3, "stars".LocalizedString());
+            return string.Format("q_collect_stars".LocalizedString(), Config.NumLevelPerIsland * 3, "stars".LocalizedString());
         }
     }
 

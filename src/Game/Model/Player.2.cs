@@ -390,7 +390,7 @@ namespace Game.Model {
 			var lastLevel = GameManager.PlayerManager.LastLevel();
 
 			// Eight levels per island: level ID 17 gives island 17 / 8 + 1 = 3.
-			var lastUnlocked = lastLevel != null ? lastLevel.ID / 8 + 1 : 1;
+			var lastUnlocked = lastLevel != null ? lastLevel.ID / Config.NumLevelPerIsland + 1 : 1;
 
 			// If next monsters are empty or not 3 elements in it, then create a new set
 			if (_nextMonsters == null) {
@@ -446,7 +446,7 @@ namespace Game.Model {
 			var playerManager = new PlayerManager(this);
 			Level level = playerManager.LastLevel();
 			if (level != null) {
-				island = level.ID / 8 + 1;
+				island = level.ID / Config.NumLevelPerIsland + 1;
 			}
 			return island;
 		}
