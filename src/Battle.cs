@@ -2139,8 +2139,8 @@ public class Battle : MonoBehaviour {
             bool freeBoosterSent =
                 GameManager.BoosterManager.PlayerFreeBoosterForCurrentGameLevel(id);
             // The starting count includes the free booster given for this level.
-            int num = numBoosters + (freeBoosterSent ? 1 : 0);
-            sb.AppendCommaSeparated(num, ",");
+            int startCount = numBoosters + (freeBoosterSent ? 1 : 0);
+            sb.AppendCommaSeparated(startCount, ",");
         }
         return sb.ToString();
     }

@@ -363,9 +363,9 @@ public class MapView : MonoBehaviour {
 				int sortingId = islands[i].sprite.sortingLayerID;
 				int sortingOrder = islands[i].sprite.sortingOrder;
 				
-				int num = islands[i].levelsObject != null ? islands[i].levelsObject.transform.childCount : 0;
+				int levelCount = islands[i].levelsObject != null ? islands[i].levelsObject.transform.childCount : 0;
 			
-				for (int j = 0; j < num; j++) {
+				for (int j = 0; j < levelCount; j++) {
 					Transform levels = islands[i].levelsObject.transform.GetChild(j);
 
 					GameObject prefab;
