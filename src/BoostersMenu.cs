@@ -165,10 +165,10 @@ public class BoostersMenu : MonoBehaviour
         switch (scrollDirection)
         {
             case BostersMenuScrollDirection.Down:
-                offset.y = size.y + scrollMargin;
+                offset.y = -size.y - scrollMargin;
                 break;
             case BostersMenuScrollDirection.Up:
-                offset.y = -size.y - scrollMargin;
+                offset.y = size.y + scrollMargin;
                 break;
             case BostersMenuScrollDirection.Right:
                 offset.x = size.x + scrollMargin;
