@@ -27,11 +27,11 @@ namespace Game.Model
 		{
 			get
 			{
-				// No open time set counts as ready, so both a fresh chest and a forced one report
-				// ReadyToOpen.
+				// No open time set means unlocking was never started, so a fresh chest is Locked; a
+				// forced one opens now.
 				if(!m_OpenTime.IsValid())
 				{
-					return Status.ReadyToOpen;
+					return Status.Locked;
 				}
 				else
 				{
@@ -59,7 +59,7 @@ namespace Game.Model
 
 		public void ForceOpen()
 		{
-			m_OpenTime = DateTimeExtensions.GetInvalid();
+			m_OpenTime = DateTime.UtcNow;
 		}
 
 		public void StartUnlocking()
