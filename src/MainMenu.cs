@@ -171,7 +171,7 @@ public class MainMenu : MonoBehaviour
                 });
         }
 
-        if (Utils.GetKeyUp(KeyCode.E))
+        if (Debug.isDebugBuild && Utils.GetKeyUp(KeyCode.E))
         {
             GameManager.PopupManager.PresentYesNoPopup("Reset Boosters", "Debug Process: are you sure you want to clear your booster stock?",
             (bool yes) =>

@@ -483,7 +483,7 @@ public class MetaTests
     }
 
     // Escape on the main menu asks (not while a popup is open: it closes the settings alone); no closes the
-    // question, yes quits the app.
+    // question, yes quits the app. E asks nothing in a release build.
     [Fact]
     public void EscapeAsksAndQuits()
     {
@@ -494,6 +494,9 @@ public class MetaTests
             play.Run("key Escape\nstep 30\nclick No\nstep 30");
             Assert.False(GameManager.PopupManager.IsPopupOpen());
             Assert.False(Engine.QuitRequested);
+            // E asks to reset the boosters in a debug build alone.
+            play.Run("key E\nstep 30");
+            Assert.False(GameManager.PopupManager.IsPopupOpen());
             play.Run("key Escape\nstep 30\nclick Yes\nstep 1");
             Assert.True(Engine.QuitRequested);
         }
