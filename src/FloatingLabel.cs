@@ -95,7 +95,8 @@ public class FloatingLabel : MonoBehaviour
         // The animation components live on the shared label manager, not on this label. Every
         // caller gets the same instance, so each Play method rewrites all the fields it relies on
         // and points FloatingLabel back at itself. A second label configured while the first is
-        // still running takes those fields over.
+        // still running takes those fields over; UpdateText points FloatingLabel back at the label
+        // it draws.
         var sta = GameManager.FloatingLabelManager.GetComponent<ScaleThroughAnimation>();
         sta.FloatingLabel = this;
         sta.magnitud = 0.25f;
@@ -1130,6 +1131,8 @@ public class FloatingLabel : MonoBehaviour
     /// </summary>
     public void UpdateText(TextMeshProAnimation animation)
     {
+        // The component is shared, so it writes into the arrays of the label being drawn.
+        animation.FloatingLabel = this;
         // ForceMeshUpdate regenerates the mesh from the current text, which discards the vertex
         // edits from the previous call. Every update therefore starts from a fresh layout.
         text.ForceMeshUpdate();
