@@ -13,7 +13,7 @@ public class PagingScrollRect : NestedScrollRect
     List<Vector2> m_Anchors = new List<Vector2>();
     bool m_IsSnapping;
     Vector2 m_SnapPosition;
-    readonly float m_SnapThreshold;
+    readonly float m_SnapThreshold = 1f;
     int m_CurrentIdx;
     int m_MaxIdx;
 

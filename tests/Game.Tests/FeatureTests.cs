@@ -414,7 +414,7 @@ public class FeatureTests
         }
     }
 
-    // A drag on the map pages to the next island and back (the paging scroll view snaps to an island), in a debug
+    // A drag on the map pages to the next island and back (the paging scroll view snaps onto an island), in a debug
     // build too: its closed debug console takes no drag.
     [Fact]
     public void DraggingTheMapPagesBetweenIslands()
@@ -426,9 +426,9 @@ public class FeatureTests
             {
                 RectTransform content = UnityEngine.Object.FindObjectOfType<MapView>().scrollRect.content;
                 play.Run("drag 540,960 540,900 540,800 540,700\nstep 60");
-                Assert.InRange(content.anchoredPosition.y, -510f, -508f);
+                Assert.Equal(-509f, content.anchoredPosition.y);
                 play.Run("drag 540,960 540,1020 540,1120 540,1220\nstep 60");
-                Assert.InRange(content.anchoredPosition.y, -1f, 1f);
+                Assert.Equal(0f, content.anchoredPosition.y);
             }
         }
         finally
