@@ -89,6 +89,12 @@ namespace Host
             boosters.AddComponent<RectTransform>();
             boosters.AddComponent<BoostersPresenter>().BoosterForLevel = Config.ActiveBoosters.Select(id => Child(boosters, "booster" + id).AddComponent<BoosterButton>().gameObject.AddComponent<BoosterPresenter>()).ToList();
             bar.boostersMenu = boosters.AddComponent<BoostersMenu>();
+            // Its button, a square at the bar's left: a blank one would stretch over the screen and take every touch.
+            var menuButton = Child(boosters, "button").AddComponent<RectTransform>();
+            menuButton.sizeDelta = Vector2.one;
+            menuButton.anchoredPosition = new Vector2(-2f, 4.5f);
+            typeof(BoostersMenu).GetField("button", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(bar.boostersMenu, menuButton.gameObject.AddComponent<UnityEngine.UI.Button>());
             Item<Canvas>("HeroCanvas");
             Item<LootSpawner>("LootSpawner");
             Item<FloatingGold>("FloatingGold");

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Booster panel that slides by its own size plus a margin in scrollDirection, hides on any touch
-/// outside it, and pulses the button while a booster is available.
+/// outside it and its button, and pulses the button while a booster is available.
 /// </summary>
 public class BoostersMenu : MonoBehaviour
 {
@@ -195,6 +195,14 @@ public class BoostersMenu : MonoBehaviour
         // hit test to line up.
         Vector2 touchPosWorldPos = Camera.main.ScreenToWorldPoint(touchPos);
         Vector2 touchPosScroll = scroll.transform.InverseTransformPoint(touchPosWorldPos);
+
+        // A touch on the button is left to its click, which toggles the menu; hiding here would let
+        // that click open the menu again.
+        RectTransform buttonRect = button ? button.transform as RectTransform : null;
+        if (buttonRect && buttonRect.rect.Contains(buttonRect.InverseTransformPoint(touchPosWorldPos)))
+        {
+            return false;
+        }
 
         // calculate touch outside scroll      
         RectTransform rectTransform = scroll.gameObject.transform as RectTransform;
